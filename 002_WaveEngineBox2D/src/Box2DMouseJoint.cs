@@ -1,0 +1,121 @@
+using Box2D;
+using WaveEngine.Common.Math;
+using WaveEngine.Common.Physics2D;
+
+namespace WaveEngine.Box2D
+{
+    /// <summary>
+    /// Box2D mouse joint representation.
+    /// </summary>
+    public class Box2DMouseJoint : Box2DJoint<b2MouseJoint, MouseJointDef2D, b2MouseJointDef>, IMouseJoint2D
+    {
+        /// <summary>
+        /// Gets or sets target.
+        /// </summary>
+        /// <value>The target of the joint.</value>
+        public Vector2 Target
+        {
+            get
+            {
+                return this.def.Target;
+            }
+
+            set
+            {
+                this.def.Target = value;
+                if (this.Joint != null)
+                {
+                    // The target is a world position, so it is scaled into simulation units just
+                    // as it is at creation.
+                    this.Joint.SetTarget(Box2DConverters.ToBox2D(value, this.simulation.WorldScale));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the maximum force loaded in the joint.
+        /// </summary>
+        /// <value>The maximum force.</value>
+        public float MaxForce
+        {
+            get
+            {
+                return this.def.MaxForce;
+            }
+
+            set
+            {
+                this.def.MaxForce = value;
+                if (this.Joint != null)
+                {
+                    // This live update scales the force by the world scale, while creation passes
+                    // MaxForce through unscaled, so the same value can reach the library
+                    // differently depending on when it is set.
+                    this.Joint.SetMaxForce(Box2DConverters.ToBox2D(value, this.simulation.WorldScale));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the frequency in Hz.
+        /// </summary>
+        /// <value>The frequency in Hertz.</value>
+        public float FrequencyHz
+        {
+            get
+            {
+                // Unlike the other properties, this reads and writes the live joint only, with no
+                // null check and no copy kept in the definition, so it needs the joint to exist.
+                return this.Joint.GetFrequency();
+            }
+
+            set
+            {
+                this.Joint.SetFrequency(value);
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the damping ratio.
+        /// </summary>
+        /// <value>The damping ratio.</value>
+        public float DampingRatio
+        {
+            get
+            {
+                // Read from the live joint only, with no null check, so the joint must already
+                // exist.
+                return this.Joint.GetDampingRatio();
+            }
+
+            set
+            {
+                this.Joint.SetDampingRatio(value);
+            }
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="Box2DMouseJoint" /> class.
+        /// </summary>
+        /// <param name="simulation">The simulation.</param>
+        /// <param name="def">The definition.</param>
+        public Box2DMouseJoint(Box2DSimulation simulation, MouseJointDef2D def)
+            : base(simulation, def)
+        {
+        }
+
+        /// <summary>
+        /// Frequency and damping are read from the definition only here; later changes go straight
+        /// to the live joint and are not stored back.
+        /// </summary>
+        protected override void FillJointDefinition(b2MouseJointDef b2Def)
+        {
+            base.FillJointDefinition(b2Def);
+
+            b2Def.target = Box2DConverters.ToBox2D(def.Target, simulation.WorldScale);
+            b2Def.maxForce = def.MaxForce;
+            b2Def.dampingRatio = def.DampingRatio;
+            b2Def.frequencyHz = def.FrequencyHz;
+        }
+    }
+}

@@ -1,0 +1,208 @@
+using System;
+using WaveEngine.Common.Math;
+
+namespace WaveEngine.Framework.Animation
+{
+    /// <summary>
+    /// Evaluates <see cref="Quaternion"/> keyframes.
+    /// </summary>
+    public class AnimationCurveEvaluatorQuaternion : AnimationCurveEvaluator<Quaternion>
+    {
+        #region Implementation of AnimationCurveEvaluator
+
+        /// <summary>
+        /// Adds <paramref name="a"/> to <paramref name="b"/> and returns the value within the output parameter.
+        /// </summary>
+        /// <param name="a">The a.</param>
+        /// <param name="b">The b.</param>
+        /// <param name="r">The result.</param>
+        public override void Add(ref object a, ref object b, ref object r)
+        {
+            // This is the Hamilton product b * a, so the name Add means composing two rotations,
+            // and the order matters.
+            Quaternion q1 = (Quaternion)a;
+            Quaternion q2 = (Quaternion)b;
+            Quaternion qr = new Quaternion
+            {
+                X = q2.X * q1.W + q2.W * q1.X + q2.Y * q1.Z - q2.Z * q1.Y,
+                Y = q2.Y * q1.W + q2.W * q1.Y + q2.Z * q1.X - q2.X * q1.Z,
+                Z = q2.Z * q1.W + q2.W * q1.Z + q2.X * q1.Y - q2.Y * q1.X,
+                W = q2.W * q1.W - q2.X * q1.X - q2.Y * q1.Y - q2.Z * q1.Z,
+            };
+
+            r = qr;
+        }
+
+        /// <summary>
+        /// Adds <paramref name="a"/> to <paramref name="b"/> * <paramref name="amount"/> and returns the value within the output parameter.
+        /// </summary>
+        /// <param name="a">The a.</param>
+        /// <param name="b">The b.</param>
+        /// <param name="amount">The amount.</param>
+        /// <param name="r">The result.</param>
+        public override void Add(ref object a, ref object b, float amount, ref object r)
+        {
+            Quaternion q1 = (Quaternion)a;
+            Quaternion q2 = (Quaternion)b;
+            Quaternion qr = new Quaternion
+            {
+                X = q2.X * q1.W + q2.W * q1.X + q2.Y * q1.Z - q2.Z * q1.Y * amount,
+                Y = q2.Y * q1.W + q2.W * q1.Y + q2.Z * q1.X - q2.X * q1.Z * amount,
+                Z = q2.Z * q1.W + q2.W * q1.Z + q2.X * q1.Y - q2.Y * q1.X * amount,
+                W = q2.W * q1.W + q2.X * q1.X + q2.Y * q1.Y + q2.Z * q1.Z,
+            };
+            r = qr;
+        }
+
+        /// <summary>
+        /// Performs a linear interpolation with the specified values and proportion, and output the result into the
+        /// output parameter.
+        /// </summary>
+        /// <param name="a">The a.</param>
+        /// <param name="b">The b.</param>
+        /// <param name="amount">The amount.</param>
+        /// <param name="r">The result.</param>
+        public override void Lerp(ref object a, ref object b, float amount, ref object r)
+        {
+            Quaternion q1 = (Quaternion)a;
+            Quaternion q2 = (Quaternion)b;
+            float dot = (q1.X * q2.X) + (q1.Y * q2.Y) + (q1.Z * q2.Z) + (q1.W * q2.W);
+
+            float num2, num3;
+
+            // A dot beyond ±1 (from inputs that are not unit quaternions or from rounding) would
+            // make Acos return NaN, so plain linear weights are used.
+            if (Math.Abs(dot) > 1.0f)
+            {
+                num2 = 1f - amount;
+                num3 = amount;
+            }
+            else if (dot < 0f)
+            {
+                q2 = new Quaternion
+                {
+                    X = -q2.X,
+                    Y = -q2.Y,
+                    Z = -q2.Z,
+                    W = -q2.W
+                };
+                num2 = 1f - amount;
+                num3 = amount;
+            }
+            else
+            {
+                // This is slerp: theta is the angle between the two, and sin(theta) in the
+                // denominator is 0 when dot is exactly 1, which gives Infinity.
+                double theta = Math.Acos((double)dot);
+                double invRoot = 1.0 / Math.Sin(theta);
+                // With theta = 90 degrees and amount 0.5 both weights are sin(45 degrees) / 1,
+                // about 0.707.
+                num2 = (float)(Math.Sin(((1.0 - amount) * theta)) * invRoot);
+                num3 = (float)(Math.Sin((amount * theta)) * invRoot);
+            }
+
+            Quaternion qr = new Quaternion
+            {
+                X = (num2 * q1.X) + (num3 * q2.X),
+                Y = (num2 * q1.Y) + (num3 * q2.Y),
+                Z = (num2 * q1.Z) + (num3 * q2.Z),
+                W = (num2 * q1.W) + (num3 * q2.W),
+            };
+            r = qr;
+        }
+
+        /// <summary>
+        /// Inverses the value.
+        /// </summary>
+        /// <param name="value">The value.</param>
+        /// <returns>The inverse value.</returns>
+        public override object InverseValue(object value)
+        {
+            // The multiplicative inverse undoes the rotation that Add composes.
+            return ((Quaternion)value).Inverse();
+        }
+        #endregion
+
+        #region Implementation of AnimationCurveEvaluator<Quaternion>
+
+        /// <summary>Adds the specified value1.</summary>
+        /// <param name="value1">The value1.</param>
+        /// <param name="value2">The value2.</param>
+        /// <param name="result">The result.</param>
+        public override void Add(ref Quaternion value1, ref Quaternion value2, ref Quaternion result)
+        {
+            // b * a is computed from the inputs before any field is written, but result aliasing
+            // value1 changes value1.W before later lines read it.
+            result.X = value2.X * value1.W + value2.W * value1.X + value2.Y * value1.Z - value2.Z * value1.Y;
+            result.Y = value2.Y * value1.W + value2.W * value1.Y + value2.Z * value1.X - value2.X * value1.Z;
+            result.Z = value2.Z * value1.W + value2.W * value1.Z + value2.X * value1.Y - value2.Y * value1.X;
+            result.W = value2.W * value1.W - value2.X * value1.X - value2.Y * value1.Y - value2.Z * value1.Z;
+        }
+
+        /// <summary>Adds the specified value1.</summary>
+        /// <param name="value1">The value1.</param>
+        /// <param name="value2">The value2.</param>
+        /// <param name="amount">The amount.</param>
+        /// <param name="result">The result.</param>
+        public override void Add(ref Quaternion value1, ref Quaternion value2, float amount, ref Quaternion result)
+        {
+            result.X = value2.X * value1.W + value2.W * value1.X + value2.Y * value1.Z - value2.Z * value1.Y * amount;
+            result.Y = value2.Y * value1.W + value2.W * value1.Y + value2.Z * value1.X - value2.X * value1.Z * amount;
+            result.Z = value2.Z * value1.W + value2.W * value1.Z + value2.X * value1.Y - value2.Y * value1.X * amount;
+            result.W = value2.W * value1.W + value2.X * value1.X + value2.Y * value1.Y + value2.Z * value1.Z;
+        }
+
+        /// <summary>Lerps the specified value1.</summary>
+        /// <param name="value1">The value1.</param>
+        /// <param name="value2">The value2.</param>
+        /// <param name="amount">The amount.</param>
+        /// <param name="result">The result.</param>
+        public override void Lerp(ref Quaternion value1, ref Quaternion value2, float amount, ref Quaternion result)
+        {
+            float dot = (value1.X * value2.X) + (value1.Y * value2.Y) + (value1.Z * value2.Z) + (value1.W * value2.W);
+
+            float num2, num3;
+
+            if (Math.Abs(dot) > 1.0f)
+            {
+                num2 = 1f - amount;
+                num3 = amount;
+            }
+            else if (dot < 0f)
+            {
+                // value2 is a ref, so this negation also changes the caller's keyframe value in
+                // place.
+                value2.X = -value2.X;
+                value2.Y = -value2.Y;
+                value2.Z = -value2.Z;
+                value2.W = -value2.W;
+                num2 = 1f - amount;
+                num3 = amount;
+            }
+            else
+            {
+                double theta = Math.Acos((double)dot);
+                double invRoot = 1.0 / Math.Sin(theta);
+                num2 = (float)(Math.Sin(((1.0 - amount) * theta)) * invRoot);
+                num3 = (float)(Math.Sin((amount * theta)) * invRoot);
+            }
+
+            result.X = (num2 * value1.X) + (num3 * value2.X);
+            result.Y = (num2 * value1.Y) + (num3 * value2.Y);
+            result.Z = (num2 * value1.Z) + (num3 * value2.Z);
+            result.W = (num2 * value1.W) + (num3 * value2.W);
+        }
+
+        /// <summary>Inverses the value.</summary>
+        /// <param name="v">The v.</param>
+        /// <returns>The inverse value</returns>
+        public override Quaternion InverseValue(Quaternion v)
+        {
+            // This matches the object overload: the multiplicative inverse undoes the rotation
+            // that Add composes.
+            return Quaternion.Inverse(v);
+        }
+
+        #endregion
+    }
+}

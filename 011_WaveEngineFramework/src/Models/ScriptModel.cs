@@ -1,0 +1,14 @@
+using System.Xml.Serialization;
+
+namespace WaveEngine.Framework.Models
+{
+    [XmlType("Script")]
+    public class ScriptModel : AssetElement
+    {
+        /// <summary>
+        /// Wraps a single component description rather than a list.
+        /// </summary>
+        [XmlElement]
+        public ComponentModel Component;
+    }
+}

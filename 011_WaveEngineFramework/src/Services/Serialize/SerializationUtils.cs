@@ -1,0 +1,232 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using WaveEngine.Common.Attributes;
+
+namespace WaveEngine.Framework.Services.Serialize
+{
+    /// <summary>
+    /// Serialization utility methods.
+    /// </summary>
+    public static class SerializationUtils
+    {
+        internal static Assembly UserProjectAssembly { get; private set; }
+
+        public static List<Assembly> AdditionalAssemblies;
+
+        public static List<Assembly> ExcludeAssemblies;
+
+        internal static List<Assembly> UserAdditionalRegisteredAssembly { get; private set; }
+
+        /// <summary>
+        /// Keyed by assembly full name; an entry is filled once per assembly and is never
+        /// refreshed, so types added to an already cached assembly are not seen until this
+        /// dictionary is cleared.
+        /// </summary>
+        public static Dictionary<String, List<Type>> AssemblyCache = new Dictionary<string, List<Type>>();
+
+        /// <summary>
+        /// Searches the name of the wave engine type.
+        /// </summary>
+        /// <param name="typeFullName">Full name of the type.</param>
+        /// <returns>Type</returns>
+        public static Type SearchWaveEngineType(string typeFullName)
+        {
+            // Scans every candidate assembly on each call; returns null when no data contract type
+            // has that full name.
+            return GetWaveEngineTypes().FirstOrDefault(x => x.FullName == typeFullName);
+        }
+
+        /// <summary>
+        /// Get all wave engine types.
+        /// </summary>
+        /// <returns>List of Wave Engine Types</returns>
+        public static List<Type> GetWaveEngineTypes()
+        {
+            List<Type> types = new List<Type>();
+            // Dynamic assemblies are skipped below, so their types are never returned or cached.
+            Assembly[] assemblies = GetAssemblyList().ToArray();
+            foreach (var assembly in assemblies)
+            {
+                if (!assembly.IsDynamic)
+                {
+                    List<Type> assemblyTypes = new List<Type>();
+                    string asmName = assembly.FullName;
+                    if (AssemblyCache.ContainsKey(asmName))
+                    {
+                        assemblyTypes.AddRange(AssemblyCache[asmName]);
+                    }
+                    else
+                    {
+                        List<TypeInfo> definedTypes = assembly.DefinedTypes.ToList();
+                        foreach (var item in definedTypes)
+                        {
+                            // Only non-generic types marked with DataContractAttribute are
+                            // collected; open generic definitions cannot be passed as known types.
+                            if (item.IsDefined(typeof(System.Runtime.Serialization.DataContractAttribute)) && !item.IsGenericType)
+                            {
+                                assemblyTypes.Add(item.AsType());
+                            }
+                        }
+
+                        // An assembly with no matching types still gets an empty entry, so it is
+                        // not scanned again.
+                        AssemblyCache.Add(asmName, assemblyTypes);
+                    }
+
+                    types.AddRange(assemblyTypes);
+                }
+            }
+
+            return types;
+        }
+
+        /// <summary>
+        /// Builds the candidate assemblies keyed by full name, so each assembly appears once
+        /// whatever its source.
+        /// </summary>
+        private static List<Assembly> GetAssemblyList()
+        {
+            Dictionary<string, Assembly> assemblies = new Dictionary<string, Assembly>();
+            AddWaveAssemblies(assemblies);
+
+            if (UserProjectAssembly != null)
+            {
+                // The indexer overwrites rather than throws when the user project is also an
+                // engine assembly.
+                assemblies[UserProjectAssembly.FullName] = UserProjectAssembly;
+            }
+
+            if (UserAdditionalRegisteredAssembly != null)
+            {
+                foreach (var assembly in UserAdditionalRegisteredAssembly)
+                {
+                    // Registered assemblies count only when marked with WaveEngineAssembly;
+                    // duplicates are ignored.
+                    if (assembly.GetCustomAttribute<WaveEngineAssembly>() != null && !assemblies.ContainsKey(assembly.FullName))
+                    {
+                        assemblies.Add(assembly.FullName, assembly);
+                    }
+                }
+            }
+
+            // Exclusions run after the user and registered assemblies but before
+            // AdditionalAssemblies, so an excluded assembly listed there comes back.
+            if (ExcludeAssemblies != null)
+            {
+                foreach (var assembly in ExcludeAssemblies)
+                {
+                        assemblies.Remove(assembly.FullName);
+                }
+            }
+
+            if (AdditionalAssemblies != null)
+            {
+                foreach (var assembly in AdditionalAssemblies)
+                {
+                    if (assembly.GetCustomAttribute<WaveEngineAssembly>() != null && !assemblies.ContainsKey(assembly.FullName))
+                    {
+                        assemblies.Add(assembly.FullName, assembly);
+                    }
+                }
+            }
+
+            // Iterates a snapshot because the loop below adds and removes entries in the
+            // dictionary.
+            var assembliesToIterate = assemblies.Values.ToList();
+            foreach (var assembly in assembliesToIterate)
+            {
+                // Only direct references of the snapshot are followed; references of newly added
+                // assemblies are not walked.
+                AssemblyName[] references = assembly.GetReferencedAssemblies();
+                for (int j = 0; j < references.Length; j++)
+                {
+                    try
+                    {
+                        Assembly referenceAssembly = Assembly.Load(references[j]);
+                        if (referenceAssembly.GetCustomAttribute<WaveEngineAssembly>() != null && !assemblies.ContainsKey(referenceAssembly.FullName))
+                        {
+                            assemblies.Add(referenceAssembly.FullName, referenceAssembly);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // If any reference fails to load, the referencing assembly itself is
+                        // dropped, even when other references loaded.
+                        assemblies.Remove(assembly.FullName);
+                    }
+                }
+            }
+
+            return assemblies.Values.ToList();
+        }
+
+        /// <summary>
+        /// Sets the user project assembly.
+        /// </summary>
+        /// <param name="assembly">The assembly.</param>
+        internal static void SetUserAssembly(Assembly assembly)
+        {
+            UserProjectAssembly = assembly;
+        }
+        
+        /// <summary>
+        /// Registered assemblies are only used by later scans; serializers already cached keep
+        /// their old known types.
+        /// </summary>
+        public static void RegisterAditionalAssembly(Assembly assembly)
+        {
+            if (UserAdditionalRegisteredAssembly == null)
+            {
+                UserAdditionalRegisteredAssembly = new List<Assembly>();
+            }
+
+            UserAdditionalRegisteredAssembly.Add(assembly);
+        }
+
+        private static void AddWaveAssemblies(Dictionary<string, Assembly> assemblies)
+        {
+            AddWaveAssembly(assemblies, "Framework");
+            AddWaveAssembly(assemblies, "Components");
+            AddWaveAssembly(assemblies, "Common");
+            AddWaveAssembly(assemblies, "Materials");
+            AddWaveAssembly(assemblies, "Physics");
+            AddWaveAssembly(assemblies, "Analytics");
+            AddWaveAssembly(assemblies, "ImageEffects");
+            AddWaveAssembly(assemblies, "Kinect");
+            AddWaveAssembly(assemblies, "Networking");
+            AddWaveAssembly(assemblies, "Spine");
+            AddWaveAssembly(assemblies, "TiledMap");
+            AddWaveAssembly(assemblies, "Social");
+            AddWaveAssembly(assemblies, "OculusRift");
+            AddWaveAssembly(assemblies, "LeapMotion");
+            AddWaveAssembly(assemblies, "Cardboard");
+            AddWaveAssembly(assemblies, "Vuforia");
+            AddWaveAssembly(assemblies, "HoloLens");
+            AddWaveAssembly(assemblies, "Dolby");
+        }
+
+        /// <summary>
+        /// A module that cannot be loaded is silently skipped, so a missing optional engine module
+        /// causes no error.
+        /// </summary>
+        private static void AddWaveAssembly(Dictionary<string, Assembly> assemblies, string waveName)
+        {
+            try
+            {
+                // For example "Physics" becomes the simple name "WaveEngine.Physics".
+                var asmName = new AssemblyName(string.Format("WaveEngine.{0}", waveName));
+                var asm = Assembly.Load(asmName);
+
+                if (asm != null)
+                {
+                    assemblies[asm.FullName] = asm;
+                }
+            }
+            catch
+            {
+            }
+        }
+    }
+}

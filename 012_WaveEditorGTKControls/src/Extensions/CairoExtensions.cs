@@ -1,0 +1,48 @@
+namespace WaveEditor.GTK.Controls.Extensions
+{
+    using Gdk;
+    using WaveEngine.Common.Math;
+    using static Gdk.Key;
+
+    public static class CairoExtensions
+    {
+        public static void SetSourceColor(this Cairo.Context context, Cairo.Color color)
+        {
+            context.SetSourceRGBA(color.R, color.G, color.B, color.A);
+        }
+
+        /// <summary>
+        /// The three-argument Cairo.Color constructor gives an opaque colour.
+        /// </summary>
+        public static Cairo.Color ToCairoColor(this Gdk.Color color) => new Cairo.Color(color.Red / 255d, color.Green / 255d, color.Blue / 255d);
+
+        /// <summary>
+        /// color is passed by value, so the caller's colour is unchanged and only the returned copy
+        /// has the new alpha.
+        /// </summary>
+        public static Cairo.Color WithAlpha(this Cairo.Color color, double alpha)
+        {
+            color.A = alpha;
+
+            return color;
+        }
+
+        /// <summary>
+        /// Only builds the path. The caller still has to Stroke it.
+        /// </summary>
+        internal static void LineFromTo(this Cairo.Context context, Cairo.PointD point, Cairo.PointD point2)
+        {
+            context.MoveTo(point);
+            context.LineTo(point2.X, point2.Y);
+        }
+
+        /// <summary>
+        /// vector is an offset from point, not an absolute end position.
+        /// </summary>
+        internal static void LineFromTo(this Cairo.Context context, Cairo.PointD point, Vector2 vector)
+        {
+            context.MoveTo(point);
+            context.LineTo(point.X + vector.X, point.Y + vector.Y);
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using Common = WaveEngine.Common.Graphics;
+using OTK = OpenTK.Graphics.OpenGL;
+using WaveEngine.Common.Math;
+using WaveEngine.OpenGL;
+
+namespace WaveEngine.OpenGL
+{
+    /// <summary>
+    /// Caches the last value sent so GL is only called when a value changes; the cache starts at
+    /// zero, so a first write of 0 never reaches GL.
+    /// </summary>
+    public class ShaderUniform
+    {
+        public int Location;
+
+        private Matrix matrixValue;
+
+        private Vector2 vec2Value;
+
+        private Vector3 vec3Value;
+
+        private Vector4 vec4Value;
+
+        private int intValue;
+
+        private float floatValue;
+
+        public ShaderUniform()
+        {
+        }
+
+        #region SetValues
+        public unsafe void SetValue(int* newValue)
+        {
+            // Comparing before the call avoids a redundant glUniform per draw when the value
+            // repeats.
+            if (intValue != *newValue)
+            {
+                this.intValue = *newValue;
+                OTK.GL.Uniform1(this.Location, this.intValue);
+            }
+        }
+
+        public void SetValue(int newValue)
+        {
+            if (this.intValue != newValue)
+            {
+                this.intValue = newValue;
+                OTK.GL.Uniform1(this.Location, this.intValue);
+            }
+        }
+
+        public unsafe void SetValue(float* newValue)
+        {
+            if (this.floatValue != *newValue)
+            {
+                this.floatValue = *newValue;
+                OTK.GL.Uniform1(this.Location, this.floatValue);
+            }
+        }
+        #endregion
+    }
+}

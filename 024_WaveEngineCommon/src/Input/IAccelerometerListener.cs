@@ -1,0 +1,12 @@
+using System;
+
+namespace WaveEngine.Common.Input
+{
+    /// <summary>
+    /// The listener variant follows the IListener Register and Unregister lifecycle.
+    /// </summary>
+    public interface IAccelerometerListener : IListener, IDisposable
+    {
+        AccelerometerState GetState();
+    }
+}

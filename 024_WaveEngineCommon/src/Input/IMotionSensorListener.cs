@@ -1,0 +1,12 @@
+using System;
+
+namespace WaveEngine.Common.Input
+{
+    /// <summary>
+    /// The listener variant follows the IListener Register and Unregister lifecycle.
+    /// </summary>
+    public interface IMotionSensorListener : IListener, IDisposable
+    {
+        MotionState GetState();
+    }
+}
