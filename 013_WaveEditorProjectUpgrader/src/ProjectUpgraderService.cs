@@ -12,6 +12,7 @@ namespace WaveEditor.ProjectUpgrader
     using WaveEditor.ProjectUpgrader.Shared.Versions._2_2_0;
     using WaveEditor.ProjectUpgrader.Shared.Versions._2_3_0;
     using WaveEditor.ProjectUpgrader.Shared.Versions._2_4_0;
+    using WaveEditor.ProjectUpgrader.Shared.Versions._2_5_0;
 
     /// <summary>
     /// Drives an upgrade by running, in key order, every registered step whose target version is
@@ -33,12 +34,13 @@ namespace WaveEditor.ProjectUpgrader
         //Add a new version to the dictionary whenever the project format changes and inherit form UpgrageStrategyBase
         static ProjectUpgraderService()
         {
-            // A step runs when the project version is below its key, so a 1.x project runs all
-            // four steps in turn.
+            // A step runs when the project version is below its key, so a project with no
+            // version runs all five steps in turn.
             versionMap.Add(new Version(1, 0, 0, 0), new Upgrade_2_0_6_To_2_1_0());
             versionMap.Add(new Version(2, 0, 0, 0), new Upgrade_2_1_0_To_2_2_0());
             versionMap.Add(new Version(2, 3, 0, 0), new Upgrade_2_2_0_To_2_3_0());
             versionMap.Add(new Version(2, 4, 0, 0), new Upgrade_2_3_0_To_2_4_0());
+            versionMap.Add(new Version(2, 5, 0, 0), new Upgrade_2_4_0_To_2_5_0());
         }
 
         public bool IsObsoleteProjectFormat(string projectPath)
@@ -77,9 +79,9 @@ namespace WaveEditor.ProjectUpgrader
 
                 if (createBackup)
                 {
-                    // The report path is passed in, so the backup is named after the log file and
-                    // zips the folder that holds it, which is the project folder.
-                    this.CreateBackup(reportPath);
+                    // The backup is named after the project file and zips the folder that holds
+                    // it.
+                    this.CreateBackup(projectPath);
                 }
 
                 // The trace is reset only after cleaning, so "locked" messages from CleanProject

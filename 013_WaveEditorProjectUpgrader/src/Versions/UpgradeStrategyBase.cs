@@ -291,7 +291,7 @@ namespace WaveEditor.ProjectUpgrader.Versions
 
         protected string GetAttributeValue(XElement parent, string namespaceName, string attributeName)
         {
-            var attributeValue = parent.Attribute( XName.Get(attributeName,namespaceName)).Value;
+            var attributeValue = parent.Attribute( XName.Get(attributeName,namespaceName))?.Value;
             return attributeValue;
         }
 

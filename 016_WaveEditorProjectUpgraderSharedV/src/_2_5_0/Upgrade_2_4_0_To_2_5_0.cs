@@ -296,9 +296,7 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_5_0
                     // Only these platforms get a targets import; others get just the reference.
                     if (bulletTargets.Contains(wePlatformBullet))
                     {
-                        // This element is created with no namespace, unlike the Reference element
-                        // above.
-                        var importElement = xml.CreateElement("Import");
+                        var importElement = xml.CreateElement("Import", defaultXmlns);
                         var importProjectValue = string.Format(bulletProject, OutVersion, wePlatformBullet);
                         var importConditionValue = string.Format(bulletCondition, importProjectValue);
                         importElement.SetAttribute("Project", importProjectValue);
@@ -546,7 +544,7 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_5_0
                 var componentsNode = this.GetNode(entityNode, entitiesNamespace, "SerializeComponents");
                 if (componentsNode.HasElements)
                 {
-                    foreach (var component in componentsNode.Elements())
+                    foreach (var component in componentsNode.Elements().ToList())
                     {
                         this.ProcessComponent(component);
                     }
@@ -557,7 +555,7 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_5_0
                 var componentsNode = this.GetNode(entityNode, entitiesNamespace, "AdditionalComponents");
                 if (componentsNode.HasElements)
                 {
-                    foreach (var component in componentsNode.Elements())
+                    foreach (var component in componentsNode.Elements().ToList())
                     {
                         this.ProcessComponent(component);
                     }
@@ -604,7 +602,7 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_5_0
             {
                 var isKinematic = false;
                 // If IsKinematic is missing or cannot be parsed, the body defaults to Dynamic.
-                bool.TryParse(this.GetNodeValue(componentNode, physics3DXmlns.NamespaceName, "IsKinematic"), out isKinematic);
+                bool.TryParse(this.GetNode(componentNode, physics3DXmlns.NamespaceName, "IsKinematic")?.Value, out isKinematic);
 
                 componentNode.RemoveNodes();
 
@@ -613,14 +611,12 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_5_0
 
                 componentNode.Add(newNode);
             }
-            else if (typeName.Contains("BoxCollider2D") || typeName.Contains("MeshCollider3D") || typeName.Contains("SphereCollider3D"))
+            else if (typeName.Contains("BoxCollider3D") || typeName.Contains("MeshCollider3D") || typeName.Contains("SphereCollider3D"))
             {
                 componentNode.RemoveNodes();
             }
             else if (typeName.Contains("JointMap3D") || typeName.Contains("Animation3D"))
             {
-                // Removing an element while Elements() is being walked can end the loop early.
-                // Elements() is lazy, so the element after the removed one may be skipped.
                 componentNode.Remove();
             }
             else if (typeName == "FileMesh")

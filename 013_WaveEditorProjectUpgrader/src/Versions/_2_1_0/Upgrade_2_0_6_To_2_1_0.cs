@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using WaveEditor.ProjectUpgrader.Versions._2_1_0.Structures;
+using static WaveEditor.ProjectUpgrader.Versions._2_1_0.Structures;
 
 namespace WaveEditor.ProjectUpgrader.Versions._2_1_0
 {

@@ -218,7 +218,7 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_3_0
                 // null check.
                 if (components.HasElements)
                 {
-                    foreach (var component in components.Elements())
+                    foreach (var component in components.Elements().ToList())
                     {
                         this.ProcessComponent(component);
                     }
@@ -230,7 +230,7 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_3_0
 
                 if (components.HasElements)
                 {
-                    foreach (var component in components.Elements())
+                    foreach (var component in components.Elements().ToList())
                     {
                         this.ProcessComponent(component);
                     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Linq;
 using WaveEditor.ProjectUpgrader.Versions;
@@ -243,7 +244,7 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_4_0
             // strings. Running them a second time leaves "Released" as it is.
             codeContent = codeContent.Replace("WaveServices.TaskScheduler.CreateTask", "WaveEngine.Framework.Threading.WaveBackgroundTask.Run");
             codeContent = codeContent.Replace("WaveServices.Dispatcher.RunOnWaveThread", "WaveEngine.Framework.Threading.WaveForegroundTask.Run");
-            codeContent = codeContent.Replace("ButtonState.Release", "ButtonState.Released");
+            codeContent = Regex.Replace(codeContent, @"ButtonState\.Release\b", "ButtonState.Released");
 
             File.WriteAllText(@file.FullName, codeContent);
         }
