@@ -612,7 +612,7 @@ namespace WaveEditor.GTK.Controls
             var changedControlPointConstrained = this.ApplyControlPointConstraints(point, changedControlPoint.Point, isOut);
             changedControlPoint.Point = changedControlPointConstrained;
 
-            if (point.HandleMode == ControlPointHandleMode.SymmetricBezier && oppositeControlPoint != null)
+            if (point.HandleMode == HandleMode.Mirrored && oppositeControlPoint != null)
             {
                 // The opposite handle is mirrored through the key point using the
                 // already-constrained position. A handle at key+(3,1) therefore puts the opposite
@@ -686,7 +686,7 @@ namespace WaveEditor.GTK.Controls
             // Control point should be balanced horizontally
             if (lastKeyPoint != null && nextKeyPoint != null)
             {
-                if (keyPoint.HandleMode == ControlPointHandleMode.SymmetricBezier)
+                if (keyPoint.HandleMode == HandleMode.Mirrored)
                 {
                     var diff1 = Math.Abs(keyPoint.Point.X - lastKeyPoint.Point.X);
                     var diff2 = Math.Abs(nextKeyPoint.Point.X - keyPoint.Point.X);

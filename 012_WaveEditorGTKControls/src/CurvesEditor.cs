@@ -107,6 +107,7 @@ namespace WaveEditor.GTK.Controls
         /// Grid lines go first because they recompute gridReference, which the series drawables
         /// then use.
         /// </summary>
+        [GLib.ConnectBefore]
         private void OnDrawingCanvasExposeEvent(object o, ExposeEventArgs args)
         {
             using (Context context = CairoHelper.Create(this.drawingCanvas.GdkWindow))

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using WaveEngine.Mathematics;
+using WaveEngine.Common.Math;
 
 namespace WaveEngine.Common
 {
@@ -15,9 +15,9 @@ namespace WaveEngine.Common
         /// </summary>
         /// <param name="reader">BinaryReader to use.</param>
         /// <returns>Matrix4x4 readed.</returns>
-        public static Matrix4x4 ReadMatrix4x4(this BinaryReader reader)
+        public static Matrix ReadMatrix4x4(this BinaryReader reader)
         {
-            Matrix4x4 res;
+            Matrix res;
             // The 64 bytes are sixteen 4-byte floats in row-major order, M11..M14 first; M23, for
             // example, starts at offset 16 + 8 = 24.
             var data = reader.ReadBytes(16 * 4);
@@ -48,7 +48,7 @@ namespace WaveEngine.Common
         /// </summary>
         /// <param name="reader">BinaryReader to use.</param>
         /// <param name="m">Matrix4x4 readed.</param>
-        public static void ReadMatrix4x4(this BinaryReader reader, out Matrix4x4 m)
+        public static void ReadMatrix4x4(this BinaryReader reader, out Matrix m)
         {
             // If the stream has fewer than 64 bytes left, ReadBytes returns a shorter array and a
             // later ToSingle throws, with the stream already advanced past the bytes it did read.
@@ -78,7 +78,7 @@ namespace WaveEngine.Common
         /// <param name="data">Source fo the Matrix.</param>
         /// <param name="startIndex">Start index of the data array.</param>
         /// <param name="m">Matrix4x4 readed.</param>
-        public static void ReadMatrix4x4(this BinaryReader reader, byte[] data, int startIndex, out Matrix4x4 m)
+        public static void ReadMatrix4x4(this BinaryReader reader, byte[] data, int startIndex, out Matrix m)
         {
             // Reads straight from the caller's buffer and leaves the reader and its stream
             // untouched; data must hold at least startIndex + 64 bytes, so startIndex 100 needs a
@@ -99,6 +99,28 @@ namespace WaveEngine.Common
             m.M42 = BitConverter.ToSingle(data, startIndex + 52);
             m.M43 = BitConverter.ToSingle(data, startIndex + 56);
             m.M44 = BitConverter.ToSingle(data, startIndex + 60);
+        }
+
+        /// <summary>
+        /// Reads a new of type Matrix.
+        /// </summary>
+        /// <param name="reader">BinaryReader to use.</param>
+        /// <returns>Matrix readed.</returns>
+        public static Matrix ReadMatrix(this BinaryReader reader)
+        {
+            return reader.ReadMatrix4x4();
+        }
+
+        /// <summary>
+        /// Reads a Matrix from the data array, starting at the given index.
+        /// </summary>
+        /// <param name="reader">BinaryReader to use.</param>
+        /// <param name="data">Source fo the Matrix.</param>
+        /// <param name="startIndex">Start index of the data array.</param>
+        /// <param name="m">Matrix readed.</param>
+        public static void ReadMatrix(this BinaryReader reader, byte[] data, int startIndex, ref Matrix m)
+        {
+            reader.ReadMatrix4x4(data, startIndex, out m);
         }
 
         /// <summary>

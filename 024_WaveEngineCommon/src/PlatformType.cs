@@ -44,5 +44,15 @@ namespace WaveEngine.Common
         /// Web platform.
         /// </summary>
         Web,
+
+        /// <summary>
+        /// MacOS platform, by its short name.
+        /// </summary>
+        Mac = MacOS,
+
+        /// <summary>
+        /// UWP platform, by its Windows Phone name.
+        /// </summary>
+        WindowsPhone = UWP,
     }
 }

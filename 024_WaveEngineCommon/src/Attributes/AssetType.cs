@@ -59,5 +59,75 @@ namespace WaveEngine.Common.Attributes
         /// Prefab type.
         /// </summary>
         Prefab = 0x0200,
+
+        /// <summary>
+        /// Render texture type.
+        /// </summary>
+        RenderTexture = 0x0400,
+
+        /// <summary>
+        /// Scene type.
+        /// </summary>
+        Scene = 0x0800,
+
+        /// <summary>
+        /// Entity container type.
+        /// </summary>
+        EntityContainer = 0x1000,
+
+        /// <summary>
+        /// Managed asset type.
+        /// </summary>
+        Managed = 0x2000,
+
+        /// <summary>
+        /// Native asset type.
+        /// </summary>
+        Native = 0x4000,
+
+        /// <summary>
+        /// Generic (custom) asset type.
+        /// </summary>
+        Generic = 0x8000,
+
+        /// <summary>
+        /// Dependency asset type.
+        /// </summary>
+        Dependency = 0x10000,
+
+        /// <summary>
+        /// No type, the same as Unknown.
+        /// </summary>
+        None = Unknown,
+
+        /// <summary>
+        /// Texture type, by its Texture2D name.
+        /// </summary>
+        Texture2D = Texture,
+
+        /// <summary>
+        /// Cubemap type, by its CubeMap name.
+        /// </summary>
+        CubeMap = Cubemap,
+
+        /// <summary>
+        /// Cubemap type, by its CubeTexture name.
+        /// </summary>
+        CubeTexture = Cubemap,
+
+        /// <summary>
+        /// Cubemap type, by its CubicTexture name.
+        /// </summary>
+        CubicTexture = Cubemap,
+
+        /// <summary>
+        /// Spritesheet type, by its SpriteSheet name.
+        /// </summary>
+        SpriteSheet = Spritesheet,
+
+        /// <summary>
+        /// Prefab type, by its Prefabs name.
+        /// </summary>
+        Prefabs = Prefab,
     }
 }

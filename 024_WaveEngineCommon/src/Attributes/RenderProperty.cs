@@ -26,9 +26,10 @@ namespace WaveEngine.Common.Attributes
         }
 
         /// <summary>
-        /// RenderPosition is not assigned here and keeps the enum's zero value.
+        /// Initializes a new instance of the <see cref="RenderProperty"/> class with a converter.
         /// </summary>
         public RenderProperty(Type converterType)
+            : this()
         {
             // Rejects types not assignable to IConverter, so the ArgumentException is thrown when
             // reflection instantiates the attribute, not later in the editor.

@@ -1,8 +1,9 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
 using WaveEngine.Common.Attributes;
 using WaveEngine.Common.Helpers;
-using WaveEngine.Mathematics;
+using WaveEngine.Common.Math;
 
 namespace WaveEngine.Common.Curves
 {
@@ -18,7 +19,7 @@ namespace WaveEngine.Common.Curves
         /// Kept sorted by ascending Lerp by AddKey. Edits made through Keyframes are not sorted and
         /// do not mark the cache dirty.
         /// </summary>
-        [WaveMember]
+        [DataMember]
         private List<K> keyframes;
         private T[] cachedValues;
         private bool cacheDirty;

@@ -1,5 +1,5 @@
 using WaveEngine.Common.Helpers;
-using WaveEngine.Mathematics;
+using WaveEngine.Common.Math;
 
 namespace WaveEngine.Common.Curves
 {

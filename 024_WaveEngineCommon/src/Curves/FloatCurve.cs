@@ -1,7 +1,7 @@
 using System.Runtime.CompilerServices;
 using WaveEngine.Common.Attributes;
 using WaveEngine.Common.Helpers;
-using WaveEngine.Mathematics;
+using WaveEngine.Common.Math;
 
 namespace WaveEngine.Common.Curves
 {

@@ -1,7 +1,6 @@
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters;
 using WaveEngine.Common.Attributes;
-using WaveEngine.Common.Graphics.Effects;
 using WaveEngine.Common.Math;
 
 namespace WaveEngine.Common.Graphics

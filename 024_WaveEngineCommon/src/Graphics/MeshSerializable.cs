@@ -1,10 +1,10 @@
 namespace WaveEngine.Common.Graphics
 {
-    using System;
-    using System.Collections.Generic;
-    using System.IO;
-    using System.Runtime.Serialization;
-    using System.Text;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.IO;
+    using global::System.Runtime.Serialization;
+    using global::System.Text;
     using Math;
 
     /// <summary>
@@ -430,9 +430,9 @@ namespace WaveEngine.Common.Graphics
                 if (this.Parent != null)
                 {
                     // Recomputed on every access by walking the whole parent chain, multiplying
-                    // the parent's absolute matrix by the local one. A cycle in Parent links would
-                    // recurse without end.
-                    return this.Parent.AbsoluteTransform * this.Transform;
+                    // the local matrix by the parent's absolute one (row vectors: child on the
+                    // left). A cycle in Parent links would recurse without end.
+                    return this.Transform * this.Parent.AbsoluteTransform;
                 }
                 else
                 {

@@ -1,16 +1,16 @@
 namespace WaveEngine.Common.Graphics
 {
     /// <summary>
-    /// The numeric values are part of the contract, so append new states instead of renumbering.
+    /// Rasterizer presets of a render layer. Without DepthClipped the depth is clamped instead of
+    /// clipped.
     /// </summary>
     public enum RasterizeStateEnum
     {
-        CullFront = 0,
-        CullBack = 1,
-        None = 2,
-        WireframeCullFront = 3,
-        WireframeCullBack = 4,
-        WireframeCullNone = 5,
-        Custom = 6,
+        CullNone = 0,
+        CullClockwise = 1,
+        CullCounterClockwise = 2,
+        CullClockwiseDepthClipped = 3,
+        CullCounterClockwiseDepthClipped = 4,
+        CullCounterClockwiseScissor = 5,
     }
 }

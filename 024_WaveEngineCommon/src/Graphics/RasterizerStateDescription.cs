@@ -31,7 +31,7 @@ namespace WaveEngine.Common.Graphics
         public FillMode FillMode;
 
         /// <summary>
-        /// Control if we need to render back or front faces of triangles (default is <see cref="Graphics.CullMode.Back"/>).
+        /// Control if we need to render back or front faces of triangles (default is <see cref="Graphics.CullMode.CullCounterClockwiseFace"/>).
         /// </summary>
         public CullMode CullMode;
 
@@ -78,7 +78,7 @@ namespace WaveEngine.Common.Graphics
         {
             // DepthClipEnable is the only flag set to true.
             this.FillMode = FillMode.Solid;
-            this.CullMode = CullMode.Back;
+            this.CullMode = CullMode.CullCounterClockwiseFace;
             this.FrontCounterClockwise = false;
             this.DepthBias = 0;
             this.SlopeScaledDepthBias = 0;
@@ -128,16 +128,16 @@ namespace WaveEngine.Common.Graphics
             unchecked
             {
                 CullMode currentCullMode;
-                // Cull mode is normalised by winding: Back with counter-clockwise fronts hashes
-                // like Front with clockwise fronts. FrontCounterClockwise is not hashed itself.
+                // Cull mode is normalised by winding: culling counter-clockwise faces with
+                // counter-clockwise fronts hashes like culling clockwise faces with clockwise fronts. FrontCounterClockwise is not hashed itself.
                 // Equals still tells these apart, so they only share a hash.
                 switch (this.CullMode)
                 {
-                    case CullMode.Front:
-                        currentCullMode = this.FrontCounterClockwise ? CullMode.Back : CullMode.Front;
+                    case CullMode.CullClockwiseFace:
+                        currentCullMode = this.FrontCounterClockwise ? CullMode.CullCounterClockwiseFace : CullMode.CullClockwiseFace;
                         break;
-                    case CullMode.Back:
-                        currentCullMode = this.FrontCounterClockwise ? CullMode.Front : CullMode.Back;
+                    case CullMode.CullCounterClockwiseFace:
+                        currentCullMode = this.FrontCounterClockwise ? CullMode.CullClockwiseFace : CullMode.CullCounterClockwiseFace;
                         break;
                     case CullMode.None:
                         currentCullMode = this.CullMode;

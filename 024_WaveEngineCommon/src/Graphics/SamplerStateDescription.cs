@@ -1,4 +1,5 @@
 using System;
+using WaveEngine.Common.Math;
 
 namespace WaveEngine.Common.Graphics
 {
@@ -13,11 +14,22 @@ namespace WaveEngine.Common.Graphics
         public TextureAddressMode AddressV;
         public TextureAddressMode AddressW;
         public float MipLODBias;
-        public uint MaxAnisotropy;
+        public int MaxAnisotropy;
         public ComparisonFunction ComparisonFunc;
-        public SamplerBorderColor BorderColor;
+        public Color BorderColor;
         public float MinLOD;
         public float MaxLOD;
+
+        /// <summary>
+        /// Gets the border color as a vector with each channel from 0 to 1.
+        /// </summary>
+        public Vector4 BorderColorVector
+        {
+            get
+            {
+                return this.BorderColor.ToVector4();
+            }
+        }
 
         /// <summary>
         /// default(SamplerStateDescription) would leave MaxAnisotropy and MaxLOD at 0, so the
@@ -35,7 +47,7 @@ namespace WaveEngine.Common.Graphics
 
         public void SetDefault()
         {
-            Filter = TextureFilter.MinLinear_MagLinear_MipLinear;
+            Filter = TextureFilter.MinLinearMagLinearMipLinear;
             AddressU = TextureAddressMode.Clamp;
             AddressV = TextureAddressMode.Clamp;
             AddressW = TextureAddressMode.Clamp;
@@ -45,7 +57,7 @@ namespace WaveEngine.Common.Graphics
             MipLODBias = 0f;
             MaxAnisotropy = 1;
             ComparisonFunc = ComparisonFunction.Never;
-            BorderColor = SamplerBorderColor.OpaqueWhite;
+            BorderColor = Color.White;
         }
 
         public bool Equals(SamplerStateDescription other)
@@ -89,7 +101,7 @@ namespace WaveEngine.Common.Graphics
                 hashCode = (hashCode * 397) ^ this.MinLOD.GetHashCode();
                 hashCode = (hashCode * 397) ^ this.MaxLOD.GetHashCode();
                 hashCode = (hashCode * 397) ^ this.MipLODBias.GetHashCode();
-                hashCode = (hashCode * 397) ^ (int)this.MaxAnisotropy;
+                hashCode = (hashCode * 397) ^ this.MaxAnisotropy;
                 hashCode = (hashCode * 397) ^ (int)this.ComparisonFunc;
                 hashCode = (hashCode * 397) ^ this.BorderColor.GetHashCode();
                 return hashCode;

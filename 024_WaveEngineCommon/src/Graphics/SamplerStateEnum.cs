@@ -10,6 +10,7 @@ namespace WaveEngine.Common.Graphics
         PointMirror = 2,
         LinearClamp = 3,
         LinearWrap = 4,
+        LinearRepeat = LinearWrap,
         LinearMirror = 5,
         AnisotropicClamp = 6,
         AnisotropicWrap = 7,

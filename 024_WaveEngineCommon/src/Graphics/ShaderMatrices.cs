@@ -1,5 +1,5 @@
 using System.Runtime.InteropServices;
-using WaveEngine.Mathematics;
+using WaveEngine.Common.Math;
 
 namespace WaveEngine.Common.Graphics
 {
@@ -10,13 +10,13 @@ namespace WaveEngine.Common.Graphics
     public struct ShaderMatrices
     {
         [FieldOffset(0)]
-        public Matrix4x4 WorldViewProj;
+        public Matrix WorldViewProj;
         /// <summary>
-        /// Each offset is the previous one plus 64 bytes, one whole Matrix4x4.
+        /// Each offset is the previous one plus 64 bytes, one whole Matrix.
         /// </summary>
         [FieldOffset(64)]
-        public Matrix4x4 World;
+        public Matrix World;
         [FieldOffset(128)]
-        public Matrix4x4 WorldInverseTranspose;
+        public Matrix WorldInverseTranspose;
     }
 }

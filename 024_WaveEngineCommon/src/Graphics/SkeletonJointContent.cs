@@ -1,6 +1,6 @@
 namespace WaveEngine.Common.Graphics
 {
-    using System.Runtime.Serialization;
+    using global::System.Runtime.Serialization;
     using WaveEngine.Common.Math;
 
     /// <summary>

@@ -1,72 +1,92 @@
 using System;
-using System.Collections.Generic;
-using System.Reflection;
-using WaveEngine.Common.Dependencies;
+using System.Runtime.Serialization;
 
 namespace WaveEngine.Common.Graphics
 {
-    public abstract class Texture : GraphicsResource, ILoadable
+    /// <summary>
+    /// Base class of the textures. The adapter's texture manager uploads <see cref="Data"/> and
+    /// keeps the native texture under <see cref="TextureHandle"/>.
+    /// </summary>
+    [DataContract(Namespace = "WaveEngine.Common.Graphics")]
+    public abstract class Texture
     {
-        public readonly TextureDescription Description;
+        /// <summary>
+        /// The sampler state used when the texture is bound without another one.
+        /// </summary>
+        public SamplerStateDescription SamplerState;
 
         /// <summary>
-        /// Backs Sampler so the dependencies manager can track which sampler this texture uses.
+        /// Initializes a new instance of the <see cref="Texture"/> class, with the default sampler
+        /// state.
         /// </summary>
-        private readonly LoadableDependencyLink<SamplerState> samplerDependency;
-
-        public abstract string Name { get; set; }
-
-        public Guid Id { get; set; }
-
-        public Version ReaderVersion => Assembly.GetExecutingAssembly().GetName().Version;
-
-        public event EventHandler<ILoadable> Invalidated;
-
-        /// <summary>
-        /// Gets or sets a sampler state for this texture.
-        /// </summary>
-        /// <value>The sampler state.</value>
-        public SamplerState Sampler
+        protected Texture()
         {
-            get => this.samplerDependency.Value;
-            set => this.samplerDependency.Value = value;
+            this.SamplerState = SamplerStateDescription.Default;
         }
 
         /// <summary>
-        /// Gets a value indicating whether this texture could be attached to framebuffers.
+        /// Gets or sets the width.
         /// </summary>
-        public virtual bool CouldBeAttachedToFramebuffer => true;
+        public int Width { get; set; }
 
         /// <summary>
-        /// Lazy allocates the dependency list only when it is first read.
+        /// Gets or sets the height.
         /// </summary>
-        public Lazy<List<IDependencyLink>> Dependencies { get; } = new Lazy<List<IDependencyLink>>();
-
-        protected Texture(
-            GraphicsContext context,
-            ref TextureDescription description)
-            : base(context)
-        {
-            this.Description = description;
-            // Each instance gets a fresh Id, even when descriptions are equal.
-            this.Id = Guid.NewGuid();
-
-            // Registered under the Sampler property name through nameof, so the link still matches
-            // if the property is renamed.
-            this.samplerDependency = LoadableDependenciesManager.RegisterPropertyDependencyLink<SamplerState>(this, nameof(this.Sampler));
-        }
+        public int Height { get; set; }
 
         /// <summary>
-        /// Removes this texture from dependency tracking; overrides must call base to keep that.
+        /// Gets or sets the pixel format.
         /// </summary>
-        public override void Dispose()
-        {
-            LoadableDependenciesManager.Unregister(this);
-        }
+        public PixelFormat Format { get; set; }
 
-        public void Invalidate(ILoadable newInstance)
+        /// <summary>
+        /// Gets or sets the number of mip levels.
+        /// </summary>
+        public int Levels { get; set; }
+
+        /// <summary>
+        /// Gets or sets the pixel data, indexed by face and then by mip level: a 2D texture has
+        /// one face, a cube texture six.
+        /// </summary>
+        public byte[][][] Data { get; set; }
+
+        /// <summary>
+        /// Gets or sets the texture type.
+        /// </summary>
+        public TextureType Type { get; set; }
+
+        /// <summary>
+        /// Gets or sets the path of the asset the texture was loaded from.
+        /// </summary>
+        public string AssetPath { get; protected set; }
+
+        /// <summary>
+        /// Gets or sets the handle of the native texture in the adapter.
+        /// </summary>
+        public uint TextureHandle { get; set; }
+
+        /// <summary>
+        /// Gets or sets the pointer to the native texture.
+        /// </summary>
+        public IntPtr NativePointer { get; set; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the texture is uploaded to the adapter.
+        /// </summary>
+        public bool IsUploaded { get; set; }
+
+        /// <summary>
+        /// Releases the native texture.
+        /// </summary>
+        public abstract void Unload();
+
+        /// <summary>
+        /// Gets the pixels of the texture.
+        /// </summary>
+        /// <returns>The pixels, or null when the texture has none to read.</returns>
+        public virtual Color[] GetData()
         {
-            this.Invalidated?.Invoke(this, newInstance);
+            return null;
         }
     }
 }

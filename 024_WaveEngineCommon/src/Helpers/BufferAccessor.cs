@@ -1,6 +1,6 @@
 namespace WaveEngine.Common.Helpers
 {
-    using System;
+    using global::System;
     using WaveEngine.Common.Graphics;
     using WaveEngine.Common.Math;
 

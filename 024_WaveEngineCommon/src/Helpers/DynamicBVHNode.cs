@@ -1,5 +1,5 @@
 using System.Runtime.CompilerServices;
-using WaveEngine.Mathematics;
+using WaveEngine.Common.Math;
 
 namespace WaveEngine.Common.Helpers
 {

@@ -19,7 +19,7 @@ namespace WaveEngine.Common.IO
         /// </summary>
         /// <param name="path">The file's path to open</param>
         /// <returns>Returns a stream to read the content file</returns>
-        System.IO.Stream OpenContentFile(string path);
+        global::System.IO.Stream OpenContentFile(string path);
 
         /// <summary>
         /// Checks if a content file exists.
@@ -37,18 +37,18 @@ namespace WaveEngine.Common.IO
         /// </summary>
         bool ExistsStorageFile(string path);
 
-        System.IO.Stream CreateStorageFile(string path);
+        global::System.IO.Stream CreateStorageFile(string path);
 
         /// <summary>
         /// The FileMode decides whether a missing file is created or opened; see
         /// System.IO.FileMode.
         /// </summary>
-        System.IO.Stream OpenStorageFile(string path, System.IO.FileMode mode);
+        global::System.IO.Stream OpenStorageFile(string path, FileMode mode);
 
         /// <summary>
         /// This overload adds explicit FileAccess on top of the FileMode.
         /// </summary>
-        System.IO.Stream OpenStorageFile(string path, System.IO.FileMode mode, System.IO.FileAccess access);
+        global::System.IO.Stream OpenStorageFile(string path, FileMode mode, FileAccess access);
 
         void DeleteStorageFile(string path);
 
@@ -88,7 +88,7 @@ namespace WaveEngine.Common.IO
         /// <param name="imageStream">Image stream</param>
         /// <param name="imageWidth">Output image width</param>
         /// <param name="imageHeight">Output image heigth</param>
-        byte[] GetRGBABytes(System.IO.Stream imageStream, out int imageWidth, out int imageHeight);
+        byte[] GetRGBABytes(global::System.IO.Stream imageStream, out int imageWidth, out int imageHeight);
 
         /// <summary>
         /// Save a picture to the device's gallery
@@ -101,7 +101,7 @@ namespace WaveEngine.Common.IO
         /// </summary>
         /// <param name="fileName">The file name</param>
         /// <param name="fileStream">The file stream</param>
-        void SavePictureToLibrary(string fileName, System.IO.Stream fileStream);
+        void SavePictureToLibrary(string fileName, global::System.IO.Stream fileStream);
 
         #endregion
     }

@@ -1,20 +1,29 @@
-using System;
-
 namespace WaveEngine.Common.Input
 {
     /// <summary>
-    /// Flags, so a test can combine states, for example Pressed | Pressing for "held down".
+    /// State of a key or button. Zero is released, so a state that was never read reads as
+    /// released.
     /// </summary>
-    [Flags]
     public enum ButtonState
     {
         /// <summary>
-        /// Zero means no state has been read yet.
+        /// Older name of <see cref="Released"/>, kept for code that still uses it.
         /// </summary>
-        Undefined = 0,
-        Released = 1,
-        Pressing = 2,
-        Pressed = 4,
-        Releasing = 8
+        Release = 0,
+
+        /// <summary>
+        /// The button is up. Declared after its older name so that ToString gives "Released".
+        /// </summary>
+        Released = Release,
+
+        /// <summary>
+        /// The button is down. Declared before its older name so that ToString gives "Pressed".
+        /// </summary>
+        Pressed = 1,
+
+        /// <summary>
+        /// Older name of <see cref="Pressed"/>, kept for code that still uses it.
+        /// </summary>
+        Press = Pressed,
     }
 }

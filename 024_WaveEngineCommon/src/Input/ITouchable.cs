@@ -1,5 +1,5 @@
 using System;
-using WaveEngine.Mathematics;
+using WaveEngine.Common.Math;
 
 namespace WaveEngine.Common.Input
 {

@@ -11,7 +11,7 @@ namespace WaveEngine.Common.Media
         /// <summary>
         /// Gets the texture used to display the capture preview.
         /// </summary>
-        Texture PreviewTexture
+        VideoTexture PreviewTexture
         {
             // Read-only; the implementation owns this texture.
             get;

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 
 namespace WaveEngine.Common.Media
 {
@@ -50,10 +49,18 @@ namespace WaveEngine.Common.Media
         void Start();
 
         /// <summary>
+        /// Gets the storage path the sound is recorded to; null when recording to no file.
+        /// </summary>
+        string RecordSoundPath
+        {
+            get;
+        }
+
+        /// <summary>
         /// Starts recording the specified file.
         /// </summary>
-        /// <param name="fileStream">The file.</param>
-        void Start(Stream fileStream);
+        /// <param name="recordSoundPath">The storage path of the file.</param>
+        void Start(string recordSoundPath);
 
         /// <summary>
         /// Stops recording the sound.

@@ -39,7 +39,7 @@ namespace WaveEngine.Common.Media
         /// Read-only; the player owns this texture, and OnVideoTexture signals when it is
         /// available.
         /// </summary>
-        Texture VideoTexture
+        VideoTexture VideoTexture
         {
             get;
         }

@@ -3,7 +3,7 @@ namespace WaveEngine.Common.Physics2D
     public enum ColliderShapeType2D
     {
         Circle = 0,
-        Box = 1,
+        Rectangle = 1,
         Edge = 2,
         Polygon = 3,
         Chain = 4,

@@ -1,4 +1,4 @@
-using WaveEngine.Mathematics;
+using WaveEngine.Common.Math;
 
 namespace WaveEngine.Common.Physics2D
 {

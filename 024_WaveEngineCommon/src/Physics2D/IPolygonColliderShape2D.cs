@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using WaveEngine.Common.Helpers;
 using WaveEngine.Common.Serialization;
-using WaveEngine.Mathematics;
+using WaveEngine.Common.Math;
 
 namespace WaveEngine.Common.Physics2D
 {

@@ -1,6 +1,6 @@
 using WaveEngine.Common.Helpers;
 using WaveEngine.Common.Serialization;
-using WaveEngine.Mathematics;
+using WaveEngine.Common.Math;
 
 namespace WaveEngine.Common.Physics2D
 {

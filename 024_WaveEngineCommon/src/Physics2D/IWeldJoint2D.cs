@@ -1,5 +1,5 @@
 using WaveEngine.Common.Serialization;
-using WaveEngine.Mathematics;
+using WaveEngine.Common.Math;
 
 namespace WaveEngine.Common.Physics2D
 {

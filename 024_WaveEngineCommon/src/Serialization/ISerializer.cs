@@ -20,16 +20,5 @@ namespace WaveEngine.Common.Serialization
         /// <param name="stream">The stream.</param>
         /// <returns>Deserialized object</returns>
         object Deserialize(Stream stream);
-
-        /// <summary>
-        /// Deserializes the specified stream.
-        /// </summary>
-        /// <typeparam name="T">The type of deserialized object</typeparam>
-        /// <param name="stream">The stream.</param>
-        /// <param name="existingObject">An instance reference to overwrite.</param>
-        /// <returns>
-        /// Deserialized object
-        /// </returns>
-        T DeserializeInto<T>(Stream stream, T existingObject);
     }
 }

@@ -2,6 +2,7 @@ namespace WaveEditor.GTK.Controls.Drawables.Curves
 {
     using Cairo;
     using Math = System.Math;
+    using Rectangle = Cairo.Rectangle;
     using Models;
     using Models.Curves;
     using WaveEditor.GTK.Controls.Extensions;

@@ -1,6 +1,6 @@
 using System;
 
-namespace WaveEngine.Common.Features.Battery
+namespace WaveEngine.Common.Features
 {
     /// <summary>
     /// Battery Changed EventArgs

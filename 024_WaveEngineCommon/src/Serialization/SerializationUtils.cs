@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using WaveEngine.Common.Attributes;
 
-namespace WaveEngine.Framework.Services.Serialize
+namespace WaveEngine.Common.Serialization
 {
     /// <summary>
     /// Serialization utility methods.
@@ -17,6 +17,15 @@ namespace WaveEngine.Framework.Services.Serialize
 
         public static List<Assembly> ExcludeAssemblies;
 
+        /// <summary>
+        /// When true, the references of the candidate assemblies are not followed.
+        /// </summary>
+        public static bool SkipReferencedAssemblies;
+
+        private static List<Type> waveEngineTypes;
+
+        private static List<Type> waveEngineTypesAndInterfaces;
+
         internal static List<Assembly> UserAdditionalRegisteredAssembly { get; private set; }
 
         /// <summary>
@@ -25,6 +34,101 @@ namespace WaveEngine.Framework.Services.Serialize
         /// dictionary is cleared.
         /// </summary>
         public static Dictionary<String, List<Type>> AssemblyCache = new Dictionary<string, List<Type>>();
+
+        /// <summary>
+        /// Gets the data contract types of the WaveEngine assemblies, gathered once until
+        /// <see cref="CleanWaveTypesCache"/>.
+        /// </summary>
+        public static IEnumerable<Type> WaveEngineTypes
+        {
+            get
+            {
+                if (waveEngineTypes == null)
+                {
+                    waveEngineTypes = GetWaveEngineTypes();
+                }
+
+                return waveEngineTypes;
+            }
+        }
+
+        /// <summary>
+        /// Gets the data contract types and the interfaces of the WaveEngine assemblies, gathered
+        /// once until <see cref="CleanWaveTypesCache"/>.
+        /// </summary>
+        public static IEnumerable<Type> WaveEngineTypesAndInterfaces
+        {
+            get
+            {
+                if (waveEngineTypesAndInterfaces == null)
+                {
+                    waveEngineTypesAndInterfaces = GetWaveEngineTypes(true);
+                }
+
+                return waveEngineTypesAndInterfaces;
+            }
+        }
+
+        /// <summary>
+        /// Forgets the gathered types, so the next use scans the assemblies again.
+        /// </summary>
+        public static void CleanWaveTypesCache()
+        {
+            waveEngineTypes = null;
+            waveEngineTypesAndInterfaces = null;
+            AssemblyCache.Clear();
+        }
+
+        /// <summary>
+        /// Determines whether a type is a WaveEngine type: a non-generic data contract type, or
+        /// an interface when <paramref name="includeInterfaces"/> is set.
+        /// </summary>
+        /// <param name="type">The type.</param>
+        /// <param name="includeInterfaces">if set to <c>true</c> interfaces count as well.</param>
+        /// <returns><c>true</c> if it is a WaveEngine type; otherwise, <c>false</c>.</returns>
+        public static bool IsValidWaveType(Type type, bool includeInterfaces)
+        {
+            TypeInfo typeInfo = type.GetTypeInfo();
+            if (typeInfo.IsGenericType)
+            {
+                return false;
+            }
+
+            return typeInfo.IsDefined(typeof(global::System.Runtime.Serialization.DataContractAttribute)) || (includeInterfaces && typeInfo.IsInterface);
+        }
+
+        /// <summary>
+        /// Gets the public concrete types derived from a base type, with a public parameterless
+        /// constructor, in the WaveEngine assemblies whose usage covers <paramref name="usage"/>.
+        /// An assembly without the <see cref="WaveEngineAssembly"/> attribute is not filtered out.
+        /// </summary>
+        /// <param name="baseType">The base type.</param>
+        /// <param name="usage">The usage the assembly must allow.</param>
+        /// <returns>The types.</returns>
+        public static List<Type> GetFilteredTypes(Type baseType, WaveAssemblyUsage usage)
+        {
+            List<Type> types = new List<Type>();
+            foreach (var assembly in GetAssemblyList())
+            {
+                var waveAssembly = assembly.GetCustomAttribute<WaveEngineAssembly>();
+                if (assembly.IsDynamic || (waveAssembly != null && (waveAssembly.Usage & usage) != usage))
+                {
+                    continue;
+                }
+
+                foreach (var typeInfo in assembly.DefinedTypes)
+                {
+                    if (typeInfo.IsPublic && !typeInfo.IsAbstract && !typeInfo.IsGenericTypeDefinition
+                        && baseType.GetTypeInfo().IsAssignableFrom(typeInfo)
+                        && typeInfo.DeclaredConstructors.Any(c => c.IsPublic && !c.IsStatic && c.GetParameters().Length == 0))
+                    {
+                        types.Add(typeInfo.AsType());
+                    }
+                }
+            }
+
+            return types;
+        }
 
         /// <summary>
         /// Searches the name of the wave engine type.
@@ -44,6 +148,14 @@ namespace WaveEngine.Framework.Services.Serialize
         /// <returns>List of Wave Engine Types</returns>
         public static List<Type> GetWaveEngineTypes()
         {
+            return GetWaveEngineTypes(false);
+        }
+
+        /// <summary>
+        /// Gets the wave engine types, with the interfaces when <paramref name="includeInterfaces"/> is set.
+        /// </summary>
+        private static List<Type> GetWaveEngineTypes(bool includeInterfaces)
+        {
             List<Type> types = new List<Type>();
             // Dynamic assemblies are skipped below, so their types are never returned or cached.
             Assembly[] assemblies = GetAssemblyList().ToArray();
@@ -55,24 +167,27 @@ namespace WaveEngine.Framework.Services.Serialize
                     string asmName = assembly.FullName;
                     if (AssemblyCache.ContainsKey(asmName))
                     {
-                        assemblyTypes.AddRange(AssemblyCache[asmName]);
+                        assemblyTypes.AddRange(AssemblyCache[asmName].Where(t => IsValidWaveType(t, includeInterfaces)));
                     }
                     else
                     {
                         List<TypeInfo> definedTypes = assembly.DefinedTypes.ToList();
+                        List<Type> cachedTypes = new List<Type>();
                         foreach (var item in definedTypes)
                         {
-                            // Only non-generic types marked with DataContractAttribute are
-                            // collected; open generic definitions cannot be passed as known types.
-                            if (item.IsDefined(typeof(System.Runtime.Serialization.DataContractAttribute)) && !item.IsGenericType)
+                            // Only non-generic types marked with DataContractAttribute, and
+                            // interfaces, are collected; open generic definitions cannot be passed
+                            // as known types.
+                            if (IsValidWaveType(item.AsType(), true))
                             {
-                                assemblyTypes.Add(item.AsType());
+                                cachedTypes.Add(item.AsType());
                             }
                         }
 
                         // An assembly with no matching types still gets an empty entry, so it is
                         // not scanned again.
-                        AssemblyCache.Add(asmName, assemblyTypes);
+                        AssemblyCache.Add(asmName, cachedTypes);
+                        assemblyTypes.AddRange(cachedTypes.Where(t => IsValidWaveType(t, includeInterfaces)));
                     }
 
                     types.AddRange(assemblyTypes);
@@ -134,7 +249,7 @@ namespace WaveEngine.Framework.Services.Serialize
 
             // Iterates a snapshot because the loop below adds and removes entries in the
             // dictionary.
-            var assembliesToIterate = assemblies.Values.ToList();
+            var assembliesToIterate = SkipReferencedAssemblies ? new List<Assembly>() : assemblies.Values.ToList();
             foreach (var assembly in assembliesToIterate)
             {
                 // Only direct references of the snapshot are followed; references of newly added

@@ -1,0 +1,5 @@
+using System.Runtime.CompilerServices;
+using WaveEngine.Common.Attributes;
+
+[assembly: WaveEngineAssembly]
+[assembly: InternalsVisibleTo("WaveEngine.Framework")]
