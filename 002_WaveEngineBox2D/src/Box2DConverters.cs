@@ -2,6 +2,7 @@ using System;
 using Box2D;
 using WaveEngine.Common.Graphics;
 using WaveEngine.Common.Math;
+using WaveEngine.Common.Physics2D;
 
 using b2Color = Box2D.b2Color;
 using b2Shape = Box2D.b2Shape;

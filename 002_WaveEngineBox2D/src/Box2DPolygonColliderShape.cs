@@ -184,7 +184,7 @@ namespace WaveEngine.Box2D
                 width * scale.X,
                 height * scale.Y);
 
-            Vector2.Rotate(ref rectSize, angle, ref realAxis);
+            Vector2.Rotate(ref rectSize, angle, out realAxis);
 
             // This offsets the outline by half its rotated size. For a 10x4 rect with scale 1,
             // angle 0 and center (0,0), the translation is (-5,-2), so an outline starting at the
@@ -248,7 +248,7 @@ namespace WaveEngine.Box2D
                     for (int j = 0; j < verticesSource.Count; j++)
                     {
                         Vector2 item = verticesSource[j];
-                        Vector2.Transform(ref item, ref transform, ref transformedVertex);
+                        Vector2.Transform(ref item, ref transform, out transformedVertex);
                         box2dVertices[j] = Box2DConverters.ToBox2D(transformedVertex, this.simulation.WorldScale);
                     }
 

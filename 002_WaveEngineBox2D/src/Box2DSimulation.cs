@@ -483,6 +483,7 @@ namespace WaveEngine.Box2D
             b2RawContactListener.Instance = null;
 
             // Runs after stepping, when the world is unlocked again.
+            this.ProcessPendingBodies();
             this.ProcessPendingJoints();
 
             for (int i = 0; i < this.breakableJointList.Count; i++)

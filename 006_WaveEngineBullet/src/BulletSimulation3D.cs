@@ -151,7 +151,7 @@ namespace WaveEngine.Bullet
                 // and applied by Initialize when it reassigns DrawFlags.
                 if (this.bulletDebugDraw != null)
                 {
-                    this.bulletDebugDraw.DebugMode = value;
+                    this.bulletDebugDraw.DebugMode = (BulletSharp.DebugDrawModes)value;
                 }
             }
         }
