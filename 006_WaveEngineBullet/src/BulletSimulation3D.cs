@@ -38,7 +38,7 @@ namespace WaveEngine.Bullet
             {
                 this.gravity = value;
                 // Before Initialize the world does not exist, so the value is only stored;
-                // Initialize does not push it to the world afterwards.
+                // Initialize hands it to the new world.
                 if (this.State != ExecutionState.None)
                 {
                     ((DynamicsWorld)this.discreteDynamicsWorld).SetGravity(ref this.gravity);
@@ -72,8 +72,8 @@ namespace WaveEngine.Bullet
             set
             {
                 this.applySpeculativeContactRestitution = value;
-                // Same rule as Gravity: while the state is None only the field changes and the
-                // world is never updated from it later.
+                // While the state is None only the field changes, and Initialize does not hand
+                // it to the new world.
                 if (this.State != ExecutionState.None)
                 {
                     this.discreteDynamicsWorld.ApplySpeculativeContactRestitution = this.applySpeculativeContactRestitution;
@@ -248,6 +248,7 @@ namespace WaveEngine.Bullet
             var solver = new SequentialImpulseConstraintSolver();
 
             this.discreteDynamicsWorld = new DiscreteDynamicsWorld(this.dispatcher, this.broadphase, solver, this.collisionConfiguration);
+            this.discreteDynamicsWorld.SetGravity(ref this.gravity);
 
             this.bodiesToBeInitialized = new List<BulletPhysicBody3D>();
             this.bodiesToBeRemoved = new List<BulletPhysicBody3D>();

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using WaveEngine.Common;
 using WaveEngine.Framework.Managers;
-using WaveEngine.Framework.Scenes;
 using WaveEngine.Framework.Services;
 
 namespace WaveEngine.Framework

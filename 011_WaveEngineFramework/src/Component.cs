@@ -7,7 +7,6 @@ using WaveEngine.Common.Attributes;
 using WaveEngine.Framework.Exceptions;
 using WaveEngine.Framework.Graphics;
 using WaveEngine.Framework.Managers;
-using WaveEngine.Framework.Scenes;
 using WaveEngine.Framework.Services;
 
 namespace WaveEngine.Framework

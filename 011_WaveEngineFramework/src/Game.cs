@@ -144,7 +144,7 @@ namespace WaveEngine.Framework
             // The platform is kept in a field because HasExited reads it, so HasExited cannot be
             // used before Initialize.
             WaveServices.RegisterService(this.platform = new Platform(this.application));
-            WaveServices.RegisterService(new Random());
+            WaveServices.RegisterService(new Services.Random());
             WaveServices.RegisterService(new FastRandom());
             WaveServices.RegisterService(soundPlayer);
             WaveServices.RegisterService(new Storage(adapter.IOManager));
@@ -220,7 +220,7 @@ namespace WaveEngine.Framework
                     WaveServices.UpdateServices(gameTime);
                     this.screenContextManager.Update(gameTime);
                 }
-                catch (Exception updateFrameException) when (!this.errorHandler.CaptureException(new WaveException("UpdateFrame exception", updateFrameException)))
+                catch (Exception updateFrameException) when (!this.errorHandler.CaptureException(new WaveEngineException("UpdateFrame exception", updateFrameException)))
                 {
                 }
             }
@@ -237,7 +237,7 @@ namespace WaveEngine.Framework
             {
                 this.screenContextManager.Draw(gameTime);
             }
-            catch (Exception drawFrameException) when (!this.errorHandler.CaptureException(new WaveException("DrawFrame exception", drawFrameException)))
+            catch (Exception drawFrameException) when (!this.errorHandler.CaptureException(new WaveEngineException("DrawFrame exception", drawFrameException)))
             {
             }
         }

@@ -2,6 +2,7 @@ using BenchmarkDotNet.Running;
 using BenchmarkDotNet.Configs;
 using BenchmarkDotNet.Jobs;
 using BenchmarkDotNet.Diagnosers;
+using BenchmarkDotNet.Environments;
 using WaveEngine.Common.Math;
 
 namespace RandomvsFastRandom
@@ -16,8 +17,8 @@ namespace RandomvsFastRandom
                 ManualConfig.Create(DefaultConfig.Instance)
                 .With(Job.LegacyJitX64)
                 .With(Job.RyuJitX64)
-                .With(Job.Mono)
-                .With(Job.Clr));
+                .With(Job.Default.WithRuntime(MonoRuntime.Default))
+                .With(Job.Default.WithRuntime(ClrRuntime.Net48)));
         }
     }
 }

@@ -38,7 +38,7 @@ namespace RandomvsFastRandom
         [Benchmark]
         public double FR_Next()
         {
-            return this.fastRandom.NextDouble();
+            return this.fastRandom.Next();
         }
 
         [Benchmark]

@@ -64,6 +64,7 @@ namespace WaveEngine.Tests.Common
             Assert.Equal(new Vector3(1, 2, 3), read.Position);
             Assert.Equal(2f, Assert.IsType<SampleCircle>(read.Shapes[1]).Radius);
             Assert.Equal(1f, read.Shapes[0].Size);
+            Assert.Equal(3, ((SampleCategory)Assert.Single(read.Categories).Value).Level);
         }
 
         [Fact]
@@ -127,6 +128,15 @@ namespace WaveEngine.Tests.Common
         [DataMember]
         public List<SampleShape> Shapes { get; set; }
 
+        // protobuf-net has no serializer for object values: the model leaves this member out.
+        [DataMember]
+        public Dictionary<string, object> Properties { get; set; }
+
+        // Held as an interface by values that derive from SerializableObject, and filled by
+        // DefaultValues before the data is read, as 011's scene settings hold their categories.
+        [DataMember]
+        public Dictionary<string, ISampleCategory> Categories { get; set; }
+
         public int NotSerialized { get; set; }
 
         public static SampleScene Create()
@@ -136,6 +146,7 @@ namespace WaveEngine.Tests.Common
                 Name = "scene",
                 Position = new Vector3(1, 2, 3),
                 Shapes = new List<SampleShape> { new SampleShape { Size = 1 }, new SampleCircle { Size = 4, Radius = 2 } },
+                Categories = { ["main"] = new SampleCategory { Level = 3 } },
             };
         }
 
@@ -143,6 +154,7 @@ namespace WaveEngine.Tests.Common
         {
             base.DefaultValues();
             this.NotSerialized = 7;
+            this.Categories = new Dictionary<string, ISampleCategory> { { "main", new SampleCategory() } };
         }
     }
 
@@ -161,5 +173,16 @@ namespace WaveEngine.Tests.Common
     {
         [DataMember]
         public float Radius { get; set; }
+    }
+
+    public interface ISampleCategory
+    {
+    }
+
+    [DataContract(Namespace = "WaveEngine.Tests.Common")]
+    public class SampleCategory : SerializableObject, ISampleCategory
+    {
+        [DataMember]
+        public int Level { get; set; }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using WaveEngine.Common;
 using WaveEngine.Common.Math;
 
 namespace WaveEngine.Framework.Animation
@@ -201,6 +203,26 @@ namespace WaveEngine.Framework.Animation
             // This matches the object overload: the multiplicative inverse undoes the rotation
             // that Add composes.
             return Quaternion.Inverse(v);
+        }
+
+        /// <summary>
+        /// Writes the value.
+        /// </summary>
+        /// <param name="value">The value.</param>
+        /// <param name="writer">The writer.</param>
+        public override void WriteValue(ref Quaternion value, BinaryWriter writer)
+        {
+            writer.Write(value);
+        }
+
+        /// <summary>
+        /// Reads the value.
+        /// </summary>
+        /// <param name="reader">The reader.</param>
+        /// <param name="value">The value.</param>
+        public override void ReadValue(BinaryReader reader, out Quaternion value)
+        {
+            reader.ReadQuaternion(out value);
         }
 
         #endregion

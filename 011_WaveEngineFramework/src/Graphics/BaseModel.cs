@@ -4,8 +4,6 @@ using WaveEngine.Common;
 using WaveEngine.Common.Attributes;
 using WaveEngine.Common.Graphics;
 using WaveEngine.Common.Math;
-using WaveEngine.Framework.Assets;
-using WaveEngine.Framework.Graphics.Effects;
 using WaveEngine.Framework.Services;
 using System.Runtime.Serialization;
 

@@ -600,7 +600,7 @@ namespace WaveEngine.Framework.Graphics
         {
             // Additive layers are left out of the colour pass only; every other pass and blend is
             // allowed.
-            return deferredPass != DeferredLightingPass.Color || layer.RenderState.BlendState != BlendStates.Additive;
+            return deferredPass != DeferredLightingPass.ForwardPass || layer.RenderState.BlendState != BlendStates.Additive;
         }
 
         /// <summary>

@@ -5,6 +5,7 @@ using WaveEngine.Common.Attributes;
 using WaveEngine.Common.Graphics;
 using WaveEngine.Common.Math;
 using WaveEngine.Framework.Services;
+using VertexFormats = WaveEngine.Common.Graphics.VertexFormats;
 
 namespace WaveEngine.Framework.Graphics
 {

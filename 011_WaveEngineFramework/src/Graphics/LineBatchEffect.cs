@@ -4,6 +4,7 @@ using WaveEngine.Common.Graphics;
 using WaveEngine.Common.IO;
 using WaveEngine.Common.Math;
 using WaveEngine.Framework.Services;
+using VertexFormats = WaveEngine.Common.Graphics.VertexFormats;
 
 namespace WaveEngine.Framework.Graphics
 {

@@ -1,4 +1,5 @@
 using WaveEngine.Common.Graphics;
+using VertexFormats = WaveEngine.Common.Graphics.VertexFormats;
 
 namespace WaveEngine.Framework.Graphics
 {

@@ -2,7 +2,6 @@ namespace WaveEngine.Framework.Graphics
 {
     using System;
     using Common.Attributes;
-    using Common.Exceptions;
     using Common.Graphics;
     using Common.Graphics.VertexFormats;
     using Managers;
@@ -201,7 +200,7 @@ namespace WaveEngine.Framework.Graphics
                     // The inverse-transpose of the world matrix is stored in
                     // WorldInverseTranspose.
                     Common.Math.Matrix worldInverse = new Common.Math.Matrix();
-                    Common.Math.Matrix.Invert(ref this.Matrices.World, ref worldInverse);
+                    Common.Math.Matrix.Invert(ref this.Matrices.World, out worldInverse);
                     Common.Math.Matrix.Transpose(ref worldInverse, ref this.Matrices.WorldInverseTranspose);
                 }
             }

@@ -8,6 +8,7 @@ using WaveEngine.Framework.Exceptions;
 using WaveEngine.Framework.Graphics.Batcher;
 using WaveEngine.Framework.Managers;
 using WaveEngine.Framework.Services;
+using VertexFormats = WaveEngine.Common.Graphics.VertexFormats;
 
 namespace WaveEngine.Framework.Graphics
 {

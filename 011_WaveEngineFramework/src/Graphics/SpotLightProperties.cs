@@ -6,6 +6,7 @@ using WaveEngine.Common.Graphics;
 using WaveEngine.Common.Math;
 using WaveEngine.Common.Physics3D;
 using WaveEngine.Framework.Services;
+using VertexFormats = WaveEngine.Common.Graphics.VertexFormats;
 
 namespace WaveEngine.Framework.Graphics
 {

@@ -1083,7 +1083,7 @@ namespace WaveEngine.Framework.Graphics
                                     (*currentSprite).Source.W * (cornerOffsetY[j] - (*currentSprite).Origin.Y),
                                     0.0f);
 
-                                Vector3.Transform(ref corners, ref (*currentSprite).SpriteMatrix, ref (*currentVertexPacked).Position);
+                                Vector3.Transform(ref corners, ref (*currentSprite).SpriteMatrix, out (*currentVertexPacked).Position);
 
                                 (*currentVertexPacked).Color = (*currentSprite).Color;
 

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using WaveEngine.Common;
 using WaveEngine.Common.Math;
-using WaveEngine.Framework.Diagnostics;
+using WaveEngine.Framework.Diagnostic;
 using WaveEngine.Framework.Graphics;
 using WaveEngine.Framework.Helpers;
 using WaveEngine.Framework.Models.Assets;

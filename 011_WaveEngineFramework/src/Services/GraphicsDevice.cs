@@ -99,7 +99,7 @@ namespace WaveEngine.Framework.Services
         /// <summary>
         /// Draw a vertex buffer.
         /// </summary>
-        public void DrawVertexBuffer(int numVertices, int primitiveCount, PrimitiveType primitiveType, VertexBuffer vertexBuffer, int vertexOffset, IndexBuffer indexBuffer, int indexOffset)
+        public void DrawVertexBuffer(int numVertices, int primitiveCount, PrimitiveType primitiveType, VertexBuffer vertexBuffer, int vertexOffset, IndexBuffer indexBuffer, int indexOffset = 0)
         {
             // One increment per call, whatever the primitive count, so Diagnostics counts draw
             // calls rather than triangles.

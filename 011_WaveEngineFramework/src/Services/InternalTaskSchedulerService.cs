@@ -2,7 +2,6 @@ namespace WaveEngine.Framework.Services
 {
     using System;
     using WaveEngine.Common;
-    using WaveEngine.Common.Utils;
     using WaveEngine.Framework.Managers;
     using WaveEngine.Framework.Threading;
 

@@ -27,7 +27,7 @@ namespace WaveEngine.Framework.Services
             this.action = action;
             // The base constructor set both times to the half length; they are widened here to the
             // full out-then-in span.
-            this.remainingTime = this.totalTime = halfTransitionLength.Multiply(2);
+            this.remainingTime = this.totalTime = TimeSpan.FromTicks(halfTransitionLength.Ticks * 2);
             this.halfTime = halfTransitionLength;
             this.hasReachedHalfLength = false;
         }

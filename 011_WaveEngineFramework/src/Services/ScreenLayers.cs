@@ -367,9 +367,8 @@ namespace WaveEngine.Framework.Services
             {
                 // Diagnostics draw last so the display stays on top of the scenes and the overlay.
                 // Reset is called once per drawn frame.
-                this.spriteBatch.Begin();
                 this.diagnosticsManager.Draw(this.spriteBatch, gameTime);
-                this.spriteBatch.End();
+                this.spriteBatch.Render();
                 this.diagnosticsManager.Reset();
             }
         }

@@ -137,6 +137,14 @@ namespace WaveEngine.Common.Math
         public Vector3 Backward => new Vector3(this.M31, this.M32, this.M33);
 
         /// <summary>
+        /// Gets the scale of this matrix: the length of each of its first three rows.
+        /// </summary>
+        public Vector3 Scale => new Vector3(
+            (float)global::System.Math.Sqrt((this.M11 * this.M11) + (this.M12 * this.M12) + (this.M13 * this.M13)),
+            (float)global::System.Math.Sqrt((this.M21 * this.M21) + (this.M22 * this.M22) + (this.M23 * this.M23)),
+            (float)global::System.Math.Sqrt((this.M31 * this.M31) + (this.M32 * this.M32) + (this.M33 * this.M33)));
+
+        /// <summary>
         /// Gets the rotation of this matrix, with the scale of each row taken out.
         /// </summary>
         public Quaternion Orientation

@@ -59,23 +59,25 @@ namespace WaveEngine.Common.Serialization
         /// <summary>
         /// Builds the model from the known types. The data members of a type are numbered from 1
         /// in data contract order (Order, then name); its derived types take the next numbers,
-        /// by full name. A class is a derived type of its nearest known base class; one with no
-        /// known base class is a derived type of the first known interface it implements.
+        /// by full name. A class is a derived type of its nearest known base class, or of a known
+        /// interface that data members hold (see <see cref="GetModelBase"/>).
         /// </summary>
         public void Build()
         {
             this.schema.Clear();
             var types = this.typesByName.Values.OrderBy(t => t.FullName, StringComparer.Ordinal).ToList();
+            var heldTypes = new HashSet<Type>(types.SelectMany(this.GetDataMembers).SelectMany(m => GetValueTypes(GetMemberType(m))));
+            var derivedTypes = types.ToLookup(t => this.GetModelBase(t, heldTypes));
             foreach (Type type in types)
             {
                 var schemaType = new SchemaType(type);
                 int fieldNumber = 0;
-                foreach (MemberInfo member in GetDataMembers(type))
+                foreach (MemberInfo member in this.GetDataMembers(type))
                 {
                     schemaType.Members.Add(new KeyValuePair<int, string>(++fieldNumber, member.Name));
                 }
 
-                foreach (Type derived in types.Where(t => this.GetModelBase(t) == type))
+                foreach (Type derived in derivedTypes[type])
                 {
                     schemaType.SubTypes.Add(new KeyValuePair<int, Type>(++fieldNumber, derived));
                 }
@@ -175,7 +177,10 @@ namespace WaveEngine.Common.Serialization
                 MetaType metaType = model[schemaType.Type];
                 foreach (var member in schemaType.Members)
                 {
-                    metaType.Add(member.Key, member.Value);
+                    // The read collection replaces the one the constructor made (SceneSettings
+                    // fills its categories), as with the data contract serializer, which runs no
+                    // constructor; protobuf-net would otherwise add to it.
+                    metaType.AddField(member.Key, member.Value).OverwriteList = true;
                 }
 
                 foreach (var subType in schemaType.SubTypes)
@@ -188,10 +193,16 @@ namespace WaveEngine.Common.Serialization
         }
 
         /// <summary>
-        /// Gets the known type a type is numbered under as a derived type: its nearest known base
-        /// class, else the first known interface (by full name) it implements.
+        /// Gets the known type a type is numbered under as a derived type. protobuf-net gives a type
+        /// one base only, so a class that implements a known interface which data members hold
+        /// (and its nearest known base class does not implement) is numbered under that interface,
+        /// the type those members write it as (011 ASettings.Categories holds ISettingCategory
+        /// values that derive from SerializableObject); else under its nearest known base class,
+        /// else under the first known interface (by full name) it implements.
         /// </summary>
-        private Type GetModelBase(Type type)
+        /// <param name="type">The type.</param>
+        /// <param name="heldTypes">The types that data members hold.</param>
+        private Type GetModelBase(Type type, ICollection<Type> heldTypes)
         {
             TypeInfo typeInfo = type.GetTypeInfo();
             if (typeInfo.IsInterface || typeInfo.IsValueType)
@@ -199,26 +210,28 @@ namespace WaveEngine.Common.Serialization
                 return null;
             }
 
-            for (Type ancestor = typeInfo.BaseType; ancestor != null; ancestor = ancestor.GetTypeInfo().BaseType)
+            Type knownBase = null;
+            for (Type ancestor = typeInfo.BaseType; ancestor != null && knownBase == null; ancestor = ancestor.GetTypeInfo().BaseType)
             {
-                Type known;
-                if (this.typesByName.TryGetValue(ancestor.FullName ?? string.Empty, out known))
-                {
-                    return known;
-                }
+                this.typesByName.TryGetValue(ancestor.FullName ?? string.Empty, out knownBase);
             }
 
-            return typeInfo.ImplementedInterfaces
-                .Where(i => this.typesByName.ContainsKey(i.FullName ?? string.Empty))
+            var interfaces = typeInfo.ImplementedInterfaces
+                .Where(i => this.typesByName.ContainsKey(i.FullName ?? string.Empty) && (knownBase == null || !i.GetTypeInfo().IsAssignableFrom(knownBase.GetTypeInfo())))
                 .OrderBy(i => i.FullName, StringComparer.Ordinal)
                 .Select(i => this.typesByName[i.FullName])
-                .FirstOrDefault();
+                .ToList();
+            return interfaces.FirstOrDefault(heldTypes.Contains) ?? knownBase ?? interfaces.FirstOrDefault();
         }
 
         /// <summary>
-        /// Gets the data members that a type declares, in data contract order.
+        /// Gets the data members that a type declares and the model can hold, in data contract
+        /// order. Left out: a member that hides a base member of the same name (protobuf-net finds
+        /// members by name), and a member with values that the model cannot hold (object, or a
+        /// struct or class without data contract such as System.Version or
+        /// SamplerStateDescription): protobuf-net has no serializer for them.
         /// </summary>
-        private static IEnumerable<MemberInfo> GetDataMembers(Type type)
+        private IEnumerable<MemberInfo> GetDataMembers(Type type)
         {
             TypeInfo typeInfo = type.GetTypeInfo();
             if (typeInfo.IsInterface)
@@ -226,10 +239,58 @@ namespace WaveEngine.Common.Serialization
                 return Enumerable.Empty<MemberInfo>();
             }
 
+            const BindingFlags Instance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
             return typeInfo.DeclaredMembers
                 .Where(m => (m is FieldInfo || (m is PropertyInfo && ((PropertyInfo)m).GetIndexParameters().Length == 0)) && m.IsDefined(typeof(DataMemberAttribute)))
+                .Where(m => type.GetMember(m.Name, Instance).Length == 1)
+                .Where(m => GetValueTypes(GetMemberType(m)).All(this.CanHoldValue))
                 .OrderBy(m => m.GetCustomAttribute<DataMemberAttribute>().Order)
                 .ThenBy(m => m.Name, StringComparer.Ordinal);
+        }
+
+        /// <summary>
+        /// Gets the type of a field or property.
+        /// </summary>
+        private static Type GetMemberType(MemberInfo member)
+        {
+            return member is FieldInfo ? ((FieldInfo)member).FieldType : ((PropertyInfo)member).PropertyType;
+        }
+
+        /// <summary>
+        /// Gets the types of the values that a member type holds: the items of an array or list,
+        /// the keys and values of a dictionary, else the type itself.
+        /// </summary>
+        private static IEnumerable<Type> GetValueTypes(Type type)
+        {
+            Type itemType = type.IsArray ? type.GetElementType() : type.GetTypeInfo().ImplementedInterfaces
+                .Where(i => i.IsConstructedGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>))
+                .Select(i => i.GenericTypeArguments[0])
+                .FirstOrDefault();
+            if (itemType == null || type == typeof(string) || type == typeof(byte[]))
+            {
+                return new[] { type };
+            }
+
+            if (itemType.IsConstructedGenericType && itemType.GetGenericTypeDefinition() == typeof(KeyValuePair<,>))
+            {
+                return itemType.GenericTypeArguments;
+            }
+
+            return new[] { itemType };
+        }
+
+        /// <summary>
+        /// Determines whether the model can hold a single value of a type: a protobuf primitive, an
+        /// enum or a known type, or a nullable of them.
+        /// </summary>
+        private bool CanHoldValue(Type type)
+        {
+            type = Nullable.GetUnderlyingType(type) ?? type;
+            TypeInfo typeInfo = type.GetTypeInfo();
+            Type known;
+            return typeInfo.IsPrimitive || typeInfo.IsEnum || type == typeof(string) || type == typeof(byte[])
+                || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid)
+                || (this.typesByName.TryGetValue(type.FullName ?? string.Empty, out known) && known == type);
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using WaveEngine.Common.Attributes;
-using WaveEngine.Common.Extensions;
 using WaveEngine.Common.Helpers;
 using WaveEngine.Common.Serialization;
 using WaveEngine.Framework.Graphics;

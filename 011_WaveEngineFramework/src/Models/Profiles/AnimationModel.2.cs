@@ -5,7 +5,7 @@ namespace WaveEngine.Framework.Models.Profiles
     /// <summary>
     /// AnimationModel.
     /// </summary>
-    [DataContract(Namespace = "WaveEngine.Framework.Models.Profiles", Name = "Animation")]
+    [DataContract(Namespace = "WaveEngine.Framework.Models.Profiles", Name = "AnimationModel")]
     public class AnimationModel
     {
         /// <summary>

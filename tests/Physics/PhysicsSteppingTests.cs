@@ -1,0 +1,140 @@
+using System;
+using WaveEngine.Common.Graphics;
+using WaveEngine.Common.Math;
+using WaveEngine.Common.Physics2D;
+using WaveEngine.Framework;
+using WaveEngine.Framework.Graphics;
+using WaveEngine.Framework.Physics2D;
+using WaveEngine.Framework.Physics3D;
+using WaveEngine.Tests.Framework;
+using Xunit;
+
+namespace WaveEngine.Tests.Physics
+{
+    /// <summary>
+    /// Rigid bodies and joints of 011's physics components, created when their entities join an
+    /// initialized scene and moved as the scene's physics manager steps the 2D (Box2D) and 3D
+    /// (Bullet) simulations.
+    /// </summary>
+    [Collection(FrameworkEnvironment.CollectionName)]
+    public class PhysicsSteppingTests
+    {
+        private static readonly TimeSpan Frame = TimeSpan.FromMilliseconds(17);
+
+        [Fact]
+        public void RigidBody2DWithColliderFallsUnderGravity()
+        {
+            var scene = FrameworkEnvironment.CreateInitializedScene();
+            var transform = new Transform2D { Position = new Vector2(100, 50), Rectangle = new RectangleF(0, 0, 20, 20) };
+            var body = new RigidBody2D();
+            var collider = new RectangleCollider2D();
+            scene.EntityManager.Add(new Entity("Box").AddComponent(transform).AddComponent(body).AddComponent(collider));
+
+            Assert.NotNull(collider.PhysicCollider.InternalCollider);
+
+            Step(scene, 30);
+
+            // Gravity (0, 9.8) m/s² at 100 pixels per meter.
+            float gravity = scene.PhysicsManager.Simulation2D.Gravity.Y * scene.PhysicsManager.Simulation2D.WorldScale;
+            AssertFell(gravity, 30, body.LinearVelocity.Y, transform.Y - 50);
+            Assert.Equal(100, transform.X, 3);
+        }
+
+        [Fact]
+        public void RigidBody3DWithColliderFallsUnderTheSceneGravity()
+        {
+            var scene = FrameworkEnvironment.CreateInitializedScene();
+
+            // Scene.Load sets the gravity of the scene's physics settings this way, before any
+            // body exists.
+            scene.PhysicsManager.Simulation3D.Gravity = new Vector3(0, -20, 0);
+
+            var transform = new Transform3D { Position = new Vector3(1, 10, 2) };
+            var body = new RigidBody3D();
+            scene.EntityManager.Add(new Entity("Ball").AddComponent(transform).AddComponent(body).AddComponent(new SphereCollider3D()));
+
+            Step(scene, 30);
+
+            AssertFell(-20, 30, body.LinearVelocity.Y, transform.Position.Y - 10);
+            Assert.Equal(1, transform.Position.X, 3);
+            Assert.Equal(2, transform.Position.Z, 3);
+            Assert.True(body.PointTest(transform.Position));
+            Assert.False(body.PointTest(new Vector3(1, 10, 2)));
+        }
+
+        [Fact]
+        public void Joint2DBetweenTwoBodiesIsCreatedAndRemoved()
+        {
+            var scene = FrameworkEnvironment.CreateInitializedScene();
+            var anchorEntity = new Entity("Anchor")
+                .AddComponent(new Transform2D { Position = new Vector2(0, 0) })
+                .AddComponent(new RigidBody2D { PhysicBodyType = RigidBodyType2D.Static });
+            var joint = new DistanceJoint2D { ConnectedEntityPath = "Anchor" };
+            var pendulum = new Entity("Pendulum")
+                .AddComponent(new Transform2D { Position = new Vector2(50, 0) })
+                .AddComponent(new RigidBody2D())
+                .AddComponent(joint);
+            scene.EntityManager.Add(anchorEntity);
+            scene.EntityManager.Add(pendulum);
+
+            // The simulation draws each joint it holds as three segments.
+            var simulation = scene.PhysicsManager.Simulation2D;
+            var drawing = new SegmentCounter();
+            simulation.SetDebugDraw(drawing);
+            simulation.DrawFlags = DebugDrawFlags.Joint;
+            simulation.DebugDraw();
+            Assert.Equal(3, drawing.Segments);
+
+            pendulum.RemoveComponent(joint);
+            drawing.Segments = 0;
+            simulation.DebugDraw();
+            Assert.Equal(0, drawing.Segments);
+        }
+
+        /// <summary>
+        /// A body falling from rest for the given frames (each about one 1/60 s physics step)
+        /// has the speed and the fall of uniform acceleration, give or take one step.
+        /// </summary>
+        private static void AssertFell(float gravity, int frames, float velocity, float displacement)
+        {
+            float step = gravity / 60;
+            Assert.InRange(velocity / step, frames - 1, frames + 1);
+            Assert.InRange(displacement / (step / 60), (frames - 1) * frames / 2f, (frames + 1) * (frames + 2) / 2f);
+        }
+
+        private static void Step(Scene scene, int frames)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                scene.NextStep(Frame);
+            }
+        }
+
+        private class SegmentCounter : ISimulationDebugDraw2D
+        {
+            public int Segments { get; set; }
+
+            public void DrawSegment(Vector2 p1, Vector2 p2, Color color) => this.Segments++;
+
+            public void DrawCircle(Vector2 center, float radius, Color color)
+            {
+            }
+
+            public void DrawPolygon(Vector2[] vertices, Color color)
+            {
+            }
+
+            public void DrawSolidCircle(Vector2 center, float radius, Vector2 axis, Color color)
+            {
+            }
+
+            public void DrawSolidPolygon(Vector2[] vertices, Color color)
+            {
+            }
+
+            public void DrawTransform(Vector2 position, float angle)
+            {
+            }
+        }
+    }
+}
