@@ -165,12 +165,9 @@ namespace Box2D
     /// </summary>
     public class b2ContactListener
     {
-        internal b2ContactListener(b2RawContactListener owner)
+        internal b2ContactListener()
         {
-            this.Owner = owner;
         }
-
-        internal b2RawContactListener Owner { get; }
     }
 
     /// <summary>
@@ -181,7 +178,7 @@ namespace Box2D
     {
         protected b2RawContactListener()
         {
-            this.ContactListener = new b2ContactListener(this);
+            this.ContactListener = new b2ContactListener();
         }
 
         /// <summary>

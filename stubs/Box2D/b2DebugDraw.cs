@@ -10,12 +10,9 @@ namespace Box2D
     /// </summary>
     public class b2Draw
     {
-        internal b2Draw(b2DebugDraw owner)
+        internal b2Draw()
         {
-            this.Owner = owner;
         }
-
-        internal b2DebugDraw Owner { get; }
     }
 
     /// <summary>
@@ -26,7 +23,7 @@ namespace Box2D
     {
         protected b2DebugDraw()
         {
-            this.B2Draw = new b2Draw(this);
+            this.B2Draw = new b2Draw();
         }
 
         /// <summary>

@@ -109,12 +109,14 @@ namespace Box2D
         internal b2Vec2 m_impulse;
         internal float m_angularImpulse;
 
-        protected b2Joint(b2JointDef def)
+        protected b2Joint(b2JointDef def, b2Vec2 localAnchorA, b2Vec2 localAnchorB)
         {
             this.m_bodyA = def.bodyA;
             this.m_bodyB = def.bodyB;
             this.m_collideConnected = def.collideConnected;
             this.m_userData = def.userData;
+            this.m_localAnchorA = localAnchorA;
+            this.m_localAnchorB = localAnchorB;
         }
 
         /// <summary>
@@ -148,15 +150,10 @@ namespace Box2D
         /// </summary>
         internal float TranslationSpeed(b2Vec2 localAxisA)
         {
-            b2Body a = this.m_bodyA;
-            b2Body b = this.m_bodyB;
-            b2Vec2 rA = b2MathUtil.Sub(this.AnchorA, a.WorldCenter);
-            b2Vec2 rB = b2MathUtil.Sub(this.AnchorB, b.WorldCenter);
+            b2Vec2 relativeVelocity = this.RelativeVelocity(out _, out _);
             b2Vec2 d = b2MathUtil.Sub(this.AnchorB, this.AnchorA);
-            b2Vec2 axis = a.GetWorldVector(b2MathUtil.Normalize(localAxisA));
-            b2Vec2 velocityA = b2MathUtil.Add(a.m_linearVelocity, b2MathUtil.Cross(a.m_angularVelocity, rA));
-            b2Vec2 velocityB = b2MathUtil.Add(b.m_linearVelocity, b2MathUtil.Cross(b.m_angularVelocity, rB));
-            return b2MathUtil.Dot(d, b2MathUtil.Cross(a.m_angularVelocity, axis)) + b2MathUtil.Dot(axis, b2MathUtil.Sub(velocityB, velocityA));
+            b2Vec2 axis = this.m_bodyA.GetWorldVector(b2MathUtil.Normalize(localAxisA));
+            return b2MathUtil.Dot(d, b2MathUtil.Cross(this.m_bodyA.m_angularVelocity, axis)) + b2MathUtil.Dot(axis, relativeVelocity);
         }
 
         /// <summary>
@@ -187,13 +184,14 @@ namespace Box2D
         }
 
         /// <summary>
-        /// Impulse on body B (and its opposite on A) that cancels the relative anchor velocity.
+        /// Impulse on body B (and its opposite on A) that cancels the relative anchor velocity;
+        /// with bodyBOnly, body A takes no part in it.
         /// </summary>
-        internal b2Vec2 PointImpulse(b2Vec2 cdot, b2Vec2 rA, b2Vec2 rB)
+        internal b2Vec2 PointImpulse(b2Vec2 cdot, b2Vec2 rA, b2Vec2 rB, bool bodyBOnly = false)
         {
-            float mA = this.m_bodyA.m_invMass;
+            float mA = bodyBOnly ? 0 : this.m_bodyA.m_invMass;
             float mB = this.m_bodyB.m_invMass;
-            float iA = this.m_bodyA.m_invI;
+            float iA = bodyBOnly ? 0 : this.m_bodyA.m_invI;
             float iB = this.m_bodyB.m_invI;
             float k11 = mA + mB + (iA * rA.y * rA.y) + (iB * rB.y * rB.y);
             float k12 = (-iA * rA.x * rA.y) - (iB * rB.x * rB.y);
@@ -209,16 +207,24 @@ namespace Box2D
         }
 
         /// <summary>
-        /// Size of the impulse along the unit direction u that cancels the relative velocity along
-        /// it.
+        /// Size of the impulse along the unit direction u that brings the relative anchor velocity
+        /// along it to the given speed.
         /// </summary>
-        internal float AxialImpulse(b2Vec2 cdot, b2Vec2 rA, b2Vec2 rB, b2Vec2 u)
+        internal float AxialImpulse(b2Vec2 u, float speed)
         {
+            b2Vec2 rA;
+            b2Vec2 rB;
+            b2Vec2 cdot = this.RelativeVelocity(out rA, out rB);
             float crA = b2MathUtil.Cross(rA, u);
             float crB = b2MathUtil.Cross(rB, u);
             float k = this.m_bodyA.m_invMass + this.m_bodyB.m_invMass + (this.m_bodyA.m_invI * crA * crA) + (this.m_bodyB.m_invI * crB * crB);
-            return k > float.Epsilon ? -b2MathUtil.Dot(cdot, u) / k : 0;
+            return k > float.Epsilon ? -(b2MathUtil.Dot(cdot, u) - speed) / k : 0;
         }
+
+        /// <summary>
+        /// Impulse along the unit direction u that cancels the relative anchor velocity along it.
+        /// </summary>
+        internal b2Vec2 ImpulseAlong(b2Vec2 u) => b2MathUtil.Mul(this.AxialImpulse(u, 0), u);
 
         /// <summary>
         /// Angular impulse that brings the relative angular velocity to the given speed.
@@ -229,7 +235,10 @@ namespace Box2D
             return k > float.Epsilon ? -(this.m_bodyB.m_angularVelocity - this.m_bodyA.m_angularVelocity - speed) / k : 0;
         }
 
-        internal static float Clamp(float value, float limit) => Math.Max(-limit, Math.Min(limit, value));
+        /// <summary>
+        /// Impulse of an enabled motor: the impulse it needs, within its maximum.
+        /// </summary>
+        internal static float MotorImpulse(bool enabled, float impulse, float maxImpulse) => enabled ? Math.Max(-maxImpulse, Math.Min(maxImpulse, impulse)) : 0;
     }
 
     public class b2DistanceJoint : b2Joint
@@ -239,10 +248,8 @@ namespace Box2D
         internal float m_dampingRatio;
 
         internal b2DistanceJoint(b2DistanceJointDef def)
-            : base(def)
+            : base(def, def.localAnchorA, def.localAnchorB)
         {
-            this.m_localAnchorA = def.localAnchorA;
-            this.m_localAnchorB = def.localAnchorB;
             this.m_length = def.length;
             this.m_frequencyHz = def.frequencyHz;
             this.m_dampingRatio = def.dampingRatio;
@@ -254,11 +261,7 @@ namespace Box2D
         /// </summary>
         internal override void ComputeImpulses(float dt)
         {
-            b2Vec2 rA;
-            b2Vec2 rB;
-            b2Vec2 cdot = this.RelativeVelocity(out rA, out rB);
-            b2Vec2 u = b2MathUtil.Normalize(b2MathUtil.Sub(this.AnchorB, this.AnchorA));
-            this.m_impulse = b2MathUtil.Mul(this.AxialImpulse(cdot, rA, rB, u), u);
+            this.m_impulse = this.ImpulseAlong(b2MathUtil.Normalize(b2MathUtil.Sub(this.AnchorB, this.AnchorA)));
             this.m_angularImpulse = 0;
         }
 
@@ -290,10 +293,9 @@ namespace Box2D
         internal float m_dampingRatio;
 
         internal b2MouseJoint(b2MouseJointDef def)
-            : base(def)
+            : base(def, new b2Vec2(0, 0), def.bodyB.GetLocalPoint(def.target))
         {
             this.m_target = def.target;
-            this.m_localAnchorB = def.bodyB.GetLocalPoint(def.target);
             this.m_maxForce = def.maxForce;
             this.m_frequencyHz = def.frequencyHz;
             this.m_dampingRatio = def.dampingRatio;
@@ -315,16 +317,7 @@ namespace Box2D
                 cdot = b2MathUtil.Add(cdot, b2MathUtil.Mul(1f / dt, b2MathUtil.Sub(this.AnchorB, this.m_target)));
             }
 
-            float k11 = b.m_invMass + (b.m_invI * rB.y * rB.y);
-            float k12 = -b.m_invI * rB.x * rB.y;
-            float k22 = b.m_invMass + (b.m_invI * rB.x * rB.x);
-            float det = (k11 * k22) - (k12 * k12);
-            b2Vec2 impulse = new b2Vec2(0, 0);
-            if (Math.Abs(det) > float.Epsilon)
-            {
-                det = 1f / det;
-                impulse = new b2Vec2(-det * ((k22 * cdot.x) - (k12 * cdot.y)), -det * ((k11 * cdot.y) - (k12 * cdot.x)));
-            }
+            b2Vec2 impulse = this.PointImpulse(cdot, new b2Vec2(0, 0), rB, true);
 
             float maxImpulse = dt * this.m_maxForce;
             float length = b2MathUtil.Length(impulse);
@@ -376,10 +369,8 @@ namespace Box2D
         internal float m_motorImpulse;
 
         internal b2PrismaticJoint(b2PrismaticJointDef def)
-            : base(def)
+            : base(def, def.localAnchorA, def.localAnchorB)
         {
-            this.m_localAnchorA = def.localAnchorA;
-            this.m_localAnchorB = def.localAnchorB;
             this.m_localAxisA = b2MathUtil.Normalize(def.localAxisA);
             this.m_referenceAngle = def.referenceAngle;
             this.m_enableLimit = def.enableLimit;
@@ -396,19 +387,10 @@ namespace Box2D
         /// </summary>
         internal override void ComputeImpulses(float dt)
         {
-            b2Vec2 rA;
-            b2Vec2 rB;
-            b2Vec2 cdot = this.RelativeVelocity(out rA, out rB);
             b2Vec2 axis = this.m_bodyA.GetWorldVector(this.m_localAxisA);
-            b2Vec2 perpendicular = new b2Vec2(-axis.y, axis.x);
-            this.m_impulse = b2MathUtil.Mul(this.AxialImpulse(cdot, rA, rB, perpendicular), perpendicular);
+            this.m_impulse = this.ImpulseAlong(new b2Vec2(-axis.y, axis.x));
             this.m_angularImpulse = this.AngularImpulse(0);
-            this.m_motorImpulse = 0;
-            if (this.m_enableMotor)
-            {
-                b2Vec2 motorError = b2MathUtil.Sub(cdot, b2MathUtil.Mul(this.m_motorSpeed, axis));
-                this.m_motorImpulse = Clamp(this.AxialImpulse(motorError, rA, rB, axis), dt * this.m_maxMotorForce);
-            }
+            this.m_motorImpulse = MotorImpulse(this.m_enableMotor, this.AxialImpulse(axis, this.m_motorSpeed), dt * this.m_maxMotorForce);
         }
 
         public void EnableLimit(bool flag)
@@ -456,10 +438,8 @@ namespace Box2D
         internal float m_motorImpulse;
 
         internal b2RevoluteJoint(b2RevoluteJointDef def)
-            : base(def)
+            : base(def, def.localAnchorA, def.localAnchorB)
         {
-            this.m_localAnchorA = def.localAnchorA;
-            this.m_localAnchorB = def.localAnchorB;
             this.m_referenceAngle = def.referenceAngle;
             this.m_enableLimit = def.enableLimit;
             this.m_lowerAngle = def.lowerAngle;
@@ -476,7 +456,7 @@ namespace Box2D
         internal override void ComputeImpulses(float dt)
         {
             base.ComputeImpulses(dt);
-            this.m_motorImpulse = this.m_enableMotor ? Clamp(this.AngularImpulse(this.m_motorSpeed), dt * this.m_maxMotorTorque) : 0;
+            this.m_motorImpulse = MotorImpulse(this.m_enableMotor, this.AngularImpulse(this.m_motorSpeed), dt * this.m_maxMotorTorque);
         }
 
         public void EnableLimit(bool flag)
@@ -520,10 +500,8 @@ namespace Box2D
         internal float m_maxLength;
 
         internal b2RopeJoint(b2RopeJointDef def)
-            : base(def)
+            : base(def, def.localAnchorA, def.localAnchorB)
         {
-            this.m_localAnchorA = def.localAnchorA;
-            this.m_localAnchorB = def.localAnchorB;
             this.m_maxLength = def.maxLength;
         }
 
@@ -532,13 +510,13 @@ namespace Box2D
         /// </summary>
         internal override void ComputeImpulses(float dt)
         {
-            b2Vec2 rA;
-            b2Vec2 rB;
-            b2Vec2 cdot = this.RelativeVelocity(out rA, out rB);
             b2Vec2 d = b2MathUtil.Sub(this.AnchorB, this.AnchorA);
             b2Vec2 u = b2MathUtil.Normalize(d);
-            bool taut = b2MathUtil.Length(d) >= this.m_maxLength && b2MathUtil.Dot(cdot, u) > 0;
-            this.m_impulse = taut ? b2MathUtil.Mul(this.AxialImpulse(cdot, rA, rB, u), u) : new b2Vec2(0, 0);
+            float impulse = this.AxialImpulse(u, 0);
+
+            // A pulling (negative) impulse means the anchors move apart.
+            bool taut = b2MathUtil.Length(d) >= this.m_maxLength && impulse < 0;
+            this.m_impulse = taut ? b2MathUtil.Mul(impulse, u) : new b2Vec2(0, 0);
             this.m_angularImpulse = 0;
         }
 
@@ -555,10 +533,8 @@ namespace Box2D
         internal float m_dampingRatio;
 
         internal b2WeldJoint(b2WeldJointDef def)
-            : base(def)
+            : base(def, def.localAnchorA, def.localAnchorB)
         {
-            this.m_localAnchorA = def.localAnchorA;
-            this.m_localAnchorB = def.localAnchorB;
             this.m_referenceAngle = def.referenceAngle;
             this.m_frequencyHz = def.frequencyHz;
             this.m_dampingRatio = def.dampingRatio;
@@ -595,10 +571,8 @@ namespace Box2D
         internal float m_motorImpulse;
 
         internal b2WheelJoint(b2WheelJointDef def)
-            : base(def)
+            : base(def, def.localAnchorA, def.localAnchorB)
         {
-            this.m_localAnchorA = def.localAnchorA;
-            this.m_localAnchorB = def.localAnchorB;
             this.m_localAxisA = b2MathUtil.Normalize(def.localAxisA);
             this.m_enableMotor = def.enableMotor;
             this.m_maxMotorTorque = def.maxMotorTorque;
@@ -613,14 +587,10 @@ namespace Box2D
         /// </summary>
         internal override void ComputeImpulses(float dt)
         {
-            b2Vec2 rA;
-            b2Vec2 rB;
-            b2Vec2 cdot = this.RelativeVelocity(out rA, out rB);
             b2Vec2 axis = this.m_bodyA.GetWorldVector(this.m_localAxisA);
-            b2Vec2 perpendicular = new b2Vec2(-axis.y, axis.x);
-            this.m_impulse = b2MathUtil.Mul(this.AxialImpulse(cdot, rA, rB, perpendicular), perpendicular);
+            this.m_impulse = this.ImpulseAlong(new b2Vec2(-axis.y, axis.x));
             this.m_angularImpulse = 0;
-            this.m_motorImpulse = this.m_enableMotor ? Clamp(this.AngularImpulse(this.m_motorSpeed), dt * this.m_maxMotorTorque) : 0;
+            this.m_motorImpulse = MotorImpulse(this.m_enableMotor, this.AngularImpulse(this.m_motorSpeed), dt * this.m_maxMotorTorque);
         }
 
         public void SetSpringFrequencyHz(float hz)

@@ -46,8 +46,6 @@ namespace Box2D
         {
         }
 
-        internal abstract Type ShapeType { get; }
-
         internal abstract void ComputeMass(b2MassData massData, float density);
 
         /// <summary>
@@ -68,8 +66,6 @@ namespace Box2D
     public class b2CircleShape : b2Shape
     {
         public b2Vec2 m_p;
-
-        internal override Type ShapeType => Type.e_circle;
 
         internal override b2Vec2[] LocalPoints => new[] { this.m_p };
 
@@ -110,8 +106,6 @@ namespace Box2D
         internal b2Vec2[] m_vertices = new b2Vec2[0];
         internal b2Vec2[] m_normals = new b2Vec2[0];
         internal b2Vec2 m_centroid;
-
-        internal override Type ShapeType => Type.e_polygon;
 
         internal override b2Vec2[] LocalPoints => this.m_vertices;
 
@@ -307,8 +301,6 @@ namespace Box2D
     {
         internal b2Vec2 m_vertex1;
         internal b2Vec2 m_vertex2;
-
-        internal override Type ShapeType => Type.e_edge;
 
         internal override b2Vec2[] LocalPoints => new[] { this.m_vertex1, this.m_vertex2 };
 

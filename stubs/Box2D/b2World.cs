@@ -14,13 +14,6 @@ namespace Box2D
     /// </summary>
     public class b2World : IDisposable
     {
-        // Bits of DebugDrawFlags, in the order the engine defines them.
-        private const int ShapeBit = 0x0001;
-        private const int JointBit = 0x0002;
-        private const int AabbBit = 0x0004;
-        private const int PairBit = 0x0008;
-        private const int CenterOfMassBit = 0x0010;
-
         private readonly List<b2Body> bodies = new List<b2Body>();
         private readonly List<b2Joint> joints = new List<b2Joint>();
         private readonly Dictionary<(b2Fixture, b2Fixture), b2ContactRecord> contactsByPair = new Dictionary<(b2Fixture, b2Fixture), b2ContactRecord>();
@@ -219,18 +212,18 @@ namespace Box2D
                 return;
             }
 
-            int flags = (int)draw.Flags;
+            DebugDrawFlags flags = draw.Flags;
             foreach (b2Body body in this.bodies)
             {
                 b2Color color = BodyColor(body);
                 foreach (b2Fixture fixture in body.m_fixtures)
                 {
-                    if ((flags & ShapeBit) != 0)
+                    if ((flags & DebugDrawFlags.Shape) != 0)
                     {
                         DrawShape(draw, fixture.m_shape, body.m_xf, color);
                     }
 
-                    if ((flags & AabbBit) != 0)
+                    if ((flags & DebugDrawFlags.Aabb) != 0)
                     {
                         fixture.UpdateAABB();
                         b2AABB aabb = fixture.m_aabb;
@@ -245,13 +238,13 @@ namespace Box2D
                     }
                 }
 
-                if ((flags & CenterOfMassBit) != 0)
+                if ((flags & DebugDrawFlags.CenterOfMass) != 0)
                 {
                     draw.DrawTransform(new b2Transform(body.WorldCenter, body.m_angle));
                 }
             }
 
-            if ((flags & JointBit) != 0)
+            if ((flags & DebugDrawFlags.Joint) != 0)
             {
                 var jointColor = new b2Color(0.5f, 0.8f, 0.8f, 1);
                 foreach (b2Joint joint in this.joints)
@@ -262,7 +255,7 @@ namespace Box2D
                 }
             }
 
-            if ((flags & PairBit) != 0)
+            if ((flags & DebugDrawFlags.Pair) != 0)
             {
                 var pairColor = new b2Color(0.3f, 0.9f, 0.9f, 1);
                 for (b2ContactRecord contact = this.contactList; contact != null; contact = contact.Next)

@@ -1,6 +1,7 @@
 // Stand-in support for the BulletSharp binding that 006_WaveEngineBullet calls: the binding works
-// on WaveEngine.Common.Math's Vector3, Matrix and Quaternion; these helpers do the stand-in's own
-// arithmetic on their fields (row vectors, translation in M41..M43, right-handed rotations).
+// on WaveEngine.Common.Math's Vector3, Matrix and Quaternion; these helpers give the stand-in its
+// arithmetic on them (row vectors, translation in M41..M43, right-handed rotations), calling
+// WaveEngine.Common.Math where it has the operation.
 using System;
 using WaveEngine.Common.Math;
 
@@ -11,35 +12,31 @@ namespace BulletSharp
         public static readonly Vector3 Zero = new Vector3(0, 0, 0);
         public static readonly Vector3 One = new Vector3(1, 1, 1);
 
-        public static Vector3 Add(Vector3 a, Vector3 b) => new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
+        public static Vector3 Add(Vector3 a, Vector3 b) => a + b;
 
-        public static Vector3 Sub(Vector3 a, Vector3 b) => new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
+        public static Vector3 Sub(Vector3 a, Vector3 b) => a - b;
 
-        public static Vector3 Mul(Vector3 v, float s) => new Vector3(v.X * s, v.Y * s, v.Z * s);
+        public static Vector3 Mul(Vector3 v, float s) => v * s;
 
-        public static Vector3 Mul(Vector3 a, Vector3 b) => new Vector3(a.X * b.X, a.Y * b.Y, a.Z * b.Z);
+        public static Vector3 Mul(Vector3 a, Vector3 b) => a * b;
 
         public static Vector3 Div(Vector3 a, Vector3 b) => new Vector3(SafeDiv(a.X, b.X), SafeDiv(a.Y, b.Y), SafeDiv(a.Z, b.Z));
 
-        public static float Dot(Vector3 a, Vector3 b) => (a.X * b.X) + (a.Y * b.Y) + (a.Z * b.Z);
+        public static float Dot(Vector3 a, Vector3 b) => Vector3.Dot(a, b);
 
-        public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3((a.Y * b.Z) - (a.Z * b.Y), (a.Z * b.X) - (a.X * b.Z), (a.X * b.Y) - (a.Y * b.X));
+        public static Vector3 Cross(Vector3 a, Vector3 b) => Vector3.Cross(a, b);
 
-        public static float LengthSquared(Vector3 v) => Dot(v, v);
+        public static float LengthSquared(Vector3 v) => v.LengthSquared();
 
-        public static float Length(Vector3 v) => (float)Math.Sqrt(Dot(v, v));
+        public static float Length(Vector3 v) => v.Length();
 
-        public static Vector3 Normalize(Vector3 v)
-        {
-            float length = Length(v);
-            return length > 1e-12f ? Mul(v, 1f / length) : Zero;
-        }
+        public static Vector3 Normalize(Vector3 v) => Vector3.Normalize(v);
 
         public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Min(a.Z, b.Z));
 
         public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z));
 
-        public static float Get(Vector3 v, int i) => i == 0 ? v.X : (i == 1 ? v.Y : v.Z);
+        public static float Get(Vector3 v, int i) => v[i];
 
         public static Vector3 Set(Vector3 v, int i, float value)
         {
@@ -59,74 +56,26 @@ namespace BulletSharp
             return v;
         }
 
-        public static Matrix Identity()
-        {
-            var m = default(Matrix);
-            m.M11 = m.M22 = m.M33 = m.M44 = 1;
-            return m;
-        }
-
-        public static bool IsIdentity(Matrix m)
-        {
-            Matrix i = Identity();
-            return m.M11 == i.M11 && m.M12 == 0 && m.M13 == 0 && m.M14 == 0
-                && m.M21 == 0 && m.M22 == i.M22 && m.M23 == 0 && m.M24 == 0
-                && m.M31 == 0 && m.M32 == 0 && m.M33 == i.M33 && m.M34 == 0
-                && m.M41 == 0 && m.M42 == 0 && m.M43 == 0 && m.M44 == i.M44;
-        }
+        public static Matrix Identity() => Matrix.Identity;
 
         /// <summary>
         /// Product a * b: with row vectors, a is applied first.
         /// </summary>
-        public static Matrix Mul(Matrix a, Matrix b)
-        {
-            float[] x = ToArray(a);
-            float[] y = ToArray(b);
-            var r = new float[16];
-            for (int i = 0; i < 4; i++)
-            {
-                for (int j = 0; j < 4; j++)
-                {
-                    float sum = 0;
-                    for (int k = 0; k < 4; k++)
-                    {
-                        sum += x[(i * 4) + k] * y[(k * 4) + j];
-                    }
+        public static Matrix Mul(Matrix a, Matrix b) => a * b;
 
-                    r[(i * 4) + j] = sum;
-                }
-            }
+        public static Vector3 TransformPoint(Vector3 v, Matrix m) => Vector3.Transform(v, m);
 
-            return FromArray(r);
-        }
+        public static Vector3 TransformNormal(Vector3 v, Matrix m) => Vector3.TransformNormal(v, m);
 
-        public static Vector3 TransformPoint(Vector3 v, Matrix m)
-        {
-            return new Vector3(
-                (v.X * m.M11) + (v.Y * m.M21) + (v.Z * m.M31) + m.M41,
-                (v.X * m.M12) + (v.Y * m.M22) + (v.Z * m.M32) + m.M42,
-                (v.X * m.M13) + (v.Y * m.M23) + (v.Z * m.M33) + m.M43);
-        }
-
-        public static Vector3 TransformNormal(Vector3 v, Matrix m)
-        {
-            return new Vector3(
-                (v.X * m.M11) + (v.Y * m.M21) + (v.Z * m.M31),
-                (v.X * m.M12) + (v.Y * m.M22) + (v.Z * m.M32),
-                (v.X * m.M13) + (v.Y * m.M23) + (v.Z * m.M33));
-        }
-
-        public static Vector3 GetTranslation(Matrix m) => new Vector3(m.M41, m.M42, m.M43);
+        public static Vector3 GetTranslation(Matrix m) => m.Translation;
 
         public static Matrix WithTranslation(Matrix m, Vector3 t)
         {
-            m.M41 = t.X;
-            m.M42 = t.Y;
-            m.M43 = t.Z;
+            m.Translation = t;
             return m;
         }
 
-        public static Matrix Translation(Vector3 t) => WithTranslation(Identity(), t);
+        public static Matrix Translation(Vector3 t) => Matrix.CreateTranslation(t);
 
         /// <summary>
         /// Axis i (0 = X, 1 = Y, 2 = Z) of a frame, in the frame's parent space.
@@ -159,35 +108,9 @@ namespace BulletSharp
         /// <summary>
         /// Right-handed rotation of angle radians about a unit axis.
         /// </summary>
-        public static Matrix AxisAngle(Vector3 a, float angle)
-        {
-            float c = (float)Math.Cos(angle);
-            float s = (float)Math.Sin(angle);
-            float t = 1 - c;
-            return FromAxes(
-                new Vector3((t * a.X * a.X) + c, (t * a.X * a.Y) + (s * a.Z), (t * a.X * a.Z) - (s * a.Y)),
-                new Vector3((t * a.X * a.Y) - (s * a.Z), (t * a.Y * a.Y) + c, (t * a.Y * a.Z) + (s * a.X)),
-                new Vector3((t * a.X * a.Z) + (s * a.Y), (t * a.Y * a.Z) - (s * a.X), (t * a.Z * a.Z) + c),
-                Zero);
-        }
+        public static Matrix AxisAngle(Vector3 a, float angle) => Matrix.CreateFromAxisAngle(a, angle);
 
-        public static Matrix FromQuaternion(Quaternion q, Vector3 origin)
-        {
-            float xx = q.X * q.X;
-            float yy = q.Y * q.Y;
-            float zz = q.Z * q.Z;
-            float xy = q.X * q.Y;
-            float xz = q.X * q.Z;
-            float yz = q.Y * q.Z;
-            float wx = q.W * q.X;
-            float wy = q.W * q.Y;
-            float wz = q.W * q.Z;
-            return FromAxes(
-                new Vector3(1 - (2 * (yy + zz)), 2 * (xy + wz), 2 * (xz - wy)),
-                new Vector3(2 * (xy - wz), 1 - (2 * (xx + zz)), 2 * (yz + wx)),
-                new Vector3(2 * (xz + wy), 2 * (yz - wx), 1 - (2 * (xx + yy))),
-                origin);
-        }
+        public static Matrix FromQuaternion(Quaternion q, Vector3 origin) => WithTranslation(Matrix.CreateFromQuaternion(q), origin);
 
         public static Quaternion ToQuaternion(Matrix m)
         {
@@ -233,42 +156,9 @@ namespace BulletSharp
         }
 
         /// <summary>
-        /// Inverse of a general 4x4 matrix; the identity when it cannot be inverted.
+        /// Inverse of a transform (every transform the stand-in inverts can be inverted).
         /// </summary>
-        public static Matrix Invert(Matrix matrix)
-        {
-            float[] m = ToArray(matrix);
-            var inv = new float[16];
-            inv[0] = (m[5] * m[10] * m[15]) - (m[5] * m[11] * m[14]) - (m[9] * m[6] * m[15]) + (m[9] * m[7] * m[14]) + (m[13] * m[6] * m[11]) - (m[13] * m[7] * m[10]);
-            inv[4] = (-m[4] * m[10] * m[15]) + (m[4] * m[11] * m[14]) + (m[8] * m[6] * m[15]) - (m[8] * m[7] * m[14]) - (m[12] * m[6] * m[11]) + (m[12] * m[7] * m[10]);
-            inv[8] = (m[4] * m[9] * m[15]) - (m[4] * m[11] * m[13]) - (m[8] * m[5] * m[15]) + (m[8] * m[7] * m[13]) + (m[12] * m[5] * m[11]) - (m[12] * m[7] * m[9]);
-            inv[12] = (-m[4] * m[9] * m[14]) + (m[4] * m[10] * m[13]) + (m[8] * m[5] * m[14]) - (m[8] * m[6] * m[13]) - (m[12] * m[5] * m[10]) + (m[12] * m[6] * m[9]);
-            inv[1] = (-m[1] * m[10] * m[15]) + (m[1] * m[11] * m[14]) + (m[9] * m[2] * m[15]) - (m[9] * m[3] * m[14]) - (m[13] * m[2] * m[11]) + (m[13] * m[3] * m[10]);
-            inv[5] = (m[0] * m[10] * m[15]) - (m[0] * m[11] * m[14]) - (m[8] * m[2] * m[15]) + (m[8] * m[3] * m[14]) + (m[12] * m[2] * m[11]) - (m[12] * m[3] * m[10]);
-            inv[9] = (-m[0] * m[9] * m[15]) + (m[0] * m[11] * m[13]) + (m[8] * m[1] * m[15]) - (m[8] * m[3] * m[13]) - (m[12] * m[1] * m[11]) + (m[12] * m[3] * m[9]);
-            inv[13] = (m[0] * m[9] * m[14]) - (m[0] * m[10] * m[13]) - (m[8] * m[1] * m[14]) + (m[8] * m[2] * m[13]) + (m[12] * m[1] * m[10]) - (m[12] * m[2] * m[9]);
-            inv[2] = (m[1] * m[6] * m[15]) - (m[1] * m[7] * m[14]) - (m[5] * m[2] * m[15]) + (m[5] * m[3] * m[14]) + (m[13] * m[2] * m[7]) - (m[13] * m[3] * m[6]);
-            inv[6] = (-m[0] * m[6] * m[15]) + (m[0] * m[7] * m[14]) + (m[4] * m[2] * m[15]) - (m[4] * m[3] * m[14]) - (m[12] * m[2] * m[7]) + (m[12] * m[3] * m[6]);
-            inv[10] = (m[0] * m[5] * m[15]) - (m[0] * m[7] * m[13]) - (m[4] * m[1] * m[15]) + (m[4] * m[3] * m[13]) + (m[12] * m[1] * m[7]) - (m[12] * m[3] * m[5]);
-            inv[14] = (-m[0] * m[5] * m[14]) + (m[0] * m[6] * m[13]) + (m[4] * m[1] * m[14]) - (m[4] * m[2] * m[13]) - (m[12] * m[1] * m[6]) + (m[12] * m[2] * m[5]);
-            inv[3] = (-m[1] * m[6] * m[11]) + (m[1] * m[7] * m[10]) + (m[5] * m[2] * m[11]) - (m[5] * m[3] * m[10]) - (m[9] * m[2] * m[7]) + (m[9] * m[3] * m[6]);
-            inv[7] = (m[0] * m[6] * m[11]) - (m[0] * m[7] * m[10]) - (m[4] * m[2] * m[11]) + (m[4] * m[3] * m[10]) + (m[8] * m[2] * m[7]) - (m[8] * m[3] * m[6]);
-            inv[11] = (-m[0] * m[5] * m[11]) + (m[0] * m[7] * m[9]) + (m[4] * m[1] * m[11]) - (m[4] * m[3] * m[9]) - (m[8] * m[1] * m[7]) + (m[8] * m[3] * m[5]);
-            inv[15] = (m[0] * m[5] * m[10]) - (m[0] * m[6] * m[9]) - (m[4] * m[1] * m[10]) + (m[4] * m[2] * m[9]) + (m[8] * m[1] * m[6]) - (m[8] * m[2] * m[5]);
-            float det = (m[0] * inv[0]) + (m[1] * inv[4]) + (m[2] * inv[8]) + (m[3] * inv[12]);
-            if (Math.Abs(det) < 1e-20f)
-            {
-                return Identity();
-            }
-
-            det = 1f / det;
-            for (int i = 0; i < 16; i++)
-            {
-                inv[i] *= det;
-            }
-
-            return FromArray(inv);
-        }
+        public static Matrix Invert(Matrix matrix) => Matrix.Invert(matrix);
 
         /// <summary>
         /// Re-orthonormalizes the rotation of a rigid transform.
@@ -306,33 +196,6 @@ namespace BulletSharp
         }
 
         private static float SafeDiv(float a, float b) => b != 0 ? a / b : a;
-
-        private static float[] ToArray(Matrix m)
-        {
-            return new[] { m.M11, m.M12, m.M13, m.M14, m.M21, m.M22, m.M23, m.M24, m.M31, m.M32, m.M33, m.M34, m.M41, m.M42, m.M43, m.M44 };
-        }
-
-        private static Matrix FromArray(float[] a)
-        {
-            var m = default(Matrix);
-            m.M11 = a[0];
-            m.M12 = a[1];
-            m.M13 = a[2];
-            m.M14 = a[3];
-            m.M21 = a[4];
-            m.M22 = a[5];
-            m.M23 = a[6];
-            m.M24 = a[7];
-            m.M31 = a[8];
-            m.M32 = a[9];
-            m.M33 = a[10];
-            m.M34 = a[11];
-            m.M41 = a[12];
-            m.M42 = a[13];
-            m.M43 = a[14];
-            m.M44 = a[15];
-            return m;
-        }
     }
 
     /// <summary>

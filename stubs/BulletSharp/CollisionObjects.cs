@@ -162,7 +162,7 @@ namespace BulletSharp
     }
 
     /// <summary>
-    /// A ghost object that keeps the pairs it overlaps.
+    /// A ghost object. It keeps no pair list: contact queries find what it overlaps when asked.
     /// </summary>
     public class PairCachingGhostObject : CollisionObject
     {

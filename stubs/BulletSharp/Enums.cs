@@ -23,7 +23,8 @@ namespace BulletSharp
     }
 
     /// <summary>
-    /// Activation of a collision object; the stand-in counts only ActiveTag as awake.
+    /// Activation of a collision object; the other Bullet values the stand-in uses are
+    /// CollisionObject's internal constants.
     /// </summary>
     public enum ActivationState
     {

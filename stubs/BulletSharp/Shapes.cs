@@ -104,20 +104,9 @@ namespace BulletSharp
             Vector3 localMin;
             Vector3 localMax;
             this.GetLocalBounds(out localMin, out localMax);
-            TransformBounds(localMin, localMax, transform, out min, out max);
-        }
-
-        internal static void TransformBounds(Vector3 localMin, Vector3 localMax, Matrix transform, out Vector3 min, out Vector3 max)
-        {
-            min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
-            max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
-            for (int i = 0; i < 8; i++)
-            {
-                var corner = new Vector3((i & 1) == 0 ? localMin.X : localMax.X, (i & 2) == 0 ? localMin.Y : localMax.Y, (i & 4) == 0 ? localMin.Z : localMax.Z);
-                Vector3 p = BM.TransformPoint(corner, transform);
-                min = BM.Min(min, p);
-                max = BM.Max(max, p);
-            }
+            BoundingBox bounds = BoundingBox.Transform(new BoundingBox(localMin, localMax), transform);
+            min = bounds.Min;
+            max = bounds.Max;
         }
 
         /// <summary>

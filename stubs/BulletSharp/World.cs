@@ -48,7 +48,8 @@ namespace BulletSharp
         internal CollisionConfiguration CollisionConfiguration { get; }
 
         /// <summary>
-        /// Gets whether concave meshes may collide through this dispatcher.
+        /// Gets whether GImpact was registered for this dispatcher; the stand-in's queries answer
+        /// meshes by their bounds either way.
         /// </summary>
         internal bool GImpactRegistered { get; set; }
 

@@ -87,8 +87,8 @@ namespace WaveEngine.Box2D.Decomposition
             Vector2 p = At(polygon, i);
 
             // The extension of the incoming edge (lower) and of the outgoing edge reversed (upper).
-            Vector2 lowerDirection = Sub(p, At(polygon, i - 1));
-            Vector2 upperDirection = Sub(p, At(polygon, i + 1));
+            Vector2 lowerDirection = p - At(polygon, i - 1);
+            Vector2 upperDirection = p - At(polygon, i + 1);
             float lowerDistance = float.MaxValue;
             float upperDistance = float.MaxValue;
             int lowerIndex = -1;
@@ -106,7 +106,7 @@ namespace WaveEngine.Box2D.Decomposition
                     {
                         lowerDistance = t;
                         lowerIndex = j;
-                        lowerHit = Add(p, Scale(lowerDirection, t));
+                        lowerHit = p + (lowerDirection * t);
                     }
                 }
 
@@ -118,7 +118,7 @@ namespace WaveEngine.Box2D.Decomposition
                     {
                         upperDistance = t;
                         upperIndex = j;
-                        upperHit = Add(p, Scale(upperDirection, t));
+                        upperHit = p + (upperDirection * t);
                     }
                 }
             }
@@ -132,7 +132,7 @@ namespace WaveEngine.Box2D.Decomposition
             {
                 // Both extensions hit the same edge: no vertex lies between them, so the cut goes
                 // to a new point midway between the hits.
-                Vector2 steiner = Scale(Add(lowerHit, upperHit), 0.5f);
+                Vector2 steiner = (lowerHit + upperHit) * 0.5f;
                 first = Copy(polygon, i, upperIndex);
                 first.Add(steiner);
                 second = Copy(polygon, lowerIndex, i);
@@ -249,7 +249,7 @@ namespace WaveEngine.Box2D.Decomposition
                 polygon.RemoveAt(1);
             }
 
-            if (SignedArea(polygon) < 0)
+            if (polygon.SignedArea() < 0)
             {
                 polygon.Reverse();
             }
@@ -338,14 +338,14 @@ namespace WaveEngine.Box2D.Decomposition
         private static bool RayHitsSegment(Vector2 origin, Vector2 direction, Vector2 s0, Vector2 s1, out float t)
         {
             t = 0;
-            Vector2 edge = Sub(s1, s0);
+            Vector2 edge = s1 - s0;
             float denominator = Cross(direction, edge);
             if (Math.Abs(denominator) <= 1e-12f)
             {
                 return false;
             }
 
-            Vector2 offset = Sub(s0, origin);
+            Vector2 offset = s0 - origin;
             t = Cross(offset, edge) / denominator;
             float s = Cross(offset, direction) / denominator;
             return t > 1e-6f && s >= 0 && s <= 1;
@@ -373,17 +373,6 @@ namespace WaveEngine.Box2D.Decomposition
             return Math.Min(s0.X, s1.X) <= p.X && p.X <= Math.Max(s0.X, s1.X) && Math.Min(s0.Y, s1.Y) <= p.Y && p.Y <= Math.Max(s0.Y, s1.Y);
         }
 
-        private static float SignedArea(Vertices polygon)
-        {
-            float area = 0;
-            for (int i = 0; i < polygon.Count; i++)
-            {
-                area += Cross(polygon[i], At(polygon, i + 1));
-            }
-
-            return area / 2;
-        }
-
         /// <summary>
         /// Twice the signed area of triangle a, b, c: positive when the turn a-b-c is to the left.
         /// </summary>
@@ -395,12 +384,6 @@ namespace WaveEngine.Box2D.Decomposition
         private static Vector2 At(Vertices polygon, int i) => polygon[Wrap(i, polygon.Count)];
 
         private static int Wrap(int i, int count) => ((i % count) + count) % count;
-
-        private static Vector2 Add(Vector2 a, Vector2 b) => new Vector2(a.X + b.X, a.Y + b.Y);
-
-        private static Vector2 Sub(Vector2 a, Vector2 b) => new Vector2(a.X - b.X, a.Y - b.Y);
-
-        private static Vector2 Scale(Vector2 v, float s) => new Vector2(v.X * s, v.Y * s);
 
         private static float Cross(Vector2 a, Vector2 b) => (a.X * b.Y) - (a.Y * b.X);
 

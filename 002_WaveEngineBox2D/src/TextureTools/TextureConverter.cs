@@ -56,7 +56,7 @@ namespace WaveEngine.Box2D.TextureTools
             float outerArea = 0;
             foreach (Vertices outline in outlines)
             {
-                float area = SignedArea(outline);
+                float area = outline.SignedArea();
                 if (area > outerArea)
                 {
                     outerArea = area;
@@ -75,7 +75,7 @@ namespace WaveEngine.Box2D.TextureTools
                 result.Holes = new List<Vertices>();
                 foreach (Vertices outline in outlines)
                 {
-                    if (SignedArea(outline) < 0 && Contains(outer, outline[0]))
+                    if (outline.SignedArea() < 0 && Contains(outer, outline[0]))
                     {
                         result.Holes.Add(outline);
                     }
@@ -239,19 +239,6 @@ namespace WaveEngine.Box2D.TextureTools
             }
 
             return outlines;
-        }
-
-        private static float SignedArea(Vertices outline)
-        {
-            float area = 0;
-            for (int i = 0; i < outline.Count; i++)
-            {
-                Vector2 a = outline[i];
-                Vector2 b = outline[(i + 1) % outline.Count];
-                area += (a.X * b.Y) - (b.X * a.Y);
-            }
-
-            return area / 2;
         }
 
         /// <summary>

@@ -24,5 +24,23 @@ namespace WaveEngine.Box2D.Utils
             : base(vertices)
         {
         }
+
+        /// <summary>
+        /// Gets the signed area of the closed outline: positive when it winds counter-clockwise
+        /// (with Y up).
+        /// </summary>
+        /// <returns>The signed area.</returns>
+        internal float SignedArea()
+        {
+            float area = 0;
+            for (int i = 0; i < this.Count; i++)
+            {
+                Vector2 a = this[i];
+                Vector2 b = this[(i + 1) % this.Count];
+                area += (a.X * b.Y) - (b.X * a.Y);
+            }
+
+            return area / 2;
+        }
     }
 }

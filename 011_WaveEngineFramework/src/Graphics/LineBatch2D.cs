@@ -1,10 +1,7 @@
 using System;
-using System.Collections.Generic;
 using WaveEngine.Common.Graphics;
-using WaveEngine.Common.Graphics.VertexFormats;
 using WaveEngine.Common.Math;
 using WaveEngine.Framework.Managers;
-using WaveEngine.Framework.Services;
 
 namespace WaveEngine.Framework.Graphics
 {
@@ -18,20 +15,9 @@ namespace WaveEngine.Framework.Graphics
         #region Static
 
         /// <summary>
-        /// The identity matrix.
-        /// </summary>
-        private static Matrix identityMatrix;
-
-        /// <summary>
         /// Number of segments of a circle.
         /// </summary>
         private const int CircleResolution = 25;
-
-        /// <summary>
-        /// Limit the primitive per draw, because if the value is big many times
-        /// the GPU doesn't draw the entire primitives.
-        /// </summary>
-        private const int MaxPrimitivePerDraw = 0xffff;
 
         /// <summary>
         /// The unit circle, as pairs of segment points.
@@ -42,69 +28,15 @@ namespace WaveEngine.Framework.Graphics
 
         #region Fields
 
-        private GraphicsDevice graphicsDevice;
-
         /// <summary>
-        /// The line queue storage.
+        /// The line batch that keeps the lines and their buffers.
         /// </summary>
-        internal int NumOfLines;
-
-        /// <summary>
-        /// The lines.
-        /// </summary>
-        private List<Line> lines;
-
-        /// <summary>
-        /// The flag to create the vertex buffer.
-        /// </summary>
-        private bool buildVertexBuffer;
-
-        /// <summary>
-        /// The vertex buffer data;
-        /// </summary>
-        private VertexPositionColor[] vertexBufferData;
-
-        /// <summary>
-        /// The indexBuffer.
-        /// </summary>
-        private IndexBuffer indexBuffer;
-
-        /// <summary>
-        /// The lineBatch.
-        /// </summary>
-        private Mesh lineBatchMesh;
-
-        /// <summary>
-        /// The effect.
-        /// </summary>
-        private LineBatchMaterial effect;
-
-        /// <summary>
-        /// The flag isInitialize.
-        /// </summary>
-        private bool isInitialize;
+        private LineBatch3D lineBatch;
 
         private RenderManager renderManager;
-
-        private RenderLayer layer;
-
-        private int layerId;
-
-        /// <summary>
-        /// The list capacity of lines.
-        /// </summary>
-        private int maxNumOfLines = 64;
         #endregion
 
         #region Constructors
-
-        /// <summary>
-        /// Initializes static members of the <see cref="LineBatch2D" /> class.
-        /// </summary>
-        static LineBatch2D()
-        {
-            identityMatrix = Matrix.Identity;
-        }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="LineBatch2D"/> class.
@@ -112,12 +44,19 @@ namespace WaveEngine.Framework.Graphics
         /// <param name="layer">RenderLayer instance.</param>
         public LineBatch2D(RenderLayer layer)
         {
-            this.layer = layer;
-            this.layerId = layer.Id;
-            this.renderManager = this.layer.RenderManager;
-            this.graphicsDevice = this.renderManager.GraphicsDevice;
-            this.buildVertexBuffer = false;
-            this.isInitialize = false;
+            this.lineBatch = new LineBatch3D(layer);
+            this.renderManager = layer.RenderManager;
+        }
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// Gets the number of lines queued in the frame.
+        /// </summary>
+        internal int NumOfLines
+        {
+            get { return this.lineBatch.NumOfLines; }
         }
         #endregion
 
@@ -128,9 +67,7 @@ namespace WaveEngine.Framework.Graphics
         /// </summary>
         public void Flush()
         {
-            // Only the counter is reset, so the next frame's lines are compared against the
-            // stored ones slot by slot.
-            this.NumOfLines = 0;
+            this.lineBatch.Flush();
         }
 
         /// <summary>
@@ -164,34 +101,7 @@ namespace WaveEngine.Framework.Graphics
         /// <param name="line">The line.</param>
         public void DrawLine(ref Line line)
         {
-            // A layer whose mask check fails drops the line before any buffers are created.
-            if (!this.layer.CheckLayerMask())
-            {
-                return;
-            }
-
-            if (!this.isInitialize)
-            {
-                this.Initialize();
-            }
-
-            // Slots left over from earlier frames are reused, and the vertex buffer is rebuilt
-            // only when a line differs from the one stored in its slot.
-            if (this.lines.Count > this.NumOfLines)
-            {
-                if (this.lines[this.NumOfLines] != line)
-                {
-                    this.lines[this.NumOfLines] = line;
-                    this.buildVertexBuffer = true;
-                }
-            }
-            else
-            {
-                this.lines.Add(line);
-                this.buildVertexBuffer = true;
-            }
-
-            this.NumOfLines++;
+            this.lineBatch.DrawLine(ref line);
         }
 
         /// <summary>
@@ -252,27 +162,9 @@ namespace WaveEngine.Framework.Graphics
         /// </summary>
         public void Render()
         {
-            if (this.NumOfLines > 0)
-            {
-                if (this.buildVertexBuffer)
-                {
-                    this.UpdateVertexBuffer();
-                }
-
-                // A GUI layer draws in screen space when there is no 2D camera.
-                var camera = this.renderManager.CurrentDrawingCamera2D;
-                this.effect.Matrices.WorldViewProj = camera != null ? camera.ViewProjection : this.renderManager.ScreenViewProjection;
-                this.effect.LayerId = this.layerId;
-
-                int numPrimitives = Math.Min(this.NumOfLines, MaxPrimitivePerDraw);
-                this.lineBatchMesh.NumVertices = numPrimitives * 2;
-                this.lineBatchMesh.NumPrimitives = numPrimitives;
-
-                // The vertices are already in world space, so the world matrix is the identity.
-                this.renderManager.DrawMesh(this.lineBatchMesh, this.effect, ref identityMatrix, false);
-
-                this.NumOfLines = 0;
-            }
+            // A GUI layer draws in screen space when there is no 2D camera.
+            var camera = this.renderManager.CurrentDrawingCamera2D;
+            this.lineBatch.Render(camera != null ? camera.ViewProjection : this.renderManager.ScreenViewProjection);
         }
 
         /// <summary>
@@ -280,48 +172,12 @@ namespace WaveEngine.Framework.Graphics
         /// </summary>
         public void Dispose()
         {
-            if (this.isInitialize)
-            {
-                this.graphicsDevice.DestroyVertexBuffer(this.lineBatchMesh.VertexBuffer);
-                this.lines.Clear();
-            }
+            this.lineBatch.Dispose();
         }
 
         #endregion
 
         #region Private Methods
-
-        /// <summary>
-        /// Initializes this instance.
-        /// </summary>
-        private void Initialize()
-        {
-            this.lines = new List<Line>();
-            this.vertexBufferData = new VertexPositionColor[this.maxNumOfLines * 2];
-
-            this.lineBatchMesh = new Mesh(
-                                         0,
-                                         this.maxNumOfLines * 2,
-                                         0,
-                                         this.maxNumOfLines,
-                                         new DynamicVertexBuffer(VertexPositionColor.VertexFormat),
-                                         this.indexBuffer,
-                                         PrimitiveType.LineList,
-                                         0)
-            {
-                DisableBatch = true,
-                ZOrder = 0f,
-            };
-
-            this.effect = new LineBatchMaterial();
-
-            lock (this)
-            {
-                this.UpdateIndexBufferSize(this.maxNumOfLines * 2);
-            }
-
-            this.isInitialize = true;
-        }
 
         /// <summary>
         /// Builds the unit circle, as pairs of segment points.
@@ -338,77 +194,6 @@ namespace WaveEngine.Framework.Graphics
             }
 
             unitCircle = circle;
-        }
-
-        /// <summary>
-        /// Updates the IndexBuffer size if it is needed; it only grows.
-        /// </summary>
-        /// <param name="numIndices">The num indices.</param>
-        private void UpdateIndexBufferSize(int numIndices)
-        {
-            if (this.indexBuffer == null || this.indexBuffer.IndexCount < numIndices)
-            {
-                ushort[] indices = new ushort[numIndices];
-                for (int i = 0; i < numIndices; i++)
-                {
-                    indices[i] = (ushort)i;
-                }
-
-                if (this.indexBuffer != null)
-                {
-                    this.graphicsDevice.DestroyIndexBuffer(this.indexBuffer);
-                }
-
-                this.indexBuffer = new IndexBuffer(indices);
-                this.lineBatchMesh.IndexBuffer = this.indexBuffer;
-                this.graphicsDevice.BindIndexBuffer(this.indexBuffer);
-            }
-        }
-
-        /// <summary>
-        /// Updates the vertex buffer.
-        /// </summary>
-        private void UpdateVertexBuffer()
-        {
-            if (this.NumOfLines == 0 || this.lines.Count < this.NumOfLines)
-            {
-                return;
-            }
-
-            int neededSize = this.NumOfLines * 2;
-            if (this.vertexBufferData.Length <= neededSize)
-            {
-                int newSize = neededSize * 2;
-                Array.Resize(ref this.vertexBufferData, newSize);
-
-                this.graphicsDevice.DestroyVertexBuffer(this.lineBatchMesh.VertexBuffer);
-                this.lineBatchMesh.VertexBuffer = new DynamicVertexBuffer(VertexPositionColor.VertexFormat);
-
-                // The indices are 16-bit, so their count is capped.
-                int numIndices = Math.Min(newSize, 128 * 1024 - 2);
-
-                lock (this)
-                {
-                    this.UpdateIndexBufferSize(numIndices);
-                }
-            }
-
-            Line tmpLine;
-            int vertexIndex;
-            for (int i = 0; i < this.NumOfLines; i++)
-            {
-                tmpLine = this.lines[i];
-                vertexIndex = i * 2;
-                this.vertexBufferData[vertexIndex].Color = tmpLine.Color;
-                this.vertexBufferData[vertexIndex].Position = tmpLine.StartPoint;
-                this.vertexBufferData[vertexIndex + 1].Color = tmpLine.Color;
-                this.vertexBufferData[vertexIndex + 1].Position = tmpLine.EndPoint;
-            }
-
-            this.lineBatchMesh.VertexBuffer.SetData(this.vertexBufferData);
-            this.graphicsDevice.BindVertexBuffer(this.lineBatchMesh.VertexBuffer);
-
-            this.buildVertexBuffer = false;
         }
         #endregion
     }

@@ -1005,10 +1005,27 @@ namespace WaveEngine.Framework.Graphics
                     return;
                 }
 
-                // The vertices are already in world space, so the camera's view-projection alone
-                // is used as the full transform. This pairs with the identity world matrix passed
-                // to DrawMesh.
-                this.effect.Matrices.WorldViewProj = camera.ViewProjection;
+                this.Render(camera.ViewProjection);
+            }
+        }
+
+        /// <summary>
+        /// Draws the queued lines with a view-projection (LineBatch2D draws through this too).
+        /// </summary>
+        /// <param name="viewProjection">The view-projection matrix.</param>
+        internal void Render(Matrix viewProjection)
+        {
+            if (this.NumOfLines > 0)
+            {
+                if (this.buildVertexBuffer)
+                {
+                    this.UpdateVertexBuffer();
+                }
+
+                // The vertices are already in world space, so the view-projection alone is used
+                // as the full transform. This pairs with the identity world matrix passed to
+                // DrawMesh.
+                this.effect.Matrices.WorldViewProj = viewProjection;
                 this.effect.LayerId = this.layerId;
 
                 // At most 0xffff lines go into one draw. Lines past that limit are not drawn, and

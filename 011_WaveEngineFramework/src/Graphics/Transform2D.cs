@@ -370,20 +370,17 @@ namespace WaveEngine.Framework.Graphics
         }
 
         /// <summary>
-        /// Registers a screen mode transform for the camera to place it.
+        /// Registers the transform with the active 2D camera, which places it while its mode is
+        /// <see cref="TransformMode.Screen"/>.
         /// </summary>
         protected override void Initialize()
         {
             base.Initialize();
-
-            if (this.transformMode == TransformMode.Screen)
-            {
-                this.EntityManager.AnchorList.Add(this);
-            }
+            this.EntityManager.AnchorList.Add(this);
         }
 
         /// <summary>
-        /// Unregisters the transform from the screen mode transforms.
+        /// Unregisters the transform from the active 2D camera.
         /// </summary>
         protected override void Removed()
         {

@@ -611,7 +611,7 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_5_0
 
                 componentNode.Add(newNode);
             }
-            else if (typeName.Contains("BoxCollider3D") || typeName.Contains("MeshCollider3D") || typeName.Contains("SphereCollider3D"))
+            else if (typeName.Contains("BoxCollider2D") || typeName.Contains("MeshCollider3D") || typeName.Contains("SphereCollider3D"))
             {
                 componentNode.RemoveNodes();
             }

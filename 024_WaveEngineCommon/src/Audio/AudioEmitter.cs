@@ -1,5 +1,5 @@
 using System;
-using WaveEngine.Mathematics;
+using WaveEngine.Common.Math;
 
 namespace WaveEngine.Common.Audio
 {
@@ -16,7 +16,7 @@ namespace WaveEngine.Common.Audio
         /// <summary>
         /// World position and orientation.
         /// </summary>
-        public Matrix4x4 WorldTransform;
+        public Matrix WorldTransform;
 
         /// <summary>
         /// Velocity for doppler pitch shifting.
@@ -36,7 +36,7 @@ namespace WaveEngine.Common.Audio
             set
             {
                 // The sign is dropped: -2 stores 2.
-                this.distanceScaleFactor = Math.Abs(value);
+                this.distanceScaleFactor = global::System.Math.Abs(value);
             }
         }
 
@@ -102,7 +102,7 @@ namespace WaveEngine.Common.Audio
         /// </summary>
         public AudioEmitter()
         {
-            this.WorldTransform = Matrix4x4.Identity;
+            this.WorldTransform = Matrix.Identity;
             this.Velocity = Vector3.Zero;
             this.distanceScaleFactor = 1.0f;
             // Both angles start at a full circle, so there is no cone attenuation. ConeOuterVolume

@@ -1,5 +1,5 @@
 using System;
-using WaveEngine.Mathematics;
+using WaveEngine.Common.Math;
 
 namespace WaveEngine.Common.Audio
 {
@@ -8,7 +8,7 @@ namespace WaveEngine.Common.Audio
     /// </summary>
     public abstract class AudioListener
     {
-        private Matrix4x4 worldTransform;
+        private Matrix worldTransform;
         private Vector3 velocity;
         private float dopplerFactor;
 
@@ -18,7 +18,7 @@ namespace WaveEngine.Common.Audio
         public AudioListener()
         {
             // Fields are set directly, so the Update callbacks never see these defaults.
-            this.worldTransform = Matrix4x4.Identity;
+            this.worldTransform = Matrix.Identity;
             this.velocity = Vector3.Zero;
             this.dopplerFactor = 1.0f;
         }
@@ -26,7 +26,7 @@ namespace WaveEngine.Common.Audio
         /// <summary>
         /// Gets or sets the world position and orientation of the listener.
         /// </summary>
-        public Matrix4x4 WorldTransform
+        public Matrix WorldTransform
         {
             get
             {
@@ -77,7 +77,7 @@ namespace WaveEngine.Common.Audio
             {
                 // The sign is dropped (-0.5 stores 0.5), so the implementation only receives zero
                 // or positive values.
-                this.dopplerFactor = Math.Abs(value);
+                this.dopplerFactor = global::System.Math.Abs(value);
                 this.UpdateDopplerFactor(this.dopplerFactor);
             }
         }
@@ -86,7 +86,7 @@ namespace WaveEngine.Common.Audio
         /// Called when the world matrix changes.
         /// </summary>
         /// <param name="worldTransform">The world transform.</param>
-        protected abstract void UpdateWorldTransform(ref Matrix4x4 worldTransform);
+        protected abstract void UpdateWorldTransform(ref Matrix worldTransform);
 
         /// <summary>
         /// Called when the velocity changes.

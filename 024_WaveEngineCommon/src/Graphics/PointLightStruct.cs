@@ -14,7 +14,7 @@ namespace WaveEngine.Common.Graphics
         /// row.
         /// </summary>
         [FieldOffset(0)]
-        public Mathematics.Vector3 Position;
+        public Math.Vector3 Position;
         [FieldOffset(12)]
         public float Attenuation;
         /// <summary>
@@ -22,7 +22,7 @@ namespace WaveEngine.Common.Graphics
         /// 28 to 31.
         /// </summary>
         [FieldOffset(16)]
-        public Mathematics.Vector3 Color;
+        public Math.Vector3 Color;
         [FieldOffset(28)]
         public float Falloff;
     }

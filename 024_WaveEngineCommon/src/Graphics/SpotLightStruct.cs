@@ -1,5 +1,5 @@
 using System.Runtime.InteropServices;
-using WaveEngine.Mathematics;
+using WaveEngine.Common.Math;
 
 namespace WaveEngine.Common.Graphics
 {

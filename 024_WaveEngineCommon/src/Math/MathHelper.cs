@@ -61,6 +61,17 @@ namespace WaveEngine.Common.Math
         }
 
         /// <summary>
+        /// The smaller of two values.
+        /// </summary>
+        /// <param name="value1">The first value.</param>
+        /// <param name="value2">The second value.</param>
+        /// <returns>The smaller value.</returns>
+        public static float Min(float value1, float value2)
+        {
+            return value1 < value2 ? value1 : value2;
+        }
+
+        /// <summary>
         /// Converts radians to degrees.
         /// </summary>
         /// <param name="radians">The angle in radians.</param>
