@@ -14,6 +14,10 @@ using Xunit;
 // data contract types as known types once it is registered.
 [assembly: WaveEngineAssembly]
 
+// The engine's services and SerializationUtils' type cache are process-wide statics, as in a game:
+// test classes run one after another so that none sees another's half-built state.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace WaveEngine.Tests.Common
 {
     /// <summary>
