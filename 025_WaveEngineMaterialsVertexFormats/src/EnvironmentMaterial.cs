@@ -1,0 +1,150 @@
+namespace WaveEngine.Materials
+{
+    using System.Linq;
+    using System.Runtime.InteropServices;
+    using System.Runtime.Serialization;
+    using WaveEngine.Common.Attributes;
+    using WaveEngine.Common.Graphics;
+    using WaveEngine.Common.Math;
+    using WaveEngine.Framework.Graphics;
+    using WaveEngine.Framework.Services;
+
+    /// <summary>
+    /// A reflective material: the surface shows the cube map seen in the reflection of the view
+    /// ray, mixed over white by <see cref="EnvironmentAmount"/>.
+    /// </summary>
+    [DataContract(Namespace = "WaveEngine.Materials")]
+    public class EnvironmentMaterial : Material
+    {
+        /// <summary>
+        /// The techniques, built once the graphics device exists.
+        /// </summary>
+        private static ShaderTechnique[] techniques;
+
+        /// <summary>
+        /// The shader parameters.
+        /// </summary>
+        private EnvironmentParameters shaderParameters;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="EnvironmentMaterial"/> class, drawn in the
+        /// opaque layer.
+        /// </summary>
+        public EnvironmentMaterial()
+            : base(DefaultLayers.Opaque)
+        {
+        }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the scene's light shades the surface.
+        /// </summary>
+        [DataMember]
+        public bool LightingEnabled { get; set; }
+
+        /// <summary>
+        /// Gets or sets how much of the reflection shows, from 0 (white) to 1 (all reflection).
+        /// </summary>
+        [DataMember]
+        public float EnvironmentAmount { get; set; }
+
+        /// <summary>
+        /// Gets or sets the cube map, bound to the shader's sampler of the same name.
+        /// </summary>
+        [DontRenderProperty]
+        public TextureCube Environment { get; set; }
+
+        /// <summary>
+        /// Gets the current technique, from the lighting flag.
+        /// </summary>
+        public override string CurrentTechnique
+        {
+            get
+            {
+                return this.LightingEnabled ? "LitEnvironment" : "Environment";
+            }
+        }
+
+        /// <summary>
+        /// Sets the shader parameters: the camera position, the amount and the scene's first
+        /// enabled directional light.
+        /// </summary>
+        /// <param name="cached">Whether the parameters are already set.</param>
+        public override void SetParameters(bool cached)
+        {
+            base.SetParameters(cached);
+
+            if (!cached)
+            {
+                Camera camera = this.renderManager?.CurrentDrawingCamera;
+                Vector3 cameraPosition = camera != null ? camera.Position : Vector3.Zero;
+                this.shaderParameters.CameraPosition = new Vector4(cameraPosition.X, cameraPosition.Y, cameraPosition.Z, 1);
+                this.shaderParameters.EnvironmentAmount = this.EnvironmentAmount;
+
+                var light = this.renderManager?.Lights.OfType<DirectionalLightProperties>().FirstOrDefault(l => l.IsLightEnabled);
+                if (light != null)
+                {
+                    Vector3 direction = light.Direction;
+                    Vector4 color = light.Color.ToVector4();
+                    this.shaderParameters.LightDirection = new Vector4(direction.X, direction.Y, direction.Z, 0);
+                    this.shaderParameters.LightColor = new Vector4(color.X * light.Intensity, color.Y * light.Intensity, color.Z * light.Intensity, 1);
+                }
+                else
+                {
+                    this.shaderParameters.LightDirection = default(Vector4);
+                    this.shaderParameters.LightColor = default(Vector4);
+                }
+
+                this.Parameters = this.shaderParameters;
+
+                if (this.Environment != null)
+                {
+                    this.graphicsDevice.SetTexture(this.Environment, 0);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sets the default values: unlit, all reflection.
+        /// </summary>
+        protected override void DefaultValues()
+        {
+            base.DefaultValues();
+            this.LightingEnabled = false;
+            this.EnvironmentAmount = 1;
+            this.shaderParameters = new EnvironmentParameters();
+            this.Parameters = this.shaderParameters;
+
+            if (EnvironmentMaterial.techniques == null && WaveServices.GraphicsDevice != null)
+            {
+                var positionNormal = new VertexBufferFormat(new[]
+                {
+                    new VertexElementProperties(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
+                    new VertexElementProperties(12, VertexElementFormat.Vector3, VertexElementUsage.Normal, 0),
+                });
+
+                EnvironmentMaterial.techniques = new[]
+                {
+                    new ShaderTechnique("Environment", "vsEnvironment", "psEnvironment", positionNormal),
+                    new ShaderTechnique("LitEnvironment", "vsEnvironment", "psEnvironment", positionNormal, null, new[] { "LIT" }),
+                };
+            }
+
+            if (EnvironmentMaterial.techniques != null)
+            {
+                this.InitializeTechniques(EnvironmentMaterial.techniques);
+            }
+        }
+
+        /// <summary>
+        /// The shader parameters, one uniform per field.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
+        private struct EnvironmentParameters
+        {
+            public Vector4 CameraPosition;
+            public Vector4 LightDirection;
+            public Vector4 LightColor;
+            public float EnvironmentAmount;
+        }
+    }
+}
