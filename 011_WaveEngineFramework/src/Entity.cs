@@ -345,12 +345,13 @@ namespace WaveEngine.Framework
         }
 
         /// <summary>
-        /// Removes the components of a type.
+        /// Removes the components of a type, derived ones included unless exact is asked
+        /// (removing the MeshComponent removes the sphere or cube mesh that derives from it).
         /// </summary>
         /// <typeparam name="T">The component type.</typeparam>
         /// <param name="isExactType">If true, only components of exactly that type; otherwise also derived ones.</param>
         /// <returns>This entity.</returns>
-        public Entity RemoveComponent<T>(bool isExactType = true)
+        public Entity RemoveComponent<T>(bool isExactType = false)
             where T : Component
         {
             return this.RemoveComponent(typeof(T), isExactType);

@@ -1,0 +1,124 @@
+namespace WaveEngine.Components.Graphics3D
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Runtime.Serialization;
+    using WaveEngine.Common.Graphics;
+    using WaveEngine.Common.Math;
+    using WaveEngine.Framework.Graphics;
+
+    /// <summary>
+    /// The meshes of an entity: a mesh of a model file (<see cref="ModelPath"/> and
+    /// <see cref="MeshName"/>), or, in the derived primitives, a generated shape. The mesh
+    /// renderers draw them.
+    /// </summary>
+    [DataContract(Namespace = "WaveEngine.Components.Graphics3D")]
+    public class MeshComponent : BaseModel
+    {
+        /// <summary>
+        /// The current meshes.
+        /// </summary>
+        private List<Mesh> meshes;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="MeshComponent"/> class.
+        /// </summary>
+        public MeshComponent()
+            : base("MeshComponent" + instances)
+        {
+        }
+
+        /// <summary>
+        /// Gets or sets the path of the model file the mesh comes from.
+        /// </summary>
+        [DataMember]
+        public string ModelPath { get; set; }
+
+        /// <summary>
+        /// Gets or sets the name of the mesh in the model file.
+        /// </summary>
+        [DataMember]
+        public string MeshName { get; set; }
+
+        /// <summary>
+        /// Gets the meshes (the parts of the mesh, one per material).
+        /// </summary>
+        public override List<Mesh> Meshes
+        {
+            get { return this.meshes; }
+        }
+
+        /// <summary>
+        /// Gets the number of meshes.
+        /// </summary>
+        public override int MeshCount
+        {
+            get { return this.meshes != null ? this.meshes.Count : 0; }
+        }
+
+        /// <summary>
+        /// Gets the model the mesh was read from, when it comes from a model file.
+        /// </summary>
+        internal InternalModel InternalModel { get; set; }
+
+        /// <summary>
+        /// Gets the content of the mesh in its model file.
+        /// </summary>
+        internal MeshContent MeshContent { get; private set; }
+
+        /// <summary>
+        /// Builds the meshes when the component starts.
+        /// </summary>
+        protected override void Initialize()
+        {
+            base.Initialize();
+            this.RefreshMeshes();
+        }
+
+        /// <summary>
+        /// Builds the meshes again and tells the listeners, once the component has started.
+        /// </summary>
+        protected void Refresh()
+        {
+            if (this.isInitialized)
+            {
+                this.RefreshMeshes();
+            }
+        }
+
+        /// <summary>
+        /// Creates the meshes: here the mesh of the model file, found by name.
+        /// </summary>
+        /// <returns>The meshes, or null when there is no such mesh.</returns>
+        protected virtual List<Mesh> CreateMeshes()
+        {
+            if (this.InternalModel == null && !string.IsNullOrEmpty(this.ModelPath))
+            {
+                this.InternalModel = this.Assets.LoadAsset<InternalModel>(this.ModelPath);
+            }
+
+            this.MeshContent = this.InternalModel?.Meshes.FirstOrDefault(m => m.Name == this.MeshName);
+            return this.MeshContent?.MeshParts;
+        }
+
+        /// <summary>
+        /// Builds the meshes and their bounding box, and raises the refreshed event.
+        /// </summary>
+        private void RefreshMeshes()
+        {
+            this.meshes = this.CreateMeshes();
+
+            BoundingBox? box = null;
+            if (this.meshes != null)
+            {
+                foreach (Mesh mesh in this.meshes.Where(m => m.BoundingBox.HasValue))
+                {
+                    box = box.HasValue ? WaveEngine.Common.Math.BoundingBox.CreateMerged(box.Value, mesh.BoundingBox.Value) : mesh.BoundingBox;
+                }
+            }
+
+            this.BoundingBox = box;
+            this.ThrowRefreshEvent();
+        }
+    }
+}

@@ -1,0 +1,94 @@
+namespace WaveEngine.Components.Graphics3D
+{
+    using System;
+    using System.Runtime.Serialization;
+    using WaveEngine.Common.Graphics;
+    using WaveEngine.Common.Math;
+    using WaveEngine.Framework;
+    using WaveEngine.Framework.Graphics;
+
+    /// <summary>
+    /// Draws the meshes of the entity's mesh component with its material, at the entity's world
+    /// transform, and keeps the world bounding box for culling and framing.
+    /// </summary>
+    [DataContract(Namespace = "WaveEngine.Components.Graphics3D")]
+    public class MeshRenderer : Drawable3D
+    {
+        /// <summary>
+        /// The instances counter, for the default names.
+        /// </summary>
+        private static int instances;
+
+        /// <summary>
+        /// The transform.
+        /// </summary>
+        [RequiredComponent]
+        protected Transform3D transform;
+
+        /// <summary>
+        /// The meshes to draw.
+        /// </summary>
+        [RequiredComponent(false)]
+        protected MeshComponent model;
+
+        /// <summary>
+        /// The material.
+        /// </summary>
+        [RequiredComponent]
+        protected MaterialComponent materialComponent;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="MeshRenderer"/> class.
+        /// </summary>
+        public MeshRenderer()
+            : base("MeshRenderer" + instances++)
+        {
+        }
+
+        /// <summary>
+        /// Draws each mesh through the render manager, which queues it in its material's layer.
+        /// </summary>
+        /// <param name="gameTime">The elapsed game time.</param>
+        public override void Draw(TimeSpan gameTime)
+        {
+            this.RefreshBoundingBox();
+
+            if (this.model.Meshes == null)
+            {
+                return;
+            }
+
+            Matrix world = this.transform.WorldTransform;
+            for (int i = 0; i < this.model.Meshes.Count; i++)
+            {
+                this.RenderManager.DrawMesh(this.model.Meshes[i], this.materialComponent.Material, ref world, this.Owner.IsStatic);
+            }
+        }
+
+        /// <summary>
+        /// Takes the bounding box once the dependencies are found.
+        /// </summary>
+        protected override void ResolveDependencies()
+        {
+            base.ResolveDependencies();
+            this.RefreshBoundingBox();
+        }
+
+        /// <summary>
+        /// Releases nothing: the meshes belong to their component.
+        /// </summary>
+        /// <param name="disposing">True when called from Dispose.</param>
+        protected override void Dispose(bool disposing)
+        {
+        }
+
+        /// <summary>
+        /// Sets the bounding box to the model's box at the world transform.
+        /// </summary>
+        protected void RefreshBoundingBox()
+        {
+            BoundingBox? box = this.model?.BoundingBox;
+            this.BoundingBox = box.HasValue && this.transform != null ? WaveEngine.Common.Math.BoundingBox.Transform(box.Value, this.transform.WorldTransform) : box;
+        }
+    }
+}
