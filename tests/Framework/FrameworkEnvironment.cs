@@ -21,7 +21,9 @@ namespace WaveEngine.Tests.Framework
     /// an application of fixed size, the assets service over the content files the tests put in
     /// <see cref="ContentFiles"/>, and a graphics device over a graphics layer that draws nothing
     /// and keeps the pixels of the textures it is given. The tests share the static
-    /// <see cref="WaveServices"/>, so they run one at a time.
+    /// <see cref="WaveServices"/>, so they run one at a time. The graphics layer records the
+    /// techniques created from the shader sources, the effects applied (with their world matrix)
+    /// and the draw calls, and, as the platform's OpenGL adapter, asks for GLSL.
     /// </summary>
     public static class FrameworkEnvironment
     {
@@ -35,6 +37,22 @@ namespace WaveEngine.Tests.Framework
         /// Gets the content files (exported assets) by path.
         /// </summary>
         public static Dictionary<string, byte[]> ContentFiles { get; } = new Dictionary<string, byte[]>();
+
+        /// <summary>
+        /// Gets the techniques created, by effect type and technique name, with their vertex
+        /// shader source.
+        /// </summary>
+        public static Dictionary<string, string> CreatedTechniques { get; } = new Dictionary<string, string>();
+
+        /// <summary>
+        /// Gets the effects applied, each with the world matrix it was applied with, in order.
+        /// </summary>
+        public static List<KeyValuePair<Effect, Matrix>> AppliedEffects { get; } = new List<KeyValuePair<Effect, Matrix>>();
+
+        /// <summary>
+        /// Gets the number of draw calls.
+        /// </summary>
+        public static int DrawCalls { get; set; }
 
         /// <summary>
         /// Creates a scene and initializes it as the screen context manager does.
@@ -54,6 +72,8 @@ namespace WaveEngine.Tests.Framework
                     var application = new FakeApplication();
                     WaveServices.RegisterService(new Platform(application));
                     WaveServices.RegisterService(new Assets(application.Adapter.IOManager));
+                    WaveServices.RegisterService((Storage)Activator.CreateInstance(
+                        typeof(Storage), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { application.Adapter.IOManager }, null));
 
                     // Game.Initialize builds the device from the adapter's graphics the same way.
                     graphicsDevice = (GraphicsDevice)Activator.CreateInstance(
@@ -141,7 +161,7 @@ namespace WaveEngine.Tests.Framework
 
             public PlatformFamily PlatformFamily => default(PlatformFamily);
 
-            public AdapterType AdapterType => default(AdapterType);
+            public AdapterType AdapterType => AdapterType.OpenTK;
 
             public string OperatingSystem => "test";
 
@@ -270,9 +290,9 @@ namespace WaveEngine.Tests.Framework
 
             public ITextureManager TextureManager { get; } = new FakeTextureManager();
 
-            public IShaderManager ShaderManager => null;
+            public IShaderManager ShaderManager { get; } = new FakeShaderManager();
 
-            public IRenderTargetManager RenderTargetManager => null;
+            public IRenderTargetManager RenderTargetManager { get; } = new FakeRenderTargetManager();
 
             public Dictionary<uint, object> VertexBufferHandles { get; } = new Dictionary<uint, object>();
 
@@ -286,10 +306,12 @@ namespace WaveEngine.Tests.Framework
 
             public void DrawVertexBuffer(int numVertices, int primitiveCount, PrimitiveType primitiveType, VertexBuffer vertexBuffer, IndexBuffer indexBuffer)
             {
+                DrawCalls++;
             }
 
             public void DrawVertexBuffer(int numVertices, int primitiveCount, PrimitiveType primitiveType, VertexBuffer vertexBuffer, int vertexOffset, IndexBuffer indexBuffer, int indexOffset)
             {
+                DrawCalls++;
             }
 
             public void BindVertexBuffer(VertexBuffer vertexBuffer)
@@ -332,6 +354,100 @@ namespace WaveEngine.Tests.Framework
 
             public void Dispose()
             {
+            }
+        }
+
+        /// <summary>
+        /// Draws into the screen only: no render target is ever bound.
+        /// </summary>
+        private class FakeRenderTargetManager : IRenderTargetManager
+        {
+            public DepthTexture DefaultDepthTexture => null;
+
+            public Dictionary<uint, object> RenderTargetHandles { get; } = new Dictionary<uint, object>();
+
+            public Dictionary<uint, object> DepthTextureHandles { get; } = new Dictionary<uint, object>();
+
+            public bool RenderTargetActive => false;
+
+            public bool IsMRTsupported => false;
+
+            public bool IsDepthAsTextureSupported => false;
+
+            public bool PixelFormatSupported(PixelFormat pixelFormat) => false;
+
+            public RenderTarget CreateRenderTarget(int width, int height, PixelFormat pixelFormat) => throw new NotSupportedException();
+
+            public DepthTexture CreateDepthTexture(int width, int height) => throw new NotSupportedException();
+
+            public void DestroyRenderTarget(RenderTarget renderTarget)
+            {
+            }
+
+            public void DestroyDepthTexture(DepthTexture depthTexture)
+            {
+            }
+
+            public void SetRenderTarget(DepthTexture depthTexture, params RenderTarget[] renderTargets)
+            {
+            }
+
+            public T TargetFromHandle<T>(uint handle) => default(T);
+
+            public T DepthFromHandle<T>(uint handle) => default(T);
+
+            public Color[] GetData(RenderTarget renderTarget) => throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// Records the techniques and the applied effects. A technique never created (its shader
+        /// source is not shipped) answers with an empty format, so its draws still go through.
+        /// </summary>
+        private class FakeShaderManager : IShaderManager
+        {
+            private readonly Dictionary<string, VertexBufferFormat> formats = new Dictionary<string, VertexBufferFormat>();
+
+            public void CreateTechnique(Effect parentEffect, string techniqueName, byte[] vsSource, byte[] psSource, VertexBufferFormat vbLayout, string[] vertexShaderSymbols, string[] pixelShaderSymbols)
+            {
+                this.Record(parentEffect, techniqueName, global::System.Text.Encoding.UTF8.GetString(vsSource), vbLayout);
+            }
+
+            public void CreateTechnique(Effect parentEffect, string techniqueName, byte[] vsSource, byte[] psSource, byte[] gsSource, VertexBufferFormat vbLayout, string[] vertexShaderSymbols, string[] pixelShaderSymbols, string[] geometryShaderSymbols)
+            {
+                this.Record(parentEffect, techniqueName, global::System.Text.Encoding.UTF8.GetString(vsSource), vbLayout);
+            }
+
+            public void CreateTechnique(Effect parentEffect, string techniqueName, string vsSource, string psSource, VertexBufferFormat vbLayout, string[] vertexShaderSymbols, string[] pixelShaderSymbols)
+            {
+                this.Record(parentEffect, techniqueName, vsSource, vbLayout);
+            }
+
+            public void CreateTechnique(Effect parentEffect, string techniqueName, string vsSource, string psSource, string gsSource, VertexBufferFormat vbLayout, string[] vertexShaderSymbols, string[] pixelShaderSymbols, string[] geometryShaderSymbols)
+            {
+                this.Record(parentEffect, techniqueName, vsSource, vbLayout);
+            }
+
+            public bool TechniqueExists(Effect effect, string techniqueName) => this.formats.ContainsKey(Key(effect, techniqueName));
+
+            public VertexBufferFormat GetShaderTechniqueFormat(Effect effect, string techniqueName) =>
+                this.formats.TryGetValue(Key(effect, techniqueName), out VertexBufferFormat format) ? format : new VertexBufferFormat(new VertexElementProperties[0]);
+
+            public void ApplyEffect(Effect effect)
+            {
+                effect.SetParameters(false);
+                AppliedEffects.Add(new KeyValuePair<Effect, Matrix>(effect, effect.Matrices.World));
+            }
+
+            public void SetTexture(Texture texture, int slot, SamplerStateDescription samplerState, TextureSlotUsage textureUsage)
+            {
+            }
+
+            private static string Key(Effect effect, string techniqueName) => effect.GetType().Name + "." + techniqueName;
+
+            private void Record(Effect effect, string techniqueName, string vsSource, VertexBufferFormat format)
+            {
+                this.formats[Key(effect, techniqueName)] = format;
+                CreatedTechniques[Key(effect, techniqueName)] = vsSource;
             }
         }
 

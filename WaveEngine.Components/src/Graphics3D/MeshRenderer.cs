@@ -51,8 +51,6 @@ namespace WaveEngine.Components.Graphics3D
         /// <param name="gameTime">The elapsed game time.</param>
         public override void Draw(TimeSpan gameTime)
         {
-            this.RefreshBoundingBox();
-
             if (this.model.Meshes == null)
             {
                 return;
@@ -66,11 +64,32 @@ namespace WaveEngine.Components.Graphics3D
         }
 
         /// <summary>
-        /// Takes the bounding box once the dependencies are found.
+        /// Follows the changes of the transform and of the meshes, which move the bounding box.
         /// </summary>
         protected override void ResolveDependencies()
         {
+            this.StopFollowing();
             base.ResolveDependencies();
+            this.transform.TransformChanged += this.OnBoundsChanged;
+            this.model.Refreshed += this.OnBoundsChanged;
+            this.RefreshBoundingBox();
+        }
+
+        /// <summary>
+        /// Stops following the transform and the meshes.
+        /// </summary>
+        protected override void DeleteDependencies()
+        {
+            this.StopFollowing();
+            base.DeleteDependencies();
+        }
+
+        /// <summary>
+        /// Takes the bounding box of the started meshes.
+        /// </summary>
+        protected override void Initialize()
+        {
+            base.Initialize();
             this.RefreshBoundingBox();
         }
 
@@ -80,6 +99,30 @@ namespace WaveEngine.Components.Graphics3D
         /// <param name="disposing">True when called from Dispose.</param>
         protected override void Dispose(bool disposing)
         {
+        }
+
+        /// <summary>
+        /// Unsubscribes from the transform and the meshes.
+        /// </summary>
+        private void StopFollowing()
+        {
+            if (this.transform != null)
+            {
+                this.transform.TransformChanged -= this.OnBoundsChanged;
+            }
+
+            if (this.model != null)
+            {
+                this.model.Refreshed -= this.OnBoundsChanged;
+            }
+        }
+
+        /// <summary>
+        /// Refreshes the bounding box after a change of the transform or the meshes.
+        /// </summary>
+        private void OnBoundsChanged(object sender, EventArgs e)
+        {
+            this.RefreshBoundingBox();
         }
 
         /// <summary>
