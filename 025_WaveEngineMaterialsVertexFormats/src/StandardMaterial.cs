@@ -1,6 +1,5 @@
 namespace WaveEngine.Materials
 {
-    using System.Linq;
     using System.Runtime.InteropServices;
     using System.Runtime.Serialization;
     using WaveEngine.Common.Attributes;
@@ -176,20 +175,7 @@ namespace WaveEngine.Materials
                 this.shaderParameters.AmbientColor = this.AmbientColor.ToVector4();
                 this.shaderParameters.EmissiveColor = this.EmissiveColor.ToVector4();
 
-                var light = this.renderManager?.Lights.OfType<DirectionalLightProperties>().FirstOrDefault(l => l.IsLightEnabled);
-                if (light != null)
-                {
-                    Vector3 direction = light.Direction;
-                    Vector4 color = light.Color.ToVector4();
-                    this.shaderParameters.LightDirection = new Vector4(direction.X, direction.Y, direction.Z, 0);
-                    this.shaderParameters.LightColor = new Vector4(color.X * light.Intensity, color.Y * light.Intensity, color.Z * light.Intensity, 1);
-                }
-                else
-                {
-                    this.shaderParameters.LightDirection = default(Vector4);
-                    this.shaderParameters.LightColor = default(Vector4);
-                }
-
+                SceneLight.Get(this.renderManager, out this.shaderParameters.LightDirection, out this.shaderParameters.LightColor);
                 this.Parameters = this.shaderParameters;
 
                 if (this.Diffuse1 != null)
