@@ -33,7 +33,7 @@ namespace WaveEditor.Exporter.Console
 
                 // Set before the export service is built so everything it serializes uses the
                 // stream format.
-                SerializerFactory.DefaultSerializationType = SerializationType.Stream;
+                SerializerFactory.DefaultSerializationType = SerializationType.DATACONTRACT;
                 exportService = new ExportService(false, null);
 
                 // Intermediate output falls back to the user's temp folder when none is given.

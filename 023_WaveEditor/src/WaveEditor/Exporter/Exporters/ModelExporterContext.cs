@@ -7,7 +7,6 @@ using WaveEngine.Framework.Models;
 using WaveEngine.Framework.Models.Assets;
 using WaveEditor.Exporter.Exporters.Models;
 using WaveEngine.Framework.Models.Profiles;
-using WaveEngine.Framework.Tools.AssetsExporter;
 using WaveEngine.Framework.Animation;
 using AnimationClip = WaveEngine.Framework.Animation.AnimationClip;
 using AnimationChannel = WaveEngine.Framework.Animation.AnimationChannel;

@@ -4,14 +4,12 @@ using System.IO;
 using System.Linq;
 using WaveEditor.Exporter.Utils;
 using WaveEngine.Common;
-using WaveEngine.Common.Exceptions;
 using WaveEngine.Common.Math;
 using WaveEngine.Framework;
 using WaveEngine.Framework.Graphics;
 using WaveEngine.Framework.Models;
 using WaveEngine.Framework.Models.Assets;
 using WaveEngine.Framework.Models.Profiles;
-using WindowsAssets;
 
 namespace WaveEditor.Exporter.Exporters
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using WaveEditor.Exporter.Shared.Utils;
 using WaveEditor.Exporter.Utils;
 using WaveEngine.Common;
-using WaveEngine.Common.Exceptions;
 using WaveEngine.Common.Graphics;
 using WaveEngine.Common.Math;
 using WaveEngine.Framework;
@@ -162,7 +161,7 @@ namespace WaveEditor.Exporter.Exporters
             using (BinaryWriter writer = new BinaryWriter(output))
             {
                 Bitmap image = input;
-                if (model.NinePatchType == TextureModel.NinePatchTypes.Variable)
+                if (model.NinePatchType == TextureModel.NinePatchTypes.FromTexture)
                 {
                     // Crop ninepatch image to remove ninepatch info
                     image = WaveEditor.Extensions.Services.Exporters.ImageTools.CropImage(image, 1, 1);
@@ -261,21 +260,21 @@ namespace WaveEditor.Exporter.Exporters
                 writer.Write(mipmaps[0].Height);
 
                 // Export the ninepatch data:
-                bool isNinePatch = model.NinePatchType == TextureModel.NinePatchTypes.Variable;
+                bool isNinePatch = model.NinePatchType == TextureModel.NinePatchTypes.FromTexture;
                 writer.Write(isNinePatch);
                 if (isNinePatch)
                 {
                     var scaleV = (float)imageResized.Width / (float)(input.Width - 2);
                     var scaleU = (float)imageResized.Height / (float)(input.Height - 2);
 
-                    var extractedHorizantalPaddings = NinePatchPacker.SearchNinePatchPixelAnchors(input, 0, havePadding: true);
+                    var extractedHorizantalPaddings = NinePatchPacker.SearchNinePatchPixelAnchors(input, 0, horizontalSearch: true);
                     writer.Write(extractedHorizantalPaddings.Count);
                     foreach (var p in extractedHorizantalPaddings)
                     {
                         writer.Write(p);
                     }
 
-                    var extractedVerticalPaddings = NinePatchPacker.SearchNinePatchPixelAnchors(input, 0);
+                    var extractedVerticalPaddings = NinePatchPacker.SearchNinePatchPixelAnchors(input, 0, horizontalSearch: false);
                     writer.Write(extractedVerticalPaddings.Count);
                     foreach (var p in extractedVerticalPaddings)
                     {

@@ -106,9 +106,9 @@ namespace WaveEditor.Exporter.Preprocessor
                                     Height = bitmap.Height,
                                     GenerateMipMaps = true,
                                     PremultipliedAlpha = true,
-                                    AntialiasType = TextureModel.TextureAntialiasType.Linear,
+                                    AntialiasType = TextureModel.TextureAntialiasType.Smooth,
                                     SamplerMode = isPatch9 ? SamplerStateEnum.LinearClamp : SamplerStateEnum.LinearRepeat,
-                                    NinePatchType = isPatch9 ? TextureModel.NinePatchTypes.NinePatch : TextureModel.NinePatchTypes.None
+                                    NinePatchType = isPatch9 ? TextureModel.NinePatchTypes.FromTexture : TextureModel.NinePatchTypes.None
                                 };
 
             ////Default profile

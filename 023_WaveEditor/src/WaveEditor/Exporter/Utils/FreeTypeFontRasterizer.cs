@@ -50,9 +50,9 @@ namespace WaveEditor.Exporter.Utils
             switch (hinter)
             {
                 case FontHinter.Disable: this.loadFlags |= LoadFlags.NoHinting; break;
-                // Unknown hinter values fall through to Default and add no flag.
+                // Unknown hinter values fall through to Native and add no flag.
                 default:
-                case FontHinter.Default: break;
+                case FontHinter.Native: break;
                 case FontHinter.AutoHinter: this.loadFlags |= LoadFlags.ForceAutohint; break;
             }
         }
@@ -325,12 +325,12 @@ namespace WaveEditor.Exporter.Utils
             this.LoadCharacter(character);
 
             int offsetY;
-            // TopLeft measures from the line top using the ascender, so ascender 15 and BitmapTop
-            // 11 give 4. BottomLeft measures from the baseline.
+            // UpperEnd measures from the line top using the ascender, so ascender 15 and BitmapTop
+            // 11 give 4. BaseLine measures from the baseline.
             switch (origin)
             {
-                case FontOrigin.TopLeft: offsetY = this.freeTypeFace.Size.Metrics.Ascender.Value >> 6; break;
-                case FontOrigin.BottomLeft:
+                case FontOrigin.UpperEnd: offsetY = this.freeTypeFace.Size.Metrics.Ascender.Value >> 6; break;
+                case FontOrigin.BaseLine:
                 default: offsetY = 0; break;
             }
 
