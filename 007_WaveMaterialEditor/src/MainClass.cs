@@ -14,7 +14,7 @@ namespace WaveMaterialEditor
         {
             // Must be set before any service serializes, so that .wmat files are read and written
             // as JSON.
-            SerializerFactory.DefaultSerializationType = SerializationType.Json;
+            SerializerFactory.DefaultSerializationType = SerializationType.JSON;
 
             // GTK resource files must be parsed before Application.Init for the theme to apply to
             // new widgets.

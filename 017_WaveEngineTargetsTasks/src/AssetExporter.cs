@@ -54,7 +54,7 @@ namespace WaveEngine.Targets.Tasks
             {
                 // These static settings stay in force for everything else running in the same
                 // process.
-                SerializerFactory.DefaultSerializationType = SerializationType.Json;
+                SerializerFactory.DefaultSerializationType = SerializationType.JSON;
 
                 // Bypass the external references for exporter.
                 SerializationUtils.SkipReferencedAssemblies = true;

@@ -1143,7 +1143,7 @@ namespace WaveAssetViewer
             {
                 try
                 {
-                    atlas = SerializationService.Deserialize<TexturePackerModel>(stream, SerializationType.Xml);
+                    atlas = SerializationService.Deserialize<TexturePackerModel>(stream, SerializationType.XML);
                 }
                 catch (Exception)
                 {

@@ -41,7 +41,7 @@ namespace WaveEditor
         {
             // Set before any service is touched, so everything loaded later uses DataContract
             // serialization.
-            SerializerFactory.DefaultSerializationType = WaveEngine.Framework.SerializationType.DataContract;
+            SerializerFactory.DefaultSerializationType = WaveEngine.Framework.SerializationType.DATACONTRACT;
 
             // Runs before Application.Init and before any window exists, so every widget is
             // created with the parsed style.
