@@ -170,6 +170,8 @@ namespace SharpFont
     /// </summary>
     public class Face : IDisposable
     {
+        private readonly Library library;
+
         private IntPtr reference;
 
         public Face(Library library, string path)
@@ -179,6 +181,7 @@ namespace SharpFont
 
         public Face(Library library, string path, int faceIndex)
         {
+            this.library = library;
             FT.Check(FT.FT_New_Face(library.Reference, path, (IntPtr)faceIndex, out this.reference), "FT_New_Face");
         }
 
@@ -226,13 +229,18 @@ namespace SharpFont
             return new FTVector() { X = (int)kerning.X, Y = (int)kerning.Y };
         }
 
+        /// <summary>
+        /// Frees the face, unless its library is already done (FT_Done_FreeType frees the
+        /// library's faces itself).
+        /// </summary>
         public void Dispose()
         {
-            if (this.reference != IntPtr.Zero)
+            if (this.reference != IntPtr.Zero && this.library.Reference != IntPtr.Zero)
             {
                 FT.FT_Done_Face(this.reference);
-                this.reference = IntPtr.Zero;
             }
+
+            this.reference = IntPtr.Zero;
         }
     }
 
