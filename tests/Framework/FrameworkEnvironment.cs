@@ -71,6 +71,10 @@ namespace WaveEngine.Tests.Framework
 
                     var application = new FakeApplication();
                     WaveServices.RegisterService(new Platform(application));
+
+                    // Camera keeps the platform in a static taken on first touch; a serializer test
+                    // that compiled a model over the camera types may have touched it before.
+                    typeof(WaveEngine.Framework.Graphics.Camera).GetField("platformService", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, WaveServices.Platform);
                     WaveServices.RegisterService(new Assets(application.Adapter.IOManager));
                     WaveServices.RegisterService((Storage)Activator.CreateInstance(
                         typeof(Storage), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { application.Adapter.IOManager }, null));
