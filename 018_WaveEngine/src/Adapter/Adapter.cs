@@ -3,10 +3,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.IO.IsolatedStorage;
+using FileMode = System.IO.FileMode;
 using System.Linq;
-using System.Windows;
-using System.Windows.Interop;
-using System.Windows.Input;
 using System.Reflection;
 using System.Globalization;
 using OpenTK.Graphics.OpenGL;
@@ -317,9 +315,10 @@ namespace WaveEngine.Adapter
         /// <param name="screenWidth">Width of the screen.</param>
         /// <param name="screenHeight">Height of the screen.</param>
         /// <param name="view">The view.</param>
-        public Adapter(int screenWidth, int screenHeight, GameWindow view)
+        /// <param name="framebufferId">The framebuffer that stands for the screen; 0 is the view's own.</param>
+        public Adapter(int screenWidth, int screenHeight, GameWindow view, uint framebufferId = 0)
         {
-            this.Platform = PlatformType.Windows;
+            this.Platform = Environment.OSVersion.Platform == PlatformID.Unix ? PlatformType.Linux : PlatformType.Windows;
             this.OperatingSystem = Environment.OSVersion.ToString();
             this.OSVersion = Environment.OSVersion.Version.ToString();
             this.DeviceModel = string.Empty;
@@ -344,7 +343,7 @@ namespace WaveEngine.Adapter
             // window.
             this.FullScreen = true;
 
-            this.Graphics = new WaveEngine.OpenGL.Graphics(3, screenWidth, screenHeight, 0);
+            this.Graphics = new WaveEngine.OpenGL.Graphics(3, screenWidth, screenHeight, framebufferId);
             this.System = new WaveEngine.Adapter.System.System(this);
             this.IOManager = new WaveEngine.Adapter.IO.IOManager(this);
             this.MusicPlayer = new WaveEngine.Adapter.Media.MusicPlayer();
@@ -353,7 +352,7 @@ namespace WaveEngine.Adapter
             this.InputManager = new WaveEngine.Adapter.Input.InputManager(this);
             this.Guide = new WaveEngine.Adapter.Guide.Guide(this);
             this.Features = new WaveEngine.Adapter.Features.Features();
-            this.ListenersFactory = new Input.ListenerFactoryWindowsOpenGL();
+            this.ListenersFactory = new Input.ListenerFactoryLinux();
             this.GameView = view;
 
             // Dereferences view, so a null view fails here even though AppVersion allowed it. The

@@ -1,4 +1,5 @@
 using OpenTK.Graphics.OpenGL;
+using ColorWriteChannelsGL = WaveEngine.Common.Graphics.ColorWriteChannels;
 
 namespace WaveEngine.OpenGL
 {

@@ -6,6 +6,7 @@ using OpenTK;
 using OpenTK.Graphics.OpenGL;
 
 using WaveEngine.Common.Graphics;
+using PrimitiveType = WaveEngine.Common.Graphics.PrimitiveType;
 
 namespace WaveEngine.OpenGL
 {

@@ -2,6 +2,7 @@ using System;
 using OpenTK;
 using OpenTK.Graphics.OpenGL;
 using WaveEngine.Common.Graphics;
+using PixelFormat = WaveEngine.Common.Graphics.PixelFormat;
 
 namespace WaveEngine.OpenGL
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using OpenTK.Graphics.OpenGL;
 using WaveEngine.Common.Graphics;
+using PrimitiveType = WaveEngine.Common.Graphics.PrimitiveType;
 using WaveEngine.Common.Math;
 
 namespace WaveEngine.OpenGL

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 
-using Common = WaveEngine.Common.Graphics;
 using GL = OpenTK.Graphics.OpenGL.GL;
 using OTK = OpenTK.Graphics.OpenGL;
 
 namespace WaveEngine.OpenGL
 {
+    using Common = WaveEngine.Common.Graphics;
     /// <summary>
     /// Owns the off-screen framebuffer and maps integer handles to GL render targets and depth
     /// textures, so callers only keep the handle stored in TextureHandle.

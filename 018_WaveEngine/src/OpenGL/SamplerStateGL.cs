@@ -66,7 +66,7 @@ namespace WaveEngine.OpenGL
             if (cachedGL.MaxAnisotropy != descriptionGL.MaxAnisotropy)
             {
                 cachedGL.MaxAnisotropy = descriptionGL.MaxAnisotropy;
-                GL.TexParameter(texture, TextureParameterName.TextureMaxAnisotropyExt, descriptionGL.MaxAnisotropy);
+                GL.TexParameter(texture, (TextureParameterName)ExtTextureFilterAnisotropic.TextureMaxAnisotropyExt, descriptionGL.MaxAnisotropy);
             }
 
             if (cachedGL.TextureWrapR != descriptionGL.TextureWrapR)

@@ -1,7 +1,7 @@
-using Common = WaveEngine.Common.Graphics;
 
 namespace WaveEngine.OpenGL
 {
+    using Common = WaveEngine.Common.Graphics;
     /// <summary>
     /// Links a vertex element format, usage and usage index to a shader attribute Location, which
     /// the constructor leaves at 0.

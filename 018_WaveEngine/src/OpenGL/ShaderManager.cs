@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
-using Common = WaveEngine.Common.Graphics;
 using Math = WaveEngine.Common.Math;
 using OTK = OpenTK.Graphics.OpenGL;
 
 namespace WaveEngine.OpenGL
 {
+    using Common = WaveEngine.Common.Graphics;
     /// <summary>
     /// Provides shaders handling
     /// </summary>
@@ -327,6 +327,74 @@ namespace WaveEngine.OpenGL
             // place.
             this.cachedMaterial = effect;
             this.cachedTechnique = currentTechnique;
+        }
+
+        /// <summary>
+        /// Binds a texture to a slot of the active shader: the texture goes to texture unit
+        /// <paramref name="slot"/>, the sampler uniform of that slot points at the unit, and the
+        /// sampler state is applied to the bound target.
+        /// </summary>
+        /// <param name="texture">The texture.</param>
+        /// <param name="slot">The slot.</param>
+        /// <param name="samplerState">The sampler state.</param>
+        /// <param name="textureUsage">What the texture is used for.</param>
+        public void SetTexture(Common.Texture texture, int slot, Common.SamplerStateDescription samplerState, Common.TextureSlotUsage textureUsage)
+        {
+            ShaderUniform uniform;
+            if (!this.ActiveShader.TextureUniforms.TryGetValue(slot.ToString(), out uniform) || uniform.Location == -1)
+            {
+                // The active program samples nothing in this slot.
+                return;
+            }
+
+            int lookupIndex = DefaultLookupIndex;
+            if (texture is Common.RenderTarget)
+            {
+                lookupIndex = RenderTargetLookupIndex;
+            }
+            else if (texture is Common.DepthTexture)
+            {
+                lookupIndex = DepthTextureLookupIndex;
+            }
+            else if (texture.Type == Common.TextureType.TextureCube)
+            {
+                lookupIndex = CubeMapLookupIndex;
+            }
+
+            OTK.TextureTarget target = OTK.TextureTarget.Texture2D;
+            uint nativeHandle;
+            var renderTargets = (RenderTargetManager)this.graphics.RenderTargetManager;
+            switch (lookupIndex)
+            {
+                case RenderTargetLookupIndex:
+                    nativeHandle = renderTargets.TargetFromHandle<GLRenderTarget>(texture.TextureHandle).TextureHandle;
+                    break;
+                case DepthTextureLookupIndex:
+                    nativeHandle = renderTargets.DepthFromHandle<GLDepth>(texture.TextureHandle).DepthHandle;
+                    break;
+                case CubeMapLookupIndex:
+                    target = OTK.TextureTarget.TextureCubeMap;
+                    nativeHandle = ((TextureManager)this.graphics.TextureManager).TextureFromHandle<uint>(texture.TextureHandle);
+                    break;
+                default:
+                    nativeHandle = ((TextureManager)this.graphics.TextureManager).TextureFromHandle<uint>(texture.TextureHandle);
+                    break;
+            }
+
+            OTK.GL.ActiveTexture(OTK.TextureUnit.Texture0 + slot);
+            OTK.GL.BindTexture(target, nativeHandle);
+            uniform.SetValue(slot);
+
+            // Descriptions are converted once per distinct sampler state.
+            int samplerKey = samplerState.GetHashCode();
+            SamplerStateDescriptionGL samplerStateGL;
+            if (!this.samplerStatesCache.TryGetValue(samplerKey, out samplerStateGL))
+            {
+                samplerStateGL = new SamplerStateDescriptionGL(ref samplerState);
+                this.samplerStatesCache.Add(samplerKey, samplerStateGL);
+            }
+
+            this.nativeSamplerState.Apply(target, texture.Levels > 1, ref samplerStateGL);
         }
 
         internal void ResetCachedMaterial()

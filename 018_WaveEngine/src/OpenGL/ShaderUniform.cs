@@ -58,6 +58,45 @@ namespace WaveEngine.OpenGL
                 OTK.GL.Uniform1(this.Location, this.floatValue);
             }
         }
+
+        public unsafe void SetValue(Vector2* newValue)
+        {
+            if (this.vec2Value != *newValue)
+            {
+                this.vec2Value = *newValue;
+                OTK.GL.Uniform2(this.Location, 1, (float*)newValue);
+            }
+        }
+
+        public unsafe void SetValue(Vector3* newValue)
+        {
+            if (this.vec3Value != *newValue)
+            {
+                this.vec3Value = *newValue;
+                OTK.GL.Uniform3(this.Location, 1, (float*)newValue);
+            }
+        }
+
+        public unsafe void SetValue(Vector4* newValue)
+        {
+            if (!this.vec4Value.Equals(*newValue))
+            {
+                this.vec4Value = *newValue;
+                OTK.GL.Uniform4(this.Location, 1, (float*)newValue);
+            }
+        }
+
+        /// <summary>
+        /// The sixteen floats are sent in the engine's memory order, untransposed.
+        /// </summary>
+        public unsafe void SetValue(Matrix* newValue)
+        {
+            if (this.matrixValue != *newValue)
+            {
+                this.matrixValue = *newValue;
+                OTK.GL.UniformMatrix4(this.Location, 1, false, (float*)newValue);
+            }
+        }
         #endregion
     }
 }

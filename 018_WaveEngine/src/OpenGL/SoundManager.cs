@@ -4,6 +4,7 @@ using System.IO;
 using OpenTK;
 using OpenTK.Audio.OpenAL;
 using WaveEngine.Common.Math;
+using Vector3 = WaveEngine.Common.Math.Vector3;
 using WaveEngine.Common.Media;
 using AudioMath = System.Math;
 

@@ -1,9 +1,9 @@
 namespace WaveEngine.Adapter.Features
 {
-    using System;
-    using System.Net.Http;
-    using System.Net.NetworkInformation;
-    using System.Threading.Tasks;
+    using global::System;
+    using global::System.Net.Http;
+    using global::System.Net.NetworkInformation;
+    using global::System.Threading.Tasks;
     using WaveEngine.Common.Features;
 
     /// <summary>
