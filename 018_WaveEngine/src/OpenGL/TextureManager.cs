@@ -288,6 +288,28 @@ namespace WaveEngine.OpenGL
                                 }
 
                                 break;
+                            case PixelFormat.DXT1:
+                            case PixelFormat.DXT5:
+                                // S3TC blocks, as the desktop profiles export them; each level's
+                                // array holds exactly that level's compressed bytes.
+                                PixelInternalFormat s3tc = (texture.Format == PixelFormat.DXT1) ? PixelInternalFormat.CompressedRgbaS3tcDxt1Ext : PixelInternalFormat.CompressedRgbaS3tcDxt5Ext;
+                                for (int i = 0; i < texture.Levels; i++)
+                                {
+                                    GL.CompressedTexImage2D(TextureTarget.Texture2D, i, s3tc, width, height, 0, texture.Data[0][i].Length, texture.Data[0][i]);
+                                    width /= 2;
+                                    height /= 2;
+                                    if (width < 1)
+                                    {
+                                        width = 1;
+                                    }
+
+                                    if (height < 1)
+                                    {
+                                        height = 1;
+                                    }
+                                }
+
+                                break;
                             default:
                                 // The GL name from GenTextures has already been created when this
                                 // throws, and it is not recorded in TextureHandles.
