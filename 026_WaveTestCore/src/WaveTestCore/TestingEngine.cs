@@ -6,7 +6,6 @@ using ScreenShot.Models.States;
 using Sockets.Plugin;
 using TestApp.Services;
 using TestAppCommon;
-using TestAppCommon.DataObjects;
 using TestAppCommon.Helpers;
 using TestAppCommon.Services;
 using TestAppCommon.Services.Interfaces;
@@ -21,6 +20,7 @@ using WaveTestCore.Messages.Interfaces;
 using WaveTestCore.Model;
 using WaveTestCore.Services;
 using WaveTestCore.Services.Interfaces;
+using IFileService = TestAppCommon.Services.Interfaces.IFileService;
 
 namespace WaveTestCore
 {
@@ -144,6 +144,8 @@ namespace WaveTestCore
                     // The recorded ticks become the elapsed time, so replay timing matches the
                     // recording.
                     this.currentInstant = TimeSpan.FromTicks(currentUpdate.Instant);
+                    // The engine's own input poll would overwrite the injected keys and buttons.
+                    WaveServices.Input.IsEnabled = false;
                     // Input is injected before Update so the game sees it in the same frame it was
                     // recorded.
                     this.ProcessUpdateStates(currentUpdate);

@@ -1,5 +1,3 @@
-using TestAppCommon.DataObjects;
-
 namespace ScreenShot.Models
 {
     /// <summary>

@@ -14,6 +14,7 @@ using WaveEngine.Common.Input;
 using WaveEngine.Framework.Services;
 using WaveTestCore.Model;
 using WaveTestCore.Model.Events;
+using Platform = WaveTestCore.Model.Platform;
 
 namespace TestAppCommon.Services
 {

@@ -6,6 +6,8 @@ using WaveTestCore.Model;
 
 namespace TestAppCommon.Services
 {
+    using ScreenShot = WaveTestCore.Model.ScreenShot;
+
     /// <summary>
     /// Keeps the frames in capture order; Init must run before AddScreenshot.
     /// </summary>

@@ -3,6 +3,8 @@ using WaveTestCore.Model;
 
 namespace TestAppCommon.Services.Interfaces
 {
+    using ScreenShot = WaveTestCore.Model.ScreenShot;
+
     /// <summary>
     /// Stores frames in order; Init clears the store.
     /// </summary>
