@@ -1,5 +1,5 @@
 using System;
-using WaveEngine.Common;
+using WaveEngine.Adapter;
 using WaveEngine.Framework;
 using WaveEngine.Framework.Services;
 using WaveTestCore;
@@ -7,79 +7,48 @@ using WaveTestCore;
 namespace WaveTestCoreExample
 {
     /// <summary>
-    /// The game's host: it builds the game with its scene and runs the loop, handing each frame
-    /// to the <see cref="TestingEngine"/> while a test runner records or replays it.
+    /// The game's host: the adapter's window runs the loop; while a test runner records or
+    /// replays the game, each frame goes to the <see cref="TestingEngine"/>, which runs the game's
+    /// frame through this application's own Update and Draw.
     /// </summary>
-    public class ExampleApplication : IApplication
+    public class ExampleApplication : WinGLApplication
     {
+        private readonly ITestingEngine testingEngine;
         private Game game;
-        private bool exited;
+        private bool inTestFrame;
 
         public ExampleApplication()
         {
-            this.Adapter = new HeadlessAdapter(this.Width, this.Height);
+            this.Width = 320;
+            this.Height = 240;
+            this.WindowTitle = "WaveTestCore example";
+            this.testingEngine = new TestingEngine(this);
         }
 
-        public IAdapter Adapter { get; }
-
-        public bool FullScreen { get; set; }
-
-        public int Width => 320;
-
-        public int Height => 240;
-
-        public double FrameRate => 60;
-
-        public bool IsEditor => false;
-
-        public ExecutionMode ExecutionMode => ExecutionMode.Game;
-
+        /// <summary>
+        /// Reads .wetest and, in test mode, waits for the runner's command; runs the window until
+        /// the game exits; sends the result.
+        /// </summary>
         public static void Main()
         {
             using (var application = new ExampleApplication())
             {
-                application.Run();
-            }
-        }
-
-        /// <summary>
-        /// Reads .wetest and, in test mode, waits for the runner's command; then runs the loop
-        /// until the game exits (or, outside test mode, the scripted keys run out) and sends the
-        /// result.
-        /// </summary>
-        public void Run()
-        {
-            var testingEngine = new TestingEngine(this);
-            testingEngine.Initialize();
-            this.Initialize();
-
-            Exception error = null;
-            var step = TimeSpan.FromSeconds(1 / this.FrameRate);
-            try
-            {
-                while (!this.exited && (testingEngine.IsInTestMode || !((ScriptedKeyboard)this.Adapter.InputManager).Finished))
+                application.testingEngine.Initialize();
+                Exception error = null;
+                try
                 {
-                    if (testingEngine.IsInTestMode)
-                    {
-                        testingEngine.VisualTestUpdate(step);
-                        testingEngine.VisualTestDraw(step);
-                    }
-                    else
-                    {
-                        this.Update(step);
-                        this.Draw(step);
-                    }
+                    application.Run();
                 }
-            }
-            catch (Exception e)
-            {
-                error = e;
-            }
+                catch (Exception e)
+                {
+                    error = e;
+                }
 
-            testingEngine.SendResponse(error).Wait();
+                application.testingEngine.SendResponse(error).Wait();
+            }
         }
 
-        public void Initialize()
+        public override void Initialize()
         {
             this.game = new Game();
             this.game.Initialize(this);
@@ -92,26 +61,36 @@ namespace WaveTestCoreExample
             this.game.DrawFrame(TimeSpan.Zero);
         }
 
-        public void Update(TimeSpan elapsedTime) => this.game.UpdateFrame(elapsedTime);
-
-        public void Draw(TimeSpan elapsedTime) => this.game.DrawFrame(elapsedTime);
-
-        public void Exit() => this.exited = true;
-
-        public void OnActivated()
+        /// <summary>
+        /// A frame from the window goes to the testing engine in test mode; the frame the testing
+        /// engine runs, and every frame outside test mode, is the game's.
+        /// </summary>
+        public override void Update(TimeSpan elapsedTime)
         {
+            if (this.testingEngine.IsInTestMode && !this.inTestFrame)
+            {
+                this.inTestFrame = true;
+                this.testingEngine.VisualTestUpdate(elapsedTime);
+                this.inTestFrame = false;
+            }
+            else
+            {
+                this.game.UpdateFrame(elapsedTime);
+            }
         }
 
-        public void OnDeactivate()
+        public override void Draw(TimeSpan elapsedTime)
         {
-        }
-
-        public void ResizeScreen(int width, int height)
-        {
-        }
-
-        public void Dispose()
-        {
+            if (this.testingEngine.IsInTestMode && !this.inTestFrame)
+            {
+                this.inTestFrame = true;
+                this.testingEngine.VisualTestDraw(elapsedTime);
+                this.inTestFrame = false;
+            }
+            else
+            {
+                this.game.DrawFrame(elapsedTime);
+            }
         }
     }
 }

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using ScreenShot.Models;
 using TestAppCommon.Services;
@@ -19,14 +21,15 @@ using Xunit;
 namespace WaveEngine.Tests.TestCore
 {
     /// <summary>
-    /// The host example, started as its own program in a folder of its own, recorded and replayed
-    /// by the loopback runner. Its headless keyboard plays A on frames 1-4, B on 2, Escape on 6;
-    /// the game writes the keys it sees on each frame.
+    /// The host example, started as its own program in the adapter's window (under the test run's
+    /// X server) in a folder of its own, recorded and replayed by the loopback runner. Keys reach
+    /// its window through xdotool; the game writes the keys it sees on each frame.
     /// </summary>
     public class RecordReplayTests : IDisposable
     {
         private readonly string directory = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         private readonly JsonSerializatorService json = new JsonSerializatorService();
+        private readonly BlockingCollection<string> seen = new BlockingCollection<string>();
 
         public RecordReplayTests()
         {
@@ -41,12 +44,21 @@ namespace WaveEngine.Tests.TestCore
         [Fact]
         public void RecordingKeepsTheKeysFrameByFrameAndTheCaptureTakenOnB()
         {
-            var result = (RecResultMessage)this.Exchange(new RecMessage { Platform = Platform.Linux }).Answer;
+            var result = (RecResultMessage)this.Exchange(new RecMessage { Platform = Platform.Linux }, game =>
+            {
+                this.Keys("keydown a", ": A");
+                this.Keys("keydown b", ": A B");
+                this.Keys("keyup b", ": A");
+                this.Keys(null, ": A");
+                this.Keys("keyup a sleep 0.2 keydown Escape", ": Escape");
+                this.Keys("keyup Escape", null);
+            });
 
             Assert.True(result.ResultState.Successfull, result.ResultState.StackTraceError);
             var timeline = new TimelineService(this.json).DeSerializeTimeline(result.Timeline);
             Assert.Equal(Platform.Linux, timeline.Platform);
-            Assert.Equal(new[] { "A", "A B", "A B-", "A", "A-", "Escape", "Escape-" }, timeline.Updates.Select(Keys));
+            var frames = timeline.Updates.Select(Keys).Where(k => k.Length > 0).ToList();
+            Assert.Equal(new[] { "A", "A B", "A B-", "A", "A-", "Escape", "Escape-" }, frames.Where((k, i) => i == 0 || frames[i - 1] != k));
             var capture = Assert.Single(result.ScreenShots);
             Assert.Equal(320 * 240 * 4, capture.Data.Length);
             Assert.Equal(new byte[] { 255, 0, 0, 255 }, capture.Data.Take(4));
@@ -55,18 +67,17 @@ namespace WaveEngine.Tests.TestCore
         [Fact]
         public void ReplayHandsTheTimelinesKeysToTheGameOnTheirFrames()
         {
-            var (answer, seen) = this.Exchange(new RunMessage { Platform = Platform.Linux, Timeline = this.Timeline("D", "W D", "W D-") });
+            var result = (RunResultMessage)this.Exchange(new RunMessage { Platform = Platform.Linux, Timeline = this.Timeline("D", "W D", "W D-") }, null);
 
-            var result = (RunResultMessage)answer;
             Assert.True(result.ResultState.Successfull, result.ResultState.StackTraceError);
-            Assert.Equal(new[] { "frame 1: D", "frame 2: W D", "frame 3: W" }, seen);
+            Assert.Equal(new[] { "frame 1: D", "frame 2: W D", "frame 3: W" }, this.seen);
             Assert.Equal(3, result.Screenshots.Count);
         }
 
         [Fact]
         public void AFailingReplayIsReportedWithItsException()
         {
-            var result = (RunResultMessage)this.Exchange(new RunMessage { Platform = Platform.Linux, Timeline = this.Timeline("D", "NoSuchKey") }).Answer;
+            var result = (RunResultMessage)this.Exchange(new RunMessage { Platform = Platform.Linux, Timeline = this.Timeline("D", "NoSuchKey") }, null);
 
             Assert.False(result.ResultState.Successfull);
             Assert.Contains(nameof(InvalidOperationException), result.ResultState.StackTraceError);
@@ -75,8 +86,7 @@ namespace WaveEngine.Tests.TestCore
         [Fact]
         public void WithoutTestModeTheGameRunsOnItsOwnAndNothingConnects()
         {
-            Assert.Contains("frame 1: A", this.RunGame(out int exitCode));
-            Assert.Equal(0, exitCode);
+            this.RunOnItsOwn();
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -85,13 +95,26 @@ namespace WaveEngine.Tests.TestCore
                 var config = new VisualTestConfig { Ip = IPAddress.Loopback.ToString(), Port = ((IPEndPoint)listener.LocalEndpoint).Port, InTestMode = false };
                 File.WriteAllText(Path.Combine(this.directory, TestsConstants.ConfigFileName), this.json.Serialize(config));
 
-                Assert.Contains("frame 1: A", this.RunGame(out exitCode));
-                Assert.Equal(0, exitCode);
+                this.RunOnItsOwn();
                 Assert.False(listener.Pending());
             }
             finally
             {
                 listener.Stop();
+            }
+        }
+
+        /// <summary>
+        /// The game sees the window's keys; it runs until its window is closed.
+        /// </summary>
+        private void RunOnItsOwn()
+        {
+            using (var game = this.StartGame())
+            {
+                this.Keys("keydown a", ": A");
+                this.Keys("keyup a", null);
+                game.Kill();
+                game.WaitForExit();
             }
         }
 
@@ -118,21 +141,64 @@ namespace WaveEngine.Tests.TestCore
             return string.Join(" ", update.InputState.KeyboardEvents.Select(e => e.State == "Released" ? e.Key + "-" : e.Key));
         }
 
-        private (IMessage Answer, string[] Seen) Exchange(IMessage command)
+        /// <summary>
+        /// Sends the runner's command to the game while <paramref name="play"/> plays its part;
+        /// gives the game's answer once the game has ended.
+        /// </summary>
+        private IMessage Exchange(IMessage command, Action<Process> play)
         {
             using (var runner = new LoopbackRunner(this.directory))
+            using (var game = this.StartGame())
             {
-                var game = Task.Run(() => this.RunGame(out int exitCode));
-                IMessage answer = runner.ExchangeAsync(command, game).GetAwaiter().GetResult();
-                return (answer, game.Result);
+                var ended = Task.Run(() => game.WaitForExit());
+                var answer = runner.ExchangeAsync(command, ended);
+                play?.Invoke(game);
+                IMessage result = answer.GetAwaiter().GetResult();
+                ended.Wait();
+                return result;
             }
         }
 
         /// <summary>
-        /// Runs the example (from where it was built, not xunit's shadow copy) in the test's folder;
-        /// gives the lines it wrote.
+        /// Sends X key events, if any; then, when <paramref name="until"/> is given, waits for the
+        /// game to write a frame whose keys end so, sending them again while its window is not up
+        /// yet.
         /// </summary>
-        private string[] RunGame(out int exitCode)
+        private void Keys(string xdotool, string until)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(30);
+            while (DateTime.UtcNow < deadline)
+            {
+                if (xdotool != null)
+                {
+                    using (var keys = Process.Start(new ProcessStartInfo("xdotool", xdotool) { UseShellExecute = false }))
+                    {
+                        keys.WaitForExit();
+                    }
+                }
+
+                if (until == null)
+                {
+                    return;
+                }
+
+                while (DateTime.UtcNow < deadline && this.seen.TryTake(out string line, 500))
+                {
+                    if (line.EndsWith(until))
+                    {
+                        return;
+                    }
+                }
+            }
+
+            throw new TimeoutException("The game did not see " + until);
+        }
+
+        /// <summary>
+        /// Starts the example (from where it was built, not xunit's shadow copy) in the test's
+        /// folder; the lines it writes go to <see cref="seen"/>.
+        /// </summary>
+        private Process StartGame()
         {
             var start = new ProcessStartInfo("mono", "\"" + new Uri(typeof(ExampleApplication).Assembly.CodeBase).LocalPath + "\"")
             {
@@ -140,13 +206,17 @@ namespace WaveEngine.Tests.TestCore
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             };
-            using (var game = Process.Start(start))
+            var game = new Process { StartInfo = start };
+            game.OutputDataReceived += (sender, line) =>
             {
-                string output = game.StandardOutput.ReadToEnd();
-                game.WaitForExit();
-                exitCode = game.ExitCode;
-                return output.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-            }
+                if (!string.IsNullOrEmpty(line.Data))
+                {
+                    this.seen.Add(line.Data);
+                }
+            };
+            game.Start();
+            game.BeginOutputReadLine();
+            return game;
         }
     }
 }
