@@ -15,7 +15,7 @@ namespace Sockets.Plugin.Abstractions
     /// <summary>
     /// A TCP client connection with a stream to read from and one to write to.
     /// </summary>
-    public interface ITcpSocketClient : IDisposable
+    public interface ITcpSocketClient
     {
         Stream ReadStream { get; }
 
@@ -72,16 +72,11 @@ namespace Sockets.Plugin
 
         public Task DisconnectAsync()
         {
-            this.Dispose();
-            return Task.CompletedTask;
-        }
-
-        public void Dispose()
-        {
             this.stream?.Dispose();
             this.client?.Close();
             this.stream = null;
             this.client = null;
+            return Task.CompletedTask;
         }
     }
 }
