@@ -11,7 +11,11 @@ namespace WaveEngine.Adapter.Features
     /// </summary>
     public class Connectivity : BaseConnectivity
     {
-        private const string ReachabilityHost = "http://google.com";
+        /// <summary>
+        /// The host probed for reachability: the WAVE_REACHABILITY_HOST setting of the environment
+        /// points it elsewhere (tests point it at this machine).
+        /// </summary>
+        private static readonly string ReachabilityHost = Environment.GetEnvironmentVariable("WAVE_REACHABILITY_HOST") ?? "http://google.com";
 
         private bool disposed;
         private bool isConnected;
