@@ -198,7 +198,7 @@ namespace WaveEditor.Converter
 
         private ProfilesData AddProfileToWeproj(string weprojFilePath, List<PlatformType> platforms)
         {
-            ISerializer serializer = SerializerFactory.GetSerializer<ProjectModel>(SerializationType.XmlSerializer);
+            ISerializer serializer = SerializerFactory.GetSerializer<ProjectModel>(SerializationType.DATACONTRACT);
 
             ProjectModel projectModel = new ProjectModel
                                             {

@@ -135,6 +135,36 @@ namespace WaveEngine.Framework
         }
 
         /// <summary>
+        /// Gets the component types that a component type requires (its members marked
+        /// <see cref="RequiredComponent"/>), each with whether it must be the exact type.
+        /// </summary>
+        /// <param name="type">The component type.</param>
+        /// <returns>The required types, by member type.</returns>
+        public Dictionary<Type, bool> GetRequiredComponents(Type type)
+        {
+            Lazy<List<FieldInfo>> serviceFields;
+            Lazy<Dictionary<FieldInfo, RequiredComponent>> fieldComponents;
+            this.AnalizeFields(type, out serviceFields, out fieldComponents);
+
+            Lazy<List<PropertyInfo>> serviceProperties;
+            Lazy<Dictionary<PropertyInfo, RequiredComponent>> propertyComponents;
+            this.AnalizeProperties(type, out serviceProperties, out propertyComponents);
+
+            var result = new Dictionary<Type, bool>();
+            foreach (var field in fieldComponents.Value)
+            {
+                result[field.Key.FieldType] = field.Value.IsExactType;
+            }
+
+            foreach (var property in propertyComponents.Value)
+            {
+                result[property.Key.PropertyType] = property.Value.IsExactType;
+            }
+
+            return result;
+        }
+
+        /// <summary>
         /// Deletes the dependencies.
         /// </summary>
         /// <param name="component">The component.</param>

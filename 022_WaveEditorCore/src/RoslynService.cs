@@ -155,7 +155,7 @@ namespace WaveEditor.Core
 
             foreach (Assembly assembly in this.assemblyList)
             {
-                foreach (TypeInfo type in assembly.DefinedTypes)
+                foreach (System.Reflection.TypeInfo type in assembly.DefinedTypes)
                 {
                     if (filter == null || ReflectionHelper.IsAssignableFrom(filter, type))
                     {

@@ -95,6 +95,13 @@ namespace WaveEditor.Core.Model
         public bool StartPageAtStartup { get; set; }
 
         /// <summary>
+        /// The address of the sign-in token request; empty for the service's own.
+        /// </summary>
+        [DataMember]
+        [DontRenderProperty]
+        public string AuthenticationUrl { get; set; }
+
+        /// <summary>
         /// Copies field by field, so a property added later must be added here too or clones will
         /// drop it.
         /// </summary>
@@ -108,6 +115,7 @@ namespace WaveEditor.Core.Model
                 MaterialEditorPath = this.MaterialEditorPath,
                 AssetViewerPath = this.AssetViewerPath,
                 StartPageAtStartup = this.StartPageAtStartup,
+                AuthenticationUrl = this.AuthenticationUrl,
             };
         }
 

@@ -89,6 +89,19 @@ namespace WaveEditor.Core.Services
             }
         }
 
+        /// <summary>
+        /// Gets the URL to POST the authenticate request to: the AuthenticationUrl preference when
+        /// set, otherwise <see cref="AuthRequest"/>.
+        /// </summary>
+        private string AuthenticationUrl
+        {
+            get
+            {
+                var url = WaveEditorServices.ConfigurationService.GetPreferenceProperty("AuthenticationUrl") as string;
+                return string.IsNullOrEmpty(url) ? AuthRequest : url;
+            }
+        }
+
         public string UserName
         {
             get
@@ -168,7 +181,7 @@ namespace WaveEditor.Core.Services
         /// </summary>
         private async Task<AuthenticationResult> LoginRequest(string postData, bool rememberPassword, string user = null)
         {
-            WebRequest request = WebRequest.Create(new Uri(AuthRequest));
+            WebRequest request = WebRequest.Create(new Uri(this.AuthenticationUrl));
             request.Method = "POST";
             byte[] dataStream = Encoding.UTF8.GetBytes(postData);
             request.ContentType = "application/x-www-form-urlencoded";
@@ -194,7 +207,7 @@ namespace WaveEditor.Core.Services
 
                 using (Stream stream = FileUtils.GenerateStreamFromString(data))
                 {
-                    AuthModel model = WaveEditorServices.SerializationService.Deserialize<AuthModel>(stream, SerializationType.Json);
+                    AuthModel model = WaveEditorServices.SerializationService.Deserialize<AuthModel>(stream, SerializationType.JSON);
 
                     if (model.Error == null)
                     {

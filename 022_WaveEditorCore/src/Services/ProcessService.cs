@@ -111,7 +111,7 @@ namespace WaveEditor.Core.Services
             {
                 string command = "explorer";
                 // Explorer expects "/select,path" with backslashes and no space after the comma.
-                string args = string.Format("/select,{0}", filePath.ToBackwardSlash());
+                string args = string.Format("/select,{0}", FileUtils.ToBackwardSlash(filePath));
                 this.StartProcess(command, args, string.Empty, false, false, true);
                 return;
             }

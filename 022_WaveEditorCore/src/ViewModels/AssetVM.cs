@@ -9,7 +9,6 @@ using WaveEditor.Exporter.Levels.WPK;
 using WaveEditor.Exporter.Services;
 using WaveEngine.Framework.Services;
 using WaveEditor.Core.Helpers;
-using WaveEditor.Common;
 using WaveEngine.Common.Graphics;
 using WaveEditor.Core.Services;
 using WaveEngine.Common.Attributes;
@@ -18,12 +17,9 @@ using WaveEngine.Framework.Resources;
 using WaveEngine.Framework.Graphics;
 using WaveEngine.Framework.Models.Assets;
 using WaveEngine.Framework.Models;
-using WaveEngine.Framework.Graphics.QuickMeshes;
 using WaveEngine.Framework.Managers;
 using WaveEngine.Materials;
 using WaveEditor.Exporter.Utils;
-using WaveEditor.Core.Controls;
-using WaveEditor.Core.ViewModels.Behaviors;
 using WaveEditor.Core.Messages;
 
 namespace WaveEditor.Core.ViewModels

@@ -1,6 +1,4 @@
 using WaveEditor.Core.Messages;
-using WaveEditor.UIHelpers;
-using WaveEditor.Resources;
 using WaveEngine.Common.Attributes;
 using WaveEngine.Common.Graphics;
 using WaveEditor.Core.Commands;

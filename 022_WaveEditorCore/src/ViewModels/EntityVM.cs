@@ -2,7 +2,6 @@ namespace WaveEditor.Core.ViewModels {
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using System.ComponentModel;
 
     using WaveEngine.Framework;
     using WaveEngine.Framework.Graphics;

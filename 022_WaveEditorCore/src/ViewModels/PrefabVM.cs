@@ -140,7 +140,7 @@ namespace WaveEditor.Core.ViewModels
             : base(model)
         {
             this.name = Path.GetFileName(this.model.Path);
-            this.entityVM = new EntityVM(this.model.EntityModel, rootEntity: true);
+            this.entityVM = new EntityVM(this.model.EntityModel, null);
 
             // Refresh updates the temp copy and reloads the engine's cached prefab model before
             // the prefab is registered.
@@ -204,7 +204,7 @@ namespace WaveEditor.Core.ViewModels
                         this.model = WaveEditorServices.SerializationService.Deserialize<PrefabModel>(prefabFile);
                         this.model.Path = filePath;
                         this.name = Path.GetFileName(filePath);
-                        this.entityVM = new EntityVM(this.model.EntityModel, rootEntity: true);
+                        this.entityVM = new EntityVM(this.model.EntityModel, null);
                     }
                     catch (Exception)
                     {
@@ -234,7 +234,7 @@ namespace WaveEditor.Core.ViewModels
                     this.model.EntityModel = entity.GetEntityModel();
                 }
 
-                this.entityVM = new EntityVM(this.model.EntityModel, rootEntity: true);
+                this.entityVM = new EntityVM(this.model.EntityModel, null);
 
                 // The new prefab's root entity is centred before the file is first written.
                 this.entityVM.Center();

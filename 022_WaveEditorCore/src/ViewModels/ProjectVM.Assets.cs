@@ -577,10 +577,10 @@ namespace WaveEditor.Core.ViewModels
                     hasCreated = true;
                 }
 
-                string assetFullPath = assetVM.FullPath.ToBackwardSlash();
-                // The source file is matched against the asset's FullPath in backslash form,
-                // because the FileSystemInfo names being compared use backslashes.
-                original = files.Where(f => f.FullName == assetFullPath).FirstOrDefault();
+                string assetFullPath = assetVM.FullPath;
+                // The source file is matched against the asset's FullPath, which uses forward
+                // slashes, so the FileSystemInfo names are compared in that form.
+                original = files.Where(f => FileUtils.ToForwardSlash(f.FullName) == assetFullPath).FirstOrDefault();
 
                 if (!hasCreated)
                 {
@@ -636,8 +636,8 @@ namespace WaveEditor.Core.ViewModels
         private async Task RefreshAssetsAndMaterialsSubdirectories(DirectoryInfo root, AssetFilter assetFilter)
         {
             // Only visible directories without an extension count as subfolders. Paths are kept in
-            // backslash form so they compare equal to vm.FullPath.ToBackwardSlash().
-            var directories = root.GetDirectories().Where((d) => ((d.Attributes & FileAttributes.Hidden) == 0) && string.IsNullOrEmpty(Path.GetExtension(d.Name))).Select((d) => d.FullName).ToList();
+            // forward-slash form so they compare equal to vm.FullPath.
+            var directories = root.GetDirectories().Where((d) => ((d.Attributes & FileAttributes.Hidden) == 0) && string.IsNullOrEmpty(Path.GetExtension(d.Name))).Select((d) => FileUtils.ToForwardSlash(d.FullName)).ToList();
 
             List<AssetFolderVM> removeList = new List<AssetFolderVM>();
             List<Task> taskList = new List<Task>();
@@ -646,7 +646,7 @@ namespace WaveEditor.Core.ViewModels
             // still listed afterwards are new folders.
             foreach (var vm in this.foldersVM)
             {
-                var fullPath = vm.FullPath.ToBackwardSlash();
+                var fullPath = vm.FullPath;
                 if (directories.Contains(fullPath))
                 {
                     taskList.Add(vm.RefreshAssetsMaterialsPrefabs(assetFilter));

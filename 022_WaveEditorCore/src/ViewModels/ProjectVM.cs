@@ -157,6 +157,13 @@ namespace WaveEditor.Core.ViewModels
         {
         }
 
+        /// <summary>
+        /// The project file stays where it is, as with Delete.
+        /// </summary>
+        public override void MoveTo(AssetFolderVM newParentFolder)
+        {
+        }
+
         public Dictionary<string, MaterialVM> Materials
         {
             get

@@ -77,5 +77,15 @@ namespace WaveEditor.Core.Shared.Helpers
             // For a static field the instance argument is ignored.
             return this.member.GetValue(instance);
         }
+
+        /// <summary>
+        /// Sets the value of the field.
+        /// </summary>
+        /// <param name="instance">Instance value; a boxed struct is changed in its box.</param>
+        /// <param name="value">Value to set.</param>
+        public override void SetValue(ref object instance, object value)
+        {
+            this.member.SetValue(instance, value);
+        }
     }
 }
