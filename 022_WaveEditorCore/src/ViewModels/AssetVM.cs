@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using System.IO;
 using WaveEngine.Common;
 using WaveEngine.Common.Math;
-using WaveEditor.Exporter.Levels.WPK;
-using WaveEditor.Exporter.Services;
 using WaveEngine.Framework.Services;
 using WaveEditor.Core.Helpers;
 using WaveEngine.Common.Graphics;
