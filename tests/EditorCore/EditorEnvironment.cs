@@ -1,20 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using WaveEditor.Core;
 using WaveEngine.Common;
-using WaveEngine.Common.Features;
-using WaveEngine.Common.Graphics;
-using WaveEngine.Common.Guide;
-using WaveEngine.Common.Helpers;
-using WaveEngine.Common.Input;
-using WaveEngine.Common.IO;
-using WaveEngine.Common.Media;
 using WaveEngine.Framework;
 using WaveEngine.Framework.Services;
 using WaveEngine.Framework.Threading;
+using WaveEngine.Tests.Framework;
 
 namespace WaveEngine.Tests.EditorCore
 {
@@ -42,12 +38,41 @@ namespace WaveEngine.Tests.EditorCore
         }
 
         /// <summary>
+        /// Creates a Linux project in a new folder through the project service, which opens it.
+        /// </summary>
+        /// <param name="name">The project name.</param>
+        /// <returns>The project folder.</returns>
+        public static async Task<string> NewProject(string name)
+        {
+            string folder = NewFolder();
+            await WaveEditorServices.ProjectService.NewProject(name, folder, "2.5.0.0", new List<PlatformType> { PlatformType.Linux });
+            return Path.Combine(folder, name);
+        }
+
+        /// <summary>
+        /// Closes the open project and clears what it set in the game, so that the engine's tests
+        /// run after these find the game as it was.
+        /// </summary>
+        public static void Close()
+        {
+            if (root == null)
+            {
+                return;
+            }
+
+            WaveEditorServices.ProjectService.CloseProject();
+            Game.Current.GameInfo = null;
+            SerializerFactory.DefaultSerializationType = SerializationType.AUTO;
+        }
+
+        /// <summary>
         /// Starts the environment once.
         /// </summary>
         public static void Start()
         {
             lock (Gate)
             {
+                SerializerFactory.DefaultSerializationType = SerializationType.DATACONTRACT;
                 if (root != null)
                 {
                     return;
@@ -56,7 +81,6 @@ namespace WaveEngine.Tests.EditorCore
                 root = Path.Combine(Path.GetTempPath(), "EditorCoreTests", Guid.NewGuid().ToString("N"));
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
 
-                SerializerFactory.DefaultSerializationType = SerializationType.DATACONTRACT;
                 if (Game.Current == null)
                 {
                     new Game();
@@ -67,7 +91,7 @@ namespace WaveEngine.Tests.EditorCore
                     WaveServices.UnregisterService(platform);
                 }
 
-                WaveServices.RegisterService(new Platform(new LinuxApplication()));
+                WaveServices.RegisterService(new Platform(new FrameworkEnvironment.FakeApplication(PlatformType.Linux)));
 
                 // The game's task scheduler service, which the game creates and updates each frame.
                 var frameworkAssembly = typeof(Game).Assembly;
@@ -82,133 +106,6 @@ namespace WaveEngine.Tests.EditorCore
                     }
                 })
                 { IsBackground = true }.Start();
-            }
-        }
-
-        private class LinuxApplication : IApplication
-        {
-            public IAdapter Adapter { get; } = new LinuxAdapter();
-
-            public bool FullScreen { get; set; }
-
-            public int Width => 800;
-
-            public int Height => 600;
-
-            public double FrameRate => 60;
-
-            public bool IsEditor => true;
-
-            public ExecutionMode ExecutionMode => ExecutionMode.Editor;
-
-            public void Run()
-            {
-            }
-
-            public void Exit()
-            {
-            }
-
-            public void OnActivated()
-            {
-            }
-
-            public void OnDeactivate()
-            {
-            }
-
-            public void Initialize()
-            {
-            }
-
-            public void Update(TimeSpan elapsedTime)
-            {
-            }
-
-            public void Draw(TimeSpan elapsedTime)
-            {
-            }
-
-            public void ResizeScreen(int width, int height)
-            {
-            }
-
-            public void Dispose()
-            {
-            }
-        }
-
-        private class LinuxAdapter : IAdapter
-        {
-            public event EventHandler<SizeEventArgs> OnScreenSizeChanged;
-
-            public event EventHandler<DisplayOrientation> OnDisplayOrientationChanged;
-
-            public event EventHandler<BoolEventArgs> NativeAdVisibilityChanged;
-
-            public PlatformType Platform => PlatformType.Linux;
-
-            public PlatformFamily PlatformFamily => PlatformFamily.Desktop;
-
-            public AdapterType AdapterType => AdapterType.OpenTK;
-
-            public string OperatingSystem => "Linux";
-
-            public string OSVersion => Environment.OSVersion.VersionString;
-
-            public string DeviceUniqueID => string.Empty;
-
-            public string UserAgent => string.Empty;
-
-            public string AppVersion => string.Empty;
-
-            public string DeviceModel => string.Empty;
-
-            public string DeviceMake => string.Empty;
-
-            public string LocaleLanguage => "en";
-
-            public int Width => 800;
-
-            public int Height => 600;
-
-            public bool FullScreen { get; set; }
-
-            public DisplayOrientation DisplayOrientation => default(DisplayOrientation);
-
-            public bool AdvertismentVisible
-            {
-                set { }
-            }
-
-            public IGraphics Graphics => null;
-
-            public WaveEngine.Common.System.ISystem System => null;
-
-            public IIOManager IOManager => null;
-
-            public IMusicPlayer MusicPlayer => null;
-
-            public ISoundManager SoundManager => null;
-
-            public IMicrophone Microphone => null;
-
-            public IVideoPlayer VideoPlayer => null;
-
-            public IInput InputManager => null;
-
-            public IGuide Guide => null;
-
-            public IFeatures Features => null;
-
-            public IInAppPurchase InAppPurchase => null;
-
-            public ICameraCapture CameraCapture => null;
-
-            public ListenerFactory ListenersFactory => null;
-
-            public void Dispose()
-            {
             }
         }
     }

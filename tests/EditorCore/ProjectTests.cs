@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -11,10 +12,15 @@ namespace WaveEngine.Tests.EditorCore
 {
     /// <summary>
     /// Project creation from the templates and its load, as the editor's new project dialog runs
-    /// them through the project service.
+    /// them through the project service, and the mistakes that the dialog and the load check for.
     /// </summary>
-    public class ProjectTests
+    public class ProjectTests : IDisposable
     {
+        public void Dispose()
+        {
+            EditorEnvironment.Close();
+        }
+
         [Fact]
         public async Task ANewLinuxProjectIsCreatedFromTheTemplatesAndOpensOnItsScene()
         {
@@ -35,6 +41,23 @@ namespace WaveEngine.Tests.EditorCore
             Assert.Equal("Linux", project.ProfilesData.Profiles.Single().Name);
             Assert.Equal("MyScene.wscene", WaveEditorServices.ProjectService.CurrentScene.Name);
             Assert.Equal(Path.Combine(projectFolder, "My_Game.weproj").Replace('\\', '/'), WaveEditorServices.ConfigurationService.RecentProjects.First().Path);
+        }
+
+        [Fact]
+        public async Task ATakenProjectFolderABadNameAndAFileThatIsNoProjectAreRefused()
+        {
+            string projectFolder = await EditorEnvironment.NewProject("Taken");
+            string folder = Path.GetDirectoryName(projectFolder);
+
+            string error;
+            Assert.False(ProjectVM.CheckPath(folder, "Taken", out error));
+            Assert.Equal("Project folder not empty", error);
+            Assert.True(ProjectVM.CheckPath(folder, "Free", out error));
+            Assert.False(ProjectVM.CheckName("a/b", out error));
+            Assert.NotNull(error);
+
+            await WaveEditorServices.ProjectService.LoadProject(Path.Combine(projectFolder, "Taken.wgame"));
+            Assert.Null(WaveEditorServices.ProjectService.CurrentProject);
         }
     }
 }

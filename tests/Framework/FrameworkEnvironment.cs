@@ -91,11 +91,14 @@ namespace WaveEngine.Tests.Framework
             return scene;
         }
 
-        private class FakeApplication : IApplication
+        /// <summary>
+        /// An application of fixed size over an adapter of the given platform.
+        /// </summary>
+        internal class FakeApplication : IApplication
         {
-            public FakeApplication()
+            public FakeApplication(PlatformType platform = default(PlatformType))
             {
-                this.Adapter = new FakeAdapter();
+                this.Adapter = new FakeAdapter(platform);
             }
 
             public IAdapter Adapter { get; private set; }
@@ -151,13 +154,18 @@ namespace WaveEngine.Tests.Framework
 
         private class FakeAdapter : IAdapter
         {
+            public FakeAdapter(PlatformType platform)
+            {
+                this.Platform = platform;
+            }
+
             public event EventHandler<SizeEventArgs> OnScreenSizeChanged;
 
             public event EventHandler<DisplayOrientation> OnDisplayOrientationChanged;
 
             public event EventHandler<BoolEventArgs> NativeAdVisibilityChanged;
 
-            public PlatformType Platform => default(PlatformType);
+            public PlatformType Platform { get; }
 
             public PlatformFamily PlatformFamily => default(PlatformFamily);
 

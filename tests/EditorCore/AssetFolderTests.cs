@@ -1,0 +1,76 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using WaveEditor.Core;
+using WaveEditor.Core.Model;
+using WaveEditor.Core.Services;
+using WaveEngine.Framework.Models;
+using WaveEngine.Materials;
+using Xunit;
+
+namespace WaveEngine.Tests.EditorCore
+{
+    /// <summary>
+    /// The asset browser's folder and material operations, and the editor's settings.
+    /// </summary>
+    public class AssetFolderTests : IDisposable
+    {
+        public void Dispose()
+        {
+            EditorEnvironment.Close();
+        }
+
+        [Fact]
+        public async Task AFolderAndANewMaterialAreCreatedDuplicatedAndDeleted()
+        {
+            await EditorEnvironment.NewProject("Assets");
+            var folder = await WaveEditorServices.ProjectService.AssetFolder.AddNewFolder("Materials");
+            Assert.True(Directory.Exists(folder.FullPath));
+
+            // The material editor writes the new material under the name the folder has free.
+            string name = WaveEditorServices.NameService.NewAssetName("MyMaterial.wmat", folder);
+            Assert.Equal("MyMaterial.wmat", name);
+            WaveEditorServices.SerializationService.Serialize(Path.Combine(folder.FullPath, name), new MaterialModel { Material = new StandardMaterial() });
+            await folder.RefreshAssetsMaterialsPrefabs();
+            var material = folder.MaterialsVM.Single();
+            Assert.IsType<StandardMaterial>(material.Model.Material);
+            Assert.Equal("MyMaterial01.wmat", WaveEditorServices.NameService.NewAssetName("MyMaterial.wmat", folder));
+
+            var copy = folder.AddCopyMaterialVM(material);
+            Assert.Equal("MyMaterial01.wmat", copy.Name);
+            Assert.True(File.Exists(copy.FullPath));
+            Assert.NotEqual(material.Id, copy.Id);
+
+            copy.Delete();
+            Assert.False(File.Exists(copy.FullPath));
+            Assert.Equal(new[] { material }, folder.MaterialsVM);
+
+            folder.Delete();
+            Assert.False(Directory.Exists(folder.FullPath));
+            Assert.Empty(WaveEditorServices.ProjectService.AssetFolder.FoldersVM);
+        }
+
+        [Fact]
+        public void APreferenceWrittenToTheUserDataFileIsReadBack()
+        {
+            EditorEnvironment.Start();
+            var general = (GeneralDataModel)WaveEditorServices.ConfigurationService.Preferences["General"];
+            general.DefaultWorkSpace = "/home/user/games";
+            WaveEditorServices.ConfigurationService.WriteUserDataFile();
+
+            var reread = new ConfigurationService();
+
+            Assert.Equal("/home/user/games", reread.GetPreferenceProperty("DefaultWorkSpace"));
+            Assert.Equal(general.UndoRedoCapacity, reread.GetPreferenceProperty<int>("UndoRedoCapacity"));
+            Assert.Null(reread.GetPreferenceProperty("NoSuchPreference"));
+        }
+
+        [Fact]
+        public void ANameTakenInAListGetsTheFirstFreeCounter()
+        {
+            Assert.Equal("Layer02", new NameService().NewName("Layer", new[] { "Layer", "Layer01" }.ToList()));
+            Assert.Equal("Other", new NameService().NewName("Other", new[] { "Layer" }.ToList()));
+        }
+    }
+}
