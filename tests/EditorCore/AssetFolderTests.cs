@@ -22,7 +22,7 @@ namespace WaveEngine.Tests.EditorCore
         }
 
         [Fact]
-        public async Task AFolderAndANewMaterialAreCreatedDuplicatedAndDeleted()
+        public async Task AFolderAnImageAssetAndANewMaterialAreCreatedDuplicatedAndDeleted()
         {
             await EditorEnvironment.NewProject("Assets");
             var folder = await WaveEditorServices.ProjectService.AssetFolder.AddNewFolder("Materials");
@@ -45,6 +45,21 @@ namespace WaveEngine.Tests.EditorCore
             copy.Delete();
             Assert.False(File.Exists(copy.FullPath));
             Assert.Equal(new[] { material }, folder.MaterialsVM);
+
+            // An image copied in from outside becomes an asset beside its description, and is
+            // duplicated and deleted with it.
+            string source = Path.Combine(EditorEnvironment.NewFolder(), "wall.png");
+            File.WriteAllBytes(source, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
+            var asset = await folder.AddNewAsset(source);
+            Assert.True(File.Exists(asset.InfoPath));
+
+            var assetCopy = await folder.AddCopyAssetVM(asset);
+            Assert.Equal("wall01.png", assetCopy.Name);
+            Assert.True(File.Exists(assetCopy.FullPath) && File.Exists(assetCopy.InfoPath));
+
+            assetCopy.Delete();
+            Assert.False(File.Exists(assetCopy.FullPath) || File.Exists(assetCopy.InfoPath));
+            Assert.Equal(new[] { asset }, folder.AssetsVM);
 
             folder.Delete();
             Assert.False(Directory.Exists(folder.FullPath));

@@ -159,8 +159,8 @@ namespace WaveEditor.Dialogs
                 string.IsNullOrEmpty(this.nameEntry.Text) ||
                 !Directory.Exists(folderEntry.Text) ||
                 string.IsNullOrEmpty(this.versionsControl.ActiveText) ||
-                !ProjectVM.CheckName(this.nameEntry.Text, ref error) ||
-                !ProjectVM.CheckPath(this.folderEntry.Text, this.nameEntry.Text, ref error))
+                !ProjectVM.CheckName(this.nameEntry.Text, out error) ||
+                !ProjectVM.CheckPath(this.folderEntry.Text, this.nameEntry.Text, out error))
             {
                 this.buttonOk.Sensitive = false;
             }
