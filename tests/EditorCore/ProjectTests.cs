@@ -32,7 +32,8 @@ namespace WaveEngine.Tests.EditorCore
             Assert.True(File.Exists(Path.Combine(projectFolder, "My_Game.weproj")));
             Assert.True(File.Exists(Path.Combine(projectFolder, "My_Game.wgame")));
             Assert.True(File.Exists(Path.Combine(projectFolder, "My_Game_Linux.sln")));
-            Assert.Contains("class Program : WinGLApplication", File.ReadAllText(Path.Combine(projectFolder, "Launchers/Linux/Program.cs")));
+            Assert.True(File.Exists(Path.Combine(projectFolder, "Launchers/Linux/My_Game.csproj")));
+            Assert.Contains("class Program : WinGLApplication", File.ReadAllText(Path.Combine(projectFolder, "SharedSource/Main/Program.cs")));
             Assert.Contains("namespace My_Game", File.ReadAllText(Path.Combine(projectFolder, "SharedSource/Main/Game.cs")));
 
             ProjectVM project = WaveEditorServices.ProjectService.CurrentProject;
