@@ -45,7 +45,7 @@ namespace WaveEngine.Tests.Tasks
 
             Assert.True(new FileInfo(Path.Combine(this.output, "Content/Textures/Logo.png.wpk")).Length > 0);
             Assert.True(File.Exists(Path.Combine(this.output, "Content", SerializerProtobuf.ProtoSchemaFileName)));
-            Assert.NotEqual((byte)'<', File.ReadAllBytes(Path.Combine(this.output, "Content/Scenes/Main.wscene"))[0]);
+            Assert.DoesNotContain("<Scene", File.ReadAllText(Path.Combine(this.output, "Content/Scenes/Main.wscene")));
             Assert.Contains("Bundle: Content/Textures/Logo.png.wpk", log);
             Assert.Contains("Content files: Content/Textures/Logo.png.wpk;", log);
         }
