@@ -9,7 +9,6 @@ namespace WaveEditor.GTKUtils
     using WaveEditor.GTKUtils.Messages;
     using WaveEngine.Framework.Graphics;
     using WaveEngine.Framework.Models.Assets;
-    using WaveEditor.GTKUtils.Controls;
 
     /// <summary>
     /// Clips list widget.

@@ -7,7 +7,6 @@ namespace WaveEditor.GTKUtils {
 	using WaveEditor.GTKUtils.Messages;
 	using WaveEngine.Framework.Graphics;
 	using WaveEngine.Framework.Models.Assets;
-	using WaveEditor.GTKUtils.Controls;
 	
 	public partial class AnimationList2D {
 		

@@ -389,7 +389,7 @@ namespace WaveEditor.GTKUtils
                             new UserPromptMessage(
                                 "Cannot select new item",
                                 "There is no available item to select",
-                                UserPromptMessage.MessageType.Ok));
+                                UserPromptMessage.MessageType.Info));
                         return;
                     }
                 }

@@ -265,7 +265,7 @@ namespace WaveEditor.GTKUtils
             button.Relief = ReliefStyle.None;
 
             var image = new Gtk.Image();
-            image.Pixbuf = new Gdk.Pixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/DarkTheme/Platforms/" + iconFile));
+            image.Pixbuf = new Gdk.Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/DarkTheme/Platforms/" + iconFile));
             button.Image = image;
 
             this.hbox2.Add(button);

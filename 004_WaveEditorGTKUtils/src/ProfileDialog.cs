@@ -16,7 +16,7 @@ namespace WaveEditor.GTKUtils
 
         public ProfileDialog(ProfileListWidget owner)
         {
-            this.SetIconFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
+            this.SetIconFromFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
 
             this.Build();
 

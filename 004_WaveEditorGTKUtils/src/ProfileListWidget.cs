@@ -7,7 +7,7 @@ using System.IO;
 using WaveEditor.Core.Helpers;
 using WaveEditor.Core.Messages;
 using WaveEditor.Core.ViewModels;
-using WaveEditor.Core.WaveEditorServices;
+using static WaveEditor.Core.WaveEditorServices;
 using WaveEditor.GTKUtils.Helpers;
 using WaveEditor.GTKUtils.Widgets;
 using WaveEngine.Common;
@@ -35,12 +35,12 @@ namespace WaveEditor.GTKUtils
 
         static ProfileListWidget()
         {
-            platformsIcons.Add(PlatformType.Android, PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Helper.GetResourcePath("Icons/iconAndroid.png"))));
-            platformsIcons.Add(PlatformType.iOS, PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Helper.GetResourcePath("Icons/iconIOS.png"))));
-            platformsIcons.Add(PlatformType.Linux, PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Helper.GetResourcePath("Icons/iconLinux.png"))));
-            platformsIcons.Add(PlatformType.Mac, PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Helper.GetResourcePath("Icons/iconMac.png"))));
-            platformsIcons.Add(PlatformType.UWP, PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Helper.GetResourcePath("Icons/iconUniversalApp.png"))));
-            platformsIcons.Add(PlatformType.Windows, PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Helper.GetResourcePath("Icons/iconWindows.png"))));
+            platformsIcons.Add(PlatformType.Android, PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Helper.GetResourcePath("Icons/iconAndroid.png"))));
+            platformsIcons.Add(PlatformType.iOS, PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Helper.GetResourcePath("Icons/iconIOS.png"))));
+            platformsIcons.Add(PlatformType.Linux, PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Helper.GetResourcePath("Icons/iconLinux.png"))));
+            platformsIcons.Add(PlatformType.Mac, PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Helper.GetResourcePath("Icons/iconMac.png"))));
+            platformsIcons.Add(PlatformType.UWP, PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Helper.GetResourcePath("Icons/iconUniversalApp.png"))));
+            platformsIcons.Add(PlatformType.Windows, PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Helper.GetResourcePath("Icons/iconWindows.png"))));
         }
 
         public ProfileListWidget(List<ProfileModel> profiles)

@@ -54,13 +54,13 @@ namespace WaveEditor.GTKUtils.Dialogs
         /// match iconWidth and iconHeight. A missing image file throws during type initialization,
         /// so the first use of the class fails.
         /// </summary>
-        private static Gdk.Pixbuf modelIcon = new Gdk.Pixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Preview/model3d.png"))).ScaleSimple(50, 50, Gdk.InterpType.Bilinear);
-        private static Gdk.Pixbuf soundIcon = new Gdk.Pixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Preview/sound.png"))).ScaleSimple(50, 50, Gdk.InterpType.Bilinear);
-        private static Gdk.Pixbuf defaultIcon = new Gdk.Pixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Preview/unknown.png"))).ScaleSimple(50, 50, Gdk.InterpType.Bilinear);
-        private static Gdk.Pixbuf cubemapIcon = new Gdk.Pixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Preview/cubeMap.png"))).ScaleSimple(50, 50, Gdk.InterpType.Bilinear);
-        private static Gdk.Pixbuf spriteSheetIcon = new Gdk.Pixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Preview/spriteSheet.png"))).ScaleSimple(50, 50, Gdk.InterpType.Bilinear);
-        private static Gdk.Pixbuf fontIcon = new Gdk.Pixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Preview/font.png"))).ScaleSimple(50, 50, Gdk.InterpType.Bilinear);
-        private static Gdk.Pixbuf prefabIcon = new Gdk.Pixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Preview/prefab.png"))).ScaleSimple(50, 50, Gdk.InterpType.Bilinear);
+        private static Gdk.Pixbuf modelIcon = new Gdk.Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Preview/model3d.png"))).ScaleSimple(50, 50, Gdk.InterpType.Bilinear);
+        private static Gdk.Pixbuf soundIcon = new Gdk.Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Preview/sound.png"))).ScaleSimple(50, 50, Gdk.InterpType.Bilinear);
+        private static Gdk.Pixbuf defaultIcon = new Gdk.Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Preview/unknown.png"))).ScaleSimple(50, 50, Gdk.InterpType.Bilinear);
+        private static Gdk.Pixbuf cubemapIcon = new Gdk.Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Preview/cubeMap.png"))).ScaleSimple(50, 50, Gdk.InterpType.Bilinear);
+        private static Gdk.Pixbuf spriteSheetIcon = new Gdk.Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Preview/spriteSheet.png"))).ScaleSimple(50, 50, Gdk.InterpType.Bilinear);
+        private static Gdk.Pixbuf fontIcon = new Gdk.Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Preview/font.png"))).ScaleSimple(50, 50, Gdk.InterpType.Bilinear);
+        private static Gdk.Pixbuf prefabIcon = new Gdk.Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Preview/prefab.png"))).ScaleSimple(50, 50, Gdk.InterpType.Bilinear);
 
         private Gtk.VBox vbox2;
         private Gtk.Frame frame1;
@@ -224,7 +224,7 @@ namespace WaveEditor.GTKUtils.Dialogs
         private void LoadValues(string[] filter)
         {
             // Dummy option
-            this.store.AppendValues(PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources/blank.png"), iconWidth, iconHeight), "< Empty >", null);
+            this.store.AppendValues(PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources/blank.png"), iconWidth, iconHeight), "< Empty >", null);
 
             if (this.assetType == AssetType.Entity)
             {
@@ -333,9 +333,9 @@ namespace WaveEditor.GTKUtils.Dialogs
                             var primitives = (ModelType[])Enum.GetValues(typeof(ModelType));
                             for (int i = 0; i < primitives.Length; i++)
                             {
-                                // ModelType.None is skipped. The row payload is the enum value
+                                // ModelType.Custom (no primitive) is skipped. The row payload is the enum value
                                 // itself, not a view model.
-                                if (primitives[i] != ModelType.None)
+                                if (primitives[i] != ModelType.Custom)
                                 {
                                     this.store.AppendValues(modelIcon, primitives[i].ToString(), primitives[i]);
                                 }

@@ -3,7 +3,7 @@ using Gdk;
 using Gtk;
 using Mono.Unix;
 using Cairo;
-using WaveEditor.Core.WaveEditorServices;
+using static WaveEditor.Core.WaveEditorServices;
 using WaveEditor.Core.Model;
 using GLib;
 
@@ -30,7 +30,7 @@ namespace WaveEditor.GTKUtils.Dialogs
 
         private Gtk.DrawingArea drawingarea;
 
-        public Loading(bool blocked) : base(WindowType.Popup)
+        public Loading(bool blocked) : base(Gtk.WindowType.Popup)
         {
             this.space = 30.0f;
             this.circleWidth = 20.0f;

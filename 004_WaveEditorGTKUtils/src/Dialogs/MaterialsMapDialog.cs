@@ -59,7 +59,7 @@ namespace WaveEditor.GTKUtils.Dialogs
             this.model = model;
             this.result = new Dictionary<string, string>();
             this.materialsPaths = new Dictionary<string, string>();
-            this.SetIconFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
+            this.SetIconFromFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
 
             this.Build();
             this.LoadValues(source);
@@ -112,7 +112,7 @@ namespace WaveEditor.GTKUtils.Dialogs
             Gtk.Button bDelete = new Gtk.Button();
             bDelete.WidthRequest = 60;
             Gtk.Image imageDelete = new Gtk.Image();
-            imageDelete.Pixbuf = new Gdk.Pixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/minus.png")));
+            imageDelete.Pixbuf = new Gdk.Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/minus.png")));
             bDelete.Image = imageDelete;
             bDelete.Clicked += bDelete_Clicked;
             container.PackStart(bDelete, false, false, 0);

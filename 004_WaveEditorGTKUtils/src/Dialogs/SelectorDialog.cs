@@ -30,7 +30,7 @@ namespace WaveEditor.GTKUtils.Dialogs
         public SelectorDialog(System.Collections.IList options, string newItemLegend = null) : base()
         {
             this.options = options;
-            this.SetIconFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
+            this.SetIconFromFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
             this.Build();
             if (!string.IsNullOrEmpty(newItemLegend))
             {
@@ -113,7 +113,7 @@ namespace WaveEditor.GTKUtils.Dialogs
                 this.firstClick = true;
                 // This value is stored but not read in this class.
                 this.firstClickType = this.SelectedItem;
-                Timeout.Add(500, new TimeoutHandler(DoubleClickTimer));
+                GLib.Timeout.Add(500, new GLib.TimeoutHandler(DoubleClickTimer));
             }
             else
             {

@@ -187,7 +187,7 @@ namespace WaveEditor.GTKUtils.Widgets
                     this.bgColor = new Color(0.20f, 0.20f, 0.20f);
                     break;
 
-                case GeneralDataModel.Themes.White:
+                case GeneralDataModel.Themes.Light:
                     this.bgColor = new Color(245f / 255f, 245f / 255f, 245f / 255f);
                     break;
             }
@@ -248,7 +248,7 @@ namespace WaveEditor.GTKUtils.Widgets
                     this.bgColor = new Color(0.20f, 0.20f, 0.20f);
                     break;
 
-                case GeneralDataModel.Themes.White:
+                case GeneralDataModel.Themes.Light:
                     this.bgColor = new Color(245f / 255f, 245f / 255f, 245f / 255f);
                     break;
             }

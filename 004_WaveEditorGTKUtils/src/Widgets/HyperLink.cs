@@ -35,10 +35,10 @@ namespace WaveEditor.GTKUtils.Widgets
                 case GeneralDataModel.Themes.Dark:
                     normalColor = new Gdk.Color(76, 94, 110);
                     break;
-                case GeneralDataModel.Themes.White:
+                case GeneralDataModel.Themes.Light:
                     normalColor = new Gdk.Color(81, 137, 237);
                     break;
-                // Any theme other than Dark uses the same blue as White.
+                // Any theme other than Dark uses the same blue as Light.
                 default:
                     normalColor = new Gdk.Color(81, 137, 237);
                     break;

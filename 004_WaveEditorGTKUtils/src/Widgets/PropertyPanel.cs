@@ -173,11 +173,11 @@ namespace WaveEditor.GTKUtils.Widgets
 
             white = new Gdk.Color(255, 255, 255);
 
-            modelIcon = PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, WaveEditor.Core.Helpers.FileUtils.GetResourcePath("Preview/model3d.png"))).ScaleSimple(50, 50, InterpType.Bilinear);
-            soundIcon = PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, WaveEditor.Core.Helpers.FileUtils.GetResourcePath("Preview/sound.png"))).ScaleSimple(50, 50, InterpType.Bilinear);
-            unknowIcon = PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, WaveEditor.Core.Helpers.FileUtils.GetResourcePath("Preview/unknown.png"))).ScaleSimple(50, 50, InterpType.Bilinear);
-            fontIcon = PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, WaveEditor.Core.Helpers.FileUtils.GetResourcePath("Preview/font.png"))).ScaleSimple(50, 50, InterpType.Bilinear);
-            prefabIcon = PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, WaveEditor.Core.Helpers.FileUtils.GetResourcePath("Preview/prefab.png"))).ScaleSimple(50, 50, InterpType.Bilinear);
+            modelIcon = PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, WaveEditor.Core.Helpers.FileUtils.GetResourcePath("Preview/model3d.png"))).ScaleSimple(50, 50, InterpType.Bilinear);
+            soundIcon = PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, WaveEditor.Core.Helpers.FileUtils.GetResourcePath("Preview/sound.png"))).ScaleSimple(50, 50, InterpType.Bilinear);
+            unknowIcon = PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, WaveEditor.Core.Helpers.FileUtils.GetResourcePath("Preview/unknown.png"))).ScaleSimple(50, 50, InterpType.Bilinear);
+            fontIcon = PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, WaveEditor.Core.Helpers.FileUtils.GetResourcePath("Preview/font.png"))).ScaleSimple(50, 50, InterpType.Bilinear);
+            prefabIcon = PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, WaveEditor.Core.Helpers.FileUtils.GetResourcePath("Preview/prefab.png"))).ScaleSimple(50, 50, InterpType.Bilinear);
 
             comparator = new PropertyVM.PropertyNameCompare();
         }
@@ -1563,6 +1563,95 @@ namespace WaveEditor.GTKUtils.Widgets
                 tag = tag,
             };
             this.propertyMaps.Add(spinW, infoW);
+        }
+
+        private void Vector2_ValueChanged(object sender, System.EventArgs e)
+        {
+            this.UpdateVectorComponent<Vector2>(sender, (vector, axis, value) =>
+            {
+                if (axis == "X")
+                {
+                    vector.X = value;
+                }
+                else
+                {
+                    vector.Y = value;
+                }
+
+                return vector;
+            });
+        }
+
+        private void Vector3_ValueChanged(object sender, System.EventArgs e)
+        {
+            this.UpdateVectorComponent<Vector3>(sender, (vector, axis, value) =>
+            {
+                if (axis == "X")
+                {
+                    vector.X = value;
+                }
+                else if (axis == "Y")
+                {
+                    vector.Y = value;
+                }
+                else
+                {
+                    vector.Z = value;
+                }
+
+                return vector;
+            });
+        }
+
+        private void Vector4_ValueChanged(object sender, System.EventArgs e)
+        {
+            this.UpdateVectorComponent<Vector4>(sender, (vector, axis, value) =>
+            {
+                if (axis == "X")
+                {
+                    vector.X = value;
+                }
+                else if (axis == "Y")
+                {
+                    vector.Y = value;
+                }
+                else if (axis == "Z")
+                {
+                    vector.Z = value;
+                }
+                else
+                {
+                    vector.W = value;
+                }
+
+                return vector;
+            });
+        }
+
+        /// <summary>
+        /// Puts the spin's value into its axis (extra[0]) of the vector as the spins show it, the
+        /// converter's value when there is one (e.g. degrees); UpdateProperty converts it back,
+        /// writes it and raises PropertyChanged.
+        /// </summary>
+        private void UpdateVectorComponent<T>(object sender, Func<T, string, float, T> setAxis)
+        {
+            CustomSpinButton widget = sender as CustomSpinButton;
+            if (this.propertyMaps.ContainsKey(widget))
+            {
+                ObjectInfo objectInfo = this.propertyMaps[widget];
+                var property = this.currentInstance.Properties[objectInfo.propertyName];
+                if (property != null)
+                {
+                    object shownValue = property.Value;
+                    object convertedValue = objectInfo.converter?.Convert(shownValue);
+                    if (convertedValue is T)
+                    {
+                        shownValue = convertedValue;
+                    }
+
+                    this.UpdateProperty(widget, setAxis((T)shownValue, objectInfo.extra[0], (float)widget.Value));
+                }
+            }
         }
 
         /// <summary>
@@ -3136,7 +3225,7 @@ namespace WaveEditor.GTKUtils.Widgets
             path = (string)propertyValue;
             if (!string.IsNullOrEmpty(path))
             {
-                name = Path.GetFileNameWithoutExtension(path);
+                name = System.IO.Path.GetFileNameWithoutExtension(path);
             }
 
             switch (inputProperty.Type)
@@ -3526,7 +3615,7 @@ namespace WaveEditor.GTKUtils.Widgets
                                     this.PropertyChanged.Invoke(this, new PropertyChangedHandler { Container = this.currentInstance, Property = property, NewValue = newValue, OldValue = oldValue });
                                 }
 
-                                bEntityName.Text = Path.GetFileName(newValueName);
+                                bEntityName.Text = System.IO.Path.GetFileName(newValueName);
                                 bEntityName.Icon = modelIcon;
                             }
                             else
