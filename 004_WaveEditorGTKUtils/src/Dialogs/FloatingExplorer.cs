@@ -333,7 +333,7 @@ namespace WaveEditor.GTKUtils.Dialogs
                             var primitives = (ModelType[])Enum.GetValues(typeof(ModelType));
                             for (int i = 0; i < primitives.Length; i++)
                             {
-                                // ModelType.Custom (no primitive) is skipped. The row payload is the enum value
+                                // ModelType.Custom is skipped. The row payload is the enum value
                                 // itself, not a view model.
                                 if (primitives[i] != ModelType.Custom)
                                 {
