@@ -16,8 +16,9 @@ using Xunit;
 namespace WaveEngine.Tests.Components
 {
     /// <summary>
-    /// A cube with a standard material and a sprite, each behind its fixed camera, drawn on the
-    /// OpenGL adapter: the frame the host reads back shows both over the clear colour.
+    /// A lit cube with a standard material and a sprite, each behind its fixed camera, drawn on the
+    /// OpenGL adapter: the frame the host reads back shows both over the clear colour, and the
+    /// cube's top face, turned to the camera and the light, is lit.
     /// </summary>
     public class ComponentsFrameTests
     {
@@ -29,7 +30,8 @@ namespace WaveEngine.Tests.Components
             byte[] frame = AdapterDomain.Run(RenderOneFrame);
 
             Assert.Equal(ClearColor, Pixel(frame, 2, 2));
-            Assert.Equal(Color.Red, Pixel(frame, 160, 120));
+            Color top = Pixel(frame, 160, 120);
+            Assert.True(top.R > 200 && top.G < 30 && top.B < 30, top.ToString());
             Assert.Equal(Color.White, Pixel(frame, 20, 220));
         }
 
@@ -83,13 +85,15 @@ namespace WaveEngine.Tests.Components
                 this.RenderManager.RegisterLayer(new RenderLayer(DefaultLayers.OpaqueLayer));
                 this.RenderManager.RegisterLayer(new RenderLayer(DefaultLayers.AlphaLayer));
 
-                this.EntityManager.Add(new FixedCamera3D("camera3D", new Vector3(0, 0, 3), Vector3.Zero) { BackgroundColor = ClearColor });
+                this.EntityManager.Add(new FixedCamera3D("camera3D", new Vector3(0, 3, 0.5f), Vector3.Zero) { BackgroundColor = ClearColor });
                 this.EntityManager.Add(new FixedCamera2D("camera2D") { CameraOrder = 1, ClearFlags = ClearFlags.DepthAndStencil });
 
+                // No rotation: the light shines straight down.
+                this.EntityManager.Add(new DirectionalLight("light", Vector3.Zero));
                 this.EntityManager.Add(new Entity("cube")
                     .AddComponent(new Transform3D())
                     .AddComponent(new CubeMesh())
-                    .AddComponent(new MaterialComponent() { Material = new StandardMaterial(Color.Red, DefaultLayers.Opaque) { LightingEnabled = false } })
+                    .AddComponent(new MaterialComponent() { Material = new StandardMaterial(Color.Red, DefaultLayers.Opaque) { LightingEnabled = true } })
                     .AddComponent(new MeshRenderer()));
 
                 this.EntityManager.Add(new Entity("sprite")

@@ -19,15 +19,16 @@ namespace WaveEngine.OpenGL
 
         public RasterizerStateDescriptionGL(ref RasterizerStateDescription description)
         {
-            // CullMode.None also yields Back here; whether culling happens at all is carried by
-            // EnableCulling.
+            // CullMode names a winding; GL culls front or back faces of the front face direction
+            // set below. CullMode.None also yields Back here; whether culling happens at all is
+            // carried by EnableCulling.
             switch (description.CullMode)
             {
                 case Common.Graphics.CullMode.CullClockwiseFace:
-                    CullMode = CullFaceMode.Back;
+                    CullMode = description.FrontCounterClockwise ? CullFaceMode.Back : CullFaceMode.Front;
                     break;
                 case Common.Graphics.CullMode.CullCounterClockwiseFace:
-                    CullMode = CullFaceMode.Front;
+                    CullMode = description.FrontCounterClockwise ? CullFaceMode.Front : CullFaceMode.Back;
                     break;
                 default:
                     CullMode = CullFaceMode.Back;
