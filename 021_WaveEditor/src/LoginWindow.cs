@@ -127,19 +127,19 @@ namespace WaveEditor {
                 switch (result)
                 {
                 // Results that are not listed leave the form as it is, with no message.
-                case AuthenticationService.AuthenticationResult.NoInternet:
+                case AuthenticationService.AuthenticationResult.InternetConnectionError:
                     this.SetErrorText("Internet Connection off");
                     break;
-                case AuthenticationService.AuthenticationResult.ErrorMessage:
+                case AuthenticationService.AuthenticationResult.AuthenticationError:
                     this.SetErrorText("User or Password incorrect");
                     break;
                 case AuthenticationService.AuthenticationResult.DeserializerError:
                     this.SetErrorText("Invalid response");
                     break;
-                case AuthenticationService.AuthenticationResult.Success:
+                case AuthenticationService.AuthenticationResult.LoginOk:
                     this.GrantAccess();
                     break;
-                case AuthenticationService.AuthenticationResult.PolicyUpdate:
+                case AuthenticationService.AuthenticationResult.AgreeProtectionPolicy:
                     this.ShowPolicyUpdate();
                     break;
                 }
@@ -170,19 +170,19 @@ namespace WaveEditor {
                 var evaluateResult = WaveEditorServices.AuthenticationService.Authenticate(this.userEntry.Text, this.passwordEntry.Text, rememberCheckbox.Active).Result;
                 switch (evaluateResult)
                 {
-                case AuthenticationService.AuthenticationResult.NoInternet:
+                case AuthenticationService.AuthenticationResult.InternetConnectionError:
                     this.SetErrorText("Internet Connection off");
                     break;
-                case AuthenticationService.AuthenticationResult.ErrorMessage:
+                case AuthenticationService.AuthenticationResult.AuthenticationError:
                     this.SetErrorText("User or Password incorrect");
                     break;
                 case AuthenticationService.AuthenticationResult.DeserializerError:
                     this.SetErrorText("Deserializer message error");
                     break;
-                case AuthenticationService.AuthenticationResult.Success:
+                case AuthenticationService.AuthenticationResult.LoginOk:
                     this.GrantAccess();
                     break;
-                case AuthenticationService.AuthenticationResult.PolicyUpdate:
+                case AuthenticationService.AuthenticationResult.AgreeProtectionPolicy:
                     this.ShowPolicyUpdate();
                     break;
                 }

@@ -41,7 +41,7 @@ namespace WaveEditor
         {
             // Set before any service is touched, so everything loaded later uses DataContract
             // serialization.
-            SerializerFactory.DefaultSerializationType = WaveEngine.Framework.SerializationType.DataContract;
+            SerializerFactory.DefaultSerializationType = WaveEngine.Framework.SerializationType.DATACONTRACT;
 
             // Runs before Application.Init and before any window exists, so every widget is
             // created with the parsed style.
@@ -124,7 +124,7 @@ namespace WaveEditor
         private static void ExceptionManager_UnhandledException(GLib.UnhandledExceptionArgs args)
         {
             WaveEditorServices.LogService.TraceError("UnhandledException", args.ExceptionObject.ToString());
-            WaveEditorServices.MessengerService.Send(new UserPromptMessage("UnhandledException", args.ExceptionObject.ToString(), UserPromptMessage.MessageType.UnhandledException));
+            WaveEditorServices.MessengerService.Send(new UserPromptMessage("UnhandledException", args.ExceptionObject.ToString(), UserPromptMessage.MessageType.Error));
             // The application exits after the error is logged and the prompt message is sent.
             args.ExitApplication = true;
         }

@@ -824,10 +824,10 @@ namespace WaveEditor.DockPanels
         {
             switch (this.currentMode)
             {
-                case Core.Messages.ModeChangedMessage.Modes.M3D:
+                case Core.Messages.ModeChangedMessage.Modes.mode3D:
                     this.Add3DMenu(ref menu, parent);
                     break;
-                case Core.Messages.ModeChangedMessage.Modes.M2D:
+                case Core.Messages.ModeChangedMessage.Modes.mode2D:
                 default:
                     this.Add2DMenu(ref menu, parent);
                     break;
@@ -860,17 +860,17 @@ namespace WaveEditor.DockPanels
             var lightSubMenu = new Gtk.Menu();
 
             var pointLight = new Gtk.MenuItem("Point Light");
-            pointLight.ButtonPressEvent += (s, o) => { WaveEditorServices.MessengerService.Send(new CreateLightMessage(CreateLightMessage.LightType.PointLight3D, parent)); };
+            pointLight.ButtonPressEvent += (s, o) => { WaveEditorServices.MessengerService.Send(new CreateLightMessage(CreateLightMessage.LightType.Point, parent)); };
 
             lightSubMenu.Add(pointLight);
 
             var directionalLight = new Gtk.MenuItem("Directional Light");
-            directionalLight.ButtonPressEvent += (s, o) => { WaveEditorServices.MessengerService.Send(new CreateLightMessage(CreateLightMessage.LightType.DirectionalLight3D, parent)); };
+            directionalLight.ButtonPressEvent += (s, o) => { WaveEditorServices.MessengerService.Send(new CreateLightMessage(CreateLightMessage.LightType.Directional, parent)); };
 
             lightSubMenu.Add(directionalLight);
 
             var spotLight = new Gtk.MenuItem("Spot Light");
-            spotLight.ButtonPressEvent += (s, o) => { WaveEditorServices.MessengerService.Send(new CreateLightMessage(CreateLightMessage.LightType.SpotLight3D, parent)); };
+            spotLight.ButtonPressEvent += (s, o) => { WaveEditorServices.MessengerService.Send(new CreateLightMessage(CreateLightMessage.LightType.Spot, parent)); };
 
             lightSubMenu.Add(spotLight);
 
@@ -976,7 +976,7 @@ namespace WaveEditor.DockPanels
             particle.ButtonPressEvent += (s, o) => { WaveEditorServices.MessengerService.Send(new CreateParticleMessage(CreateParticleMessage.Types.Particle3D, parent)); };
 
             var emptyEntity = new Gtk.MenuItem("Empty Entity 3D");
-            emptyEntity.ButtonPressEvent += (s, o) => { WaveEditorServices.MessengerService.Send(new CreateEmptyEntityMessage(CreateEmptyEntityMessage.Types.Entity3D, parent)); };
+            emptyEntity.ButtonPressEvent += (s, o) => { WaveEditorServices.MessengerService.Send(new CreateEmptyEntityMessage(CreateEmptyEntityMessage.Types.Empty3D, parent)); };
 
             menu.Add(cameras);
             menu.Add(lights);
@@ -1046,7 +1046,7 @@ namespace WaveEditor.DockPanels
             particle.ButtonPressEvent += (s, o) => { WaveEditorServices.MessengerService.Send(new CreateParticleMessage(CreateParticleMessage.Types.Particle2D, parent)); };
 
             var emptyEntity = new Gtk.MenuItem("Empty Entity 2D");
-            emptyEntity.ButtonPressEvent += (s, o) => { WaveEditorServices.MessengerService.Send(new CreateEmptyEntityMessage(CreateEmptyEntityMessage.Types.Entity2D, parent)); };
+            emptyEntity.ButtonPressEvent += (s, o) => { WaveEditorServices.MessengerService.Send(new CreateEmptyEntityMessage(CreateEmptyEntityMessage.Types.Empty2D, parent)); };
 
             menu.Add(cameras);
             menu.Add(sprite);
@@ -1147,35 +1147,32 @@ namespace WaveEditor.DockPanels
             Gdk.Pixbuf entityIconGraph;
             switch (entity.EntityType)
             {
-                case EntityVM.EntityTypes.Entity3D:
+                case EntityVM.EntityTypes.Model:
                     entityIconGraph = entityIcon;
                     break;
-                case EntityVM.EntityTypes.Camera3D:
+                case EntityVM.EntityTypes.Camera:
                     entityIconGraph = cameraIcon;
                     break;
-                case EntityVM.EntityTypes.PointLight3D:
+                case EntityVM.EntityTypes.PointLight:
                     entityIconGraph = pLightIcon;
                     break;
-                case EntityVM.EntityTypes.DirectionalLight3D:
+                case EntityVM.EntityTypes.DirectionalLight:
                     entityIconGraph = dLightIcon;
                     break;
-                case EntityVM.EntityTypes.SpotLight3D:
+                case EntityVM.EntityTypes.SpotLight:
                     entityIconGraph = sLightIcon;
                     break;
-                case EntityVM.EntityTypes.Sprite2D:
+                case EntityVM.EntityTypes.Sprite:
                     entityIconGraph = spriteIcon;
                     break;
-                case EntityVM.EntityTypes.Sound3D:
+                case EntityVM.EntityTypes.Sound:
                     entityIconGraph = soundIcon;
                     break;
-                case EntityVM.EntityTypes.UIComponent:
+                case EntityVM.EntityTypes.UI:
                     entityIconGraph = UIIcon;
                     break;
-                case EntityVM.EntityTypes.Particle:
+                case EntityVM.EntityTypes.ParticleSystem:
                     entityIconGraph = particleIcon;
-                    break;
-                case EntityVM.EntityTypes.Prefab:
-                    entityIconGraph = entityIcon;
                     break;
                 default:
                     entityIconGraph = entityIcon;

@@ -229,16 +229,16 @@ namespace WaveEditor.DockPanels
 					case CursorChangedMessage.Cursors.ScaleR:
 						this.GdkWindow.Cursor = this.scaleRCursor;
 						break;
-					case CursorChangedMessage.Cursors.ScaleLU:
+					case CursorChangedMessage.Cursors.ScaleLUC:
 						this.GdkWindow.Cursor = this.scaleLUC;
 						break;
-					case CursorChangedMessage.Cursors.ScaleLD:
+					case CursorChangedMessage.Cursors.ScaleLDC:
 						this.GdkWindow.Cursor = this.scaleLDC;
 						break;
-					case CursorChangedMessage.Cursors.ScaleRU:
+					case CursorChangedMessage.Cursors.ScaleRUC:
 						this.GdkWindow.Cursor = this.scaleRUC;
 						break;
-					case CursorChangedMessage.Cursors.ScaleRD:
+					case CursorChangedMessage.Cursors.ScaleRDC:
 						this.GdkWindow.Cursor = this.scaleRDC;
 						break;
 					case CursorChangedMessage.Cursors.Pan:
