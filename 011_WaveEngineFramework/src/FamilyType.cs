@@ -27,5 +27,20 @@ namespace WaveEngine.Framework
         /// All behaviors.
         /// </summary>
         AllBehaviors = DefaultBehavior | PriorityBehavior | PhysicsBehavior,
+
+        /// <summary>
+        /// Editor helpers that follow or measure entities; updated with the default behaviors.
+        /// </summary>
+        Math = DefaultBehavior,
+
+        /// <summary>
+        /// Editor helpers that map the mouse onto render targets; updated with the default behaviors.
+        /// </summary>
+        Matrix = DefaultBehavior,
+
+        /// <summary>
+        /// Editor viewport cameras; updated with the default behaviors.
+        /// </summary>
+        Application = DefaultBehavior,
     }
 }

@@ -63,7 +63,7 @@ namespace WaveEditor {
             // Kept transparent until RecoverSession reports back, so a restored session can open
             // the editor without the form flashing on screen.
             this.Opacity = 0;
-            this.SetIconFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources/AppIcon.ico"));
+            this.SetIconFromFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources/AppIcon.ico"));
             // Drops the placeholder frame caption that Build attaches.
             this.frame1.LabelWidget = null;
             this.version.ModifyFont(Pango.FontDescription.FromString("Arial 10"));
@@ -312,7 +312,7 @@ namespace WaveEditor {
             this.logo.WidthRequest = 100;
             this.logo.HeightRequest = 110;
             this.logo.Name = "logo";
-            this.logo.Pixbuf = new Gdk.Pixbuf (Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "./Resources/logoAbout.png"));
+            this.logo.Pixbuf = new Gdk.Pixbuf (System.IO.Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "./Resources/logoAbout.png"));
             this.hbox3.Add (this.logo);
             Gtk.Box.BoxChild logoChild = ((Gtk.Box.BoxChild)(this.hbox3 [this.logo]));
             logoChild.Position = 0;

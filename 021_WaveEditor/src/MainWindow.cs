@@ -6,6 +6,7 @@ using Mono.Unix;
 using WaveEditor.Core;
 using WaveEditor.Core.Messages;
 using WaveEditor.Dialogs;
+using WaveEditor.Core.Services.Interfaces;
 using WaveEditor.DockPanels;
 using WaveEditor.GTKUtils;
 
@@ -37,8 +38,7 @@ namespace WaveEditor
         private UnitsChangedMessage.HelperType currentHelper;
 
         /// <summary>
-        /// Gets or sets the project (.weproj or .sln) opened when the window is shown; with none
-        /// the start page opens.
+        /// Gets or sets the project (.weproj or .sln) opened when the window is shown.
         /// </summary>
         public string InitProject { get; set; }
 
@@ -82,7 +82,8 @@ namespace WaveEditor
         }
 
         /// <summary>
-        /// Opens the project given on the command line, or else the start page.
+        /// Opens the project given on the command line, or else the start page when the
+        /// preferences ask for it.
         /// </summary>
         protected override void OnShown()
         {
@@ -90,7 +91,10 @@ namespace WaveEditor
 
             if (string.IsNullOrEmpty(this.InitProject))
             {
-                this.ShowStartPage();
+                if (WaveEditorServices.ConfigurationService.GetPreferenceProperty<bool>("StartPageAtStartup"))
+                {
+                    this.ShowStartPage();
+                }
             }
             else
             {
@@ -306,7 +310,12 @@ namespace WaveEditor
             this.AddItem(file, "_Save Project", projectService.SaveProject);
             file.Append(new SeparatorMenuItem());
             this.AddItem(file, "Start _Page", this.ShowStartPage);
-            this.AddItem(file, "P_references...", () => this.ShowSettings("Preferences", WaveEditorServices.ConfigurationService.Information, WaveEditorServices.ConfigurationService.Save));
+            this.AddItem(file, "P_references...", () =>
+            {
+                var configurationService = WaveEditorServices.ConfigurationService;
+                var preferences = new Core.Model.InformationModel() { Categories = configurationService.Preferences };
+                this.ShowSettings("Preferences", preferences, configurationService.WriteUserDataFile);
+            });
             file.Append(new SeparatorMenuItem());
             this.AddItem(file, "E_xit", Application.Quit);
 

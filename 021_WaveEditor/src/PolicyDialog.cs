@@ -26,7 +26,7 @@ namespace WaveEditor
         {
             this.Build();
 
-            this.SetIconFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
+            this.SetIconFromFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
 
             this.name.ModifyFont(Pango.FontDescription.FromString("Arial 20"));
 

@@ -14,7 +14,7 @@ namespace WaveEditor {
         
         public SplashScreen () : 
         base (Gtk.WindowType.Toplevel) {
-            this.SetIconFromFile (Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
+            this.SetIconFromFile (System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
             this.Build ();
             // Ticks about every 16 ms; 20 ticks of 0.05 reach opacity 1.0 in roughly 320 ms.
             GLib.Timeout.Add (16, new GLib.TimeoutHandler (OnTimer));
@@ -47,7 +47,7 @@ namespace WaveEditor {
            
             this.splash = new Gtk.Image ();
             this.splash.Name = "splash";
-            this.splash.Pixbuf = new Gdk.Pixbuf (Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "./Resources/SplashScreen.png"));
+            this.splash.Pixbuf = new Gdk.Pixbuf (System.IO.Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "./Resources/SplashScreen.png"));
             this.Add (this.splash);
             
             if ((this.Child != null)) {

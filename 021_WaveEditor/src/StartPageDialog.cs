@@ -63,7 +63,7 @@ namespace WaveEditor
 
         public StartPageDialog() : base()
         {
-            this.SetIconFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
+            this.SetIconFromFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
 
             this.Build();
 
@@ -132,7 +132,7 @@ namespace WaveEditor
             {
                 foreach (var recent in projects)
                 {
-                    var recentButton = new HyperLink(Path.GetFileNameWithoutExtension(recent.Path));
+                    var recentButton = new HyperLink(System.IO.Path.GetFileNameWithoutExtension(recent.Path));
                     // Each iteration captures its own recent entry, so every button loads its own
                     // path.
                     recentButton.Clicked += (s, e) =>

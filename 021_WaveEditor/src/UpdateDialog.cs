@@ -31,7 +31,7 @@ namespace WaveEditor {
         /// </summary>
         public UpdateDialog(Dictionary<string, string> result) {
             this.Build();
-            this.SetIconFromFile (Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
+            this.SetIconFromFile (System.IO.Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
             this.name.ModifyFont(Pango.FontDescription.FromString("Arial 18"));
             this.version.ModifyFont(Pango.FontDescription.FromString("Arial 10"));
             

@@ -43,7 +43,7 @@ namespace WaveEditor.Dialogs
 		/// </summary>
 		public About()
 		{
-            this.SetIconFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
+            this.SetIconFromFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
             this.Build();
 			// Font names are Pango strings that combine family and point size.
 			this.name.ModifyFont(FontDescription.FromString("Arial 28"));

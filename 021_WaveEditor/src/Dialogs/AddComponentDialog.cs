@@ -2,6 +2,7 @@ using System;
 using Gtk;
 using Pango;
 using GLib;
+using Timeout = GLib.Timeout;
 using System.Collections.Generic;
 using System.Linq;
 using WaveEngine.Common.Serialization;

@@ -18,7 +18,7 @@ namespace WaveEditor.Dialogs
         {
             // The icon is loaded from the Resources folder next to the executable, whatever the
             // working directory.
-            this.SetIconFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
+            this.SetIconFromFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
             this.Build();
         }
     }

@@ -47,7 +47,7 @@ namespace WaveEditor.Dialogs
             : base(Gtk.WindowType.Toplevel)
         {
             this.Build();
-            this.SetIconFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources/AppIcon.ico"));
+            this.SetIconFromFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources/AppIcon.ico"));
             this.layerDictionary = new Dictionary<int, bool>();
 
             this.CreateLayerList();

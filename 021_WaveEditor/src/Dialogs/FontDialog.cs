@@ -5,6 +5,7 @@ using Pango;
 using System.IO;
 using WaveEditor.Core;
 using WaveEditor.Core.Services;
+using WaveEditor.Exporter;
 
 namespace WaveEditor.Dialogs
 {
@@ -32,7 +33,7 @@ namespace WaveEditor.Dialogs
         ScrolledWindow scrolledwindow3;
         TreeView fontSizeTreeView;
         Frame frame1;
-        Alignment GtkAlignment2;
+        Gtk.Alignment GtkAlignment2;
         Label preview;
         Label GtkLabel2;
         Button buttonCancel;
@@ -41,7 +42,7 @@ namespace WaveEditor.Dialogs
 		public FontDialog()
 		{
             // Unlike FloatingShowOptions, the icon is set before Build runs.
-            this.SetIconFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
+            this.SetIconFromFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
             this.Build();
 
 			familyStore = new ListStore(typeof(string));

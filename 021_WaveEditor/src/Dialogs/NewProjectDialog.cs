@@ -60,7 +60,7 @@ namespace WaveEditor.Dialogs
         {
             // The icon path is taken from the application base directory, so it does not depend on
             // the working directory.
-            SetIconFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
+            SetIconFromFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
             this.Build();
 
             // Windows platform cannot be deselect
@@ -159,8 +159,8 @@ namespace WaveEditor.Dialogs
                 string.IsNullOrEmpty(this.nameEntry.Text) ||
                 !Directory.Exists(folderEntry.Text) ||
                 string.IsNullOrEmpty(this.versionsControl.ActiveText) ||
-                !ProjectVM.CheckName(this.nameEntry.Text, ref error) ||
-                !ProjectVM.CheckPath(this.folderEntry.Text, this.nameEntry.Text, ref error))
+                !ProjectVM.CheckName(this.nameEntry.Text, out error) ||
+                !ProjectVM.CheckPath(this.folderEntry.Text, this.nameEntry.Text, out error))
             {
                 this.buttonOk.Sensitive = false;
             }

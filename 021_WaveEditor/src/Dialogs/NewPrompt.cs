@@ -33,7 +33,7 @@ namespace WaveEditor.Dialogs
 		/// <param name="defaultName">Default name.</param>
 		public NewPrompt(string title, string text, string defaultName)
 		{
-            this.SetIconFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
+            this.SetIconFromFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
             this.Build();
 			this.Title = title;
 			this.label.Text = text;

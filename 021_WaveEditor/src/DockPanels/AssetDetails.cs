@@ -13,6 +13,7 @@ using WaveEditor.Core.Messages;
 using WaveEditor.Core.ViewModels;
 using WaveEditor.Core.Services;
 using WaveEditor.Core.Helpers;
+using FileUtils = WaveEditor.Core.Helpers.FileUtils;
 using WaveEditor.GTKUtils.Helpers;
 using WaveEditor.Dialogs;
 using WaveEditor.Widgets;
@@ -125,7 +126,7 @@ namespace WaveEditor.DockPanels
 
         public void SetThemeIcons()
         {
-            this.MenuButton.Image = new Image(new Pixbuf(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/plus.png"))));
+            this.MenuButton.Image = new Image(new Pixbuf(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/plus.png"))));
         }
         #endregion
 
@@ -923,7 +924,7 @@ namespace WaveEditor.DockPanels
                     {
                         try
                         {
-                            var name = Path.GetFileNameWithoutExtension(filename);
+                            var name = System.IO.Path.GetFileNameWithoutExtension(filename);
                             // An existing name prompts for each file; replacing deletes the old
                             // asset first so the import does not collide with it.
                             if (this.selectedFolder.Exists(name))

@@ -126,7 +126,7 @@ namespace WaveEditor.DockPanels
 
         static AssetsHierarchy()
         {
-            folderIcon = PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/folder.png")));
+            folderIcon = PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/folder.png")));
         }
 
         /// <summary>
@@ -194,7 +194,7 @@ namespace WaveEditor.DockPanels
         /// </summary>
         public void SetThemeIcons()
         {
-            this.MenuButton.Image = new Gtk.Image(new Pixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/plus.png"))));
+            this.MenuButton.Image = new Gtk.Image(new Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/plus.png"))));
         }
 
         private void RegisterMessages()
@@ -315,7 +315,7 @@ namespace WaveEditor.DockPanels
             var newIter = this.store.AppendValues(
                 parentIter,
                 folderIcon,
-                Path.GetFileName(newAssetFolder.FullPath),
+                System.IO.Path.GetFileName(newAssetFolder.FullPath),
                 newAssetFolder);
 
             foreach (var child in newAssetFolder.FoldersVM)
@@ -433,7 +433,7 @@ namespace WaveEditor.DockPanels
                     // Counters are reset only when there is a root folder; with no project the
                     // label keeps its previous numbers.
                     this.assetCount = this.prefabCount = this.materialCount = this.sceneCount = 0;
-                    var rootIter = this.store.AppendValues(folderIcon, Path.GetFileName(rootFolder.FullPath), rootFolder);
+                    var rootIter = this.store.AppendValues(folderIcon, System.IO.Path.GetFileName(rootFolder.FullPath), rootFolder);
                     this.CreateTree(rootFolder, rootIter);
                     this.NumAssets.Text = string.Format("{0} Assets - {1} Materials - {2} Scenes", this.assetCount, this.materialCount, this.sceneCount);
                 }
@@ -463,7 +463,7 @@ namespace WaveEditor.DockPanels
         {
             foreach (var directory in rootFolder.FoldersVM)
             {
-                var currentIter = this.store.AppendValues(rootIter, folderIcon, Path.GetFileName(directory.FullPath), directory);
+                var currentIter = this.store.AppendValues(rootIter, folderIcon, System.IO.Path.GetFileName(directory.FullPath), directory);
                 this.CreateTree(directory, currentIter);
             }
             this.assetCount += rootFolder.AssetsVM.Count;
@@ -709,7 +709,7 @@ namespace WaveEditor.DockPanels
                 // FullPath and the stored view models.
                 foreach (var item in this.selectedFolder.FoldersVM)
                 {
-                    childIter = this.store.AppendValues(treeIter, folderIcon, Path.GetFileName(item.FullPath), item);
+                    childIter = this.store.AppendValues(treeIter, folderIcon, System.IO.Path.GetFileName(item.FullPath), item);
                     // This also adds the subfolders' counts to the counter fields without
                     // resetting them, so the label totals can drift until the next full refresh.
                     this.CreateTree(item, childIter);
@@ -882,7 +882,7 @@ namespace WaveEditor.DockPanels
                     {
                         try
                         {
-                            var nameWaveAsset = Path.GetFileNameWithoutExtension(filename);
+                            var nameWaveAsset = System.IO.Path.GetFileNameWithoutExtension(filename);
                             // Names are compared without the file extension, so importing
                             // "rock.png" asks about an existing "rock" asset of any type.
                             if (this.selectedFolder.Exists(nameWaveAsset))
@@ -1008,7 +1008,7 @@ namespace WaveEditor.DockPanels
                         // to be the row for currentFolder.
                         if (this.store.GetIter(out treeIter, this.selectedTreePath))
                         {
-                            TreeIter childIter = this.store.AppendValues(treeIter, folderIcon, Path.GetFileName(newFolder.FullPath), newFolder);
+                            TreeIter childIter = this.store.AppendValues(treeIter, folderIcon, System.IO.Path.GetFileName(newFolder.FullPath), newFolder);
                             this.selectedTreePath = this.store.GetPath(childIter);
                             this.assetTreeView.Selection.SelectPath(this.selectedTreePath);
                             this.assetTreeView.ExpandRow(this.store.GetPath(treeIter), false);
@@ -1264,7 +1264,7 @@ namespace WaveEditor.DockPanels
             this.MenuButton.Name = "MenuButton";
             this.MenuButton.UseUnderline = true;
             Gtk.Image menuButtonImage = new Gtk.Image();
-            menuButtonImage.Pixbuf = new Pixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/DarkTheme/Icons/plus.png"));
+            menuButtonImage.Pixbuf = new Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/DarkTheme/Icons/plus.png"));
             this.MenuButton.Image = menuButtonImage;
             this.hbox1.Add(this.MenuButton);
             Gtk.Box.BoxChild menuButtonChild = (Gtk.Box.BoxChild)this.hbox1[this.MenuButton];

@@ -4,8 +4,8 @@ using Gtk;
 using WaveEditor.Core;
 using WaveEditor.Core.Messages;
 using WaveEditor.Core.Model;
-using WaveEditor.Core.Services.LogService;
-using WaveEditor.Core.Services.UserPreferencesService;
+using WaveEditor.Core.Services;
+using WaveEditor.Core.Shared.Services;
 using WaveEngine.Common.Helpers;
 using Docking;
 

@@ -141,17 +141,17 @@ namespace WaveEditor.DockPanels
 
         static EntitiesHierarchy()
         {
-            sceneIcon = PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/scene.png")));
-            entityIcon = PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/entity.png")));
-            cameraIcon = PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/camera.png")));
-            pLightIcon = PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("/Icons/pLight.png")));
-            dLightIcon = PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/dLight.png")));
-            sLightIcon = PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/sLight.png")));
-            spriteIcon = PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/sprite.png")));
-            particleIcon = PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/particles.png")));
-            UIIcon = PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/UI.png")));
-            soundIcon = PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/sound.png")));
-            prefabIcon = PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/prefab.png")));
+            sceneIcon = PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/scene.png")));
+            entityIcon = PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/entity.png")));
+            cameraIcon = PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/camera.png")));
+            pLightIcon = PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("/Icons/pLight.png")));
+            dLightIcon = PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/dLight.png")));
+            sLightIcon = PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/sLight.png")));
+            spriteIcon = PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/sprite.png")));
+            particleIcon = PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/particles.png")));
+            UIIcon = PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/UI.png")));
+            soundIcon = PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/sound.png")));
+            prefabIcon = PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/prefab.png")));
         }
 
         public EntitiesHierarchy()
@@ -213,7 +213,7 @@ namespace WaveEditor.DockPanels
 
         public void SetThemeIcons()
         {
-            this.MenuButton.Image = new Gtk.Image(new Gdk.Pixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/plus.png"))));
+            this.MenuButton.Image = new Gtk.Image(new Gdk.Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/plus.png"))));
         }
 
         private void RegisterMessages()
@@ -1251,7 +1251,7 @@ namespace WaveEditor.DockPanels
                 WaveEditorServices.MessengerService.Send(
                     new UserPromptMessage("Reorder fail",
                         "Only are available assets below to Scene node",
-                        UserPromptMessage.MessageType.ErrorMessage));
+                        UserPromptMessage.MessageType.Error));
                 RefreshScene();
 
                 return;
@@ -1317,7 +1317,7 @@ namespace WaveEditor.DockPanels
                 catch (Exception)
                 {
                     string message = "There is another entity with the name " + vm.Name;
-                    WaveEditorServices.MessengerService.Send(new UserPromptMessage("Name error", message, UserPromptMessage.MessageType.ErrorMessage));
+                    WaveEditorServices.MessengerService.Send(new UserPromptMessage("Name error", message, UserPromptMessage.MessageType.Error));
                     RefreshScene();
                 }
             }
@@ -1398,7 +1398,7 @@ namespace WaveEditor.DockPanels
             this.MenuButton.Name = "MenuButton";
             this.MenuButton.UseUnderline = true;
             var menuButtonImage = new Gtk.Image();
-            menuButtonImage.Pixbuf = new Gdk.Pixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/DarkTheme/Icons/plus.png"));
+            menuButtonImage.Pixbuf = new Gdk.Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/DarkTheme/Icons/plus.png"));
             this.MenuButton.Image = menuButtonImage;
             this.hbox1.Add(this.MenuButton);
             var menuButtonChild = (Gtk.Box.BoxChild)this.hbox1[this.MenuButton];

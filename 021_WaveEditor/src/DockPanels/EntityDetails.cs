@@ -100,10 +100,10 @@ namespace WaveEditor.DockPanels
                                        };
 
             // The lock icons are single Image widgets shared by all instances.
-            EntityDetails.bloqIcon = new Image(PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/bloq.png"))));
-            EntityDetails.unBloqIcon = new Image(PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/unbloq.png"))));
-            EntityDetails.modelIcon = PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Preview/model3d.png"))).ScaleSimple(50, 50, Gdk.InterpType.Bilinear);
-            EntityDetails.soundIcon = PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Preview/sound.png"))).ScaleSimple(50, 50, Gdk.InterpType.Bilinear);
+            EntityDetails.bloqIcon = new Image(PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/bloq.png"))));
+            EntityDetails.unBloqIcon = new Image(PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/unbloq.png"))));
+            EntityDetails.modelIcon = PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Preview/model3d.png"))).ScaleSimple(50, 50, Gdk.InterpType.Bilinear);
+            EntityDetails.soundIcon = PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Preview/sound.png"))).ScaleSimple(50, 50, Gdk.InterpType.Bilinear);
         }
 
         /// <summary>
@@ -141,11 +141,11 @@ namespace WaveEditor.DockPanels
             this.cStatic.Toggled += this.cStatic_Toggled;
             this.cActive.Toggled -= this.cActive_Toggled;
             this.cActive.Toggled += this.cActive_Toggled;
-            ProjectService.OnSceneChanged -= this.OnSceneChanged;
-            ProjectService.OnSceneChanged += this.OnSceneChanged;
+            WaveEditorServices.ProjectService.OnSceneChanged -= this.OnSceneChanged;
+            WaveEditorServices.ProjectService.OnSceneChanged += this.OnSceneChanged;
 
-            ProjectService.OnProjectClosed -= this.OnProjectClosed;
-            ProjectService.OnProjectClosed += this.OnProjectClosed;
+            WaveEditorServices.ProjectService.OnProjectClosed -= this.OnProjectClosed;
+            WaveEditorServices.ProjectService.OnProjectClosed += this.OnProjectClosed;
         }
 
         public void SetThemeIcons()
@@ -233,7 +233,7 @@ namespace WaveEditor.DockPanels
             Gtk.Application.Invoke(
                 (a, b) =>
                 {
-                    if (ProjectService == null || ProjectService.CurrentScene == null)
+                    if (WaveEditorServices.ProjectService == null || WaveEditorServices.ProjectService.CurrentScene == null)
                     {
                         return;
                     }
@@ -242,7 +242,7 @@ namespace WaveEditor.DockPanels
                     // the panel.
                     if (message.EntityPaths.Count == 1)
                     {
-                        var entity = ProjectService.FindEntity(message.LastEntityPath);
+                        var entity = WaveEditorServices.ProjectService.FindEntity(message.LastEntityPath);
                         if (entity != null)
                         {
                             this.RefreshUIEntity(entity, string.Empty);
@@ -908,7 +908,7 @@ namespace WaveEditor.DockPanels
             MessengerService.Unregister<RefreshEntityDetailsPanelMessage>(this);
             MessengerService.Unregister<LockSelectedEntityMessage>(this);
             MessengerService.Unregister<PrefabModeMessage>(this);
-            ProjectService.OnProjectClosed -= this.OnProjectClosed;
+            WaveEditorServices.ProjectService.OnProjectClosed -= this.OnProjectClosed;
         }
 
         /// <summary>
@@ -920,11 +920,11 @@ namespace WaveEditor.DockPanels
             if (this.currentEntity != null && this.currentEntity.IsPrefabInstance)
             {
                 PrefabInstanceModel prefabInstanceModel = this.currentEntity.Model as PrefabInstanceModel;
-                PrefabVM prefabVM = ProjectService.GetPrefabByPath(prefabInstanceModel.PrefabPath, false);
+                PrefabVM prefabVM = WaveEditorServices.ProjectService.GetPrefabByPath(prefabInstanceModel.PrefabPath, false);
 
                 if (prefabVM != null)
                 {
-                    ProjectService.CurrentPrefab = prefabVM;
+                    WaveEditorServices.ProjectService.CurrentPrefab = prefabVM;
                 }
             }
         }

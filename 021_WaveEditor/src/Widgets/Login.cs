@@ -187,7 +187,7 @@ namespace WaveEditor.Widgets
 			this.photo.Name = "photo";
 			// Default picture, loaded from Resources beside the executable. It shows until an
 			// avatar replaces it.
-			this.photo.Pixbuf = new Gdk.Pixbuf (Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "./Resources/defaultUser.png"));
+			this.photo.Pixbuf = new Gdk.Pixbuf (System.IO.Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "./Resources/defaultUser.png"));
 			this.hbox1.Add (this.photo);
 			Gtk.Box.BoxChild photoChild = (Gtk.Box.BoxChild)this.hbox1 [this.photo];
 			photoChild.Position = 1;

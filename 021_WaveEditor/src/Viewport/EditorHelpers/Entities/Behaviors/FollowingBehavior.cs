@@ -54,7 +54,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
             base.ResolveDependencies();
 
             this.entityType = EntityVM.GetEntityType(this.Owner);
-            if (this.entityType == EntityVM.EntityTypes.Scene)
+            if (this.entityType == EntityVM.EntityTypes.Camera)
             {
                 this.myCamera2D = this.Owner.FindComponent<Camera2D>(true);
                 if (this.myCamera2D != null)
