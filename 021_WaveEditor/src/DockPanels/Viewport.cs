@@ -15,6 +15,9 @@ using WaveEngine.Framework.Models.Assets;
 using WaveEngine.Framework.Services;
 using WaveEngine.Framework.Threading;
 using Window = Gtk.Window;
+using Key = Gdk.Key;
+using Action = System.Action;
+using Drag = Gtk.Drag;
 
 #endregion
 
@@ -538,34 +541,34 @@ namespace WaveEditor.DockPanels
 				case Key.D:
 					this.input.KeyboardState.D = WaveEngine.Common.Input.ButtonState.Pressed;
 					break;
-				case Key._0:
+				case Key.Key_0:
 					this.input.KeyboardState.Number0 = WaveEngine.Common.Input.ButtonState.Pressed;
 					break;
-				case Key._1:
+				case Key.Key_1:
 					this.input.KeyboardState.Number1 = WaveEngine.Common.Input.ButtonState.Pressed;
 					break;
-				case Key._2:
+				case Key.Key_2:
 					this.input.KeyboardState.Number2 = WaveEngine.Common.Input.ButtonState.Pressed;
 					break;
-				case Key._3:
+				case Key.Key_3:
 					this.input.KeyboardState.Number3 = WaveEngine.Common.Input.ButtonState.Pressed;
 					break;
-				case Key._4:
+				case Key.Key_4:
 					this.input.KeyboardState.Number4 = WaveEngine.Common.Input.ButtonState.Pressed;
 					break;
-				case Key._5:
+				case Key.Key_5:
 					this.input.KeyboardState.Number5 = WaveEngine.Common.Input.ButtonState.Pressed;
 					break;
-				case Key._6:
+				case Key.Key_6:
 					this.input.KeyboardState.Number6 = WaveEngine.Common.Input.ButtonState.Pressed;
 					break;
-				case Key._7:
+				case Key.Key_7:
 					this.input.KeyboardState.Number7 = WaveEngine.Common.Input.ButtonState.Pressed;
 					break;
-				case Key._8:
+				case Key.Key_8:
 					this.input.KeyboardState.Number8 = WaveEngine.Common.Input.ButtonState.Pressed;
 					break;
-				case Key._9:
+				case Key.Key_9:
 					this.input.KeyboardState.Number9 = WaveEngine.Common.Input.ButtonState.Pressed;
 					break;
 				case Key.Delete:
@@ -926,34 +929,34 @@ namespace WaveEditor.DockPanels
 				case Key.D:
 					this.input.KeyboardState.D = WaveEngine.Common.Input.ButtonState.Release;
 					break;
-				case Key._0:
+				case Key.Key_0:
 					this.input.KeyboardState.Number0 = WaveEngine.Common.Input.ButtonState.Release;
 					break;
-				case Key._1:
+				case Key.Key_1:
 					this.input.KeyboardState.Number1 = WaveEngine.Common.Input.ButtonState.Release;
 					break;
-				case Key._2:
+				case Key.Key_2:
 					this.input.KeyboardState.Number2 = WaveEngine.Common.Input.ButtonState.Release;
 					break;
-				case Key._3:
+				case Key.Key_3:
 					this.input.KeyboardState.Number3 = WaveEngine.Common.Input.ButtonState.Release;
 					break;
-				case Key._4:
+				case Key.Key_4:
 					this.input.KeyboardState.Number4 = WaveEngine.Common.Input.ButtonState.Release;
 					break;
-				case Key._5:
+				case Key.Key_5:
 					this.input.KeyboardState.Number5 = WaveEngine.Common.Input.ButtonState.Release;
 					break;
-				case Key._6:
+				case Key.Key_6:
 					this.input.KeyboardState.Number6 = WaveEngine.Common.Input.ButtonState.Release;
 					break;
-				case Key._7:
+				case Key.Key_7:
 					this.input.KeyboardState.Number7 = WaveEngine.Common.Input.ButtonState.Release;
 					break;
-				case Key._8:
+				case Key.Key_8:
 					this.input.KeyboardState.Number8 = WaveEngine.Common.Input.ButtonState.Release;
 					break;
-				case Key._9:
+				case Key.Key_9:
 					this.input.KeyboardState.Number9 = WaveEngine.Common.Input.ButtonState.Release;
 					break;
 				case Key.Delete:

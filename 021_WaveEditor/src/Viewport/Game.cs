@@ -1176,7 +1176,7 @@ namespace WaveEditor.Viewport
                     WaveServices.ScreenContextManager.Push(new ScreenContext(this.simulateScene));
                     break;
 
-                case SimulateMessage.ActionType.Unplay:
+                case SimulateMessage.ActionType.Stop:
                     WaveServices.ScreenContextManager.Pop(true);
                     this.simulateScene = null;
                     break;
@@ -1189,7 +1189,7 @@ namespace WaveEditor.Viewport
                     this.simulateScene.Resume();
                     break;
 
-                case SimulateMessage.ActionType.NextState:
+                case SimulateMessage.ActionType.Step:
                     if (this.simulateScene.IsPaused)
                     {
                         // Steps one frame at about 1/60 s, so one NextState moves a paused

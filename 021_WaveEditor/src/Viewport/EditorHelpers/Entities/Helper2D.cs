@@ -93,10 +93,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities
             {
                 Origin = Vector2.Center
             })
-            .AddComponent(new Helper2DDrawable(dots)
-            {
-                DebugBoundingbox = false
-            });
+            .AddComponent(new Helper2DDrawable(dots));
 
             // The behaviors receive the same array by reference; an unmatched type adds no
             // behavior and leaves behavior null, which LinkTo and CheckMouseCollision would then

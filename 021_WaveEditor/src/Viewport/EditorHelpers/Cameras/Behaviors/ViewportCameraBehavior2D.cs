@@ -176,7 +176,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Cameras.Behaviors
                 {
                     this.isDragging = true;
 
-                    WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.Grabbing));
+                    WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.Pan));
                 }
             }
             else

@@ -228,7 +228,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Cameras.Behaviors
                     if (!this.isDragging)
                     {
                         this.isDragging = true;
-                        WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.LeafXRight));
+                        WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.Rotate));
                     }
                     else
                     {
@@ -244,7 +244,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Cameras.Behaviors
                     if (!this.isDragging)
                     {
                         this.isDragging = true;
-                        WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.YDouble));
+                        WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.Pan));
                     }
 
                     // Projects a point one unit ahead and one unit to its right; their screen
@@ -317,7 +317,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Cameras.Behaviors
                 lastKeyboardState.IsKeyReleased(WaveEngine.Common.Input.Keys.Number3))
             {
                 Camera.CurrentCameraProjection = CameraProjection.Perpective;
-                WaveEditorServices.MessengerService.Send(new ProjectionChangedMessage(ProjectionChangedMessage.CameraProjection.Perspective));
+                WaveEditorServices.MessengerService.Send(new ProjectionChangedMessage(ProjectionChangedMessage.CameraProjection.Perpective));
             }
             else if (keyboardState.IsKeyPressed(WaveEngine.Common.Input.Keys.Number7) &&
                      lastKeyboardState.IsKeyReleased(WaveEngine.Common.Input.Keys.Number7))
@@ -517,7 +517,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Cameras.Behaviors
             }
 
             this.currentCameraView = view;
-            WaveEditorServices.MessengerService.Send(new SelectViewChangedMessage(view));
+            WaveEditorServices.MessengerService.Send(new SelectViewChangedMessage((SelectViewChangedMessage.CameraView)view));
         }
 
         /// <summary>

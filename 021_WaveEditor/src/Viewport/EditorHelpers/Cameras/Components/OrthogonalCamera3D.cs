@@ -79,7 +79,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Cameras.Components
             this.projectionRenderTarget = this.projection;
             // Non-DirectX adapters flip Y for render targets, so the copy used there gets M22
             // negated.
-            if (platformService.AdapterType != WaveEngine.Common.AdapterType.DirectX)
+            if (platformService.AdapterType != WaveEngine.Common.Graphics.AdapterType.DirectX)
             {
                 this.projectionRenderTarget.M22 = -this.projectionRenderTarget.M22;
             }

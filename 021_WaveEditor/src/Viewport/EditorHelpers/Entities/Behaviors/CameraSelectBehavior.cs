@@ -1,7 +1,6 @@
 namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
 {
     using WaveEditor.Core.Helpers;
-    using WaveEditor.Scene;
     using WaveEditor.Viewport.EditorHelpers.Entities.Components;
     using WaveEditor.Viewport.EditorHelpers.Entities.Drawables;
     using WaveEngine.Common.Graphics;

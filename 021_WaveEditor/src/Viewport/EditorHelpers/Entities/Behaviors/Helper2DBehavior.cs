@@ -8,7 +8,6 @@ using WaveEngine.Common.Math;
 using WaveEngine.Components.Graphics2D;
 using WaveEngine.Components.Toolkit;
 using WaveEngine.Framework;
-using WaveEngine.Framework.Entities;
 using WaveEngine.Framework.Graphics;
 using WaveEngine.Framework.Services;
 
@@ -291,7 +290,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
                         this.mousePosition.Y = current.Y;
 
                         Vector2 worldMousePosition = new Vector2();
-                        this.camera2D.Unproject(ref this.mousePosition, ref worldMousePosition);
+                        this.camera2D.Unproject(ref this.mousePosition, out worldMousePosition);
 
                         // Hit testing happens only on the frame a drag can start. During a drag
                         // the grabbed dot stays active even when the mouse leaves it.
@@ -519,28 +518,28 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
             switch (this.selectedDotType)
             {
                 case Helper2D.DotPosition.LeftUpCorner:
-                    WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.TopLeftCorner));
+                    WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.ScaleLUC));
                     break;
                 case Helper2D.DotPosition.RightUpCorner:
-                    WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.TopRightCorner));
+                    WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.ScaleRUC));
                     break;
                 case Helper2D.DotPosition.LeftDownCorner:
-                    WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.BottomLeftCorner));
+                    WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.ScaleLDC));
                     break;
                 case Helper2D.DotPosition.RightDownCorner:
-                    WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.BottomRightCorner));
+                    WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.ScaleRDC));
                     break;
                 case Helper2D.DotPosition.UpMiddle:
-                    WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.TopSide));
+                    WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.ScaleU));
                     break;
                 case Helper2D.DotPosition.RightMiddle:
-                    WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.RightSide));
+                    WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.ScaleR));
                     break;
                 case Helper2D.DotPosition.DownMiddle:
-                    WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.BottomSide));
+                    WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.ScaleD));
                     break;
                 case Helper2D.DotPosition.LeftMiddle:
-                    WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.LeftSide));
+                    WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.ScaleL));
                     break;
                 default:
                     break;

@@ -219,7 +219,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
             this.mousePosition.X = this.input.MouseState.X;
             this.mousePosition.Y = this.input.MouseState.Y;
             // activeCamera can be null when the render manager has no active 3D camera.
-            this.activeCamera.CalculateRay(ref this.mousePosition, ref this.ray);
+            this.activeCamera.CalculateRay(ref this.mousePosition, out this.ray);
         }
 
         /// <summary>

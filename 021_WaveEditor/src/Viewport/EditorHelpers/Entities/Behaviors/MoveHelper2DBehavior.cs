@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 
 using WaveEngine.Framework;
-using WaveEngine.Framework.Entities;
 using WaveEngine.Framework.Graphics;
 using WaveEngine.Common.Math;
 
@@ -42,7 +41,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
             // on the mouse.
             this.centerOffset = this.targetTransform2D.Position - worldMousePosition;
 
-            WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.Drag));
+            WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.Move));
         }
 
         protected override void DraggingManipulationTransform(ref WaveEngine.Common.Math.Vector2 worldMousePosition, TimeSpan gameTime)
@@ -84,7 +83,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
 
             TransformEntity2DCommand.TransformInfo moveInfo = new TransformEntity2DCommand.TransformInfo()
             {
-                InfoType = TransformEntity2DCommand.InfoType.Move,
+                InfoType = TransformEntity2DCommand.InfoType.Position,
                 EntityPath = this.targetEntity.EntityPath,
                 InitialPosition = this.initialPosition,
                 FinalPosition = this.targetTransform2D.Position,

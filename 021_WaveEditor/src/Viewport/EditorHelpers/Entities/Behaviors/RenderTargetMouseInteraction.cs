@@ -3,7 +3,6 @@ using WaveEngine.Framework.Graphics;
 using WaveEngine.Framework;
 using WaveEngine.Framework.Services;
 using WaveEngine.Common.Math;
-using WaveEngine.Framework.Entities;
 using WaveEngine.Framework.Physics2D;
 using WaveEngine.Common.Input;
 using WaveEditor.Viewport.EditorHelpers.Scenes;

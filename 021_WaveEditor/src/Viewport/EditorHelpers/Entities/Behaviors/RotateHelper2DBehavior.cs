@@ -40,7 +40,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
             this.initialDirectionVector = worldMousePosition - this.initialCenter;
             this.initialAngle = this.transform2D.Rotation;
 
-            WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.Scaling));
+            WaveEditorServices.MessengerService.Send(new CursorChangedMessage(CursorChangedMessage.Cursors.Rotate));
         }
 
         protected override void DraggingManipulationTransform(ref WaveEngine.Common.Math.Vector2 worldMousePosition, TimeSpan gameTime)
@@ -76,7 +76,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
             TransformEntity2DCommand.TransformInfo moveInfo = new TransformEntity2DCommand.TransformInfo()
             {
                 EntityPath = this.targetEntity.EntityPath,
-                InfoType = TransformEntity2DCommand.InfoType.Rotate,
+                InfoType = TransformEntity2DCommand.InfoType.Rotation,
                 InitialRotation = this.initialAngle,
                 FinalRotation = this.transform2D.Rotation
             };

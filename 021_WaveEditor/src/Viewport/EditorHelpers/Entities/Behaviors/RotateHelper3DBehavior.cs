@@ -189,7 +189,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
                             this.helperTransform3d.LocalPosition = position;
                         }
 
-                        this.helperTransform3d.LocalOrientation = this.IsLocal ? target.Orientation : this.ViewOrientation;
+                        this.helperTransform3d.LocalOrientation = IsLocal ? target.Orientation : ViewOrientation;
                     }
 
                     this.CheckOver();

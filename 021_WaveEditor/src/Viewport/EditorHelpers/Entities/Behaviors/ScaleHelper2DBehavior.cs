@@ -30,7 +30,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
             // the drag step then yields infinite or NaN scales.
             this.initialDistance = this.centerOffset.Length();
 
-            WaveEditorServices.MessengerService.Send(new Core.Messages.CursorChangedMessage(Core.Messages.CursorChangedMessage.Cursors.ScaleGrabbing));
+            WaveEditorServices.MessengerService.Send(new Core.Messages.CursorChangedMessage(Core.Messages.CursorChangedMessage.Cursors.Scale));
         }
 
         protected override void DraggingManipulationTransform(ref Vector2 worldMousePosition, TimeSpan gameTime)
