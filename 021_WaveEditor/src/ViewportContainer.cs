@@ -142,7 +142,7 @@ namespace WaveEditor
             this.closeButton.UseUnderline = true;
             this.closeButton.Relief = Gtk.ReliefStyle.None;
             var closeImage = new Gtk.Image();
-            closeImage.Pixbuf = new Gdk.Pixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/DarkTheme/Icons/close.png"));
+            closeImage.Pixbuf = new Gdk.Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/DarkTheme/Icons/close.png"));
             this.closeButton.Image = closeImage;
             this.hBox.Add(this.closeButton);
             var closeChild = (Gtk.Box.BoxChild)this.hBox[this.closeButton];
