@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using WaveEditor.Core;
+using WaveEngine.Common;
+using WaveEngine.Framework;
+using WaveEngine.Framework.Services;
+using WaveEngine.Framework.Threading;
+using WaveEngine.Tests.Framework;
+
+namespace WaveEngine.Tests.EditorCore
+{
+    /// <summary>
+    /// What the editor has running when its jobs start, without its window: the user's settings
+    /// folder in a temporary folder, the serializer the game picks without a protobuf schema, a
+    /// game, the Linux platform, and a thread that runs the engine's foreground tasks each frame as
+    /// the viewport's game loop does. The editor's services are the static WaveEditorServices, so
+    /// the tests run one after another.
+    /// </summary>
+    public static class EditorEnvironment
+    {
+        private static readonly object Gate = new object();
+
+        private static string root;
+
+        /// <summary>
+        /// Gets a new empty folder for a test.
+        /// </summary>
+        /// <returns>The folder.</returns>
+        public static string NewFolder()
+        {
+            Start();
+            return Directory.CreateDirectory(Path.Combine(root, Guid.NewGuid().ToString("N"))).FullName;
+        }
+
+        /// <summary>
+        /// Creates a Linux project in a new folder through the project service, which opens it.
+        /// </summary>
+        /// <param name="name">The project name.</param>
+        /// <returns>The project folder.</returns>
+        public static async Task<string> NewProject(string name)
+        {
+            string folder = NewFolder();
+            await WaveEditorServices.ProjectService.NewProject(name, folder, "2.5.0.0", new List<PlatformType> { PlatformType.Linux });
+            return Path.Combine(folder, name);
+        }
+
+        /// <summary>
+        /// Closes the open project and clears what it set in the game, so that the engine's tests
+        /// run after these find the game as it was.
+        /// </summary>
+        public static void Close()
+        {
+            if (root == null)
+            {
+                return;
+            }
+
+            WaveEditorServices.ProjectService.CloseProject();
+            Game.Current.GameInfo = null;
+            SerializerFactory.DefaultSerializationType = SerializationType.AUTO;
+        }
+
+        /// <summary>
+        /// Starts the environment once.
+        /// </summary>
+        public static void Start()
+        {
+            lock (Gate)
+            {
+                SerializerFactory.DefaultSerializationType = SerializationType.DATACONTRACT;
+                if (root != null)
+                {
+                    return;
+                }
+
+                root = Path.Combine(Path.GetTempPath(), "EditorCoreTests", Guid.NewGuid().ToString("N"));
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
+
+                if (Game.Current == null)
+                {
+                    new Game();
+                }
+
+                foreach (var platform in WaveServices.RegisteredServices.OfType<Platform>().ToList())
+                {
+                    WaveServices.UnregisterService(platform);
+                }
+
+                WaveServices.RegisterService(new Platform(new FrameworkEnvironment.FakeApplication(PlatformType.Linux)));
+
+                // The game's task scheduler service, which the game creates and updates each frame.
+                var frameworkAssembly = typeof(Game).Assembly;
+                var scheduler = (UpdatableService)Activator.CreateInstance(frameworkAssembly.GetType("WaveEngine.Framework.Services.InternalTaskSchedulerService"), true);
+                typeof(ForegroundTaskScheduler).GetMethod("Configure", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ForegroundTaskScheduler.Foreground, new object[] { scheduler });
+                new Thread(() =>
+                {
+                    while (true)
+                    {
+                        scheduler.Update(TimeSpan.FromMilliseconds(16));
+                        Thread.Sleep(5);
+                    }
+                })
+                { IsBackground = true }.Start();
+            }
+        }
+    }
+}
