@@ -158,7 +158,7 @@ namespace WaveEditor
 
             if (this.AfterLoadSimulate)
             {
-                this.playButton.Active = true;
+                this.OnUIThread(() => this.playButton.Active = true);
             }
             else if (this.AfterLoadBuildRun)
             {

@@ -1,0 +1,159 @@
+using System;
+using System.IO;
+using System.Linq;
+using Gtk;
+using WaveEditor;
+using WaveEditor.Core;
+using WaveEditor.Dialogs;
+using WaveEditor.DockPanels;
+using WaveEditor.GTKUtils;
+using WaveEngine.Framework;
+using WaveEngine.Framework.Graphics;
+using WaveEngine.Framework.Models.Entities;
+using WaveEngine.Tests.EditorCore;
+using WaveEngine.Tests.GtkControls;
+using Xunit;
+using static WaveEngine.Tests.Editor.EditorWindow;
+using static WaveEngine.Tests.GtkUtils.GtkUtilsEnvironment;
+
+namespace WaveEngine.Tests.Editor
+{
+    /// <summary>
+    /// One main window, opened on a project made with New Project that holds an entity, as the
+    /// editor opens it after sign-in; its panels, menus and the project messages it answers.
+    /// </summary>
+    public class MainWindowFixture : IDisposable
+    {
+        public MainWindowFixture()
+        {
+            Application.Init();
+            EditorWindow.Start();
+
+            var project = EditorEnvironment.NewProject("Window").Result;
+            var box = new Entity("Box").AddComponent(new Transform3D());
+            WaveEditorServices.ProjectService.CurrentScene.AddEntity(box.EntityPath, new EntityModel(box));
+            WaveEditorServices.ProjectService.SaveProject();
+            WaveEditorServices.ProjectService.CloseProject();
+
+            this.ProjectFile = Path.Combine(project, "Window.weproj");
+            this.Window = Open(this.ProjectFile);
+            RunUntil(() => WaveEditorServices.ProjectService.CurrentProject != null && this.Panel<EntitiesHierarchy>().Names().Contains("Box"));
+        }
+
+        public string ProjectFile { get; }
+
+        public MainWindow Window { get; }
+
+        public T Panel<T>()
+            where T : Widget
+        {
+            return Descendants(this.Window).OfType<T>().Single();
+        }
+
+        public void Dispose()
+        {
+            this.Window.Destroy();
+            EditorEnvironment.Close();
+        }
+    }
+
+    [CollectionDefinition("EditorWindow")]
+    public class EditorWindowCollection : ICollectionFixture<MainWindowFixture>
+    {
+    }
+
+    [Collection("EditorWindow")]
+    public class MainWindowTests
+    {
+        private readonly MainWindowFixture fixture;
+
+        public MainWindowTests(MainWindowFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        [Fact]
+        public void TheWindowShowsItsPanelsAndTheEntityHierarchyListsTheScenesEntities()
+        {
+            var window = this.fixture.Window;
+            Assert.Equal("WaveEditor.MainWindow", window.Name);
+
+            var tabs = Descendants(window).OfType<Notebook>().SelectMany(n => n.Children.Select(c => n.GetTabLabelText(c))).ToList();
+            Assert.Subset(new[] { "Entities Hierarchy", "Assets Hierarchy", "Asset Details", "Console", "Entity Details" }.ToHashSet(), tabs.ToHashSet());
+            Assert.Single(Descendants(window).OfType<WaveEditor.Widgets.Login>());
+
+            var hierarchy = this.fixture.Panel<EntitiesHierarchy>();
+            Assert.Contains("Box", hierarchy.Names());
+            Assert.Contains(Descendants(hierarchy).OfType<Label>(), l => l.Text == "1 Entities");
+        }
+
+        [Fact]
+        public void TheConsoleShowsTheEditorsLogLines()
+        {
+            WaveEditorServices.LogService.WriteInfo("Test", "a line for the console");
+
+            var console = Descendants(this.fixture.Panel<WaveEditor.DockPanels.Console>()).OfType<TextView>().Single();
+            RunUntil(() => console.Buffer.Text.Contains("a line for the console"));
+        }
+
+        [Fact]
+        public void AboutAndTheSettingsOpenFromTheMenu()
+        {
+            WhenShown<About>(d => d.Respond(ResponseType.Close));
+            Activate(this.fixture.Window, "_Help", "_About");
+            Rethrow();
+
+            string title = null;
+            WhenShown<SettingsDialog>(d =>
+            {
+                title = d.Title;
+                DialogButton(d, "gtk-ok").Click();
+            });
+            Activate(this.fixture.Window, "_Project", "_Scene Settings...");
+            Rethrow();
+            Assert.Equal("Scene Settings", title);
+        }
+
+        [Fact]
+        public void ANewProjectWithAnEmptyNameCannotBeCreated()
+        {
+            bool emptyRefused = false, namedAccepted = false, answered = false;
+            WhenShown<NewProjectDialog>(d =>
+            {
+                var name = Descendants(d).OfType<Entry>().Single(e => e.Name == "nameEntry");
+                var folder = Descendants(d).OfType<Entry>().Single(e => e.Name == "folderEntry");
+                var ok = DialogButton(d, "gtk-ok");
+                RunUntil(() => Descendants(d).OfType<ComboBox>().Single().Active == 0);
+                folder.Text = Path.GetTempPath();
+                name.Text = string.Empty;
+                emptyRefused = !ok.Sensitive;
+                name.Text = "Named";
+                namedAccepted = ok.Sensitive;
+                d.Respond(ResponseType.Cancel);
+                answered = true;
+            });
+
+            Activate(this.fixture.Window, "_File", "_New Project...");
+            RunUntil(() => answered);
+            Rethrow();
+            Assert.True(emptyRefused);
+            Assert.True(namedAccepted);
+            Assert.Equal(this.fixture.ProjectFile.Replace('\\', '/'), WaveEditorServices.ProjectService.CurrentProject.FullPath.Replace('\\', '/'));
+        }
+    }
+
+    internal static class PanelExtensions
+    {
+        public static string[] Names(this EntitiesHierarchy hierarchy)
+        {
+            var tree = Descendants(hierarchy).OfType<TreeView>().Single();
+            var names = new System.Collections.Generic.List<string>();
+            tree.Model.Foreach((model, path, iter) =>
+            {
+                names.Add((string)model.GetValue(iter, 1));
+                return false;
+            });
+            return names.ToArray();
+        }
+    }
+}
