@@ -22,7 +22,7 @@ namespace WaveEditor
     {
         private VBox mainBox;
         private MenuBar menuBar;
-        private HBox toolbarBox;
+        private HBox menuBox;
         private Toolbar toolbar;
         private Widgets.Login login;
         private DockPanel dockPanel;
@@ -270,17 +270,17 @@ namespace WaveEditor
             this.DefaultHeight = 800;
 
             this.mainBox = new VBox();
+            this.menuBox = new HBox();
             this.menuBar = new MenuBar();
             this.BuildMenu();
-            this.mainBox.PackStart(this.menuBar, false, false, 0);
-
-            this.toolbarBox = new HBox();
-            this.toolbar = new Toolbar() { ToolbarStyle = ToolbarStyle.Both };
-            this.BuildToolbar();
-            this.toolbarBox.PackStart(this.toolbar, true, true, 0);
+            this.menuBox.PackStart(this.menuBar, true, true, 0);
             this.login = new Widgets.Login();
-            this.toolbarBox.PackEnd(this.login, false, false, 6);
-            this.mainBox.PackStart(this.toolbarBox, false, false, 0);
+            this.menuBox.PackEnd(this.login, false, false, 6);
+            this.mainBox.PackStart(this.menuBox, false, false, 0);
+
+            this.toolbar = new Toolbar() { ToolbarStyle = ToolbarStyle.Text };
+            this.BuildToolbar();
+            this.mainBox.PackStart(this.toolbar, false, false, 0);
 
             this.dockPanel = new DockPanel();
             this.entitiesHierarchy = new EntitiesHierarchy() { DefaultDockingLocation = DockingLocation.Left };
@@ -458,6 +458,7 @@ namespace WaveEditor
                 ((ToolButton)item).Clicked += (s, e) => action();
             }
 
+            item.Homogeneous = false;
             this.toolbar.Insert(item, -1);
         }
     }

@@ -3,11 +3,13 @@ namespace Stetic
 	/// <summary>
 	/// Lays out the one child of a Stetic-built Gtk.Bin. A plain Gtk.Bin neither asks its child
 	/// for a size nor gives it one, so the bin takes the child's requisition as its own and hands
-	/// its allocation on to the child. A UI manager given to it lends its accelerators to the
-	/// window that holds the bin.
+	/// its allocation on to the child; a bin with a window of its own (an event box) places its
+	/// child in that window itself. A UI manager given to it lends its accelerators to the window
+	/// that holds the bin.
 	/// </summary>
 	internal class BinContainer
 	{
+		private Gtk.Bin bin;
 		private Gtk.Widget child;
 		private Gtk.UIManager uimanager;
 		
@@ -17,6 +19,7 @@ namespace Stetic
 		public static BinContainer Attach (Gtk.Bin bin)
 		{
 			BinContainer bc = new BinContainer ();
+			bc.bin = bin;
 			bin.SizeRequested += new Gtk.SizeRequestedHandler (bc.OnSizeRequested);
 			bin.SizeAllocated += new Gtk.SizeAllocatedHandler (bc.OnSizeAllocated);
 			bin.Added += new Gtk.AddedHandler (bc.OnAdded);
@@ -52,7 +55,7 @@ namespace Stetic
 		
 		private void OnSizeAllocated (object sender, Gtk.SizeAllocatedArgs args)
 		{
-			if (this.child != null) {
+			if (this.child != null && (this.bin.WidgetFlags & Gtk.WidgetFlags.NoWindow) != 0) {
 				this.child.Allocation = args.Allocation;
 			}
 		}
