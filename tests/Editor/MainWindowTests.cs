@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Gtk;
 using WaveEditor;
 using WaveEditor.Core;
+using WaveEditor.Core.Messages;
 using WaveEditor.Dialogs;
 using WaveEditor.DockPanels;
 using WaveEditor.GTKUtils;
@@ -139,6 +141,34 @@ namespace WaveEngine.Tests.Editor
             Assert.True(emptyRefused);
             Assert.True(namedAccepted);
             Assert.Equal(this.fixture.ProjectFile.Replace('\\', '/'), WaveEditorServices.ProjectService.CurrentProject.FullPath.Replace('\\', '/'));
+        }
+
+        [Fact]
+        public void AComponentAddedToTheSelectedEntityThroughItsDialogIsSavedInTheScene()
+        {
+            WaveEditorServices.MessengerService.Send(new SelectEntityMessage(new List<string> { "Box" }));
+            var details = this.fixture.Panel<EntityDetails>();
+            RunUntil(() => Descendants(details).OfType<Entry>().Any(e => e.Text == "Box"));
+
+            WhenShown<AddComponentDialog>(d =>
+            {
+                var tree = Descendants(d).OfType<TreeView>().Single();
+                tree.ExpandAll();
+                TreePath cube = null;
+                tree.Model.Foreach((model, path, iter) =>
+                {
+                    cube = (string)model.GetValue(iter, 0) == "CubeMesh" ? path.Copy() : cube;
+                    return cube != null;
+                });
+                tree.SetCursor(cube, null, false);
+                d.Respond(ResponseType.Ok);
+            });
+            Descendants(details).OfType<Button>().Single(b => b.TooltipMarkup == "Create component").Click();
+            Rethrow();
+
+            Activate(this.fixture.Window, "_File", "_Save Project");
+            string scene = File.ReadAllText(WaveEditorServices.ProjectService.CurrentScene.FullPath);
+            Assert.Contains("CubeMesh", scene);
         }
     }
 

@@ -70,8 +70,14 @@ namespace WaveEditor.Dialogs
             Type DrawableType = typeof(WaveEngine.Framework.Drawable);
 
             // Loads this assembly before the scan so its types can appear among the engine types
-            // listed below.
-            System.Reflection.Assembly.Load("WaveEngine.ImageEffects");
+            // listed below; like the other optional engine modules of the scan, it may be absent.
+            try
+            {
+                System.Reflection.Assembly.Load("WaveEngine.ImageEffects");
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+            }
 
             //Get all Components
             foreach (Type type in SerializationUtils.WaveEngineTypes)
