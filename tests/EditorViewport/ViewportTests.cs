@@ -1,122 +1,165 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Gtk;
+using System.Threading;
+using System.Threading.Tasks;
 using WaveEditor.Core;
 using WaveEditor.Core.Messages;
 using WaveEditor.Core.Services.Interfaces;
 using WaveEditor.Viewport;
+using WaveEditor.WaveIntegration;
+using WaveEngine.Common;
 using WaveEngine.Framework;
 using WaveEngine.Framework.Services;
-using WaveEngine.Tests.Editor;
-using WaveEngine.Tests.EditorCore;
+using WaveEngine.Framework.Threading;
+using WaveEngine.Tests.Adapter;
 using Xunit;
-using static WaveEngine.Tests.Editor.EditorWindow;
-using static WaveEngine.Tests.GtkUtils.GtkUtilsEnvironment;
 
 namespace WaveEngine.Tests.EditorViewport
 {
     /// <summary>
-    /// The viewport of the editor's main window (GTK takes a widget type once a process, so it is
-    /// the window the editor's tests open), on a project of each test's own made with New
-    /// Project: entities created as the entity hierarchy's menu asks for them, simulate played
-    /// and stopped as the toolbar asks. The window's project is opened again afterwards.
+    /// The game of the editor's viewport (its <see cref="GameApp"/> over the adapter's hosted
+    /// application) joined to the project service as the viewport widget joins it, on a project
+    /// made with New Project: entities created as the entity hierarchy's menu asks for them, and
+    /// simulate played and stopped as the toolbar asks. Each test runs in an application domain of
+    /// its own (the editor's services and the game are statics); the frames are the ones the
+    /// viewport widget shows.
     /// </summary>
-    [Collection("EditorWindow")]
-    public class ViewportTests : IDisposable
+    public class ViewportTests
     {
-        private readonly MainWindowFixture fixture;
+        private const int Width = 320;
 
-        private readonly WaveEditor.DockPanels.Viewport viewport;
-
-        public ViewportTests(MainWindowFixture fixture)
-        {
-            this.fixture = fixture;
-            this.viewport = fixture.Panel<WaveEditor.DockPanels.Viewport>();
-            var created = EditorEnvironment.NewProject("Viewport");
-            RunUntil(() => created.IsCompleted);
-            RunUntil(() => this.Scene() != null && this.Scene().EntityManager.Find("viewportCamera3D") != null);
-            Pump(500);
-        }
+        private const int Height = 240;
 
         [Fact]
         public void TheViewportShowsACreatedCubeAndSimulatePlaysTheSavedSceneAndStops()
         {
-            byte[] before = this.Grab();
-            Send(new CreateLightMessage(CreateLightMessage.LightType.Directional));
-            Send(new CreatePrimitiveMessage(CreatePrimitiveMessage.PrimitiveType.Cube));
-            byte[] after = this.Grab();
+            string[] result = AdapterDomain.Run(CreateCubeAndSimulate);
 
-            // The cube (and the manipulator of the selection) hides the grid lines behind it in
-            // the frame the widget shows, around its centre and nowhere near its corners.
-            int width = this.viewport.Allocation.Width, height = this.viewport.Allocation.Height;
-            int centre = Changed(before, after, width, width / 4, height / 4, width * 3 / 4, height * 3 / 4);
-            int corners = Changed(before, after, width, 0, 0, 20, 20) + Changed(before, after, width, width - 20, height - 20, width, height);
-            Assert.True(centre > 50, centre + " pixels changed around the centre");
-            Assert.Equal(0, corners);
+            // The cube (and the manipulator of the selection) hides the grid lines behind it,
+            // around the centre of the frame and nowhere near its corners.
+            Assert.True(int.Parse(result[0]) > 30, result[0] + " pixels changed around the centre");
+            Assert.Equal("0", result[1]);
 
             // Play swaps the editor's scenes for one scene loaded from the saved file; stop brings
             // them back.
-            Send(new CreateCameraMessage(CreateCameraMessage.CameraType.FixedCamera3D));
-            Send(new SimulateMessage(SimulateMessage.ActionType.Play));
-            var playing = WaveServices.ScreenContextManager.CurrentContext;
-            Assert.Equal("SimulateScene", Scenes(playing));
-            Assert.Subset(playing[0].EntityManager.AllEntities.Select(e => e.Name).ToHashSet(), new[] { "cube", "directionalLight", "camera3D" }.ToHashSet());
-            Assert.Contains("<d2p1:Name>cube</d2p1:Name>", File.ReadAllText(WaveEditorServices.ProjectService.CurrentScene.FullPath));
-
-            Send(new SimulateMessage(SimulateMessage.ActionType.Stop));
-            Assert.Equal("AxisScene,ViewHelperScene,EditorScene", Scenes(WaveServices.ScreenContextManager.CurrentContext));
+            Assert.Equal("SimulateScene", result[2]);
+            Assert.Subset(result[3].Split(',').ToHashSet(), new[] { "cube", "directionalLight", "camera3D" }.ToHashSet());
+            Assert.Contains("<d2p1:Name>cube</d2p1:Name>", result[4]);
+            Assert.Equal("AxisScene,ViewHelperScene,EditorScene", result[5]);
         }
 
         [Fact]
         public void CutAndPasteMovesAnEntityAndUndoOfARemovalBringsItBack()
         {
-            Send(new CreatePrimitiveMessage(CreatePrimitiveMessage.PrimitiveType.Cube));
-            Send(new CreatePrimitiveMessage(CreatePrimitiveMessage.PrimitiveType.Sphere));
-            Assert.Equal("cube|sphere", this.Paths());
+            string[] result = AdapterDomain.Run(CutPasteAndUndo);
+
+            Assert.Equal(new[] { "cube|sphere", "sphere|sphere.cube", "sphere", "sphere|sphere.cube" }, result);
+        }
+
+        private static string[] CreateCubeAndSimulate()
+        {
+            var app = Open();
+
+            byte[] before = (byte[])Frames(app, 3).Clone();
+            Send(app, new CreateLightMessage(CreateLightMessage.LightType.Directional));
+            Send(app, new CreatePrimitiveMessage(CreatePrimitiveMessage.PrimitiveType.Cube));
+            byte[] after = Frames(app, 3);
+            int centre = Changed(before, after, Width / 4, Height / 4, Width * 3 / 4, Height * 3 / 4);
+            int corners = Changed(before, after, 0, 0, 20, 20) + Changed(before, after, Width - 20, Height - 20, Width, Height);
+
+            Send(app, new CreateCameraMessage(CreateCameraMessage.CameraType.FixedCamera3D));
+            Send(app, new SimulateMessage(SimulateMessage.ActionType.Play));
+            var playing = WaveServices.ScreenContextManager.CurrentContext;
+            string played = Scenes(playing);
+            string entities = string.Join(",", playing[0].EntityManager.AllEntities.Select(e => e.Name));
+            string saved = File.ReadAllText(WaveEditorServices.ProjectService.CurrentScene.FullPath);
+
+            Send(app, new SimulateMessage(SimulateMessage.ActionType.Stop));
+            return new[] { centre.ToString(), corners.ToString(), played, entities, saved, Scenes(WaveServices.ScreenContextManager.CurrentContext) };
+        }
+
+        private static string[] CutPasteAndUndo()
+        {
+            var app = Open();
+            var result = new List<string>();
+
+            Send(app, new CreatePrimitiveMessage(CreatePrimitiveMessage.PrimitiveType.Cube));
+            Send(app, new CreatePrimitiveMessage(CreatePrimitiveMessage.PrimitiveType.Sphere));
+            result.Add(Paths());
 
             // The cube is cut and pasted under the sphere.
-            Send(new SelectEntityMessage("cube"));
-            Send(new CutEntityToClipboardMessage());
-            Send(new PasteEntityToClipboardMessage(WaveEditorServices.ProjectService.CurrentScene.FindEntity("sphere")));
-            Assert.Equal("sphere|sphere.cube", this.Paths());
+            Send(app, new SelectEntityMessage("cube"));
+            Send(app, new CutEntityToClipboardMessage());
+            Send(app, new PasteEntityToClipboardMessage(WaveEditorServices.ProjectService.CurrentScene.FindEntity("sphere")));
+            result.Add(Paths());
 
             // Delete removes the selection (the pasted cube); undo brings it back.
-            Send(new RemoveSelectedEntityMessage());
-            Assert.Equal("sphere", this.Paths());
+            Send(app, new RemoveSelectedEntityMessage());
+            result.Add(Paths());
             WaveEditorServices.UndoRedoService.Undo();
-            Pump(200);
-            Assert.Equal("sphere|sphere.cube", this.Paths());
+            Frames(app, 2);
+            result.Add(Paths());
+            return result.ToArray();
         }
 
-        public void Dispose()
+        /// <summary>
+        /// Starts the viewport's game and opens a new project in it, with the two handlers the
+        /// viewport widget gives the project service: the game reads the project's exported
+        /// assets, and loads the project's scene once it is open.
+        /// </summary>
+        private static GameApp Open()
         {
-            var loaded = WaveEditorServices.ProjectService.LoadProject(this.fixture.ProjectFile);
-            RunUntil(() => loaded.IsCompleted);
-            RunUntil(() => this.Scene().EntityManager.Find("Box") != null);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "EditorViewportTests", Guid.NewGuid().ToString("N")));
+            SerializerFactory.DefaultSerializationType = SerializationType.DATACONTRACT;
+
+            var app = new GameApp(Width, Height);
+            app.Run();
+            WaveEditorServices.ProjectService.OnProjectLoading += (s, e) => WaveForegroundTask.Run(() => app.Adapter.IOManager.Location = WaveEditorServices.ProjectService.TempWPKDirectory);
+            WaveEditorServices.ProjectService.OnProjectLoaded += (s, e) => app.Game.LoadProject();
+
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "EditorViewportTests", Guid.NewGuid().ToString("N"))).FullName;
+            Task created = WaveEditorServices.ProjectService.NewProject("Viewport Game", folder, "2.5.0.0", new List<PlatformType> { PlatformType.Linux });
+            while (!created.IsCompleted)
+            {
+                Frames(app, 1);
+                Thread.Sleep(20);
+            }
+
+            Frames(app, 3);
+            return app;
         }
 
-        private static void Send<T>(T message)
+        /// <summary>
+        /// Sends a message as a panel of the editor does, then lets the game run a few frames.
+        /// </summary>
+        private static void Send<T>(GameApp app, T message)
             where T : IMessage
         {
             WaveEditorServices.MessengerService.Send(message);
-            Pump(300);
+            Frames(app, 3);
         }
 
-        private static void Pump(int milliseconds)
+        private static byte[] Frames(GameApp app, int count)
         {
-            var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
-            RunUntil(() => DateTime.UtcNow > end);
+            byte[] frame = null;
+            for (int i = 0; i < count; i++)
+            {
+                frame = app.RenderFrame();
+            }
+
+            return frame;
         }
 
-        private static int Changed(byte[] before, byte[] after, int width, int left, int top, int right, int bottom)
+        private static int Changed(byte[] before, byte[] after, int left, int top, int right, int bottom)
         {
             int count = 0;
             for (int y = top; y < bottom; y++)
             {
                 for (int x = left; x < right; x++)
                 {
-                    int i = ((y * width) + x) * 3;
+                    int i = ((y * Width) + x) * 4;
                     if (before[i] != after[i] || before[i + 1] != after[i + 1] || before[i + 2] != after[i + 2])
                     {
                         count++;
@@ -132,38 +175,16 @@ namespace WaveEngine.Tests.EditorViewport
             return string.Join(",", Enumerable.Range(0, context.Count).Select(i => context[i].GetType().Name));
         }
 
-        private EditorScene Scene()
-        {
-            return WaveServices.ScreenContextManager.CurrentContext?.FindScene<EditorScene>();
-        }
-
         /// <summary>
-        /// Reads back what the viewport's window shows, as RGB rows.
+        /// Gets the paths of the scene's entities (roots and their children) that the viewport's
+        /// scene holds too.
         /// </summary>
-        private byte[] Grab()
+        private static string Paths()
         {
-            var size = this.viewport.Allocation;
-            using (var pixbuf = Gdk.Pixbuf.FromDrawable(this.viewport.GdkWindow, this.viewport.GdkWindow.Colormap, 0, 0, 0, 0, size.Width, size.Height))
-            {
-                var pixels = new byte[size.Width * size.Height * 3];
-                for (int y = 0; y < size.Height; y++)
-                {
-                    System.Runtime.InteropServices.Marshal.Copy(pixbuf.Pixels + (y * pixbuf.Rowstride), pixels, y * size.Width * 3, size.Width * 3);
-                }
-
-                return pixels;
-            }
-        }
-
-        /// <summary>
-        /// Gets the paths of the scene's entities (roots and their children) that the viewport
-        /// holds too.
-        /// </summary>
-        private string Paths()
-        {
+            var scene = WaveServices.ScreenContextManager.CurrentContext.FindScene<EditorScene>();
             return string.Join("|", WaveEditorServices.ProjectService.CurrentScene.EntitiesVM
                 .SelectMany(e => new[] { e }.Concat(e.ChildrenVM))
-                .Where(e => this.Scene().EntityManager.Find(e.EntityPath) != null)
+                .Where(e => scene.EntityManager.Find(e.EntityPath) != null)
                 .Select(e => e.EntityPath)
                 .OrderBy(p => p));
         }
