@@ -124,7 +124,7 @@ namespace WaveEditor
         private static void ExceptionManager_UnhandledException(GLib.UnhandledExceptionArgs args)
         {
             WaveEditorServices.LogService.TraceError("UnhandledException", args.ExceptionObject.ToString());
-            WaveEditorServices.MessengerService.Send(new UserPromptMessage("UnhandledException", args.ExceptionObject.ToString(), UserPromptMessage.MessageType.UnhandledException));
+            WaveEditorServices.MessengerService.Send(new UserPromptMessage("UnhandledException", args.ExceptionObject.ToString(), UserPromptMessage.MessageType.Error));
             // The application exits after the error is logged and the prompt message is sent.
             args.ExitApplication = true;
         }

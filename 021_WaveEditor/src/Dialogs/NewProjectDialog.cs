@@ -60,7 +60,7 @@ namespace WaveEditor.Dialogs
         {
             // The icon path is taken from the application base directory, so it does not depend on
             // the working directory.
-            SetIconFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
+            SetIconFromFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
             this.Build();
 
             // Windows platform cannot be deselect
