@@ -102,6 +102,22 @@ namespace WaveEditor
             }
         }
 
+        /// <summary>
+        /// Unregisters the messages, as the panels do.
+        /// </summary>
+        protected override void OnDestroyed()
+        {
+            var messenger = WaveEditorServices.MessengerService;
+            messenger.Unregister<NewProjectMessage>(this);
+            messenger.Unregister<OpenProjectMessage>(this);
+            messenger.Unregister<LoadProjectMessage>(this);
+            messenger.Unregister<UserPromptMessage>(this);
+            messenger.Unregister<BusyMessage>(this);
+            messenger.Unregister<ReloadProjectMessage>(this);
+            messenger.Unregister<SceneChangedOutsiteMessage>(this);
+            base.OnDestroyed();
+        }
+
         protected override bool OnDeleteEvent(Gdk.Event evnt)
         {
             Application.Quit();

@@ -35,6 +35,7 @@ namespace WaveEditor.Core
         private string intermediateDirectory;
         private string tempWPKDirectory;
         private FileSystemWatcher sceneFilesWatcher;
+        private bool disableSceneFileWatcher;
 
         /// <summary>
         /// Occurs when a project is loading
@@ -249,7 +250,24 @@ namespace WaveEditor.Core
         /// <value>
         /// <c>true</c> if [disable scene file watcher]; otherwise, <c>false</c>.
         /// </value>
-        public bool DisableSceneFileWatcher { get; set; }
+        public bool DisableSceneFileWatcher
+        {
+            get
+            {
+                return this.disableSceneFileWatcher;
+            }
+
+            set
+            {
+                // The watcher reports on another thread after the write; it stops watching while
+                // disabled, so the editor's own writes are not reported once it is enabled again.
+                this.disableSceneFileWatcher = value;
+                if (this.sceneFilesWatcher != null)
+                {
+                    this.sceneFilesWatcher.EnableRaisingEvents = !value;
+                }
+            }
+        }
 
         private string runningProcessName = string.Empty;
         private Stack<string> directoryStack = new Stack<string>();

@@ -170,6 +170,30 @@ namespace WaveEngine.Tests.Editor
             string scene = File.ReadAllText(WaveEditorServices.ProjectService.CurrentScene.FullPath);
             Assert.Contains("CubeMesh", scene);
         }
+
+        [Fact]
+        public void AnEntityRenamedInItsDetailsIsUndoneRedoneAndSavedInTheScene()
+        {
+            var window = this.fixture.Window;
+            WaveEditorServices.MessengerService.Send(new SelectEntityMessage(new List<string> { "Box" }));
+            var name = Descendants(this.fixture.Panel<EntityDetails>()).OfType<Entry>().Single(e => e.Name == "eName");
+            RunUntil(() => name.Text == "Box");
+
+            name.Text = "Crate";
+            name.Activate();
+            Activate(window, "_Edit", "_Undo");
+            RunUntil(() => this.fixture.Panel<EntitiesHierarchy>().Names().Contains("Box"));
+            Activate(window, "_Edit", "_Redo");
+            RunUntil(() => this.fixture.Panel<EntitiesHierarchy>().Names().Contains("Crate"));
+
+            Activate(window, "_File", "_Save Project");
+            string scenePath = WaveEditorServices.ProjectService.CurrentScene.FullPath;
+            Assert.Contains("Crate", File.ReadAllText(scenePath));
+
+            Activate(window, "_Edit", "_Undo");
+            Activate(window, "_File", "_Save Project");
+            Assert.DoesNotContain("Crate", File.ReadAllText(scenePath));
+        }
     }
 
     internal static class PanelExtensions
