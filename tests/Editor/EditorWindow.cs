@@ -16,7 +16,8 @@ namespace WaveEngine.Tests.Editor
     /// session expiry check stays in force, so the tests begin behind it): the editor's services
     /// with the GTK thread service, the signed-in user's name as a stored session keeps it, and
     /// the web requests (engine versions, the user's picture) pointed at a closed loopback port
-    /// through the proxy setting, so they fail as they do offline and the stored versions serve.
+    /// through the proxy setting (loopback servers bypass it), so they fail as they do offline and
+    /// the stored versions serve.
     /// </summary>
     public static class EditorWindow
     {
@@ -24,6 +25,7 @@ namespace WaveEngine.Tests.Editor
         {
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:9");
             Environment.SetEnvironmentVariable("https_proxy", "http://127.0.0.1:9");
+            Environment.SetEnvironmentVariable("no_proxy", "127.0.0.1,localhost");
             EditorEnvironment.Start();
             WaveEditorServices.UIThreadService = new GtkUIThreadService();
             WaveEditorServices.ConfigurationService.WaveVersions = new List<string> { "2.5.0.0" };
