@@ -87,7 +87,7 @@ namespace WaveAssetViewer
             // The six face buttons start with the shared placeholder image from Build; only faces
             // already on disk get a real thumbnail.
             this.Build();
-            this.icon = new Image(PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/pause.png"))));
+            this.icon = new Image(PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileUtils.GetResourcePath("Icons/pause.png"))));
         }
 
         #endregion
@@ -230,7 +230,7 @@ namespace WaveAssetViewer
                 button.TooltipText = fileChooser.Filename;
                 // The extension is lowercased so the stored face is always named like "posx.png"
                 // even when the source was "Sky.PNG".
-                string extensionFile = Path.GetExtension(path: fileChooser.Filename).ToLower();
+                string extensionFile = System.IO.Path.GetExtension(path: fileChooser.Filename).ToLower();
                 var destPath = FileUtils.PathCombine(this.AssetPath, path + extensionFile);
                 // Every earlier file for this face is deleted first, whatever its extension, so
                 // only one file per face remains and RefreshThumbnail finds the new one.
@@ -273,7 +273,7 @@ namespace WaveAssetViewer
                 fileButton.TooltipText = destPath;
                 // Each thumbnail is scaled to a ThumbnailSize square, so non-square faces are
                 // stretched.
-                fileButton.Image = new Image(PixbufHelper.GetPixbuf(Path.Combine(destPath)).ScaleSimple(PixbufHelper.ThumbnailSize, PixbufHelper.ThumbnailSize, Gdk.InterpType.Bilinear));
+                fileButton.Image = new Image(PixbufHelper.GetPixbuf(System.IO.Path.Combine(destPath)).ScaleSimple(PixbufHelper.ThumbnailSize, PixbufHelper.ThumbnailSize, Gdk.InterpType.Bilinear));
             });
         }
         #endregion

@@ -11,9 +11,8 @@ using System.Threading.Tasks;
 using WaveEditor.Core.Helpers;
 using WaveEditor.Core.Messages;
 using WaveEditor.Core.Messages.AssetViewer;
-using WaveEditor.Core.Messages.WindowManager.Modal;
 using WaveEditor.Core.Shared.Messages.Global;
-using WaveEditor.Core.WaveEditorServices;
+using static WaveEditor.Core.WaveEditorServices;
 using WaveEditor.Exporter.Preprocessor;
 using WaveEditor.Exporter.Utils;
 using WaveEditor.GTKUtils.Helpers;
@@ -82,7 +81,7 @@ namespace WaveAssetViewer
             this.sortAsc.CanFocus = true;
             this.sortAsc.Name = "sortAsc";
             this.sortAsc.UseUnderline = true;
-            Gtk.Image image = new Gtk.Image(new Gdk.Pixbuf(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "./Resources/DarkTheme/Icons/sortAscend.png")));
+            Gtk.Image image = new Gtk.Image(new Gdk.Pixbuf(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "./Resources/DarkTheme/Icons/sortAscend.png")));
             this.sortAsc.Image = image;
             this.hbox1.Add(this.sortAsc);
             global::Gtk.Box.BoxChild box = ((global::Gtk.Box.BoxChild)(this.hbox1[this.sortAsc]));
@@ -95,7 +94,7 @@ namespace WaveAssetViewer
             this.sortDesc.CanFocus = true;
             this.sortDesc.Name = "sortDesc";
             this.sortDesc.UseUnderline = true;
-            Gtk.Image image1 = new Gtk.Image(new Gdk.Pixbuf(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "./Resources/DarkTheme/Icons/sortDescend.png")));
+            Gtk.Image image1 = new Gtk.Image(new Gdk.Pixbuf(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "./Resources/DarkTheme/Icons/sortDescend.png")));
             this.sortDesc.Image = image1;
             this.hbox1.Add(this.sortDesc);
             global::Gtk.Box.BoxChild box1 = ((global::Gtk.Box.BoxChild)(this.hbox1[this.sortDesc]));
@@ -108,7 +107,7 @@ namespace WaveAssetViewer
             this.sortDesc1.CanFocus = true;
             this.sortDesc1.Name = "sortDesc1";
             this.sortDesc1.UseUnderline = true;
-            Gtk.Image image2 = new Gtk.Image(new Gdk.Pixbuf(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "./Resources/texturePacker.ico")));
+            Gtk.Image image2 = new Gtk.Image(new Gdk.Pixbuf(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "./Resources/texturePacker.ico")));
             this.sortDesc1.Image = image2;
             this.hbox1.Add(this.sortDesc1);
             global::Gtk.Box.BoxChild box2 = ((global::Gtk.Box.BoxChild)(this.hbox1[this.sortDesc1]));
@@ -658,10 +657,10 @@ namespace WaveAssetViewer
                 this.Static = false; // On add/remove sprite, the resource becomes readwrite
             }
 
-            string extension = Path.GetExtension(path).ToLower();
-            string fileName = Path.GetFileName(path);
+            string extension = System.IO.Path.GetExtension(path).ToLower();
+            string fileName = System.IO.Path.GetFileName(path);
 
-            if (!this.spriteSheet.Resources.ContainsKey(Path.GetFileNameWithoutExtension(path)) && TexturePreprocessor.TextureExtension.Contains(extension))
+            if (!this.spriteSheet.Resources.ContainsKey(System.IO.Path.GetFileNameWithoutExtension(path)) && TexturePreprocessor.TextureExtension.Contains(extension))
             {
                 string destFile = FileUtils.PathCombine(this.spriteSheetDirectory, fileName);
                 System.IO.File.Copy(path, destFile);
@@ -696,8 +695,8 @@ namespace WaveAssetViewer
                     this.store.Clear();
 
                     // Get the path for sprites.
-                    string assetDictionary = Path.GetDirectoryName(assetPath);
-                    string fileName = Path.GetFileNameWithoutExtension(assetPath);
+                    string assetDictionary = System.IO.Path.GetDirectoryName(assetPath);
+                    string fileName = System.IO.Path.GetFileNameWithoutExtension(assetPath);
                     // Sprite images live in a folder next to the asset, named after the asset
                     // without its extension. For example, sheets/hero.wss uses sheets/hero.
                     this.spriteSheetDirectory = FileUtils.PathCombine(assetDictionary, fileName);
@@ -758,7 +757,7 @@ namespace WaveAssetViewer
                     completionTask.SetResult(true);
 
                     // Refresh state images
-                    var static2 = this.Static ? TexturePackerMask.Static : TexturePackerMask.Animated;
+                    var static2 = this.Static ? TexturePackerMask.TexturePacker : TexturePackerMask.None;
                     this.treeview1.Reorderable = this.spriteSheet.Resources != null;
 
                     MessengerService.Send(new PropertyMaskMessage((int)static2));
@@ -786,7 +785,7 @@ namespace WaveAssetViewer
             // Get all files in folder
             foreach (var file in Directory.GetFiles(contentPath))
             {
-                string extension = Path.GetExtension(file).ToLower();
+                string extension = System.IO.Path.GetExtension(file).ToLower();
                 if (TexturePreprocessor.TextureExtension.Contains(extension))
                 {
                     // spriteXml starts out holding every image in the folder. Images that match a
@@ -794,7 +793,7 @@ namespace WaveAssetViewer
                     spriteXml.Add(file);
 
                     // Save the full ruta of the sprites
-                    folderDictionary[Path.GetFileNameWithoutExtension(file)] = file;
+                    folderDictionary[System.IO.Path.GetFileNameWithoutExtension(file)] = file;
                 }
             }
 
@@ -901,7 +900,7 @@ namespace WaveAssetViewer
                     var spriteResource = new SpriteSheetResource()
                     {
                         Index = index++,
-                        Name = Path.GetFileNameWithoutExtension(spritePath)
+                        Name = System.IO.Path.GetFileNameWithoutExtension(spritePath)
                     };
 
                     result.Add(spriteResource);
@@ -1119,12 +1118,12 @@ namespace WaveAssetViewer
 
         private bool ShowImportQuestion(string xmlPath)
         {
-            string fileName = Path.GetFileName(xmlPath);
+            string fileName = System.IO.Path.GetFileName(xmlPath);
             string addMessage = $"Importing {fileName} will remove the previous sprites. Do you want to continue?";
 
             var md = new Gtk.MessageDialog(this.Toplevel as Gtk.Window,
                 DialogFlags.DestroyWithParent, MessageType.Info, ButtonsType.YesNo, addMessage);
-            md.Title = $"Import {Path.GetFileName(xmlPath)}?";
+            md.Title = $"Import {System.IO.Path.GetFileName(xmlPath)}?";
             var result = (ResponseType)md.Run();
             md.Destroy();
 
@@ -1158,7 +1157,7 @@ namespace WaveAssetViewer
 
             // ImagePath is resolved relative to the folder of the XML file. If the image is
             // missing, nothing is imported, but a refresh is still sent.
-            string bitmapPath = FileUtils.PathCombine(Path.GetDirectoryName(xmlPath), atlas.ImagePath);
+            string bitmapPath = FileUtils.PathCombine(System.IO.Path.GetDirectoryName(xmlPath), atlas.ImagePath);
             if (File.Exists(bitmapPath))
             {
                 var atlasBitmap = new System.Drawing.Bitmap(bitmapPath);
@@ -1167,7 +1166,7 @@ namespace WaveAssetViewer
                 {
                     // resource
                     var rectangle = new WaveEngine.Common.Math.Rectangle(sprite.X, sprite.Y, sprite.Width, sprite.Height);
-                    string spriteName = Path.GetFileNameWithoutExtension(sprite.Name);
+                    string spriteName = System.IO.Path.GetFileNameWithoutExtension(sprite.Name);
                     var resource = new SpriteSheetResource()
                     {
                         Index = index++,

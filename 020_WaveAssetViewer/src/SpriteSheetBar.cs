@@ -116,7 +116,7 @@ namespace WaveAssetViewer
             this.playButton.UseUnderline = true;
             this.playButton.Relief = global::Gtk.ReliefStyle.None;
             global::Gtk.Image w1 = new global::Gtk.Image ();
-            w1.Pixbuf = new global::Gdk.Pixbuf (Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "./Resources/DarkTheme/Icons/play.png"));
+            w1.Pixbuf = new global::Gdk.Pixbuf (System.IO.Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "./Resources/DarkTheme/Icons/play.png"));
             this.playButton.Image = w1;
             this.soundBar.Add (this.playButton);
             global::Gtk.Box.BoxChild w2 = ((global::Gtk.Box.BoxChild)(this.soundBar [this.playButton]));
@@ -130,7 +130,7 @@ namespace WaveAssetViewer
             this.pauseButton.UseUnderline = true;
             this.pauseButton.Relief = global::Gtk.ReliefStyle.None;
             global::Gtk.Image w3 = new global::Gtk.Image ();
-            w3.Pixbuf = new global::Gdk.Pixbuf (Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "./Resources/DarkTheme/Icons/pause.png"));
+            w3.Pixbuf = new global::Gdk.Pixbuf (System.IO.Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "./Resources/DarkTheme/Icons/pause.png"));
             this.pauseButton.Image = w3;
             this.soundBar.Add (this.pauseButton);
             global::Gtk.Box.BoxChild w4 = ((global::Gtk.Box.BoxChild)(this.soundBar [this.pauseButton]));

@@ -1,7 +1,6 @@
 using System;
 using WaveAssetViewer.Viewport;
 using WaveEngine.Adapter;
-using WaveEngine.Framework;
 
 namespace WaveAssetViewer.WaveIntegration
 {

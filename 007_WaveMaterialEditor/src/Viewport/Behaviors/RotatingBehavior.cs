@@ -128,6 +128,21 @@ namespace WaveMaterialEditor.Viewport.Behaviors
             this.isDirty = true;
         }
 
+        /// <summary>
+        /// Orbits, and with <paramref name="commit"/> applies the angles at once, for a frame drawn
+        /// before the next Update (the asset viewer's thumbnail).
+        /// </summary>
+        public void Orbit(Vector2 delta, bool commit)
+        {
+            this.Orbit(delta);
+
+            if (commit)
+            {
+                this.CommitChanges();
+                this.isDirty = false;
+            }
+        }
+
         public void CommitChanges()
         {
             var localRotation = this.Transform.LocalRotation;

@@ -57,7 +57,7 @@ namespace WaveAssetViewer.Viewport.Scenes
                 // The virtual screen matches the font texture, so the glyph sheet fills the view
                 // at its own size.
                 this.VirtualScreenManager.Enabled = true;
-                this.VirtualScreenManager.Stretch = StretchMode.Unexpanded;
+                this.VirtualScreenManager.Stretch = StretchMode.Uniform;
                 this.VirtualScreenManager.VirtualWidth = this.texture.Width;
                 this.VirtualScreenManager.VirtualHeight = this.texture.Height;
                 this.VirtualScreenManager.Expand = false;

@@ -6,7 +6,6 @@ namespace WaveAssetViewer.Viewport.Scenes
     using WaveAssetViewer.Viewport.Shared.Components;
     using WaveEditor.Core;
     using WaveEditor.Core.Helpers;
-    using WaveEditor.Exporter.Model;
     using WaveEditor.GTKUtils.Messages;
     using WaveEngine.Common.Graphics;
     using WaveEngine.Common.Math;
@@ -20,6 +19,7 @@ namespace WaveAssetViewer.Viewport.Scenes
     using WaveEngine.Framework.Models.Profiles;
     using WaveEngine.Framework.Services;
     using WaveEngine.Materials;
+    using WaveMaterialEditor.Viewport.Behaviors;
 
     /// <summary>
     /// Represents a model scene.

@@ -5,7 +5,6 @@ namespace WaveAssetViewer.Viewport.Scenes
     using WaveAssetViewer.Viewport.Components;
     using WaveAssetViewer.Viewport.Resources;
     using WaveEditor.Core;
-    using WaveEditor.Exporter.Model;
     using WaveEditor.Exporter.Utils;
     using WaveEngine.Common.Graphics;
     using WaveEngine.Common.Math;

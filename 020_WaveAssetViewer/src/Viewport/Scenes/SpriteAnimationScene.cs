@@ -5,7 +5,6 @@ namespace WaveAssetViewer.Viewport.Scenes
     using WaveEditor.Core;
     using WaveEditor.Core.Helpers;
     using WaveEditor.Core.Messages.AssetViewer;
-    using WaveEditor.Exporter.Model;
     using WaveEngine.Common.Graphics;
     using WaveEngine.Common.Math;
     using WaveEngine.Components.Animation;

@@ -258,7 +258,7 @@ namespace WaveAssetViewer.Viewport.Scenes
 
             // Expects the third scene of the current context to be a SpriteAnimationScene; any
             // other type yields null here.
-            AAssetScene animationScene = WaveServices.ScreenContextManager.CurrentContext[2] as SpriteAnimationScene;
+            var animationScene = WaveServices.ScreenContextManager.CurrentContext[2] as SpriteAnimationScene;
             animationScene.HideScene();
         }
     }
