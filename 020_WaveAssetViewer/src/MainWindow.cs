@@ -71,8 +71,8 @@ namespace WaveAssetViewer
             this.assetPanel = new PropertyPanel();
             this.profilePanel = new PropertyPanel();
             this.sideBox = new VBox(false, 6);
-            this.sideBox.PackEnd(this.profilePanel, false, false, 0);
-            this.sideBox.PackEnd(this.assetPanel, false, false, 0);
+            this.sideBox.PackStart(this.assetPanel, false, false, 0);
+            this.sideBox.PackStart(this.profilePanel, false, false, 0);
             var scrolled = new ScrolledWindow() { WidthRequest = 360 };
             scrolled.AddWithViewport(this.sideBox);
 

@@ -183,6 +183,10 @@ namespace WaveEditor.Exporter.Exporters
                 EmbeddedResources = this.embeddedResources,
             };
 
+            // The default profile, as the texture preprocessor gives a texture its own; the asset
+            // viewer's model scene and bar read it.
+            result.Profiles.Add(new ModelProfileModel());
+
             // External binary buffers are reported as associated files; data URIs are embedded in
             // the glTF and need no file.
             foreach (Buffer buffer in this.gltf.Buffers)
