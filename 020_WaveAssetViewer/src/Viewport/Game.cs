@@ -21,8 +21,9 @@ namespace WaveAssetViewer.Viewport
         /// <param name="exportResult">The export result.</param>
         public void ShowAsset(ExportResult exportResult)
         {
-            // A failed or empty export shows nothing and leaves the current screen as it is.
-            if (exportResult != null && exportResult.Success && exportResult.AssetInfo != null)
+            // A failed or empty export (an excluded asset gives no output) shows nothing and
+            // leaves the current screen as it is.
+            if (exportResult != null && exportResult.Success && exportResult.AssetInfo != null && exportResult.Outputs.Count > 0)
             {
                 AAssetScene scene = null;
                 AAssetScene subScene = null;
