@@ -215,9 +215,10 @@ namespace WaveAssetViewer
             args.RetVal = true;
             if (this.model != null)
             {
-                if (this.result.Success)
+                if (this.result.Success && this.result.Outputs.Count > 0)
                 {
-                    // Scenes without a thumbnail give none and the one the asset has stays.
+                    // Only a shown asset has a scene to draw. Scenes without a thumbnail give
+                    // none and the one the asset has stays.
                     this.model.Thumbnail = await this.game.GetThumbnail() ?? this.model.Thumbnail;
                 }
 

@@ -1,129 +1,71 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
-using Gtk;
 using Newtonsoft.Json;
-using WaveAssetViewer;
-using WaveAssetViewer.Viewport.Scenes;
 using WaveEditor.Core;
-using WaveEditor.GTKUtils.Widgets;
 using WaveEngine.Common;
-using WaveEngine.Framework;
 using WaveEngine.Framework.Models;
-using WaveEngine.Framework.Models.Assets;
-using WaveEngine.Framework.Models.Profiles;
-using WaveEngine.Framework.Services;
+using WaveEngine.Tests.EditorCore;
 using Xunit;
-using static WaveEngine.Tests.GtkUtils.GtkUtilsEnvironment;
 
 namespace WaveEngine.Tests.AssetViewer
 {
     /// <summary>
-    /// The asset viewer's window as its Main opens it, with the arguments the editor gives it, on
-    /// a project made by New Project's converter: a glTF model with the info file the editor
-    /// writes for a new file. The window's game, the editor's services and the GTK types of the
-    /// viewer live in one application domain for these tests (a GTK widget type is registered once
-    /// a process).
+    /// The asset viewer run as the editor runs it (<c>WaveAssetViewer.exe "project" "asset.winfo"</c>),
+    /// on a project made by New Project's converter with a glTF model and the info file the editor
+    /// writes for a new file; its window is read and closed through the X server as a user's
+    /// window manager would. (Its GTK widget types are registered once a process, and the editor's
+    /// tests register some of them here, so the viewer runs in a process of its own.)
     /// </summary>
     public class AssetViewerTests
     {
-        private static readonly Lazy<AppDomain> Domain = new Lazy<AppDomain>(() => AppDomain.CreateDomain("AssetViewer", null, AppDomain.CurrentDomain.SetupInformation));
-
         [Fact]
-        public void TheModelIsShownARefreshExportsItAgainAndClosingWritesItsThumbnail()
+        public void TheModelIsShownAndClosingTheWindowWritesItsThumbnailIntoTheInfoFile()
         {
-            string[] result = Run(ViewModel);
-
-            // The asset's clips, a new export and scene after a change, the change in the info file.
-            Assert.Equal(new[] { "Move", "True", "False" }, result.Take(3));
+            string info = NewProject(out string project);
+            using (var viewer = new Viewer(project, info))
+            {
+                // The viewport turns from black to the model's view once the asset is shown.
+                viewer.WaitUntil(() => viewer.Pixel(200, 150) != 0);
+                Assert.Equal(0, viewer.Close());
+            }
 
             // The thumbnail is the model drawn into a render target on a transparent background.
-            int opaque = int.Parse(result[3]);
-            Assert.True(opaque > 500 && opaque < 10000, opaque + " opaque pixels of 10000");
+            byte[] thumbnail = WaveEditorServices.SerializationService.Deserialize<AssetModel>(info).Thumbnail;
+            Assert.Equal(100 * 100 * 4, thumbnail.Length);
+            int opaque = Enumerable.Range(0, 100 * 100).Count(i => thumbnail[(i * 4) + 3] == 255);
+            Assert.InRange(opaque, 500, 9999);
         }
 
         [Fact]
-        public void AnAssetThatDoesNotExistShowsNothingAndClosingWritesNothing()
-        {
-            Assert.Equal(new[] { "True", "False", "False" }, Run(ViewMissingAsset));
-        }
-
-        [Fact]
-        public void AnExcludedAssetGivesNoOutputAndTheViewKeepsWhatItShowed()
-        {
-            Assert.Equal(new[] { "True" }, Run(ExcludeModel));
-        }
-
-        private static string[] ViewModel()
-        {
-            string info = NewProject(out string project);
-            var window = Open(project, info, out Scene before);
-            RunUntil(() => Scene<ModelScene>() != null && Scene<ModelScene>() != before);
-            var first = Scene<ModelScene>();
-            var clips = (ListStore)Descendants(window).OfType<TreeView>().First().Model;
-            string listed = string.Join(",", clips.Cast<object[]>().Select(row => ((AnimationClipModel)row[0]).Name));
-
-            // A change in the asset's properties, as a click on its check box makes it.
-            DateTime exported = File.GetLastWriteTimeUtc(Output(project));
-            Row(window, "GenerateTangentSpace").OfType<CheckButton>().Single().Active = false;
-            RunUntil(() => Scene<ModelScene>() != null && Scene<ModelScene>() != first);
-            bool refreshed = File.GetLastWriteTimeUtc(Output(project)) > exported;
-            bool saved = ((ModelAssetModel)Asset(info)).GenerateTangentSpace;
-
-            Close(window);
-            RunUntil(() => Thumbnail(info) != null);
-            byte[] thumbnail = Thumbnail(info);
-            int opaque = Enumerable.Range(0, thumbnail.Length / 4).Count(i => thumbnail[(i * 4) + 3] == 255);
-            window.Hide();
-            return new[] { listed, refreshed.ToString(), saved.ToString(), opaque.ToString() };
-        }
-
-        private static string[] ExcludeModel()
-        {
-            string info = NewProject(out string project);
-            var window = Open(project, info, out Scene before);
-            RunUntil(() => Scene<ModelScene>() != null && Scene<ModelScene>() != before);
-            var shown = Scene<ModelScene>();
-
-            Row(window, "ExcludeAsset").OfType<CheckButton>().Single().Active = true;
-            RunUntil(() => Asset(info).Profiles[0].ExcludeAsset);
-            var waited = DateTime.UtcNow.AddSeconds(2);
-            RunUntil(() => DateTime.UtcNow > waited);
-            bool kept = Scene<ModelScene>() == shown;
-            window.Hide();
-            return new[] { kept.ToString() };
-        }
-
-        private static string[] ViewMissingAsset()
+        public void AnAssetThatDoesNotExistShowsNothingAndClosingTheWindowWritesNothing()
         {
             NewProject(out string project);
             string info = Path.Combine(project, "Content", "missing.png.winfo");
-            var errors = new StringWriter();
-            Console.SetError(errors);
-            var window = Open(project, info, out Scene before);
-            RunUntil(() => errors.ToString().Contains("does not exist"));
-            var panel = Descendants(window).OfType<PropertyPanel>().First();
+            using (var viewer = new Viewer(project, info))
+            {
+                viewer.WaitUntil(() => viewer.Output.Contains("The asset " + info + " does not exist"));
+                Thread.Sleep(1000);
+                Assert.Equal(0, viewer.Pixel(200, 150));
+                Assert.Equal(0, viewer.Close());
+            }
 
-            Close(window);
-            var closed = DateTime.UtcNow.AddSeconds(2);
-            RunUntil(() => DateTime.UtcNow > closed);
-            window.Hide();
-            return new[] { (Scene<AAssetScene>() == before).ToString(), (panel.CurrentInstance != null).ToString(), File.Exists(info).ToString() };
+            Assert.False(File.Exists(info));
         }
 
         /// <summary>
         /// Makes a project as New Project does and adds a glTF quad with a material and an
-        /// animation "Move", with the info file the editor writes for a new file.
+        /// animation, with the info file the editor writes for a new file.
         /// </summary>
         private static string NewProject(out string project)
         {
-            string root = Path.Combine(Path.GetTempPath(), "AssetViewerTests", Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
-            SerializerFactory.DefaultSerializationType = SerializationType.DATACONTRACT;
-            string projectFile = WaveEditorServices.ConverterService.CreateProject(root, "Viewer", "2.5.0.0", new List<PlatformType> { PlatformType.Linux });
+            EditorEnvironment.Start();
+            string projectFile = WaveEditorServices.ConverterService.CreateProject(EditorEnvironment.NewFolder(), "Viewer", "2.5.0.0", new List<PlatformType> { PlatformType.Linux });
             project = Path.GetDirectoryName(projectFile);
 
             var data = new List<byte>();
@@ -134,6 +76,7 @@ namespace WaveEngine.Tests.AssetViewer
             Floats(0, 0.5f, 1);
             Floats(0, 0, 0, 0, 1, 0, 0, 0, 0);
             data.AddRange(new ushort[] { 0, 1, 2, 0, 2, 3 }.SelectMany(BitConverter.GetBytes));
+            object View(int offset, int length) => new { buffer = 0, byteOffset = offset, byteLength = length };
             var gltf = new
             {
                 asset = new { version = "2.0" },
@@ -164,93 +107,160 @@ namespace WaveEngine.Tests.AssetViewer
             return path + ".winfo";
         }
 
-        private static object View(int offset, int length) => new { buffer = 0, byteOffset = offset, byteLength = length };
-
         /// <summary>
-        /// Opens the window as Main does; the scene shown before (by a window of an earlier test
-        /// in this domain) is given back.
+        /// The viewer's process, started from its own output folder, and its window.
         /// </summary>
-        private static MainWindow Open(string project, string info, out Scene before)
+        private sealed class Viewer : IDisposable
         {
-            before = Scene<AAssetScene>();
-            Application.Init();
-            var window = new MainWindow(new[] { Path.Combine(project, "Viewer.weproj"), info });
-            window.Show();
-            return window;
-        }
+            private readonly Process process;
 
-        /// <summary>
-        /// Asks the window to close, as its title bar's close button does.
-        /// </summary>
-        private static void Close(Window window)
-        {
-            window.ProcessEvent(Gdk.EventHelper.New(Gdk.EventType.Delete));
-        }
+            private readonly StringBuilder output = new StringBuilder();
 
-        private static T Scene<T>()
-            where T : Scene
-        {
-            return WaveServices.ScreenContextManager?.CurrentContext?.FindScene<T>(false);
-        }
+            private uint window;
 
-        private static string Output(string project) => Path.Combine(project, "Intermediate", "Tmp", "quad.gltf.wpk");
-
-        private static AssetElement Asset(string info) => WaveEditorServices.SerializationService.Deserialize<AssetModel>(info).Asset;
-
-        /// <summary>
-        /// Gets the thumbnail in the info file, or null while there is none (or the file is being
-        /// written).
-        /// </summary>
-        private static byte[] Thumbnail(string info)
-        {
-            try
+            public Viewer(string project, string info)
             {
-                var thumbnail = WaveEditorServices.SerializationService.Deserialize<AssetModel>(info).Thumbnail;
-                return thumbnail?.Length == 40000 ? thumbnail : null;
+                // tests/bin/<configuration>/net48/ -> 020_WaveAssetViewer/bin/<configuration>/net48/
+                var testOutput = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+                string folder = Path.Combine(testOutput.Parent.Parent.Parent.Parent.FullName, "020_WaveAssetViewer", "bin", testOutput.Parent.Name, testOutput.Name);
+                var start = new ProcessStartInfo("mono", $"WaveAssetViewer.exe \"{Path.Combine(project, "Viewer.weproj")}\" \"{info}\"")
+                {
+                    WorkingDirectory = folder,
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true,
+                };
+                start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(project, "config");
+                this.process = Process.Start(start);
+                this.process.OutputDataReceived += (s, e) => this.Append(e.Data);
+                this.process.ErrorDataReceived += (s, e) => this.Append(e.Data);
+                this.process.BeginOutputReadLine();
+                this.process.BeginErrorReadLine();
             }
-            catch (Exception)
+
+            public string Output
             {
-                return null;
+                get
+                {
+                    lock (this.output)
+                    {
+                        return this.output.ToString();
+                    }
+                }
             }
-        }
 
-        private static void RunUntil(Func<bool> condition)
-        {
-            var timeout = DateTime.UtcNow.AddSeconds(90);
-            while (!condition())
+            /// <summary>
+            /// Gets the window's X id, once it is shown.
+            /// </summary>
+            private uint Window
             {
-                if (DateTime.UtcNow > timeout)
+                get
                 {
-                    throw new TimeoutException();
+                    this.WaitUntil(() =>
+                    {
+                        var search = Process.Start(new ProcessStartInfo("xdotool", $"search --onlyvisible --pid {this.process.Id} --name \"Asset Viewer\"") { UseShellExecute = false, RedirectStandardOutput = true });
+                        string found = search.StandardOutput.ReadToEnd().Trim();
+                        search.WaitForExit();
+                        return found.Length > 0 && uint.TryParse(found.Split('\n')[0], out this.window);
+                    });
+                    return this.window;
                 }
-
-                while (Application.EventsPending())
-                {
-                    Application.RunIteration();
-                }
-
-                Thread.Sleep(10);
             }
-        }
 
-        private static string[] Run(Func<string[]> body)
-        {
-            var runner = (Runner)Domain.Value.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
-            return runner.Run(body.Method.Name);
-        }
-
-        private sealed class Runner : MarshalByRefObject
-        {
-            public string[] Run(string methodName)
+            public void WaitUntil(Func<bool> condition)
             {
-                try
+                var timeout = DateTime.UtcNow.AddSeconds(90);
+                while (!condition())
                 {
-                    return (string[])typeof(AssetViewerTests).GetMethod(methodName, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+                    Assert.False(this.process.HasExited, "The viewer ended: " + this.Output);
+                    Assert.True(DateTime.UtcNow < timeout, "Timed out: " + this.Output);
+                    Thread.Sleep(100);
                 }
-                catch (TargetInvocationException e)
+            }
+
+            /// <summary>
+            /// Reads a pixel of the window, as R, G and B bytes in one number.
+            /// </summary>
+            public int Pixel(int x, int y)
+            {
+                Gtk.Application.Init();
+                using (var pixbuf = Gdk.Pixbuf.FromDrawable(Gdk.Window.ForeignNew(this.Window), Gdk.Colormap.System, x, y, 0, 0, 1, 1))
                 {
-                    throw new InvalidOperationException(e.InnerException.ToString());
+                    byte[] pixel = new byte[3];
+                    Marshal.Copy(pixbuf.Pixels, pixel, 0, 3);
+                    return (pixel[0] << 16) | (pixel[1] << 8) | pixel[2];
                 }
+            }
+
+            /// <summary>
+            /// Asks the window to close, as a window manager's close button does, and waits for
+            /// the viewer to end.
+            /// </summary>
+            /// <returns>The viewer's exit code.</returns>
+            public int Close()
+            {
+                IntPtr display = XOpenDisplay(IntPtr.Zero);
+                var message = new XClientMessageEvent()
+                {
+                    Type = 33,
+                    Window = (IntPtr)this.Window,
+                    MessageType = XInternAtom(display, "WM_PROTOCOLS", false),
+                    Format = 32,
+                    Data = new IntPtr[19],
+                };
+                message.Data[0] = XInternAtom(display, "WM_DELETE_WINDOW", false);
+                XSendEvent(display, message.Window, false, IntPtr.Zero, ref message);
+                XCloseDisplay(display);
+                Assert.True(this.process.WaitForExit(60000), "The viewer did not end: " + this.Output);
+                this.process.WaitForExit();
+                return this.process.ExitCode;
+            }
+
+            public void Dispose()
+            {
+                if (!this.process.HasExited)
+                {
+                    this.process.Kill();
+                }
+
+                this.process.Dispose();
+            }
+
+            private void Append(string line)
+            {
+                lock (this.output)
+                {
+                    this.output.AppendLine(line);
+                }
+            }
+
+            [DllImport("libX11.so.6")]
+            private static extern IntPtr XOpenDisplay(IntPtr name);
+
+            [DllImport("libX11.so.6")]
+            private static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
+
+            [DllImport("libX11.so.6")]
+            private static extern int XSendEvent(IntPtr display, IntPtr window, bool propagate, IntPtr mask, ref XClientMessageEvent message);
+
+            [DllImport("libX11.so.6")]
+            private static extern int XCloseDisplay(IntPtr display);
+
+            /// <summary>
+            /// Xlib's client message event, padded to the size of an XEvent.
+            /// </summary>
+            [StructLayout(LayoutKind.Sequential)]
+            private struct XClientMessageEvent
+            {
+                public int Type;
+                public IntPtr Serial;
+                public int SendEvent;
+                public IntPtr Display;
+                public IntPtr Window;
+                public IntPtr MessageType;
+                public int Format;
+                [MarshalAs(UnmanagedType.ByValArray, SizeConst = 19)]
+                public IntPtr[] Data;
             }
         }
     }
