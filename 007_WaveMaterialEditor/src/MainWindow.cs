@@ -46,7 +46,7 @@ namespace WaveMaterialEditor
         public MainWindow(string[] args)
             : base(Gtk.WindowType.Toplevel)
         {
-            this.SetIconFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
+            this.SetIconFromFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/AppIcon.ico"));
             this.Build();
 
             // Built-in materials always come from this assembly; project materials are added only
@@ -66,7 +66,7 @@ namespace WaveMaterialEditor
             if (args.Length > 2)
             {
                 this.wmatFile = args[2];
-                this.Title = string.Format("{0} - Material Editor", Path.GetFileNameWithoutExtension(this.wmatFile));
+                this.Title = string.Format("{0} - Material Editor", System.IO.Path.GetFileNameWithoutExtension(this.wmatFile));
             }
 
             if (args.Length > 3)
@@ -262,7 +262,7 @@ namespace WaveMaterialEditor
             if (materialTypeInfo != null)
             {
                 // Only types with a public parameterless constructor can be created here.
-                if (materialTypeInfo.GetConstructor(Type.EmptyTypes) != null)
+                if (materialTypeInfo.GetConstructor(System.Type.EmptyTypes) != null)
                 {
                     var materialObject = (Material)Activator.CreateInstance(materialTypeInfo);
 
