@@ -12,9 +12,9 @@ namespace WaveMaterialEditor
         [STAThread]
         public static void Main(string[] args)
         {
-            // Must be set before any service serializes, so that .wmat files are read and written
-            // as JSON.
-            SerializerFactory.DefaultSerializationType = SerializationType.JSON;
+            // Must be set before any service serializes, so that the project and the .wmat files are
+            // read and written as the editor and the game read and write them (data contract).
+            SerializerFactory.DefaultSerializationType = SerializationType.DATACONTRACT;
 
             // GTK resource files must be parsed before Application.Init for the theme to apply to
             // new widgets.

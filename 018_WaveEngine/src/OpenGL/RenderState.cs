@@ -182,12 +182,12 @@ namespace WaveEngine.OpenGL
                     this.rasterizerStateCache.Add(hash, nativeRasterizerState);
                 }
 
-                // While a render target is active, the front face comes straight from the
-                // description's winding flag. The struct is a copy, so the cached entry is not
-                // changed.
+                // While a render target is active, the front face is the other winding: cameras
+                // flip Y for render targets off DirectX, which turns the winding over. The struct
+                // is a copy, so the cached entry is not changed.
                 if (isRenderTargetActive)
                 {
-                    nativeRasterizerState.FrontFaceDirection = description.RasterizerState.FrontCounterClockwise ? FrontFaceDirection.Ccw : FrontFaceDirection.Cw;
+                    nativeRasterizerState.FrontFaceDirection = description.RasterizerState.FrontCounterClockwise ? FrontFaceDirection.Cw : FrontFaceDirection.Ccw;
                 }
 
                 this.lastUsedRenderTarget = isRenderTargetActive;

@@ -101,9 +101,11 @@ namespace WaveEditor.Core.ViewModels
                 if (this.sourceLayer == null)
                 {
                     WaveEditorServices.LogService.WriteWarning("Property", string.Format("Could not load entity '{0}' on the property '{1}'", this.Value, this.Name));
-                    // Assigning here runs the setter again, which looks up the opaque layer in
-                    // turn.
+                    // The opaque layer is written without a second lookup: with no project open it
+                    // is not found either, and the setter would run again without end.
+                    this.isRefreshing = true;
                     this.Value = DefaultLayers.Opaque;
+                    this.isRefreshing = false;
                 }
             }
         }
