@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using WaveEngine.Adapter;
 using WaveEngine.Common.Graphics;
 using WaveEngine.Common.Math;
@@ -33,6 +34,31 @@ namespace WaveEngine.Tests.Components
             Color top = Pixel(frame, 160, 120);
             Assert.True(top.R > 200 && top.G < 30 && top.B < 30, top.ToString());
             Assert.Equal(Color.White, Pixel(frame, 20, 220));
+        }
+
+        [Fact]
+        public void TheCubeDrawnIntoARenderTargetShowsItsLitTopFace()
+        {
+            byte[] frame = AdapterDomain.Run(RenderIntoATarget);
+
+            // Drawn with Y flipped, the faces turned to the camera are still the ones drawn.
+            Color top = Pixel(frame, 160, 120);
+            Assert.True(top.R > 200 && top.G < 30 && top.B < 30, top.ToString());
+        }
+
+        private static byte[] RenderIntoATarget()
+        {
+            var host = new Host();
+            host.Run();
+            host.RenderFrame();
+            var target = WaveServices.GraphicsDevice.RenderTargets.CreateRenderTarget(320, 240);
+            var camera = WaveServices.ScreenContextManager.CurrentContext[0].RenderManager.ActiveCamera3D;
+            camera.RenderTarget = target;
+            WaveServices.ScreenContextManager.CurrentContext.Draw(TimeSpan.Zero);
+            camera.RenderTarget = null;
+            var colors = WaveServices.GraphicsDevice.RenderTargets.GetData(target);
+            host.Dispose();
+            return colors.SelectMany(c => new[] { c.R, c.G, c.B, c.A }).ToArray();
         }
 
         private static byte[] RenderOneFrame()

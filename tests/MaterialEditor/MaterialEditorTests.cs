@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Gtk;
+using WaveEditor.Core;
+using WaveEditor.GTKUtils.Widgets;
+using WaveEngine.Common;
+using WaveEngine.Framework;
+using WaveEngine.Framework.Models;
+using WaveEngine.Materials;
+using WaveEngine.Tests.Adapter;
+using Xunit;
+using static WaveEngine.Tests.GtkUtils.GtkUtilsEnvironment;
+
+namespace WaveEngine.Tests.MaterialEditor
+{
+    /// <summary>
+    /// The material editor as the editor starts it (project, folder, new .wmat, no project dll),
+    /// on a project made from the templates: the user sets the diffuse colour and presses Create.
+    /// The program runs in an application domain of its own (its services and game are statics).
+    /// </summary>
+    public class MaterialEditorTests
+    {
+        [Fact]
+        public void CreateWritesTheMaterialWithItsColourAndThumbnailAndTheProgramEnds()
+        {
+            string[] result = AdapterDomain.Run(CreateRedMaterial);
+
+            Assert.Equal("EnvironmentMaterial,StandardMaterial", result[0]);
+            Assert.Equal(new WaveEngine.Common.Graphics.Color(255, 0, 0, 255).ToString(), result[1]);
+
+            // 100 x 100 RGBA: a transparent background around a sphere lit red on its side.
+            Assert.Equal("40000", result[2]);
+            Assert.Equal("0", result[3]);
+            Assert.True(int.Parse(result[4]) > 100, result[4] + " red pixels");
+            Assert.Equal("0", result[5]);
+        }
+
+        [Fact]
+        public void StartedWithoutArgumentsItEndsAtTheFirstMaterialForTheSceneNeedsAProject()
+        {
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WaveMaterialEditor.exe") + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            start.EnvironmentVariables["XDG_CONFIG_HOME"] = NewFolder();
+
+            using (var process = Process.Start(start))
+            {
+                process.StandardOutput.ReadToEndAsync();
+                string error = process.StandardError.ReadToEnd();
+                Assert.True(process.WaitForExit(60000));
+                Assert.Equal(1, process.ExitCode);
+                Assert.Contains("NullReferenceException", error);
+                Assert.Contains("MaterialScene.set_ModelMaterial", error);
+            }
+        }
+
+        private static string[] CreateRedMaterial()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", NewFolder());
+            SerializerFactory.DefaultSerializationType = SerializationType.DATACONTRACT;
+            string project = WaveEditorServices.ConverterService.CreateProject(NewFolder(), "Shaded", "2.5.0.0", new List<PlatformType> { PlatformType.Linux });
+            string content = Path.Combine(Path.GetDirectoryName(project), "Content");
+            string file = Path.Combine(content, "Red.wmat");
+
+            string shaders = null;
+            GLib.Timeout.Add(100, () =>
+            {
+                var window = Window.ListToplevels().OfType<WaveMaterialEditor.MainWindow>().SingleOrDefault();
+                var shader = window == null ? null : Descendants(window).OfType<ComboBox>().Single(c => c.Name == "cShader");
+                if (shader == null || shader.Active < 0 || !window.Sensitive)
+                {
+                    return true;
+                }
+
+                shaders = string.Join(",", ((ListStore)shader.Model).Cast<object[]>().Select(row => (string)row[0]));
+                var diffuse = Row(Descendants(window).OfType<PropertyPanel>().Single(), "DiffuseColor").OfType<ColorButton>().Single();
+                diffuse.Color = new Gdk.Color(255, 0, 0);
+                GLib.Signal.Emit(diffuse, "color-set");
+                Descendants(window).OfType<Button>().Single(b => b.Name == "bCreate").Click();
+                return false;
+            });
+            GLib.Timeout.Add(120000, () =>
+            {
+                Application.Quit();
+                return false;
+            });
+
+            var main = typeof(WaveMaterialEditor.MainWindow).Assembly.GetType("WaveMaterialEditor.MainClass").GetMethod("Main");
+            main.Invoke(null, new object[] { new[] { project, content, file, string.Empty } });
+
+            MaterialModel model;
+            using (var stream = File.OpenRead(file))
+            {
+                model = (MaterialModel)SerializerFactory.GetSerializer<MaterialModel>(SerializationType.DATACONTRACT).Deserialize(stream);
+            }
+
+            byte[] thumbnail = model.Thumbnail;
+            int red = 0, other = 0;
+            for (int i = 0; i < thumbnail.Length; i += 4)
+            {
+                red += thumbnail[i] > 100 ? 1 : 0;
+                other += thumbnail[i + 1] + thumbnail[i + 2] > 0 ? 1 : 0;
+            }
+
+            return new[] { shaders, ((StandardMaterial)model.Material).DiffuseColor.ToString(), thumbnail.Length.ToString(), thumbnail[3].ToString(), red.ToString(), other.ToString() };
+        }
+
+        private static string NewFolder()
+        {
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "MaterialEditorTests", Guid.NewGuid().ToString("N"))).FullName;
+        }
+    }
+}
