@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Gtk;
 using WaveEditor.Core;
 using WaveEditor.GTKUtils.Widgets;
@@ -62,6 +63,9 @@ namespace WaveEngine.Tests.MaterialEditor
 
         private static string[] CreateRedMaterial()
         {
+            // GTK# names the GType of each widget class by a counter of its domain; the default
+            // domain's tests have named some already.
+            typeof(GLib.Object).GetField("type_uid", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 100000);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", NewFolder());
             SerializerFactory.DefaultSerializationType = SerializationType.DATACONTRACT;
             string project = WaveEditorServices.ConverterService.CreateProject(NewFolder(), "Shaded", "2.5.0.0", new List<PlatformType> { PlatformType.Linux });
