@@ -4,13 +4,16 @@ namespace WaveAssetViewer.WaveIntegration
     using Gdk;
     using Gtk;
     using WaveAssetViewer.Viewport;
+    using WaveEngine.Common.Input;
+    using WaveEngine.Framework.Services;
 
     /// <summary>
     /// The viewer's engine view: a widget with its own window that draws the frames its
     /// <see cref="GameApp"/> renders into a framebuffer of its own. The game starts when the
     /// widget is realized, so the window's <see cref="Initialized"/> handlers are in place; a size
     /// change resizes its framebuffer, and a timer on the GTK loop asks for a frame about sixty
-    /// times a second while the widget is drawable.
+    /// times a second while the widget is drawable. The mouse over the widget is the engine's
+    /// mouse (a model turns while dragged).
     /// </summary>
     public class GameWidget : DrawingArea
     {
@@ -31,6 +34,7 @@ namespace WaveAssetViewer.WaveIntegration
         public GameWidget()
         {
             this.DoubleBuffered = false;
+            this.Events |= EventMask.ButtonPressMask | EventMask.ButtonReleaseMask | EventMask.PointerMotionMask;
         }
 
         /// <summary>
@@ -48,6 +52,9 @@ namespace WaveAssetViewer.WaveIntegration
                 this.gameApp.Initialized += (s, game) => this.Initialized?.Invoke(this, game);
                 this.gameApp.Run();
                 this.timer = GLib.Timeout.Add(FrameInterval, this.OnFrame);
+
+                // Only this widget writes the engine's mouse.
+                WaveServices.Input.IsEnabled = false;
             }
         }
 
@@ -92,6 +99,24 @@ namespace WaveAssetViewer.WaveIntegration
         }
 
         /// <inheritdoc />
+        protected override bool OnButtonPressEvent(EventButton evnt)
+        {
+            return this.SetMouse(evnt.Button == 1 ? ButtonState.Pressed : (ButtonState?)null, evnt.X, evnt.Y);
+        }
+
+        /// <inheritdoc />
+        protected override bool OnButtonReleaseEvent(EventButton evnt)
+        {
+            return this.SetMouse(evnt.Button == 1 ? ButtonState.Release : (ButtonState?)null, evnt.X, evnt.Y);
+        }
+
+        /// <inheritdoc />
+        protected override bool OnMotionNotifyEvent(EventMotion evnt)
+        {
+            return this.SetMouse(null, evnt.X, evnt.Y);
+        }
+
+        /// <inheritdoc />
         protected override void OnDestroyed()
         {
             if (this.timer != 0)
@@ -107,6 +132,19 @@ namespace WaveAssetViewer.WaveIntegration
             }
 
             base.OnDestroyed();
+        }
+
+        private bool SetMouse(ButtonState? leftButton, double x, double y)
+        {
+            if (this.gameApp != null)
+            {
+                var input = WaveServices.Input;
+                input.MouseState.X = (int)x;
+                input.MouseState.Y = (int)y;
+                input.MouseState.LeftButton = leftButton ?? input.MouseState.LeftButton;
+            }
+
+            return true;
         }
     }
 }
