@@ -101,6 +101,13 @@ namespace WaveAssetViewer
         private async void OnStart()
         {
             await WaveEditorServices.ProjectService.LoadProject(this.projectPath, false);
+
+            // The load logs its error and leaves no project: there is nothing to export then.
+            if (WaveEditorServices.ProjectService.CurrentProject == null)
+            {
+                return;
+            }
+
             await this.Export();
 
             Application.Invoke(async (s, e) =>

@@ -58,6 +58,20 @@ namespace WaveEngine.Tests.AssetViewer
             Assert.False(File.Exists(info));
         }
 
+        [Fact]
+        public void AProjectThatDoesNotExistIsReportedAndTheViewerEndsWhenClosed()
+        {
+            string info = NewProject(out string project);
+            using (var viewer = new Viewer(project + "-gone", info))
+            {
+                viewer.WaitUntil(() => viewer.Output.Contains("does not exist"));
+                Assert.Contains("Viewer-gone/Viewer.weproj does not exist", viewer.Output);
+                Assert.Equal(0, viewer.Close());
+            }
+
+            Assert.Null(WaveEditorServices.SerializationService.Deserialize<AssetModel>(info).Thumbnail);
+        }
+
         /// <summary>
         /// Makes a project as New Project does and adds a glTF quad with a material and an
         /// animation, with the info file the editor writes for a new file.
