@@ -11,6 +11,7 @@ using WaveEngine.Common.Graphics;
 using WaveEngine.Common.Math;
 using WaveEngine.Framework.Animation;
 using WaveEngine.Framework.Graphics;
+using WaveEngine.Framework.Models;
 using WaveEngine.Framework.Models.Assets;
 using WaveEngine.Framework.Models.Profiles;
 using WaveEngine.Framework.Services;
@@ -163,6 +164,27 @@ namespace WaveEngine.Tests.Exporter
                     Assert.Equal(expected, pixels[(r.Y * width) + r.X]);
                     Assert.Equal(expected, pixels[((r.Y + r.Height - 1) * width) + r.X + r.Width - 1]);
                 }
+            }
+        }
+
+        [Fact]
+        public void ASoundAndASpriteSheetFolderWithoutInfoGetTheirKindAndExport()
+        {
+            using (var project = new ExporterProject())
+            {
+                string wav = project.AddWav("beep.wav", 22050, 1, 2205);
+                string folder = Path.Combine(project.Content, "hero.spritesheet");
+                project.AddPng("hero.spritesheet/a.png", 4, 2, (x, y) => Color.Red);
+
+                // The sound goes through sox, beside the command line's exporter.
+                Assert.Equal(0, project.RunConsole("-t", "Linux", "-i", wav, "-o", project.Output).ExitCode);
+                Assert.True(File.Exists(Path.Combine(project.Output, "beep.wav.wpk")));
+                ExportResult result = new ExportService(true, null).ExportFile(folder, project.Output, PlatformType.Linux, null, null, project.Root, false, null);
+                Assert.True(File.Exists(result.Outputs.Single().Path));
+
+                var model = new AssetModel() { Path = wav };
+                new ExportService(false, null).PreprocessAsset(model, project.Root);
+                Assert.IsType<SoundProfileModel>(Assert.IsType<SoundModel>(model.Asset).Profiles.Single());
             }
         }
 

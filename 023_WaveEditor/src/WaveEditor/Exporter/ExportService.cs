@@ -10,6 +10,8 @@ using WaveEngine.Common;
 using WaveEngine.Common.Serialization;
 using WaveEngine.Framework;
 using WaveEngine.Framework.Models;
+using WaveEngine.Framework.Models.Assets;
+using WaveEngine.Framework.Models.Profiles;
 
 namespace WaveEditor.Exporter
 {
@@ -43,6 +45,11 @@ namespace WaveEditor.Exporter
         /// first.
         /// </summary>
         private static readonly string[] ModelExtensions = new string[] { ".gltf", ".glb", ".fbx", ".obj", ".dae" };
+
+        /// <summary>
+        /// The source sound extensions, converted by sox.
+        /// </summary>
+        private static readonly string[] SoundExtensions = new string[] { ".wav", ".ogg", ".mp3" };
 
         /// <summary>
         /// The tools the exporters start, beside this assembly.
@@ -269,6 +276,18 @@ namespace WaveEditor.Exporter
             else if (ModelExtensions.Contains(extension))
             {
                 model.Asset = new ModelExporterContext(model, model.Path, intermediateDir ?? Path.GetTempPath()).Preprocessor();
+            }
+            else if (SoundExtensions.Contains(extension))
+            {
+                model.Asset = new SoundModel();
+                model.Asset.Profiles.Add(new SoundProfileModel());
+            }
+            else if (extension == ".spritesheet" && Directory.Exists(model.Path))
+            {
+                // A new sheet packs its folder's images with no size limit, in the texture's
+                // default profile.
+                model.Asset = new SpriteSheetModel() { ZipCompress = true, GenerateMipMaps = true, PremultipliedAlpha = true };
+                model.Asset.Profiles.Add(new SpriteSheetProfileModel() { ScalingType = TextureProfileModel.TextureScalingType.Original, ScaledPercentage = 100, OutputFormat = TextureProfileModel.TextureOutputFormat.R8G8B8A8 });
             }
         }
 
