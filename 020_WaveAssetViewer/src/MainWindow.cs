@@ -222,10 +222,12 @@ namespace WaveAssetViewer
             args.RetVal = true;
             if (this.model != null)
             {
-                if (this.result.Success && this.result.Outputs.Count > 0)
+                var sheet = this.model.Asset as SpriteSheetModel;
+                if (this.result.Success && this.result.Outputs.Count > 0 && (sheet == null || sheet.Resources?.Count > 0))
                 {
-                    // Only a shown asset has a scene to draw. Scenes without a thumbnail give
-                    // none and the one the asset has stays.
+                    // Only a shown asset has a scene to draw (a sprite sheet without sprites has no
+                    // texture, and its scene nothing). Scenes without a thumbnail give none and the
+                    // one the asset has stays.
                     this.model.Thumbnail = await this.game.GetThumbnail() ?? this.model.Thumbnail;
                 }
 

@@ -72,6 +72,23 @@ namespace WaveEngine.Tests.AssetViewer
             Assert.Null(WaveEditorServices.SerializationService.Deserialize<AssetModel>(info).Thumbnail);
         }
 
+        [Fact]
+        public void ANewSpriteSheetWithoutSpritesIsShownEmptyAndTheViewerEndsWhenClosed()
+        {
+            NewProject(out string project);
+            string folder = Path.Combine(project, "Content", "Sheet.spritesheet");
+            Directory.CreateDirectory(folder);
+            var model = new AssetModel() { Path = folder };
+            WaveEditorServices.ExportService.PreprocessAsset(model, null);
+            WaveEditorServices.SerializationService.Serialize(folder + ".winfo", model);
+            using (var viewer = new Viewer(project, folder + ".winfo"))
+            {
+                viewer.WaitUntil(() => viewer.Output.Contains("Exported " + folder));
+                Thread.Sleep(3000); // the sheet is shown (an empty one draws nothing)
+                Assert.Equal(0, viewer.Close());
+            }
+        }
+
         /// <summary>
         /// Makes a project as New Project does and adds a glTF quad with a material and an
         /// animation, with the info file the editor writes for a new file.
