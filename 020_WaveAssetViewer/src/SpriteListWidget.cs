@@ -1019,10 +1019,10 @@ namespace WaveAssetViewer
             fileChooser.Filter = fileFilter;
 
             if (fileChooser.Run() == (int)ResponseType.Ok
-                && fileChooser.Filenames != null
-                && fileChooser.Filenames.Length > 0)
+                && FileChooserHelper.GetFilenames(fileChooser) != null
+                && FileChooserHelper.GetFilenames(fileChooser).Length > 0)
             {
-                foreach (var file in fileChooser.Filenames)
+                foreach (var file in FileChooserHelper.GetFilenames(fileChooser))
                 {
                     if (string.IsNullOrEmpty(file))
                     {

@@ -905,12 +905,6 @@ namespace WaveEditor.DockPanels
             prompt.Destroy();
         }
 
-        // GTK# 2.12's FileChooser.Filenames frees its list's nodes as if they were the names, and the
-        // process aborts ("free(): invalid pointer") once that list is finalized; the names are read
-        // from GTK's list here, which is freed without its strings.
-        [System.Runtime.InteropServices.DllImport("libgtk-x11-2.0.so.0")]
-        private static extern IntPtr gtk_file_chooser_get_filenames(IntPtr chooser);
-
         private async void AddNewAsset()
         {
             try
@@ -922,7 +916,7 @@ namespace WaveEditor.DockPanels
                 if (ofd.Run() == (int)ResponseType.Accept)
                 {
                     // Filenames are read before Destroy, which frees the dialog they come from.
-                    var selectedFiles = GLib.Marshaller.ListPtrToArray<string>(gtk_file_chooser_get_filenames(ofd.Handle), typeof(GLib.SList), true, false);
+                    var selectedFiles = WaveEditor.GTKUtils.Helpers.FileChooserHelper.GetFilenames(ofd);
                     ofd.Destroy();
 
                     WaveEditorServices.MessengerService.Send(new BusyMessage(true, false));

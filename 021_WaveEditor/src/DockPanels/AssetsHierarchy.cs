@@ -857,12 +857,6 @@ namespace WaveEditor.DockPanels
             }
         }
 
-        // GTK# 2.12's FileChooser.Filenames frees its list's nodes as if they were the names, and the
-        // process aborts ("free(): invalid pointer") once that list is finalized; the names are read
-        // from GTK's list here, which is freed without its strings.
-        [System.Runtime.InteropServices.DllImport("libgtk-x11-2.0.so.0")]
-        private static extern IntPtr gtk_file_chooser_get_filenames(IntPtr chooser);
-
         /// <summary>
         /// Add new asset
         /// </summary>
@@ -877,7 +871,7 @@ namespace WaveEditor.DockPanels
 
                 if (fileChooserDialog.Run() == (int)ResponseType.Accept)
                 {
-                    var filterNames = GLib.Marshaller.ListPtrToArray<string>(gtk_file_chooser_get_filenames(fileChooserDialog.Handle), typeof(GLib.SList), true, false);
+                    var filterNames = WaveEditor.GTKUtils.Helpers.FileChooserHelper.GetFilenames(fileChooserDialog);
                     // The file names are read before Destroy because the dialog cannot be queried
                     // after it is destroyed.
                     fileChooserDialog.Destroy();
