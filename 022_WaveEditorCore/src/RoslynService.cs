@@ -399,12 +399,20 @@ namespace WaveEditor.Core
             var syntaxTrees = projectCompilation.SyntaxTrees;
             var references = projectCompilation.References;
             var compilationOptions = (CSharpCompilationOptions)projectCompilation.Options;
-            var result = CSharpCompilation.Create(
-                    assemblyName,
-                    syntaxTrees,
-                    references,
-                    compilationOptions)
-                .Emit(assemblyFilePath, pdbFilePath, xmlFilePath, manifestResources: resourceDescriptionList);
+            EmitResult result;
+
+            // Portable debug information: the Windows PDB writer does not run under Mono.
+            using (var assemblyStream = File.Create(assemblyFilePath))
+            using (var pdbStream = File.Create(pdbFilePath))
+            using (var xmlStream = File.Create(xmlFilePath))
+            {
+                result = CSharpCompilation.Create(
+                        assemblyName,
+                        syntaxTrees,
+                        references,
+                        compilationOptions)
+                    .Emit(assemblyStream, pdbStream, xmlStream, manifestResources: resourceDescriptionList, options: new EmitOptions(debugInformationFormat: DebugInformationFormat.PortablePdb));
+            }
 
             if (result.Success)
             {

@@ -81,6 +81,14 @@ namespace WaveEngine.Tests.EditorCore
                 root = Path.Combine(Path.GetTempPath(), "EditorCoreTests", Guid.NewGuid().ToString("N"));
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
 
+                // As the README starts the editor: MSBuild's tools for the workspace that compiles
+                // a loaded game's scripts, and the engine's assemblies for the game's references;
+                // without the dotnet SDK's MSBuild folders that `dotnet test` leaves to its children.
+                Environment.SetEnvironmentVariable("MSBuildExtensionsPath", null);
+                Environment.SetEnvironmentVariable("MSBuildSDKsPath", null);
+                Environment.SetEnvironmentVariable("MSBUILD_EXE_PATH", "/usr/lib/mono/4.5/xbuild.exe");
+                Environment.SetEnvironmentVariable("WaveEngineDir", Path.GetDirectoryName(new Uri(typeof(Game).Assembly.CodeBase).LocalPath) + "/");
+
                 if (Game.Current == null)
                 {
                     new Game();

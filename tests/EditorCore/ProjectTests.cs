@@ -42,6 +42,9 @@ namespace WaveEngine.Tests.EditorCore
             Assert.Equal("Linux", project.ProfilesData.Profiles.Single().Name);
             Assert.Equal("MyScene.wscene", WaveEditorServices.ProjectService.CurrentScene.Name);
             Assert.Equal(Path.Combine(projectFolder, "My_Game.weproj").Replace('\\', '/'), WaveEditorServices.ConfigurationService.RecentProjects.First().Path);
+
+            // The game's own scripts are compiled on load, so the editor can offer their types.
+            Assert.Contains(WaveEditorServices.RoslynService.GetTypes(), t => t.FullName == "My_Game.MyScene");
         }
 
         [Fact]
