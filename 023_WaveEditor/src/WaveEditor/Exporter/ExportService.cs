@@ -76,6 +76,7 @@ namespace WaveEditor.Exporter
             this.exporters = new List<IExporter>()
             {
                 new TextureExporter(),
+                new CubeMapExporter(),
                 new SpriteSheetExporter(),
                 new SoundExporter(),
                 new ModelExporter(),
@@ -281,6 +282,12 @@ namespace WaveEditor.Exporter
             {
                 model.Asset = new SoundModel();
                 model.Asset.Profiles.Add(new SoundProfileModel());
+            }
+            else if (extension == ".cubemap" && Directory.Exists(model.Path))
+            {
+                // A new cube map keeps the size of its faces, in 8-bit RGBA.
+                model.Asset = new CubeMapModel();
+                model.Asset.Profiles.Add(new CubeMapProfileModel() { OutputFormat = TextureProfileModel.TextureOutputFormat.R8G8B8A8 });
             }
             else if (extension == ".spritesheet" && Directory.Exists(model.Path))
             {
