@@ -26,6 +26,12 @@ namespace WaveEngine.Materials
         private EnvironmentParameters shaderParameters;
 
         /// <summary>
+        /// The cube map path.
+        /// </summary>
+        [DataMember(Name = "EnvironmentPath")]
+        private string environmentPath;
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="EnvironmentMaterial"/> class, drawn in the
         /// opaque layer.
         /// </summary>
@@ -47,6 +53,29 @@ namespace WaveEngine.Materials
         public float EnvironmentAmount { get; set; }
 
         /// <summary>
+        /// Gets or sets the path of the exported cube map, loaded when the material is
+        /// initialized. Setting another path drops the cube map loaded from the old one.
+        /// </summary>
+        [RenderPropertyAsAsset(AssetType.CubeMap)]
+        public string EnvironmentPath
+        {
+            get
+            {
+                return this.environmentPath;
+            }
+
+            set
+            {
+                if (this.environmentPath != value)
+                {
+                    this.environmentPath = value;
+                    this.Environment = null;
+                    this.LoadEnvironment();
+                }
+            }
+        }
+
+        /// <summary>
         /// Gets or sets the cube map, bound to the shader's sampler of the same name.
         /// </summary>
         [DontRenderProperty]
@@ -61,6 +90,16 @@ namespace WaveEngine.Materials
             {
                 return this.LightingEnabled ? "LitEnvironment" : "Environment";
             }
+        }
+
+        /// <summary>
+        /// Initializes the material: loads its cube map from its path.
+        /// </summary>
+        /// <param name="assets">The assets container.</param>
+        public override void Initialize(AssetsContainer assets)
+        {
+            base.Initialize(assets);
+            this.LoadEnvironment();
         }
 
         /// <summary>
@@ -118,6 +157,17 @@ namespace WaveEngine.Materials
             if (EnvironmentMaterial.techniques != null)
             {
                 this.InitializeTechniques(EnvironmentMaterial.techniques);
+            }
+        }
+
+        /// <summary>
+        /// Loads the cube map from its path, once the material has an assets container.
+        /// </summary>
+        private void LoadEnvironment()
+        {
+            if (this.assetsContainer != null && this.Environment == null && !string.IsNullOrEmpty(this.environmentPath))
+            {
+                this.Environment = this.assetsContainer.LoadAsset<TextureCube>(this.environmentPath);
             }
         }
 

@@ -3,6 +3,7 @@ namespace WaveEngine.Components.Graphics3D
     using System;
     using System.Collections.Generic;
     using System.Runtime.Serialization;
+    using WaveEngine.Common.Attributes;
     using WaveEngine.Common.Graphics;
     using WaveEngine.Common.Graphics.VertexFormats;
     using WaveEngine.Common.Math;
@@ -35,33 +36,65 @@ namespace WaveEngine.Components.Graphics3D
         private SkyboxMaterial material;
 
         /// <summary>
+        /// The path of the cube map.
+        /// </summary>
+        [DataMember(Name = "CubemapPath")]
+        private string cubemapPath;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="Skybox"/> class, without a cube map.
+        /// </summary>
+        public Skybox()
+            : this(null)
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="Skybox"/> class.
         /// </summary>
         /// <param name="cubemapPath">The path of the cube map.</param>
         public Skybox(string cubemapPath)
             : base("Skybox")
         {
-            this.CubemapPath = cubemapPath;
+            this.cubemapPath = cubemapPath;
         }
 
         /// <summary>
-        /// Gets or sets the path of the cube map.
+        /// Gets or sets the path of the exported cube map. Setting another path once the
+        /// component has started loads that cube map.
         /// </summary>
-        [DataMember]
-        public string CubemapPath { get; set; }
+        [RenderPropertyAsAsset(AssetType.CubeMap)]
+        public string CubemapPath
+        {
+            get
+            {
+                return this.cubemapPath;
+            }
+
+            set
+            {
+                this.cubemapPath = value;
+                if (this.material != null)
+                {
+                    this.LoadCubeMap();
+                }
+            }
+        }
 
         /// <summary>
-        /// Draws the cube, centred on the camera and scaled inside its far plane.
+        /// Draws the cube, centred on the 3D camera that draws and scaled inside its far plane (in
+        /// the editor, its viewport camera shows the sky as the entity's camera does).
         /// </summary>
         /// <param name="gameTime">The elapsed game time.</param>
         public override void Draw(TimeSpan gameTime)
         {
-            if (this.material.CubeMap == null || this.RenderManager.CurrentDrawingCamera3D != this.camera)
+            Camera3D drawing = this.RenderManager.CurrentDrawingCamera3D;
+            if (this.material.CubeMap == null || drawing == null)
             {
                 return;
             }
 
-            Matrix world = Matrix.CreateScale(new Vector3(this.camera.FarPlane * 0.5f)) * Matrix.CreateTranslation(this.camera.Position);
+            Matrix world = Matrix.CreateScale(new Vector3(drawing.FarPlane * 0.5f)) * Matrix.CreateTranslation(drawing.Position);
             this.RenderManager.DrawMesh(Skybox.cube, this.material, ref world);
         }
 
@@ -78,10 +111,15 @@ namespace WaveEngine.Components.Graphics3D
             }
 
             this.material = new SkyboxMaterial();
-            if (!string.IsNullOrEmpty(this.CubemapPath))
-            {
-                this.material.CubeMap = this.Assets.LoadAsset<TextureCube>(this.CubemapPath);
-            }
+            this.LoadCubeMap();
+        }
+
+        /// <summary>
+        /// Loads the cube map of the path, or none without a path.
+        /// </summary>
+        private void LoadCubeMap()
+        {
+            this.material.CubeMap = string.IsNullOrEmpty(this.cubemapPath) ? null : this.Assets.LoadAsset<TextureCube>(this.cubemapPath);
         }
 
         /// <summary>
