@@ -90,8 +90,8 @@ namespace WaveEngine.Tests.Exporter
                 Assert.All(results, r => Assert.False(r.Success));
                 Assert.Empty(Directory.Exists(project.Output) ? Directory.GetFiles(project.Output, "*.wpk", SearchOption.AllDirectories) : new string[0]);
                 Assert.Contains(logger.Errors, e => e.EndsWith($"The cube map {missing} has no negz face"));
-                Assert.Contains(logger.Errors, e => e.EndsWith($"The face posy.png of the cube map {larger} is 32x32: the faces must be squares of one size (16x16)"));
-                Assert.Contains(logger.Errors, e => e.EndsWith($"The face negx.png of the cube map {oblong} is 16x8: the faces must be squares of one size (16x16)"));
+                Assert.Contains(logger.Errors, e => e.EndsWith($"The faces of the cube map {larger} must be squares of one size: posx is 16x16, negx is 16x16, posy is 32x32, negy is 16x16, posz is 16x16, negz is 16x16"));
+                Assert.Contains(logger.Errors, e => e.EndsWith($"The faces of the cube map {oblong} must be squares of one size: posx is 16x16, negx is 16x8, posy is 16x16, negy is 16x16, posz is 16x16, negz is 16x16"));
             }
         }
 

@@ -84,7 +84,7 @@ namespace WaveEditor.Exporter.Exporters
         /// <param name="project">The project.</param>
         /// <param name="intermediateDirectory">The intermediate directory.</param>
         /// <returns>A value indicating whether the asset exported correctly.</returns>
-        /// <exception cref="InvalidOperationException">A face is missing, not square or of another size than the first.</exception>
+        /// <exception cref="InvalidOperationException">A face is missing, or the faces are not squares of one size.</exception>
         protected override bool ExportElement(AssetModel asset, string assetPath, PlatformType platform, string profileName, Stream output, ProjectModel project, string intermediateDirectory)
         {
             var exportProfile = this.GetExportProfile(asset, profileName) as CubeMapProfileModel;
@@ -105,10 +105,11 @@ namespace WaveEditor.Exporter.Exporters
                     }
 
                     faces[i] = new Bitmap(file);
-                    if (faces[i].Width != faces[i].Height || faces[i].Width != faces[0].Width)
-                    {
-                        throw new InvalidOperationException(string.Format("The face {0} of the cube map {1} is {2}x{3}: the faces must be squares of one size ({4}x{4})", Path.GetFileName(file), assetPath, faces[i].Width, faces[i].Height, faces[0].Width));
-                    }
+                }
+
+                if (faces.Any(f => f.Width != f.Height || f.Width != faces[0].Width))
+                {
+                    throw new InvalidOperationException(string.Format("The faces of the cube map {0} must be squares of one size: {1}", assetPath, string.Join(", ", faces.Select((f, i) => string.Format("{0} is {1}x{2}", Faces[i], f.Width, f.Height)))));
                 }
 
                 int size = exportProfile.Size > 0 ? exportProfile.Size : faces[0].Width;
