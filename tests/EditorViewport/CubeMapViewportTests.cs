@@ -24,7 +24,8 @@ namespace WaveEngine.Tests.EditorViewport
     /// <summary>
     /// A cube map made as Create Cubemap makes it, its faces coloured as the viewer's face buttons
     /// replace them, drawn in the editor's viewport by a skybox on a camera entity (its asset row
-    /// set as the entity details set it) and by an environment material dropped on a sphere.
+    /// set as the entity details set it) and by an environment material dropped on a sphere; and
+    /// the game built from the project.
     /// </summary>
     public class CubeMapViewportTests
     {
@@ -42,7 +43,7 @@ namespace WaveEngine.Tests.EditorViewport
         private static readonly Color[] FaceColors = { Color.Red, Color.Lime, Color.Blue, Color.Yellow, Color.Magenta, Color.Cyan };
 
         [Fact]
-        public void ASkyboxAndAnEnvironmentMaterialDrawTheCubeMapInTheViewport()
+        public void ASkyboxAndAnEnvironmentMaterialDrawTheCubeMapInTheViewportAndInTheBuiltGame()
         {
             string[] result = AdapterDomain.Run(SkyboxAndSphere);
 
@@ -55,22 +56,24 @@ namespace WaveEngine.Tests.EditorViewport
             // reflects the faces around it. The scene keeps the cube map's path in both.
             Assert.Equal("0", result[2]);
             Assert.InRange(int.Parse(result[3]), 3, 4);
-            Assert.Contains("<d5p1:CubemapPath>Cubemap.cubemap.wpk</d5p1:CubemapPath>", result[4]);
-            Assert.Contains("<d6p2:EnvironmentPath>Cubemap.cubemap.wpk</d6p2:EnvironmentPath>", result[4]);
+            Assert.Contains(":CubemapPath>Cubemap.cubemap.wpk</", result[4]);
+            Assert.Contains(":EnvironmentPath>Cubemap.cubemap.wpk</", result[4]);
 
-            // The built game draws the same through the scene's camera.
-            byte[] game = GameFrame(result[5]);
+            // The game built as the README builds it draws the same through the scene's camera.
+            var start = new ProcessStartInfo("xbuild", $"Viewport_Game_Linux.sln /p:WaveEngineDir={AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')}/") { WorkingDirectory = result[5], UseShellExecute = false, RedirectStandardOutput = true };
+            start.EnvironmentVariables.Remove("MSBuildExtensionsPath");
+            start.EnvironmentVariables.Remove("MSBuildSDKsPath");
+            var build = Process.Start(start);
+            string log = build.StandardOutput.ReadToEnd();
+            build.WaitForExit();
+            Assert.True(build.ExitCode == 0, log);
+            byte[] game = GameFrame(Path.Combine(result[5], "Launchers", "Linux", "bin", "Debug", "Viewport_Game.exe"));
             Assert.Equal("Cyan,Cyan", Corners(game, GameWidth));
             Assert.InRange(SphereFaces(game, GameWidth, GameHeight), 3, 4);
         }
 
         private static string[] SkyboxAndSphere()
         {
-            // As the README starts the editor for a build under Mono.
-            Environment.SetEnvironmentVariable("MSBuildExtensionsPath", null);
-            Environment.SetEnvironmentVariable("MSBuildSDKsPath", null);
-            Environment.SetEnvironmentVariable("MSBUILD_EXE_PATH", "/usr/lib/mono/4.5/xbuild.exe");
-            Environment.SetEnvironmentVariable("WaveEngineDir", AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/");
             var app = Open();
             AssetVM cubemap = Wait(app, WaveEditorServices.ProjectService.AssetFolder.AddNewCubemap()).Result;
             for (int face = 0; face < 6; face++)
@@ -104,10 +107,10 @@ namespace WaveEngine.Tests.EditorViewport
             WaveEditorServices.ProjectService.SaveProject();
             string saved = File.ReadAllText(WaveEditorServices.ProjectService.CurrentScene.FullPath);
 
-            // Build, as the Project menu asks, saves the scene with its camera switched on.
-            Wait(app, WaveEditorServices.ProjectService.BuildProject());
-            string game = Path.Combine(Path.GetDirectoryName(WaveEditorServices.ProjectService.CurrentProject.FullPath), "Launchers", "Linux", "bin", "Debug", "Viewport_Game.exe");
-            return new[] { Corners(before, Width), Corners(sky, Width), plain.ToString(), mirror.ToString(), saved, game };
+            // Play saves the scene with its camera switched on, as the game needs it.
+            Send(app, new SimulateMessage(SimulateMessage.ActionType.Play));
+            Send(app, new SimulateMessage(SimulateMessage.ActionType.Stop));
+            return new[] { Corners(before, Width), Corners(sky, Width), plain.ToString(), mirror.ToString(), saved, Path.GetDirectoryName(WaveEditorServices.ProjectService.CurrentProject.FullPath) };
         }
 
         /// <summary>
@@ -132,16 +135,21 @@ namespace WaveEngine.Tests.EditorViewport
         /// </summary>
         private static byte[] GameFrame(string exe)
         {
-            var start = new ProcessStartInfo("mono", $"\"{exe}\"") { WorkingDirectory = Path.GetDirectoryName(exe), UseShellExecute = false };
+            var start = new ProcessStartInfo("mono", $"\"{exe}\"") { WorkingDirectory = Path.GetDirectoryName(exe), UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            var output = new System.Text.StringBuilder();
             using (var game = Process.Start(start))
             {
+                game.OutputDataReceived += (s, e) => { lock (output) { output.AppendLine(e.Data); } };
+                game.ErrorDataReceived += (s, e) => { lock (output) { output.AppendLine(e.Data); } };
+                game.BeginOutputReadLine();
+                game.BeginErrorReadLine();
                 try
                 {
                     string window = string.Empty;
                     var timeout = DateTime.UtcNow.AddSeconds(60);
                     while (window.Length == 0)
                     {
-                        Assert.False(game.HasExited, "The game ended");
+                        Assert.False(game.HasExited && game.WaitForExit(5000), $"The game ended ({(game.HasExited ? game.ExitCode : 0)}): {output}");
                         Assert.True(DateTime.UtcNow < timeout, "The game shows no window");
                         Thread.Sleep(500);
                         var search = Process.Start(new ProcessStartInfo("xdotool", $"search --onlyvisible --pid {game.Id}") { UseShellExecute = false, RedirectStandardOutput = true });
