@@ -64,8 +64,7 @@ namespace WaveEngine.Materials
         }
 
         /// <summary>
-        /// Sets the shader parameters: the camera position, the amount and the scene's first
-        /// enabled directional light.
+        /// Sets the shader parameters: the camera position, the amount and the scene's lights.
         /// </summary>
         /// <param name="cached">Whether the parameters are already set.</param>
         public override void SetParameters(bool cached)
@@ -79,7 +78,7 @@ namespace WaveEngine.Materials
                 this.shaderParameters.CameraPosition = new Vector4(cameraPosition.X, cameraPosition.Y, cameraPosition.Z, 1);
                 this.shaderParameters.EnvironmentAmount = this.EnvironmentAmount;
 
-                SceneLight.Get(this.renderManager, out this.shaderParameters.LightDirection, out this.shaderParameters.LightColor);
+                SceneLight.Get(this.renderManager, out this.shaderParameters.Light0, out this.shaderParameters.Light1, out this.shaderParameters.Light2, out this.shaderParameters.Light3, out this.shaderParameters.Light4, out this.shaderParameters.Light5, out this.shaderParameters.Light6, out this.shaderParameters.Light7);
                 this.Parameters = this.shaderParameters;
 
                 if (this.Environment != null)
@@ -128,8 +127,14 @@ namespace WaveEngine.Materials
         private struct EnvironmentParameters
         {
             public Vector4 CameraPosition;
-            public Vector4 LightDirection;
-            public Vector4 LightColor;
+            public SceneLight.Light Light0;
+            public SceneLight.Light Light1;
+            public SceneLight.Light Light2;
+            public SceneLight.Light Light3;
+            public SceneLight.Light Light4;
+            public SceneLight.Light Light5;
+            public SceneLight.Light Light6;
+            public SceneLight.Light Light7;
             public float EnvironmentAmount;
         }
     }

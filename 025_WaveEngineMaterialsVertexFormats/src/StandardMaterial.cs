@@ -11,8 +11,9 @@ namespace WaveEngine.Materials
 
     /// <summary>
     /// The standard material: a diffuse colour, optionally times a diffuse texture, lit by the
-    /// scene's first directional light over an ambient colour, plus an emissive colour. It is
-    /// saved into .wmat files through the material model, with its textures by path.
+    /// scene's directional, point and spot lights over an ambient colour, plus an emissive
+    /// colour. It is saved into .wmat files through the material model, with its textures by
+    /// path.
     /// </summary>
     [DataContract(Namespace = "WaveEngine.Materials")]
     public class StandardMaterial : Material
@@ -160,8 +161,7 @@ namespace WaveEngine.Materials
         }
 
         /// <summary>
-        /// Sets the shader parameters: the colours, the alpha, and the direction and colour of the
-        /// scene's first enabled directional light.
+        /// Sets the shader parameters: the colours, the alpha and the scene's lights.
         /// </summary>
         /// <param name="cached">Whether the parameters are already set.</param>
         public override void SetParameters(bool cached)
@@ -175,7 +175,7 @@ namespace WaveEngine.Materials
                 this.shaderParameters.AmbientColor = this.AmbientColor.ToVector4();
                 this.shaderParameters.EmissiveColor = this.EmissiveColor.ToVector4();
 
-                SceneLight.Get(this.renderManager, out this.shaderParameters.LightDirection, out this.shaderParameters.LightColor);
+                SceneLight.Get(this.renderManager, out this.shaderParameters.Light0, out this.shaderParameters.Light1, out this.shaderParameters.Light2, out this.shaderParameters.Light3, out this.shaderParameters.Light4, out this.shaderParameters.Light5, out this.shaderParameters.Light6, out this.shaderParameters.Light7);
                 this.Parameters = this.shaderParameters;
 
                 if (this.Diffuse1 != null)
@@ -258,8 +258,14 @@ namespace WaveEngine.Materials
             public Vector4 DiffuseColor;
             public Vector4 AmbientColor;
             public Vector4 EmissiveColor;
-            public Vector4 LightDirection;
-            public Vector4 LightColor;
+            public SceneLight.Light Light0;
+            public SceneLight.Light Light1;
+            public SceneLight.Light Light2;
+            public SceneLight.Light Light3;
+            public SceneLight.Light Light4;
+            public SceneLight.Light Light5;
+            public SceneLight.Light Light6;
+            public SceneLight.Light Light7;
         }
     }
 }

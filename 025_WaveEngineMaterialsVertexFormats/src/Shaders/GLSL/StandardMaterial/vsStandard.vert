@@ -1,5 +1,5 @@
-// Standard material, vertex stage: the position to clip space, the normal and the texture
-// coordinate passed on (LIT and DIFFUSE are defined by the technique).
+// Standard material, vertex stage: the position to clip space, the world position and normal
+// and the texture coordinate passed on (LIT and DIFFUSE are defined by the technique).
 uniform mat4 WorldViewProj;
 uniform mat4 World;
 
@@ -8,6 +8,7 @@ attribute vec3 Position0;
 #ifdef LIT
 attribute vec3 Normal0;
 varying vec3 normalW;
+varying vec3 positionW;
 #endif
 
 #ifdef DIFFUSE
@@ -21,6 +22,7 @@ void main()
 
 #ifdef LIT
     normalW = (World * vec4(Normal0, 0.0)).xyz;
+    positionW = (World * vec4(Position0, 1.0)).xyz;
 #endif
 
 #ifdef DIFFUSE
