@@ -78,12 +78,20 @@ namespace WaveEditor.GTKUtils.Dialogs
         }
 
         /// <summary>
-        /// Each row is an HBox holding the material button followed by a delete button.
+        /// Each row is an HBox holding, over a model, the combo of the model's material names
+        /// with the key chosen, then the material button followed by a delete button.
         /// </summary>
         private void AddMaterial(string key, string value)
         {            
             Gtk.HBox container = new Gtk.HBox();
             this.panel.PackStart(container, false, false, 2);
+
+            if (this.model != null)
+            {
+                var keyCombo = new Gtk.ComboBox(this.model.Materials);
+                keyCombo.Active = Array.IndexOf(this.model.Materials, key);
+                container.PackStart(keyCombo, false, false, 0);
+            }
 
             string materialName = null;
             Gdk.Pixbuf materialThumb = null;
@@ -200,7 +208,7 @@ namespace WaveEditor.GTKUtils.Dialogs
                 Gtk.HBox boxContainner = container as Gtk.HBox;
                 if (boxContainner != null)
                 {
-                    string keyName = string.Empty;
+                    string keyName = (boxContainner.Children[0] as Gtk.ComboBox)?.ActiveText ?? string.Empty;
 
                     // We only have ref to the material name, so we use the hash previously created
                     var match = boxContainner.Children[1] as IconTextButton;

@@ -1950,7 +1950,7 @@ namespace WaveEditor.GTKUtils.Widgets
                     if (property != null)
                     {
                         var dictionaryValue = property.Value as Dictionary<string, string>;
-                        InternalModel model = null;
+                        InternalModel model = ((objectInfo.instance as ComponentVM).Model as MaterialsMap)?.Model;
 
                         var dialog = new MaterialsMapDialog(dictionaryValue, model);
                         int result = dialog.Run();
@@ -3271,6 +3271,7 @@ namespace WaveEditor.GTKUtils.Widgets
                     bAssetName.Clicked += (a, e) => this.OnAssetClicked(bAssetName, inputProperty);
                     break;
                 case AssetType.CubeTexture:
+                case AssetType.SpriteSheet:
                     var cubeTexture = WaveEditorServices.ProjectService.GetAssetByPath(path);
                     if (cubeTexture != null)
                     {

@@ -2,6 +2,7 @@ namespace WaveEngine.Framework.Sound
 {
     using System;
     using System.Runtime.Serialization;
+    using WaveEngine.Common.Attributes;
     using WaveEngine.Common.Media;
     using WaveEngine.Framework.Graphics;
     using WaveEngine.Framework.Services;
@@ -38,6 +39,7 @@ namespace WaveEngine.Framework.Sound
         /// Gets or sets the content path of the sound.
         /// </summary>
         [DataMember]
+        [RenderPropertyAsAsset(AssetType.Sound)]
         public string SoundPath { get; set; }
 
         /// <summary>

@@ -523,15 +523,30 @@ namespace WaveEditor.Viewport
         }
 
         /// <summary>
-        /// Creates an entity that draws a model asset.
+        /// Creates an entity that draws a model asset: each of its materials mapped to the .wmat
+        /// that the import wrote for it (beside the model or in the Materials folder there), the
+        /// rest white.
         /// </summary>
         /// <param name="asset">The model asset.</param>
         /// <returns>The entity.</returns>
         public Entity LoadMeshes(AssetVM asset)
         {
+            var folder = asset.ParentFolder;
+            var files = folder == null ? new List<MaterialVM>() : folder.MaterialsVM.Concat(folder.FoldersVM.Where(f => f.Name == "Materials").SelectMany(f => f.MaterialsVM)).ToList();
+            var map = new MaterialsMap();
+            foreach (var material in ((WaveEngine.Framework.Models.Assets.ModelAssetModel)asset.Asset).Materials)
+            {
+                var file = files.FirstOrDefault(m => m.NameWithoutExtension == material.Name);
+                if (file != null)
+                {
+                    map.Materials[material.Name] = file.ExportPath;
+                }
+            }
+
             var entity = new Entity(asset.NameWithoutExtension)
                 .AddComponent(new Transform3D())
                 .AddComponent(new MaterialComponent { Material = new StandardMaterial(Color.White, DefaultLayers.Opaque) })
+                .AddComponent(map)
                 .AddComponent(new MeshComponent { ModelPath = asset.ExportPaths[0].Path })
                 .AddComponent(new MeshRenderer());
             return this.AddNewEntity(entity, null);
@@ -567,7 +582,8 @@ namespace WaveEditor.Viewport
         }
 
         /// <summary>
-        /// Gives the model entity under the mouse a dropped material.
+        /// Gives the model entity under the mouse a dropped material: its material component
+        /// takes the .wmat's path.
         /// </summary>
         /// <param name="material">The material.</param>
         /// <param name="mousePosition">The drop point.</param>
@@ -577,8 +593,7 @@ namespace WaveEditor.Viewport
             var materialComponent = target?.FindComponent<MaterialComponent>();
             if (materialComponent != null)
             {
-                materialComponent.Material = this.Assets.LoadModel<MaterialModel>(material.FullPath, false).Material;
-                materialComponent.Material.Initialize(this.Assets);
+                materialComponent.MaterialPath = material.ExportPath;
                 WaveEditorServices.ProjectService.MadeChanges = true;
             }
         }

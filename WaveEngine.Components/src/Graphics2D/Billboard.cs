@@ -1,6 +1,7 @@
 namespace WaveEngine.Components.Graphics2D
 {
     using System.Runtime.Serialization;
+    using WaveEngine.Common.Attributes;
     using WaveEngine.Common.Graphics;
     using WaveEngine.Framework;
     using WaveEngine.Framework.Graphics;
@@ -21,6 +22,15 @@ namespace WaveEngine.Components.Graphics2D
         {
             this.Texture = texture;
         }
+
+        /// <summary>
+        /// Gets or sets the path of the texture, loaded when the component starts if no texture
+        /// was given: from the global assets when <see cref="IsGlobalAsset"/> is set, else from
+        /// the scene's.
+        /// </summary>
+        [DataMember]
+        [RenderPropertyAsAsset(AssetType.Texture)]
+        public string TexturePath { get; set; }
 
         /// <summary>
         /// Gets or sets the texture.
@@ -47,6 +57,19 @@ namespace WaveEngine.Components.Graphics2D
         {
             base.DefaultValues();
             this.TintColor = Color.White;
+        }
+
+        /// <summary>
+        /// Loads the texture from its path when none was given.
+        /// </summary>
+        protected override void Initialize()
+        {
+            base.Initialize();
+
+            if (this.Texture == null && !string.IsNullOrEmpty(this.TexturePath))
+            {
+                this.Texture = (this.IsGlobalAsset ? WaveServices.Assets.Global : this.Assets).LoadAsset<Texture2D>(this.TexturePath);
+            }
         }
     }
 }

@@ -1,6 +1,7 @@
 namespace WaveEngine.Components.Graphics2D
 {
     using System.Runtime.Serialization;
+    using WaveEngine.Common.Attributes;
     using WaveEngine.Common.Graphics;
     using WaveEngine.Framework;
     using WaveEngine.Framework.Graphics;
@@ -39,10 +40,35 @@ namespace WaveEngine.Components.Graphics2D
         }
 
         /// <summary>
-        /// Gets or sets the path of the texture.
+        /// The path of the texture.
         /// </summary>
-        [DataMember]
-        public string TexturePath { get; set; }
+        [DataMember(Name = "TexturePath")]
+        private string texturePath;
+
+        /// <summary>
+        /// Gets or sets the path of the texture; another path, once the component has started,
+        /// loads that texture (none for an empty path).
+        /// </summary>
+        [RenderPropertyAsAsset(AssetType.Texture)]
+        public string TexturePath
+        {
+            get
+            {
+                return this.texturePath;
+            }
+
+            set
+            {
+                if (this.texturePath != value)
+                {
+                    this.texturePath = value;
+                    if (this.isInitialized)
+                    {
+                        this.Texture = string.IsNullOrEmpty(value) ? null : this.Assets.LoadAsset<Texture2D>(value);
+                    }
+                }
+            }
+        }
 
         /// <summary>
         /// Gets or sets the texture.

@@ -1,6 +1,7 @@
 namespace WaveEngine.Components.Graphics2D
 {
     using System.Runtime.Serialization;
+    using WaveEngine.Common.Attributes;
     using WaveEngine.Common.Graphics;
     using WaveEngine.Common.Math;
     using WaveEngine.Framework;
@@ -28,6 +29,7 @@ namespace WaveEngine.Components.Graphics2D
         /// Gets or sets the path of the sprite sheet.
         /// </summary>
         [DataMember]
+        [RenderPropertyAsAsset(AssetType.SpriteSheet)]
         public string SpriteSheetPath { get; set; }
 
         /// <summary>

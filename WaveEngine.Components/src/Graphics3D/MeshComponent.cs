@@ -3,14 +3,15 @@ namespace WaveEngine.Components.Graphics3D
     using System.Collections.Generic;
     using System.Linq;
     using System.Runtime.Serialization;
+    using WaveEngine.Common.Attributes;
     using WaveEngine.Common.Graphics;
     using WaveEngine.Common.Math;
     using WaveEngine.Framework.Graphics;
 
     /// <summary>
     /// The meshes of an entity: a mesh of a model file (<see cref="ModelPath"/> and
-    /// <see cref="MeshName"/>), or, in the derived primitives, a generated shape. The mesh
-    /// renderers draw them.
+    /// <see cref="MeshName"/>), or all the meshes of the file without a name, or, in the derived
+    /// primitives, a generated shape. The mesh renderers draw them.
     /// </summary>
     [DataContract(Namespace = "WaveEngine.Components.Graphics3D")]
     public class MeshComponent : BaseModel
@@ -21,6 +22,12 @@ namespace WaveEngine.Components.Graphics3D
         private List<Mesh> meshes;
 
         /// <summary>
+        /// The path of the model file.
+        /// </summary>
+        [DataMember(Name = "ModelPath")]
+        private string modelPath;
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="MeshComponent"/> class.
         /// </summary>
         public MeshComponent()
@@ -29,13 +36,31 @@ namespace WaveEngine.Components.Graphics3D
         }
 
         /// <summary>
-        /// Gets or sets the path of the model file the mesh comes from.
+        /// Gets or sets the path of the model file the mesh comes from; another path, once the
+        /// component has started, reads that model and builds the meshes again.
         /// </summary>
-        [DataMember]
-        public string ModelPath { get; set; }
+        [RenderPropertyAsAsset(AssetType.Model)]
+        public string ModelPath
+        {
+            get
+            {
+                return this.modelPath;
+            }
+
+            set
+            {
+                if (this.modelPath != value)
+                {
+                    this.modelPath = value;
+                    this.InternalModel = null;
+                    this.Refresh();
+                }
+            }
+        }
 
         /// <summary>
-        /// Gets or sets the name of the mesh in the model file.
+        /// Gets or sets the name of the mesh in the model file; without one, every mesh of the
+        /// file is drawn (at the entity's transform, without the transforms of the file's nodes).
         /// </summary>
         [DataMember]
         public string MeshName { get; set; }
@@ -59,7 +84,8 @@ namespace WaveEngine.Components.Graphics3D
         /// <summary>
         /// Gets the model the mesh was read from, when it comes from a model file.
         /// </summary>
-        internal InternalModel InternalModel { get; set; }
+        [DontRenderProperty]
+        public InternalModel InternalModel { get; internal set; }
 
         /// <summary>
         /// Gets the content of the mesh in its model file.
@@ -87,7 +113,8 @@ namespace WaveEngine.Components.Graphics3D
         }
 
         /// <summary>
-        /// Creates the meshes: here the mesh of the model file, found by name.
+        /// Creates the meshes: here the mesh of the model file, found by name, or the parts of
+        /// all its meshes without a name.
         /// </summary>
         /// <returns>The meshes, or null when there is no such mesh.</returns>
         protected virtual List<Mesh> CreateMeshes()
@@ -95,6 +122,12 @@ namespace WaveEngine.Components.Graphics3D
             if (this.InternalModel == null && !string.IsNullOrEmpty(this.ModelPath))
             {
                 this.InternalModel = this.Assets.LoadAsset<InternalModel>(this.ModelPath);
+            }
+
+            if (string.IsNullOrEmpty(this.MeshName))
+            {
+                this.MeshContent = null;
+                return this.InternalModel?.Meshes.SelectMany(m => m.MeshParts).ToList();
             }
 
             this.MeshContent = this.InternalModel?.Meshes.FirstOrDefault(m => m.Name == this.MeshName);

@@ -8,8 +8,9 @@ namespace WaveEngine.Components.Graphics3D
     using WaveEngine.Framework.Graphics;
 
     /// <summary>
-    /// Draws the meshes of the entity's mesh component with its material, at the entity's world
-    /// transform, and keeps the world bounding box for culling and framing.
+    /// Draws the meshes of the entity's mesh component with its material (a mesh of a model with
+    /// the material that the entity's <see cref="MaterialsMap"/> maps its material name to), at
+    /// the entity's world transform, and keeps the world bounding box for culling and framing.
     /// </summary>
     [DataContract(Namespace = "WaveEngine.Components.Graphics3D")]
     public class MeshRenderer : Drawable3D
@@ -38,6 +39,11 @@ namespace WaveEngine.Components.Graphics3D
         protected MaterialComponent materialComponent;
 
         /// <summary>
+        /// The materials of the model by name, when the entity has them.
+        /// </summary>
+        protected MaterialsMap materialsMap;
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="MeshRenderer"/> class.
         /// </summary>
         public MeshRenderer()
@@ -56,10 +62,15 @@ namespace WaveEngine.Components.Graphics3D
                 return;
             }
 
+            this.materialComponent.Refresh();
+            string[] names = this.model.InternalModel?.Materials;
             Matrix world = this.transform.WorldTransform;
             for (int i = 0; i < this.model.Meshes.Count; i++)
             {
-                this.RenderManager.DrawMesh(this.model.Meshes[i], this.materialComponent.Material, ref world, this.Owner.IsStatic);
+                Mesh mesh = this.model.Meshes[i];
+                string name = names != null && mesh.MaterialIndex >= 0 && mesh.MaterialIndex < names.Length ? names[mesh.MaterialIndex] : null;
+                Material material = this.materialsMap?.GetMaterial(name) ?? this.materialComponent.Material;
+                this.RenderManager.DrawMesh(mesh, material, ref world, this.Owner.IsStatic);
             }
         }
 
@@ -70,6 +81,7 @@ namespace WaveEngine.Components.Graphics3D
         {
             this.StopFollowing();
             base.ResolveDependencies();
+            this.materialsMap = this.Owner.FindComponent<MaterialsMap>();
             this.transform.TransformChanged += this.OnBoundsChanged;
             this.model.Refreshed += this.OnBoundsChanged;
             this.RefreshBoundingBox();
