@@ -10,20 +10,25 @@ using WaveEditor.Core.Services.Interfaces;
 using WaveEditor.Viewport;
 using WaveEditor.WaveIntegration;
 using WaveEngine.Common;
+using WaveEngine.Common.Graphics;
 using WaveEngine.Common.Math;
+using WaveEngine.Components.Graphics3D;
 using WaveEngine.Framework;
 using WaveEngine.Framework.Graphics;
+using WaveEngine.Framework.Models;
 using WaveEngine.Framework.Services;
 using WaveEngine.Framework.Threading;
+using WaveEngine.Materials;
 using WaveEngine.Tests.Adapter;
 using Xunit;
 
 namespace WaveEngine.Tests.EditorViewport
 {
     /// <summary>
-    /// The editor's viewport game on a new project, as <see cref="ViewportTests"/> runs it: the
-    /// lights that the + menu creates light a cube and a plane (the scene has no directional
-    /// light), read back from the frames the viewport shows.
+    /// The editor's viewport game on a new project, as <see cref="ViewportTests"/> runs it, read
+    /// back from the frames the viewport shows: the lights that the + menu creates light a cube
+    /// and a plane (the scene has no directional light); a material dropped on a cube names its
+    /// .wmat, and a .wmat gone from the project ends as the property's code says.
     /// </summary>
     public class LightsAndMaterialFilesTests
     {
@@ -46,6 +51,79 @@ namespace WaveEngine.Tests.EditorViewport
             // its cone.
             Assert.True(result[4] > 100, $"inside the cone {result[4]}");
             Assert.True(result[5] < 10, $"outside the cone {result[5]}");
+        }
+
+        [Fact]
+        public void AMaterialFileGoneFromTheProjectIsDroppedFromTheCubeThatKeepsItsSavedMaterial()
+        {
+            string[] result = AdapterDomain.Run(DropAMaterialThenDeleteItsFile);
+
+            // The dropped material names its file and draws blue.
+            Assert.Equal("Content/Materials/Blue.wmat", result[0]);
+            Assert.Equal("0,0,255", result[1]);
+
+            // Reopened without the file: the property warns and lets the path go (as its code
+            // does with any asset it cannot find), and the cube draws the material saved with it.
+            Assert.Contains("Could not load asset 'Content/Materials/Blue.wmat' on the property 'MaterialPath'", result[2]);
+            Assert.Equal(string.Empty, result[3]);
+            Assert.Equal("0,0,255", result[4]);
+        }
+
+        private static string[] DropAMaterialThenDeleteItsFile()
+        {
+            var app = Open();
+            var result = new List<string>();
+            var folder = Wait(app, WaveEditorServices.ProjectService.AssetFolder.AddNewFolder("Materials"));
+            string file = Path.Combine(folder.FullPath, "Blue.wmat");
+            // A material file as the material editor writes it.
+            WaveEditorServices.SerializationService.Serialize(file, new MaterialModel { Material = new StandardMaterial(Color.Blue, DefaultLayers.Opaque) { LightingEnabled = false } });
+            Wait(app, folder.RefreshAssetsMaterialsPrefabs());
+
+            Send(app, new CreatePrimitiveMessage(CreatePrimitiveMessage.PrimitiveType.Cube));
+            Send(app, new LoadMaterialMessage(folder.MaterialsVM.Single(), new Vector2(Width / 2, Height / 2)));
+            Send(app, new SelectEntityMessage(new List<string>()));
+            result.Add(Cube().MaterialPath);
+            result.Add(Colour(Frames(app, 2), new Vector3(-0.3f, -0.3f, 0.5f)));
+
+            // Saved, the file deleted outside the editor, and the project opened again.
+            WaveEditorServices.ProjectService.SaveProject();
+            File.Delete(file);
+            var log = new StringWriter();
+            Console.SetOut(log);
+            Wait(app, WaveEditorServices.ProjectService.LoadProject(WaveEditorServices.ProjectService.CurrentProject.FullPath));
+            Send(app, new SelectEntityMessage(new List<string>()));
+            result.Add(log.ToString());
+            result.Add(Cube().MaterialPath ?? string.Empty);
+            result.Add(Colour(Frames(app, 2), new Vector3(-0.3f, -0.3f, 0.5f)));
+            return result.ToArray();
+        }
+
+        private static MaterialComponent Cube()
+        {
+            return WaveServices.ScreenContextManager.CurrentContext.FindScene<EditorScene>().EntityManager.Find("cube").FindComponent<MaterialComponent>();
+        }
+
+        private static T Wait<T>(GameApp app, Task<T> task)
+        {
+            Wait(app, (Task)task);
+            return task.Result;
+        }
+
+        private static void Wait(GameApp app, Task task)
+        {
+            while (!task.IsCompleted)
+            {
+                Frames(app, 1);
+                Thread.Sleep(20);
+            }
+
+            Frames(app, 3);
+        }
+
+        private static string Colour(byte[] frame, Vector3 point)
+        {
+            int i = Pixel(point);
+            return $"{frame[i]},{frame[i + 1]},{frame[i + 2]}";
         }
 
         private static int[] LightACubeAndAPlane()
@@ -96,13 +174,7 @@ namespace WaveEngine.Tests.EditorViewport
 
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "EditorViewportTests", Guid.NewGuid().ToString("N"))).FullName;
             Task created = WaveEditorServices.ProjectService.NewProject("Lights", folder, "2.5.0.0", new List<PlatformType> { PlatformType.Linux });
-            while (!created.IsCompleted)
-            {
-                Frames(app, 1);
-                Thread.Sleep(20);
-            }
-
-            Frames(app, 3);
+            Wait(app, created);
             return app;
         }
 
@@ -129,10 +201,18 @@ namespace WaveEngine.Tests.EditorViewport
         /// </summary>
         private static int Brightness(byte[] frame, Vector3 point)
         {
+            int i = Pixel(point);
+            return Math.Max(frame[i], Math.Max(frame[i + 1], frame[i + 2]));
+        }
+
+        /// <summary>
+        /// Gets the index in the frame of the pixel where the viewport camera shows a point.
+        /// </summary>
+        private static int Pixel(Vector3 point)
+        {
             var camera = WaveServices.ScreenContextManager.CurrentContext.FindScene<EditorScene>().ViewportCamera3D.Entity.FindComponent<Camera3D>(false);
             Vector3 pixel = camera.Project(ref point);
-            int i = (((int)pixel.Y * Width) + (int)pixel.X) * 4;
-            return Math.Max(frame[i], Math.Max(frame[i + 1], frame[i + 2]));
+            return (((int)pixel.Y * Width) + (int)pixel.X) * 4;
         }
     }
 }

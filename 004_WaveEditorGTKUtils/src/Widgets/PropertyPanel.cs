@@ -3470,11 +3470,6 @@ namespace WaveEditor.GTKUtils.Widgets
                                 newPath = assetVM.ExportPaths[index].Path;
                                 this.UpdatePropertyValueOnWaveThread(property, assetVM.ExportPaths[index].Path);
 
-                                if (notifyChangesEnabled && this.PropertyChanged != null)
-                                {
-                                    this.PropertyChanged.Invoke(this, new PropertyChangedHandler { Container = this.currentInstance, Property = property, NewValue = newPath, OldValue = oldPath });
-                                }
-
                                 bAssetName.Text = assetVM.Name;
                                 try
                                 {

@@ -370,7 +370,8 @@ namespace WaveEditor.Core.ViewModels
                     // Compare with materialvms and not tracked materialvms fields
                     if (!this.parentFolder.MaterialsVM.Exists(m => m.NameWithoutExtension == material.Name))
                     {
-                        // Find the textures first
+                        // Find the textures first; a material names a texture by its exported
+                        // file, as the property panel's texture rows write it
                         var diffuseTexture = this.FindMaterialTexture(material.DiffuseTextureFile);
                         var emissiveTexture = this.FindMaterialTexture(material.EmissiveTextureFile);
                         var normalTexture = this.FindMaterialTexture(material.NormalTextureFile);
@@ -379,10 +380,10 @@ namespace WaveEditor.Core.ViewModels
                         var newMaterial = new StandardMaterial
                         {
                             Alpha = material.Opacity,
-                            Diffuse1Path = diffuseTexture != null ? diffuseTexture.RelativePath : string.Empty,
+                            Diffuse1Path = diffuseTexture != null ? diffuseTexture.GetPath(0, null) : string.Empty,
                             DiffuseColor = diffuseTexture != null ? Color.White : material.DiffuseColor, // If the texture exists, we need to have the color in white.
-                            NormalPath = normalTexture != null ? normalTexture.RelativePath : string.Empty,
-                            EmissivePath = emissiveTexture != null ? emissiveTexture.RelativePath : string.Empty,
+                            NormalPath = normalTexture != null ? normalTexture.GetPath(0, null) : string.Empty,
+                            EmissivePath = emissiveTexture != null ? emissiveTexture.GetPath(0, null) : string.Empty,
                             AmbientColor = material.AmbientColor,
                             EmissiveColor = material.EmissiveColor,
                             LightingEnabled = material.Opacity == 1 ? true : false,
