@@ -28,7 +28,8 @@ namespace WaveEngine.Tests.EditorViewport
     /// The editor's viewport game on a new project, as <see cref="ViewportTests"/> runs it, read
     /// back from the frames the viewport shows: the lights that the + menu creates light a cube
     /// and a plane (the scene has no directional light); a material dropped on a cube names its
-    /// .wmat, and a .wmat gone from the project ends as the property's code says.
+    /// .wmat and follows its changes, and a .wmat gone from the project ends as the property's
+    /// code says.
     /// </summary>
     public class LightsAndMaterialFilesTests
     {
@@ -54,19 +55,21 @@ namespace WaveEngine.Tests.EditorViewport
         }
 
         [Fact]
-        public void AMaterialFileGoneFromTheProjectIsDroppedFromTheCubeThatKeepsItsSavedMaterial()
+        public void ACubeDrawsTheWmatDroppedOnItAsItChangesAndAWmatGoneFromTheProjectEndsAsThePropertySays()
         {
             string[] result = AdapterDomain.Run(DropAMaterialThenDeleteItsFile);
 
-            // The dropped material names its file and draws blue.
+            // The dropped material names its file and draws blue; written again in red, it
+            // redraws red.
             Assert.Equal("Content/Materials/Blue.wmat", result[0]);
             Assert.Equal("0,0,255", result[1]);
+            Assert.Equal("255,0,0", result[2]);
 
             // Reopened without the file: the property warns and lets the path go (as its code
             // does with any asset it cannot find), and the cube draws the material saved with it.
-            Assert.Contains("Could not load asset 'Content/Materials/Blue.wmat' on the property 'MaterialPath'", result[2]);
-            Assert.Equal(string.Empty, result[3]);
-            Assert.Equal("0,0,255", result[4]);
+            Assert.Contains("Could not load asset 'Content/Materials/Blue.wmat' on the property 'MaterialPath'", result[3]);
+            Assert.Equal(string.Empty, result[4]);
+            Assert.Equal("255,0,0", result[5]);
         }
 
         private static string[] DropAMaterialThenDeleteItsFile()
@@ -75,14 +78,21 @@ namespace WaveEngine.Tests.EditorViewport
             var result = new List<string>();
             var folder = Wait(app, WaveEditorServices.ProjectService.AssetFolder.AddNewFolder("Materials"));
             string file = Path.Combine(folder.FullPath, "Blue.wmat");
-            // A material file as the material editor writes it.
+            // A material file as the material editor writes it; once that program ends the editor
+            // reads the project's materials again.
             WaveEditorServices.SerializationService.Serialize(file, new MaterialModel { Material = new StandardMaterial(Color.Blue, DefaultLayers.Opaque) { LightingEnabled = false } });
-            Wait(app, folder.RefreshAssetsMaterialsPrefabs());
+            Wait(app, WaveEditorServices.ProjectService.RefreshOnlyAssetsAndMaterials());
 
             Send(app, new CreatePrimitiveMessage(CreatePrimitiveMessage.PrimitiveType.Cube));
             Send(app, new LoadMaterialMessage(folder.MaterialsVM.Single(), new Vector2(Width / 2, Height / 2)));
             Send(app, new SelectEntityMessage(new List<string>()));
             result.Add(Cube().MaterialPath);
+            result.Add(Colour(Frames(app, 2), new Vector3(-0.3f, -0.3f, 0.5f)));
+
+            // The material editor writes the file again in red.
+            WaveEditorServices.SerializationService.Serialize(file, new MaterialModel { Id = folder.MaterialsVM.Single().Id, Material = new StandardMaterial(Color.Red, DefaultLayers.Opaque) { LightingEnabled = false } });
+            File.SetLastWriteTimeUtc(file, DateTime.UtcNow.AddMinutes(1));
+            Wait(app, WaveEditorServices.ProjectService.RefreshOnlyAssetsAndMaterials());
             result.Add(Colour(Frames(app, 2), new Vector3(-0.3f, -0.3f, 0.5f)));
 
             // Saved, the file deleted outside the editor, and the project opened again.
