@@ -26,10 +26,11 @@ namespace WaveEngine.Tests.EditorViewport
 {
     /// <summary>
     /// The editor's viewport game on a new project, as <see cref="ViewportTests"/> runs it, read
-    /// back from the frames the viewport shows: the lights that the + menu creates light a cube
-    /// and a plane (the scene has no directional light); a material dropped on a cube names its
-    /// .wmat and follows its changes, and a .wmat gone from the project ends as the property's
-    /// code says.
+    /// back from the frames the viewport shows: a hand-made glTF imported and dropped draws with
+    /// the materials its import wrote, mapped by its materials-map row; the lights that the + menu
+    /// creates light a cube and a plane (the scene has no directional light); a material dropped
+    /// on a cube names its .wmat and follows its changes, and a .wmat gone from the project ends
+    /// as the property's code says.
     /// </summary>
     public class LightsAndMaterialFilesTests
     {
@@ -55,6 +56,23 @@ namespace WaveEngine.Tests.EditorViewport
         }
 
         [Fact]
+        public void ADroppedModelDrawsItsColoursAndTextureAndRedrawsWithTheMapItsRowWrites()
+        {
+            var result = AdapterDomain.Run(DropAModelAndMapARedMaterialToGreen);
+            var drawn = result[0];
+            var redrawn = result[1];
+
+            // Left to right: the red, the green and the textured square, blue then yellow.
+            Assert.True(drawn.All(c => c.Value.Count > 100), string.Join(", ", drawn.Select(c => c.Key + " " + c.Value.Count)));
+            Assert.True(drawn["red"].X < drawn["green"].X && drawn["green"].X < drawn["blue"].X && drawn["blue"].X < drawn["yellow"].X);
+
+            // The square of the model's "Red" material mapped to Green.wmat draws green.
+            Assert.Equal(0, redrawn["red"].Count);
+            Assert.True(redrawn["green"].Count > drawn["green"].Count * 3 / 2, redrawn["green"].Count + " green");
+            Assert.Equal(drawn["blue"].Count, redrawn["blue"].Count);
+        }
+
+        [Fact]
         public void ACubeDrawsTheWmatDroppedOnItAsItChangesAndAWmatGoneFromTheProjectEndsAsThePropertySays()
         {
             string[] result = AdapterDomain.Run(DropAMaterialThenDeleteItsFile);
@@ -70,6 +88,21 @@ namespace WaveEngine.Tests.EditorViewport
             Assert.Contains("Could not load asset 'Content/Materials/Blue.wmat' on the property 'MaterialPath'", result[3]);
             Assert.Equal(string.Empty, result[4]);
             Assert.Equal("255,0,0", result[5]);
+        }
+
+        private static Dictionary<string, (int Count, double X)>[] DropAModelAndMapARedMaterialToGreen()
+        {
+            var app = Open();
+            Send(app, new CreateLightMessage(CreateLightMessage.LightType.Directional));
+            var model = Wait(app, HandMadeGltf.Import("tiles.gltf"));
+            Send(app, new LoadAssetMessage(model, new Vector2(Width / 2, Height / 2)));
+            Send(app, new SelectEntityMessage(new List<string>()));
+            var drawn = HandMadeGltf.Colours(Frames(app, 2), Width);
+
+            // The map as the materials-map dialog's OK has the row write it (see MaterialsMapRowTests).
+            var property = WaveEditorServices.ProjectService.CurrentScene.FindEntity("tiles").ComponentsVM.Single(c => c.Model is MaterialsMap).Properties["Materials"];
+            property.Value = new Dictionary<string, string>((Dictionary<string, string>)property.Value) { ["Red"] = "Content/Materials/Green.wmat" };
+            return new[] { drawn, HandMadeGltf.Colours(Frames(app, 2), Width) };
         }
 
         private static string[] DropAMaterialThenDeleteItsFile()
