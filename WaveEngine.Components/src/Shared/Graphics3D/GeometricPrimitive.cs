@@ -85,8 +85,8 @@ namespace WaveEngine.Components.Shared.Graphics3D
                 for (int j = 0; j < horizontalSegments; j++)
                 {
                     int next = i + 1;
-                    result.AddTriangle((i * stride) + j, (next * stride) + j, (i * stride) + j + 1);
-                    result.AddTriangle((i * stride) + j + 1, (next * stride) + j, (next * stride) + j + 1);
+                    result.AddTriangle((i * stride) + j, (i * stride) + j + 1, (next * stride) + j);
+                    result.AddTriangle((i * stride) + j + 1, (next * stride) + j + 1, (next * stride) + j);
                 }
             }
 
