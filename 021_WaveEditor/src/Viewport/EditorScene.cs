@@ -422,6 +422,9 @@ namespace WaveEditor.Viewport
                 case CreatePrimitiveMessage.PrimitiveType.Plane: mesh = new PlaneMesh(); break;
                 case CreatePrimitiveMessage.PrimitiveType.Sphere: mesh = new SphereMesh(); break;
                 case CreatePrimitiveMessage.PrimitiveType.Torus: mesh = new TorusMesh(); break;
+                case CreatePrimitiveMessage.PrimitiveType.Capsule: mesh = new CapsuleMesh(); break;
+                case CreatePrimitiveMessage.PrimitiveType.Pyramid: mesh = new PyramidMesh(); break;
+                case CreatePrimitiveMessage.PrimitiveType.Teapot: mesh = new TeapotMesh(); break;
                 default: throw Missing(primitive + " mesh");
             }
 
@@ -433,9 +436,43 @@ namespace WaveEditor.Viewport
             return this.AddNewEntity(entity, parent);
         }
 
+        /// <summary>
+        /// Creates a line of a kind with its default points: a 3D line about the origin in the XY
+        /// plane, two units wide, or a 2D line of two hundred pixels from the origin down and to
+        /// the right.
+        /// </summary>
+        /// <param name="line">The kind of line.</param>
+        /// <param name="parent">The parent, or null for a root entity.</param>
+        /// <param name="is3D">Whether the line is drawn in the 3D world.</param>
+        /// <returns>The entity.</returns>
         public Entity CreateLine(CreateLineMessage.LineType line, EntityVM parent, bool is3D)
         {
-            throw Missing(line + " line component");
+            var type = (WaveEngine.Components.Lines.LineType)Enum.Parse(typeof(WaveEngine.Components.Lines.LineType), line.ToString());
+            Vector3[] points;
+            switch (type)
+            {
+                case WaveEngine.Components.Lines.LineType.Bezier:
+                    points = new[] { new Vector3(-1, 0, 0), new Vector3(-0.5f, 1, 0), new Vector3(0.5f, -1, 0), new Vector3(1, 0, 0) };
+                    break;
+                case WaveEngine.Components.Lines.LineType.Polygon:
+                    points = Enumerable.Range(0, 5).Select(i => new Vector3((float)Math.Sin(i * MathHelper.TwoPi / 5), (float)Math.Cos(i * MathHelper.TwoPi / 5), 0)).ToArray();
+                    break;
+                case WaveEngine.Components.Lines.LineType.Rectangle:
+                    points = new[] { new Vector3(-1, -0.5f, 0), new Vector3(1, 0.5f, 0) };
+                    break;
+                case WaveEngine.Components.Lines.LineType.Arc:
+                    points = new[] { Vector3.Zero, Vector3.UnitX, Vector3.UnitY };
+                    break;
+                default:
+                    points = new[] { new Vector3(-1, 0, 0), new Vector3(1, 0, 0) };
+                    break;
+            }
+
+            string name = line.ToString().ToLowerInvariant() + (is3D ? "3D" : "2D");
+            var entity = is3D
+                ? new Entity(name).AddComponent(new Transform3D()).AddComponent(new WaveEngine.Components.Lines.Line3D { Type = type, Points = points.ToList() })
+                : new Entity(name).AddComponent(new Transform2D()).AddComponent(new WaveEngine.Components.Lines.Line2D { Type = type, Points = points.Select(p => new Vector2(p.X + 1, 1 - p.Y) * 100).ToList() });
+            return this.AddNewEntity(entity, parent);
         }
 
         public Entity CreateParticle3D(EntityVM parent)
@@ -488,8 +525,14 @@ namespace WaveEditor.Viewport
                 case CameraType.ViewCamera3D:
                     entity = new ViewCamera3D("viewCamera3D", new Vector3(0, 2, 10), Vector3.Zero).Entity;
                     break;
+                case CameraType.FreeCamera3D:
+                    entity = new FreeCamera3D("freeCamera3D", new Vector3(0, 2, 10), Vector3.Zero).Entity;
+                    break;
                 case CameraType.FixedCamera2D:
                     entity = new FixedCamera2D("camera2D").Entity;
+                    break;
+                case CameraType.FreeCamera2D:
+                    entity = new FreeCamera2D("freeCamera2D").Entity;
                     break;
                 default:
                     throw Missing(type.ToString());
@@ -556,14 +599,50 @@ namespace WaveEditor.Viewport
             return this.AddNewEntity(entity, null);
         }
 
+        /// <summary>
+        /// Creates an entity that draws a dropped TMX map, its top left corner at the drop point.
+        /// The images of its tilesets must be textures of the project.
+        /// </summary>
+        /// <param name="asset">The TMX asset.</param>
+        /// <param name="mousePosition">The drop point.</param>
+        /// <returns>The entity.</returns>
         public Entity CreateTiledMap(AssetVM asset, Vector2 mousePosition)
         {
-            throw Missing("tiled map component");
+            var map = new WaveEngine.Components.TiledMap.TiledMap { TmxPath = asset.RelativePath };
+            using (var stream = System.IO.File.OpenRead(asset.FullPath))
+            {
+                map.Load(stream, image =>
+                {
+                    string imagePath = System.IO.Path.GetFullPath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(asset.FullPath), image));
+                    var texture = WaveEditorServices.ProjectService.CurrentProject.Assets.Values.FirstOrDefault(a => a.Asset is WaveEngine.Framework.Models.Assets.TextureModel && System.IO.Path.GetFullPath(a.FullPath) == imagePath);
+                    if (texture == null || texture.ExportPaths.Count == 0)
+                    {
+                        throw new System.IO.FileNotFoundException("The tileset image " + image + " of " + asset.Name + " is not an exported texture of the project.", imagePath);
+                    }
+
+                    return texture.ExportPaths[0].Path;
+                });
+            }
+
+            var entity = new Entity(asset.NameWithoutExtension)
+                .AddComponent(new Transform2D { Position = this.ToWorld2D(mousePosition) })
+                .AddComponent(map);
+            return this.AddNewEntity(entity, null);
         }
 
+        /// <summary>
+        /// Creates an entity that holds a dropped skeleton and the atlas beside it, at the drop
+        /// point.
+        /// </summary>
+        /// <param name="asset">The skeleton asset.</param>
+        /// <param name="mousePosition">The drop point.</param>
+        /// <returns>The entity.</returns>
         public Entity CreateSkeletalSpine(AssetVM asset, Vector2 mousePosition)
         {
-            throw Missing("skeletal animation component");
+            var entity = new Entity(asset.NameWithoutExtension)
+                .AddComponent(new Transform2D { Position = this.ToWorld2D(mousePosition) })
+                .AddComponent(new WaveEngine.Spine.SkeletalAnimation { SkeletonPath = asset.RelativePath, AtlasPath = System.IO.Path.ChangeExtension(asset.RelativePath, ".atlas") });
+            return this.AddNewEntity(entity, null);
         }
 
         /// <summary>

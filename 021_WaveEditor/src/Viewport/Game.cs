@@ -265,19 +265,19 @@ namespace WaveEditor.Viewport
             WaveEditorServices.MessengerService.Register<SelectViewChangedMessage>(this, (p) => this.ViewChangeEvent(p), true);
             WaveEditorServices.MessengerService.Register<FillModeChangedMessage>(this, (p) => this.FillModeEvent(p), true);
             WaveEditorServices.MessengerService.Register<HelperChangedMessage>(this, (p) => this.ChangeHelperEvent(p), true);
-            WaveEditorServices.MessengerService.Register<CreateText3DMessage>(this, (p) => this.CreateText3DEvent(p), true);
-            WaveEditorServices.MessengerService.Register<CreateText2DMessage>(this, (p) => this.CreateText2DEvent(p), true);
-            WaveEditorServices.MessengerService.Register<CreateEmptyEntityMessage>(this, (p) => this.EmptyEntityEvent(p), true);
-            WaveEditorServices.MessengerService.Register<CreatePrimitiveMessage>(this, (p) => this.CreatePrimitiveEvent(p), true);
-            WaveEditorServices.MessengerService.Register<CreateLineMessage>(this, (p) => this.CreateLineEvent(p), true);
-            WaveEditorServices.MessengerService.Register<CreateParticleMessage>(this, (p) => this.CreateParticleEvent(p), true);
-            WaveEditorServices.MessengerService.Register<CreateTriggerVolumeMessage>(this, (p) => this.CreateTriggerVolumeEvent(p), true);
-            WaveEditorServices.MessengerService.Register<CreateSpriteMessage>(this, (p) => this.CreateSpriteEvent(p), true);
+            WaveEditorServices.MessengerService.Register<CreateText3DMessage>(this, (p) => this.RunCreateHandler(() => this.CreateText3DEvent(p)), true);
+            WaveEditorServices.MessengerService.Register<CreateText2DMessage>(this, (p) => this.RunCreateHandler(() => this.CreateText2DEvent(p)), true);
+            WaveEditorServices.MessengerService.Register<CreateEmptyEntityMessage>(this, (p) => this.RunCreateHandler(() => this.EmptyEntityEvent(p)), true);
+            WaveEditorServices.MessengerService.Register<CreatePrimitiveMessage>(this, (p) => this.RunCreateHandler(() => this.CreatePrimitiveEvent(p)), true);
+            WaveEditorServices.MessengerService.Register<CreateLineMessage>(this, (p) => this.RunCreateHandler(() => this.CreateLineEvent(p)), true);
+            WaveEditorServices.MessengerService.Register<CreateParticleMessage>(this, (p) => this.RunCreateHandler(() => this.CreateParticleEvent(p)), true);
+            WaveEditorServices.MessengerService.Register<CreateTriggerVolumeMessage>(this, (p) => this.RunCreateHandler(() => this.CreateTriggerVolumeEvent(p)), true);
+            WaveEditorServices.MessengerService.Register<CreateSpriteMessage>(this, (p) => this.RunCreateHandler(() => this.CreateSpriteEvent(p)), true);
             WaveEditorServices.MessengerService.Register<RecreateEntityMessage>(this, (p) => this.RecreateEntity(p), true);
             WaveEditorServices.MessengerService.Register<RemoveEntityMessage>(this, (p) => this.RemoveEntityEvent(p), true);
-            WaveEditorServices.MessengerService.Register<CreateCameraMessage>(this, (p) => this.CreateCameraEvent(p), true);
-            WaveEditorServices.MessengerService.Register<CreateLightMessage>(this, (p) => this.CreateLightEvent(p), true);
-            WaveEditorServices.MessengerService.Register<Create3DSoundMessage>(this, (p) => this.Create3DSoundEvent(p), true);
+            WaveEditorServices.MessengerService.Register<CreateCameraMessage>(this, (p) => this.RunCreateHandler(() => this.CreateCameraEvent(p)), true);
+            WaveEditorServices.MessengerService.Register<CreateLightMessage>(this, (p) => this.RunCreateHandler(() => this.CreateLightEvent(p)), true);
+            WaveEditorServices.MessengerService.Register<Create3DSoundMessage>(this, (p) => this.RunCreateHandler(() => this.Create3DSoundEvent(p)), true);
             WaveEditorServices.MessengerService.Register<SelectEntityMessage>(this, (p) => this.SelectEntityEvent(p), true);
             WaveEditorServices.MessengerService.Register<RemoveSelectedEntityMessage>(this, (p) => this.RemoveSelectedEntityEvent(p), true);
             WaveEditorServices.MessengerService.Register<RefreshServicesMessage>(this, (p) => this.RefreshServicesEvent(p), true);
@@ -304,7 +304,7 @@ namespace WaveEditor.Viewport
             WaveEditorServices.MessengerService.Register<PasteEntityToClipboardMessage>(this, (p) => this.PasteEntityEvent(p), true);
             WaveEditorServices.MessengerService.Register<CutEntityToClipboardMessage>(this, (p) => this.CutSelectedEntityEvent(p), true);
             WaveEditorServices.MessengerService.Register<DuplicateSelectedEntityMessage>(this, (p) => this.DuplicateSelectedEntityEvent(p), true);
-            WaveEditorServices.MessengerService.Register<LoadAssetMessage>(this, (p) => this.LoadAssetEvent(p), true);
+            WaveEditorServices.MessengerService.Register<LoadAssetMessage>(this, (p) => this.RunCreateHandler(() => this.LoadAssetEvent(p)), true);
             WaveEditorServices.MessengerService.Register<LoadMaterialMessage>(this, (p) => this.LoadMaterialEvent(p), true);
             WaveEditorServices.MessengerService.Register<LoadPrefabMessage>(this, (p) => this.LoadPrefabEvent(p), true);
             WaveEditorServices.MessengerService.Register<RefreshAssetMessage>(this, (p) => this.RefreshAssetEvent(p), true);
@@ -497,6 +497,23 @@ namespace WaveEditor.Viewport
 
             // This handler reuses the "CreateText3D" analytics tag.
             WaveEditorServices.AnalyticsService.TagEvent("CreateText3D");
+        }
+
+        /// <summary>
+        /// Runs the handler of a create or drop message. A failure is logged and shown in the
+        /// editor's error prompt, and the editor goes on.
+        /// </summary>
+        private void RunCreateHandler(Action handler)
+        {
+            try
+            {
+                handler();
+            }
+            catch (Exception ex)
+            {
+                WaveEditorServices.LogService.TraceError(this.GetType().Name, ex.ToString());
+                WaveEditorServices.MessengerService.Send(new UserPromptMessage("Create entity error", ex.Message, UserPromptMessage.MessageType.Error));
+            }
         }
 
         /// <summary>
@@ -759,7 +776,7 @@ namespace WaveEditor.Viewport
                     entity = this.editorScene.CreateSprite(asset, message.MousePosition);
                 }
                 //Tiled Map & Skeletal Spine file
-                else if (asset.AssetType == AssetType.Dependency)
+                else if (asset.AssetType == AssetType.Generic)
                 {
                     // The extension comparison ignores case, so ".TMX" and ".tmx" are both
                     // recognised.

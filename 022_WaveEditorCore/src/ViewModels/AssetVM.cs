@@ -170,11 +170,16 @@ namespace WaveEditor.Core.ViewModels
             get
             {
                 // Order matters: cube maps and sprite sheets are tested before TextureModel, so a
-                // type deriving from it is not reported as a plain texture. Unknown or null assets
-                // give None.
+                // type deriving from it is not reported as a plain texture. A file of no kind the
+                // exporter knows (no asset element, e.g. a tiled map or a skeleton) is a generic
+                // asset; other unknown assets give None.
                 var asset = this.model.Asset;
 
-                if (asset is SoundModel)
+                if (asset == null)
+                {
+                    return AssetType.Generic;
+                }
+                else if (asset is SoundModel)
                 {
                     return AssetType.Sound;
                 }
