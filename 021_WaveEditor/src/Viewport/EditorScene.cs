@@ -614,13 +614,14 @@ namespace WaveEditor.Viewport
                 map.Load(stream, image =>
                 {
                     string imagePath = System.IO.Path.GetFullPath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(asset.FullPath), image));
-                    var texture = WaveEditorServices.ProjectService.CurrentProject.Assets.Values.FirstOrDefault(a => a.Asset is WaveEngine.Framework.Models.Assets.TextureModel && System.IO.Path.GetFullPath(a.FullPath) == imagePath);
-                    if (texture == null || texture.ExportPaths.Count == 0)
+                    string texture = WaveEditorServices.ProjectService.CurrentProject.Assets.Values
+                        .FirstOrDefault(a => a.Asset is WaveEngine.Framework.Models.Assets.TextureModel && System.IO.Path.GetFullPath(a.FullPath) == imagePath)?.ExportPaths?.FirstOrDefault()?.Path;
+                    if (texture == null)
                     {
                         throw new System.IO.FileNotFoundException("The tileset image " + image + " of " + asset.Name + " is not an exported texture of the project.", imagePath);
                     }
 
-                    return texture.ExportPaths[0].Path;
+                    return texture;
                 });
             }
 

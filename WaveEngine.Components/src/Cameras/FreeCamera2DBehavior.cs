@@ -73,13 +73,14 @@ namespace WaveEngine.Components.Cameras
                     zoom -= FreeCamera3DBehavior.Axis(keys, Keys.E, Keys.E, Keys.Q, Keys.Q) * this.ZoomSpeed * seconds;
                 }
 
-                if (mouse.IsConnected && this.lastMouseState.IsConnected)
+                if ((mouse.RightButton == ButtonState.Pressed && this.lastMouseState.RightButton == ButtonState.Pressed)
+                    || (mouse.MiddleButton == ButtonState.Pressed && this.lastMouseState.MiddleButton == ButtonState.Pressed))
                 {
-                    if (mouse.RightButton == ButtonState.Pressed || mouse.MiddleButton == ButtonState.Pressed)
-                    {
-                        pan -= new Vector2(mouse.X - this.lastMouseState.X, mouse.Y - this.lastMouseState.Y);
-                    }
+                    pan -= new Vector2(mouse.X - this.lastMouseState.X, mouse.Y - this.lastMouseState.Y);
+                }
 
+                if (this.lastMouseState.IsConnected)
+                {
                     zoom -= Math.Sign(mouse.Wheel - this.lastMouseState.Wheel) * this.ZoomSpeed * 0.1f;
                 }
 

@@ -11,7 +11,8 @@ namespace WaveEngine.Components.Cameras
     /// <summary>
     /// Moves a 3D camera while it is the scene's active 3D camera: W, S, A and D (or the arrow
     /// keys) fly it forward, back, left and right, Q and E down and up; a drag with the left or
-    /// right mouse button turns it (yaw and pitch).
+    /// right mouse button turns it (yaw and pitch), from the second frame of the drag on, so the
+    /// press itself does not.
     /// </summary>
     [DataContract(Namespace = "WaveEngine.Components.Cameras")]
     public class FreeCamera3DBehavior : Behavior
@@ -77,8 +78,8 @@ namespace WaveEngine.Components.Cameras
             MouseState mouse = input.MouseState;
             if (this.RenderManager.ActiveCamera3D == this.camera)
             {
-                if (mouse.IsConnected && this.lastMouseState.IsConnected
-                    && (mouse.LeftButton == ButtonState.Pressed || mouse.RightButton == ButtonState.Pressed))
+                if ((mouse.LeftButton == ButtonState.Pressed && this.lastMouseState.LeftButton == ButtonState.Pressed)
+                    || (mouse.RightButton == ButtonState.Pressed && this.lastMouseState.RightButton == ButtonState.Pressed))
                 {
                     this.yaw -= (mouse.X - this.lastMouseState.X) * this.RotationSpeed;
                     this.pitch = MathHelper.Clamp(this.pitch - ((mouse.Y - this.lastMouseState.Y) * this.RotationSpeed), -MaxPitch, MaxPitch);

@@ -25,6 +25,12 @@ namespace WaveEngine.Components.TiledMap
         /// </summary>
         private const uint FlipFlags = 0xE0000000;
 
+        /// <summary>
+        /// How far behind the layer over it each layer is drawn, so the sprite batch's depth sort
+        /// keeps the layers in order.
+        /// </summary>
+        private const float LayerDepthStep = 0.001f;
+
         [RequiredComponent]
         private Transform2D transform;
 
@@ -94,7 +100,8 @@ namespace WaveEngine.Components.TiledMap
         }
 
         /// <summary>
-        /// Draws the tiles of each layer, each with its tileset's texture.
+        /// Draws the tiles of each layer, each with its tileset's texture; the top layer at the
+        /// entity's draw order, each one under it a little behind.
         /// </summary>
         /// <param name="gameTime">The time since the last frame.</param>
         public override void Draw(TimeSpan gameTime)
@@ -102,8 +109,10 @@ namespace WaveEngine.Components.TiledMap
             Color color = Color.White;
             Vector2 origin = Vector2.Zero;
             Matrix world = this.transform.WorldTransform;
-            foreach (TiledMapLayer tileLayer in this.Layers)
+            for (int index = 0; index < this.Layers.Count; index++)
             {
+                TiledMapLayer tileLayer = this.Layers[index];
+                float depth = this.transform.DrawOrder + ((this.Layers.Count - 1 - index) * LayerDepthStep);
                 for (int cell = 0; cell < tileLayer.Tiles.Length; cell++)
                 {
                     uint gid = tileLayer.Tiles[cell] & ~FlipFlags;
@@ -115,7 +124,7 @@ namespace WaveEngine.Components.TiledMap
 
                     var effects = (SpriteEffects)((tileLayer.Tiles[cell] >> 31) | ((tileLayer.Tiles[cell] >> 29) & 2));
                     Matrix tile = Matrix.CreateTranslation((cell % this.Width) * this.TileWidth, ((cell / this.Width) * this.TileHeight) + this.TileHeight - tileset.TileHeight, 0) * world;
-                    this.layer.SpriteBatch.Draw(tileset.Texture, tileset.SourceRectangle(gid), ref color, ref origin, effects, ref tile, this.transform.DrawOrder);
+                    this.layer.SpriteBatch.Draw(tileset.Texture, tileset.SourceRectangle(gid), ref color, ref origin, effects, ref tile, depth);
                 }
             }
         }
