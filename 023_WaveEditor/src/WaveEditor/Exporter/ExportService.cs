@@ -79,6 +79,7 @@ namespace WaveEditor.Exporter
                 new SpriteSheetExporter(),
                 new SoundExporter(),
                 new ModelExporter(),
+                new FontExporter(),
             };
             this.preprocessors = new List<IPreprocessor>()
             {
