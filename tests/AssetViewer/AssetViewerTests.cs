@@ -141,7 +141,7 @@ namespace WaveEngine.Tests.AssetViewer
         /// <summary>
         /// The viewer's process, started from its own output folder, and its window.
         /// </summary>
-        private sealed class Viewer : IDisposable
+        internal sealed class Viewer : IDisposable
         {
             private readonly Process process;
 

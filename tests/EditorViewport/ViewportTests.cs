@@ -109,7 +109,7 @@ namespace WaveEngine.Tests.EditorViewport
         /// viewport widget gives the project service: the game reads the project's exported
         /// assets, and loads the project's scene once it is open.
         /// </summary>
-        private static GameApp Open()
+        internal static GameApp Open()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "EditorViewportTests", Guid.NewGuid().ToString("N")));
             SerializerFactory.DefaultSerializationType = SerializationType.DATACONTRACT;
@@ -134,14 +134,14 @@ namespace WaveEngine.Tests.EditorViewport
         /// <summary>
         /// Sends a message as a panel of the editor does, then lets the game run a few frames.
         /// </summary>
-        private static void Send<T>(GameApp app, T message)
+        internal static void Send<T>(GameApp app, T message)
             where T : IMessage
         {
             WaveEditorServices.MessengerService.Send(message);
             Frames(app, 3);
         }
 
-        private static byte[] Frames(GameApp app, int count)
+        internal static byte[] Frames(GameApp app, int count)
         {
             byte[] frame = null;
             for (int i = 0; i < count; i++)
@@ -152,7 +152,7 @@ namespace WaveEngine.Tests.EditorViewport
             return frame;
         }
 
-        private static int Changed(byte[] before, byte[] after, int left, int top, int right, int bottom)
+        internal static int Changed(byte[] before, byte[] after, int left, int top, int right, int bottom)
         {
             int count = 0;
             for (int y = top; y < bottom; y++)

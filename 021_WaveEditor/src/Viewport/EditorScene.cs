@@ -397,12 +397,12 @@ namespace WaveEditor.Viewport
 
         public Entity CreateText3D(CreateText3DMessage message)
         {
-            return this.AddNewEntity(new Entity("text3D").AddComponent(new Transform3D()).AddComponent(new TextComponent()), message.Parent);
+            return this.AddNewEntity(new Entity("text3D").AddComponent(new Transform3D()).AddComponent(new TextComponent() { Text = "Text" }).AddComponent(new TextRenderer3D()), message.Parent);
         }
 
         public Entity CreateText2D(CreateText2DMessage message)
         {
-            return this.AddNewEntity(new Entity("text2D").AddComponent(new Transform2D()).AddComponent(new TextComponent()), message.Parent);
+            return this.AddNewEntity(new Entity("text2D").AddComponent(new Transform2D()).AddComponent(new TextComponent() { Text = "Text" }).AddComponent(new TextRenderer2D()), message.Parent);
         }
 
         /// <summary>
@@ -440,12 +440,12 @@ namespace WaveEditor.Viewport
 
         public Entity CreateParticle3D(EntityVM parent)
         {
-            return this.AddNewEntity(new Entity("particles3D").AddComponent(new Transform3D()).AddComponent(new ParticleSystem3D()), parent);
+            return this.AddNewEntity(new Entity("particles3D").AddComponent(new Transform3D()).AddComponent(new ParticleSystem3D()).AddComponent(new ParticleSystemRenderer3D()), parent);
         }
 
         public Entity CreateParticle2D(EntityVM parent)
         {
-            return this.AddNewEntity(new Entity("particles2D").AddComponent(new Transform2D()).AddComponent(new ParticleSystem2D()), parent);
+            return this.AddNewEntity(new Entity("particles2D").AddComponent(new Transform2D()).AddComponent(new ParticleSystem2D()).AddComponent(new ParticleSystemRenderer2D()), parent);
         }
 
         public Entity CreateTriggerVolume(EntityVM parent)

@@ -62,6 +62,17 @@ namespace WaveEditor.Exporter.Exporters
         }
 
         /// <summary>
+        /// Gets the font file of an info file: the info path without its suffix, also when no
+        /// such file exists, so that the export reports the font file missing.
+        /// </summary>
+        /// <param name="infoPath">The info path.</param>
+        /// <returns>The font file, or null for a path without the info suffix.</returns>
+        public override string GetAssetPathFromInfo(string infoPath)
+        {
+            return infoPath.EndsWith(this.Suffix, StringComparison.OrdinalIgnoreCase) ? infoPath.Substring(0, infoPath.Length - this.Suffix.Length) : null;
+        }
+
+        /// <summary>
         /// Exports the element: the sheet (premultiplied white glyphs), then for each character
         /// its rectangle in the sheet, its offset and size in the line, the characters, the line
         /// spacing, the spacing, the bearings and advance, and the default character when the set
