@@ -21,6 +21,7 @@ using WaveEngine.Framework.Threading;
 using WaveEngine.Materials;
 using WaveEngine.Tests.Adapter;
 using Xunit;
+using static WaveEngine.Tests.EditorViewport.ViewportTests;
 
 namespace WaveEngine.Tests.EditorViewport
 {
@@ -34,10 +35,6 @@ namespace WaveEngine.Tests.EditorViewport
     /// </summary>
     public class LightsAndMaterialFilesTests
     {
-        private const int Width = 320;
-
-        private const int Height = 240;
-
         [Fact]
         public void APointLightLightsTheSideOfACubeItFacesAndASpotLightLightsACone()
         {
@@ -199,44 +196,6 @@ namespace WaveEngine.Tests.EditorViewport
             result.Add(Brightness(frame, new Vector3(0.4f, 0, 0.4f)));
             result.Add(Brightness(frame, new Vector3(2.5f, 0, 0.5f)));
             return result.ToArray();
-        }
-
-        /// <summary>
-        /// Starts the viewport's game and opens a new project in it, as the viewport widget joins
-        /// the project service (see <see cref="ViewportTests"/>).
-        /// </summary>
-        private static GameApp Open()
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "EditorViewportTests", Guid.NewGuid().ToString("N")));
-            SerializerFactory.DefaultSerializationType = SerializationType.DATACONTRACT;
-
-            var app = new GameApp(Width, Height);
-            app.Run();
-            WaveEditorServices.ProjectService.OnProjectLoading += (s, e) => WaveForegroundTask.Run(() => app.Adapter.IOManager.Location = WaveEditorServices.ProjectService.TempWPKDirectory);
-            WaveEditorServices.ProjectService.OnProjectLoaded += (s, e) => app.Game.LoadProject();
-
-            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "EditorViewportTests", Guid.NewGuid().ToString("N"))).FullName;
-            Task created = WaveEditorServices.ProjectService.NewProject("Lights", folder, "2.5.0.0", new List<PlatformType> { PlatformType.Linux });
-            Wait(app, created);
-            return app;
-        }
-
-        private static void Send<T>(GameApp app, T message)
-            where T : IMessage
-        {
-            WaveEditorServices.MessengerService.Send(message);
-            Frames(app, 3);
-        }
-
-        private static byte[] Frames(GameApp app, int count)
-        {
-            byte[] frame = null;
-            for (int i = 0; i < count; i++)
-            {
-                frame = app.RenderFrame();
-            }
-
-            return frame;
         }
 
         /// <summary>
