@@ -28,9 +28,9 @@ namespace WaveEngine.Tests.EditorViewport
     /// </summary>
     public class ViewportTests
     {
-        private const int Width = 320;
+        internal const int Width = 320;
 
-        private const int Height = 240;
+        internal const int Height = 240;
 
         [Fact]
         public void TheViewportShowsACreatedCubeAndSimulatePlaysTheSavedSceneAndStops()
@@ -152,7 +152,7 @@ namespace WaveEngine.Tests.EditorViewport
             return frame;
         }
 
-        private static int Changed(byte[] before, byte[] after, int left, int top, int right, int bottom)
+        internal static int Changed(byte[] before, byte[] after, int left, int top, int right, int bottom)
         {
             int count = 0;
             for (int y = top; y < bottom; y++)
@@ -170,7 +170,7 @@ namespace WaveEngine.Tests.EditorViewport
             return count;
         }
 
-        private static string Scenes(ScreenContext context)
+        internal static string Scenes(ScreenContext context)
         {
             return string.Join(",", Enumerable.Range(0, context.Count).Select(i => context[i].GetType().Name));
         }

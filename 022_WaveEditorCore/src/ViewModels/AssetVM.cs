@@ -170,11 +170,16 @@ namespace WaveEditor.Core.ViewModels
             get
             {
                 // Order matters: cube maps and sprite sheets are tested before TextureModel, so a
-                // type deriving from it is not reported as a plain texture. Unknown or null assets
-                // give None.
+                // type deriving from it is not reported as a plain texture. A file of no kind the
+                // exporter knows (no asset element, e.g. a tiled map or a skeleton) is a generic
+                // asset; other unknown assets give None.
                 var asset = this.model.Asset;
 
-                if (asset is SoundModel)
+                if (asset == null)
+                {
+                    return AssetType.Generic;
+                }
+                else if (asset is SoundModel)
                 {
                     return AssetType.Sound;
                 }
@@ -370,7 +375,8 @@ namespace WaveEditor.Core.ViewModels
                     // Compare with materialvms and not tracked materialvms fields
                     if (!this.parentFolder.MaterialsVM.Exists(m => m.NameWithoutExtension == material.Name))
                     {
-                        // Find the textures first
+                        // Find the textures first; a material names a texture by its exported
+                        // file, as the property panel's texture rows write it
                         var diffuseTexture = this.FindMaterialTexture(material.DiffuseTextureFile);
                         var emissiveTexture = this.FindMaterialTexture(material.EmissiveTextureFile);
                         var normalTexture = this.FindMaterialTexture(material.NormalTextureFile);
@@ -379,10 +385,10 @@ namespace WaveEditor.Core.ViewModels
                         var newMaterial = new StandardMaterial
                         {
                             Alpha = material.Opacity,
-                            Diffuse1Path = diffuseTexture != null ? diffuseTexture.RelativePath : string.Empty,
+                            Diffuse1Path = diffuseTexture != null ? diffuseTexture.GetPath(0, null) : string.Empty,
                             DiffuseColor = diffuseTexture != null ? Color.White : material.DiffuseColor, // If the texture exists, we need to have the color in white.
-                            NormalPath = normalTexture != null ? normalTexture.RelativePath : string.Empty,
-                            EmissivePath = emissiveTexture != null ? emissiveTexture.RelativePath : string.Empty,
+                            NormalPath = normalTexture != null ? normalTexture.GetPath(0, null) : string.Empty,
+                            EmissivePath = emissiveTexture != null ? emissiveTexture.GetPath(0, null) : string.Empty,
                             AmbientColor = material.AmbientColor,
                             EmissiveColor = material.EmissiveColor,
                             LightingEnabled = material.Opacity == 1 ? true : false,
