@@ -30,8 +30,10 @@ namespace WaveEngine.Tests.AssetViewer
             string info = NewProject(out string project);
             using (var viewer = new Viewer(project, info))
             {
-                // The viewport turns from black to the model's view once the asset is shown.
-                viewer.WaitUntil(() => viewer.Pixel(200, 150) != 0);
+                // The viewport turns from black to the model's view once the asset is exported and
+                // shown (before the window's first layout, the point may fall on another widget).
+                viewer.WaitUntil(() => viewer.Output.Contains("Exported ") && viewer.Pixel(200, 150) != 0);
+                Thread.Sleep(1000);
                 Assert.Equal(0, viewer.Close());
             }
 
