@@ -26,7 +26,7 @@ namespace WaveEditor.Exporter.Utils
         /// <param name="maximumHeight">The largest atlas height (0: no limit).</param>
         /// <param name="imagePadding">The free pixels around each image.</param>
         /// <param name="keepOrder">Whether the images are placed in the given order.</param>
-        /// <param name="resources">The sprites by name, with their rectangles.</param>
+        /// <param name="resources">The sprites by name, with their rectangles (an empty map when there are no images).</param>
         /// <param name="outputWidth">The atlas width.</param>
         /// <param name="outputHeight">The atlas height.</param>
         /// <returns>0 when the images were packed, else the <see cref="FailCode"/>.</returns>
@@ -56,6 +56,7 @@ namespace WaveEditor.Exporter.Utils
 
             if (sizes.Count == 0)
             {
+                resources = new Dictionary<string, SpriteSheetResource>();
                 return (int)FailCode.NoImages;
             }
 
