@@ -133,18 +133,22 @@ namespace WaveAssetViewer.GTK.Widgets
         }
 
         /// <summary>
-        /// Ticks keep arriving while stopped but change nothing unless playing.
+        /// Ticks keep arriving while stopped but change nothing unless playing. The timer ticks on
+        /// another thread; the bar is set on GTK's.
         /// </summary>
         private void OnTick(object sender, System.Timers.ElapsedEventArgs e)
         {
-            if (this.isPlaying)
+            Application.Invoke((s, a) =>
             {
-                var duration = this.Asset.Duration.TotalSeconds;
-                var now = (DateTime.Now - this.initTime).TotalSeconds;
-                // The modulo wraps elapsed time so a looping sound restarts the bar; for example,
-                // 9 s into a 4 s sound gives 1/4 = 0.25.
-                this.timeBar.Fraction = (now % duration) / duration;
-            }
+                if (this.isPlaying)
+                {
+                    var duration = this.Asset.Duration.TotalSeconds;
+                    var now = (DateTime.Now - this.initTime).TotalSeconds;
+                    // The modulo wraps elapsed time so a looping sound restarts the bar; for
+                    // example, 9 s into a 4 s sound gives 1/4 = 0.25.
+                    this.timeBar.Fraction = (now % duration) / duration;
+                }
+            });
         }
 
         public bool IsPlaying

@@ -283,6 +283,7 @@ namespace WaveEditor.Exporter
             {
                 model.Asset = new SoundModel();
                 model.Asset.Profiles.Add(new SoundProfileModel());
+                new SoundExporter().ReadSoundInfo(model.Path, (SoundModel)model.Asset);
             }
             else if (extension == ".cubemap" && Directory.Exists(model.Path))
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using WaveEditor.Exporter.Utils;
 using WaveEngine.Common;
@@ -134,6 +135,7 @@ namespace WaveEditor.Exporter.Exporters
                     break;
             }
 
+            this.ReadSoundInfo(assetPath, (SoundModel)assetInfo.Asset);
             string newSoundFile = this.ConvertWavFile(assetPath, sampleRate, bits, channels);
             if (!String.IsNullOrEmpty(newSoundFile))
             {
@@ -157,6 +159,35 @@ namespace WaveEditor.Exporter.Exporters
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// Fills the sound's duration, sample rate, bits and channels from its file, as SOX reads
+        /// them; a file that SOX can't read leaves them at 0.
+        /// </summary>
+        /// <param name="sourcePath">The source path.</param>
+        /// <param name="sound">The sound asset.</param>
+        public void ReadSoundInfo(string sourcePath, SoundModel sound)
+        {
+            sound.SampleRate = (int)this.ReadSoxInfo(sourcePath, "-r");
+            sound.Bits = (int)this.ReadSoxInfo(sourcePath, "-b");
+            sound.Channels = (int)this.ReadSoxInfo(sourcePath, "-c");
+            sound.Duration = TimeSpan.FromSeconds(this.ReadSoxInfo(sourcePath, "-D"));
+        }
+
+        /// <summary>
+        /// Reads one value of a sound file's header through SOX's --i option.
+        /// </summary>
+        private double ReadSoxInfo(string sourcePath, string option)
+        {
+            var info = ProcessHelper.CreateProcessStartInfo(this.soxPath, "--i " + option + " \"" + sourcePath + "\"");
+            using (var process = System.Diagnostics.Process.Start(info))
+            {
+                double value;
+                double.TryParse(process.StandardOutput.ReadToEnd(), NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+                process.WaitForExit();
+                return value;
+            }
         }
 
         /// <summary>

@@ -7,8 +7,8 @@ namespace WaveEditor.Exporter.Utils
     static class ProcessHelper
     {
         /// <summary>
-        /// The directory holding this assembly, used as the working directory for every started
-        /// process.
+        /// The directory holding this assembly (where it was loaded from, not a shadow copy of it),
+        /// used as the working directory for every started process.
         /// </summary>
         public static readonly string WORKING_DIRECTORY;
 
@@ -16,7 +16,7 @@ namespace WaveEditor.Exporter.Utils
 
         static ProcessHelper()
         {
-            var location = typeof(ProcessHelper).Assembly.Location;
+            var location = new Uri(typeof(ProcessHelper).Assembly.CodeBase).LocalPath;
             WORKING_DIRECTORY = Path.GetDirectoryName(location);
         }
 
