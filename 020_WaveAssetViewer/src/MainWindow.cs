@@ -234,7 +234,12 @@ namespace WaveAssetViewer
                 WaveEditorServices.SerializationService.Serialize(this.infoPath, this.model);
             }
 
-            Application.Invoke((s, e) => Application.Quit());
+            // The viewport's end disposes the game's application, as the other hosts do.
+            Application.Invoke((s, e) =>
+            {
+                this.viewport.Destroy();
+                Application.Quit();
+            });
         }
     }
 }

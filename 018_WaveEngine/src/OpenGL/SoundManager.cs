@@ -338,6 +338,17 @@ namespace WaveEngine.OpenGL
         public void Dispose()
         {
             this.references.Clear();
+
+            // The device and context opened by the first manager are closed with it.
+            if (context != ContextHandle.Zero)
+            {
+                Alc.MakeContextCurrent(ContextHandle.Zero);
+                Alc.DestroyContext(context);
+                Alc.CloseDevice(device);
+                context = ContextHandle.Zero;
+                device = IntPtr.Zero;
+            }
+
             GC.SuppressFinalize(this);
         }
 
