@@ -220,7 +220,7 @@ namespace WaveEditor.Converter
 
             // The project model is written before the profiles are copied, so the .weproj already
             // lists every profile that CreateProject then materialises.
-            using (FileStream fs = File.OpenWrite(weprojFilePath))
+            using (FileStream fs = File.Create(weprojFilePath))
             {
                 serializer.Serialize(fs, projectModel);
             }

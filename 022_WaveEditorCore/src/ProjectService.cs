@@ -322,7 +322,7 @@ namespace WaveEditor.Core
         /// </summary>
         /// <param name="newProjectName">New name of the project.</param>
         /// <returns>The name of the project checked.</returns>
-        private string CheckProjectName(string newProjectName)
+        public string CheckProjectName(string newProjectName)
         {
             string regexSearch = "[\\.,~#%&*{}()/:<>?|\"-]";
             string replacement = " ";
@@ -418,6 +418,20 @@ namespace WaveEditor.Core
                 else
                 {
                     throw new ArgumentException($"Don't recognizer project file extension ({extension})");
+                }
+
+                // A project of an older format is upgraded in place, with a backup beside it, before
+                // it is read; one that the upgrade leaves obsolete is not opened.
+                var upgrader = WaveEditorServices.ProjectUpgraderService;
+                if (upgrader.IsObsoleteProjectFormat(weprojFilePath))
+                {
+                    string upgradeLog = await upgrader.UpgradeProject(weprojFilePath);
+                    if (upgrader.IsObsoleteProjectFormat(weprojFilePath))
+                    {
+                        throw new InvalidOperationException($"Project {weprojFilePath} could not be upgraded: see {upgradeLog}");
+                    }
+
+                    WaveEditorServices.LogService.WriteInfo(PROJECTSERVICENAME, $"Project {weprojFilePath} upgraded to the current format: see {upgradeLog}");
                 }
 
                 this.currentProject = new ProjectVM(weprojFilePath);

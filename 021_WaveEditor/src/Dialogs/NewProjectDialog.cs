@@ -148,7 +148,8 @@ namespace WaveEditor.Dialogs
 
         /// <summary>
         /// Enables OK only with an existing folder, a name, a chosen version and a name and path
-        /// accepted by ProjectVM; the first failing check sets the message shown.
+        /// accepted by ProjectVM (the path with the folder name that the project service makes from
+        /// the name); the first failing check sets the message shown.
         /// </summary>
         private void HandleState()
         {
@@ -160,7 +161,7 @@ namespace WaveEditor.Dialogs
                 !Directory.Exists(folderEntry.Text) ||
                 string.IsNullOrEmpty(this.versionsControl.ActiveText) ||
                 !ProjectVM.CheckName(this.nameEntry.Text, out error) ||
-                !ProjectVM.CheckPath(this.folderEntry.Text, this.nameEntry.Text, out error))
+                !ProjectVM.CheckPath(this.folderEntry.Text, WaveEditorServices.ProjectService.CheckProjectName(this.nameEntry.Text), out error))
             {
                 this.buttonOk.Sensitive = false;
             }
