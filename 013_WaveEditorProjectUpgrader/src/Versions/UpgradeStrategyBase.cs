@@ -31,7 +31,7 @@ namespace WaveEditor.ProjectUpgrader.Versions
 
         #region Public Methods
         /// <summary>
-        /// Any exception stops the upgrade with only a stack trace on the console, and files
+        /// Any exception stops the step and is written to the trace (the upgrade log), and files
         /// already written stay modified.
         /// </summary>
         public void Upgrade(string projectPath)
@@ -43,7 +43,7 @@ namespace WaveEditor.ProjectUpgrader.Versions
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex.StackTrace);
+                System.Diagnostics.Trace.WriteLine(ex);
             }
         }
 

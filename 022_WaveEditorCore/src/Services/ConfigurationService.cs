@@ -52,6 +52,11 @@ namespace WaveEditor.Core.Services
                     {
                         this.information = (InformationModel)this.Serializer.Deserialize(stream);
                     }
+
+                    // Reading does not run the model's constructor: a list the file lacks or
+                    // writes as nil starts empty, as for a new model.
+                    this.information.RecentProjects = this.information.RecentProjects ?? new List<RecentProjectModel>();
+                    this.information.WaveVersions = this.information.WaveVersions ?? new List<string>();
                 }
                 catch (Exception ex)
                 {
