@@ -116,6 +116,10 @@ namespace WaveEditor.ProjectUpgrader
                 }
 
                 Console.WriteLine("Finish upgrade project.");
+
+                // The log file is closed, so the program's later trace output does not go on into it.
+                Trace.Listeners["UpgradeLog"].Close();
+                Trace.Listeners.Remove("UpgradeLog");
             });
 
             return reportPath;
@@ -123,8 +127,8 @@ namespace WaveEditor.ProjectUpgrader
 
         private void SetTrace(string reportPath)
         {
-            // Removes every process-wide listener, including the default one, so later Trace
-            // output only goes to the log file and the console.
+            // Removes every process-wide listener, including the default one, so the upgrade's
+            // Trace output only goes to the log file and the console.
             Trace.Listeners.Clear();
             // The second argument is the listener name; it is overwritten on the next line.
             var traceListener = new TextWriterTraceListener(reportPath, ProjectUpgraderService.ReportFile);
