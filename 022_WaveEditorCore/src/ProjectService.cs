@@ -423,7 +423,7 @@ namespace WaveEditor.Core
                 // A project of an older format is upgraded in place, with a backup beside it, before
                 // it is read; one that the upgrade leaves obsolete is not opened.
                 var upgrader = WaveEditorServices.ProjectUpgraderService;
-                if (upgrader.IsObsoleteProjectFormat(weprojFilePath))
+                if (File.Exists(weprojFilePath) && upgrader.IsObsoleteProjectFormat(weprojFilePath))
                 {
                     string upgradeLog = await upgrader.UpgradeProject(weprojFilePath);
                     if (upgrader.IsObsoleteProjectFormat(weprojFilePath))
