@@ -882,9 +882,9 @@ namespace WaveEditor.DockPanels
                     {
                         try
                         {
-                            var nameWaveAsset = System.IO.Path.GetFileNameWithoutExtension(filename);
-                            // Names are compared without the file extension, so importing
-                            // "rock.png" asks about an existing "rock" asset of any type.
+                            // The asset's name is the name its copy gets: the file name with its
+                            // extension lowercased.
+                            var nameWaveAsset = System.IO.Path.GetFileNameWithoutExtension(filename) + System.IO.Path.GetExtension(filename).ToLowerInvariant();
                             if (this.selectedFolder.Exists(nameWaveAsset))
                             {
                                 MessageDialog question = new MessageDialog(this.Toplevel as Gtk.Window, DialogFlags.DestroyWithParent, MessageType.Question, ButtonsType.YesNo, "There is a file with the same name. Do you want replace it?");
