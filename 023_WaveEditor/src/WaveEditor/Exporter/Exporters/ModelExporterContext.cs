@@ -1051,7 +1051,8 @@ namespace WaveEditor.Exporter.Exporters
             // stride.
             vertexBuffer.SetData(vertexAttributeBuffer, numVertexAttributes);
 
-            if (generateTangentSpace)
+            // The tangent slots exist only when the primitive has normals and texture coordinates.
+            if (generateTangentSpace && meshAttributes.Any(a => a.VertexElementProperties.Usage == VertexElementUsage.Tangent))
             {
                 this.GenerateTangentSpace(vertexBuffer, indexBuffer);
             }
