@@ -99,6 +99,7 @@ namespace WaveEngine.Tests.AssetViewer
                     // (in the theme's selection blue) while it plays.
                     viewer.WaitUntil(() =>
                     {
+                        Raise("long.wav - Asset Viewer");
                         int before = Count(Screen(), BarFill, 0, 630, 540);
                         Thread.Sleep(300);
                         return before > 0 && Count(Screen(), BarFill, 0, 630, 540) > before;
@@ -121,6 +122,7 @@ namespace WaveEngine.Tests.AssetViewer
             Point button = Point.Empty;
             viewer.WaitUntil(() =>
             {
+                Raise("SpriteSheet.spritesheet - Asset Viewer");
                 Xdotool("mousemove 992 300 click --repeat 30 5");
                 var icon = Points(Screen(), AddIcon, 640, 1000, 0).ToList();
                 button = icon.Count > 0 ? icon[icon.Count / 2] : button;
@@ -141,6 +143,7 @@ namespace WaveEngine.Tests.AssetViewer
         {
             viewer.WaitUntil(() =>
             {
+                Raise("SpriteSheet.spritesheet - Asset Viewer");
                 Xdotool("mousemove 992 300 click --repeat 30 5");
                 Func<int, int, Color> screen = Screen();
                 return new[] { Color.Red, Color.Lime }.All(c => Count(screen, c, 0, 630) > 1000 && Count(screen, c, 640, 1000) > 100);
@@ -216,6 +219,15 @@ namespace WaveEngine.Tests.AssetViewer
         private static int Count(Func<int, int, Color> screen, Color color, int left, int right, int top = 0)
         {
             return Points(screen, color, left, right, top).Count();
+        }
+
+        /// <summary>
+        /// Brings the viewer's window above the windows of the tests that run beside this one
+        /// (all open at the screen's top left).
+        /// </summary>
+        private static void Raise(string title)
+        {
+            Xdotool($"search --onlyvisible --name \"{title}\" windowraise");
         }
 
         private static string WaitForWindow(AssetViewerTests.Viewer viewer, string title)
