@@ -37,14 +37,11 @@ namespace WaveEngine.Targets.Tasks
                 if (string.IsNullOrEmpty(logicalName))
                 {
                     // Calculate the Logical Name using the position of the ContentPrefix
-                    string absolutePath = item.ItemSpec;
-                    // The name keeps the path from the first match of ContentPrefix onward, so
-                    // "C:\Game\Content\a.wpk" with prefix "Content" becomes "Content/a.wpk"; a
-                    // path without the prefix gives IndexOf -1 and Substring throws.
-                    string relativeFolder = absolutePath.Substring( absolutePath.IndexOf( ContentPrefix) );
-                    
-                    // Fix paths
-                    relativeFolder = relativeFolder.Replace('\\', '/');
+                    string absolutePath = item.ItemSpec.Replace('\\', '/');
+                    // The name keeps the path from the last folder named ContentPrefix onward, so
+                    // "C:\MyContentBuild\Content\a.wpk" with prefix "Content" becomes
+                    // "Content/a.wpk"; a path without that folder gives -1 and Substring throws.
+                    string relativeFolder = absolutePath.Substring(("/" + absolutePath).LastIndexOf("/" + ContentPrefix + "/"));
                     
                     // Only the first item with a given computed name is kept; later ones keep no
                     // LogicalName and are left out of the output.

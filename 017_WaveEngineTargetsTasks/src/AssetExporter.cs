@@ -50,10 +50,12 @@ namespace WaveEngine.Targets.Tasks
                 MessageImportance.Low,
                 string.Format("Debug cli: WaveExporterCMD.exe -m Project -t {0} -p {1} -i \"{2}\" -o \"{3}\" --intermediateDir \"{4}\"", this.Platform, this.Profile, this.InputAsset, this.OutputAsset, this.IntermediateDirectory));
             
+            // The static settings below are given back after the export: the editor's Build runs
+            // this task inside the editor's own process.
+            SerializationType serializationType = SerializerFactory.DefaultSerializationType;
+            bool skipReferencedAssemblies = SerializationUtils.SkipReferencedAssemblies;
             try
             {
-                // These static settings stay in force for everything else running in the same
-                // process.
                 SerializerFactory.DefaultSerializationType = SerializationType.JSON;
 
                 // Bypass the external references for exporter.
@@ -79,6 +81,11 @@ namespace WaveEngine.Targets.Tasks
             catch (Exception ex)
             {
                 logger.LogError(ex);
+            }
+            finally
+            {
+                SerializerFactory.DefaultSerializationType = serializationType;
+                SerializationUtils.SkipReferencedAssemblies = skipReferencedAssemblies;
             }
 
             return !this.Log.HasLoggedErrors;

@@ -5,7 +5,7 @@ using System;
 namespace WaveEngine.Targets.Tasks
 {
     /// <summary>
-    /// Cuts each path in a semicolon list down to the part starting at RelativeFolder.
+    /// Cuts each path in a semicolon list down to the part starting at the folder RelativeFolder.
     /// </summary>
     public class ConvertAbsoluteToRelative : Task
     {
@@ -60,9 +60,10 @@ namespace WaveEngine.Targets.Tasks
             string results = string.Empty;
             foreach (var item in items)
             {
-                // Each entry gets a trailing ";", so the output always ends with one; an empty
-                // entry or one without RelativeFolder makes Substring throw.
-                results += item.Substring(item.IndexOf(this.RelativeFolder)) + ";";
+                // Each entry is cut at the last folder named RelativeFolder and gets a trailing
+                // ";", so the output always ends with one; an empty entry or one without that
+                // folder makes Substring throw.
+                results += item.Substring(("/" + item.Replace('\\', '/')).LastIndexOf("/" + this.RelativeFolder + "/")) + ";";
 
             }
 

@@ -196,7 +196,10 @@ namespace WaveEditor.Core
                 // name would stay loaded.
                 this.buildNumberPerProject[this.projectVM.SlnPath] = buildNumber + 1;
 
-                var props = new Dictionary<string, string>() { { "CheckForSystemRuntimeDependency", "true" } };
+                // The workspace's design-time build still compiles under xbuild's targets: its
+                // intermediate files go under the assembly cache, out of the launcher's own obj
+                // folder, where they would pass for the game's up-to-date build.
+                var props = new Dictionary<string, string>() { { "CheckForSystemRuntimeDependency", "true" }, { "IntermediateOutputPath", Path.Combine(this.assemblyCachePath, "obj") + "/" } };
                 this.msWorkspace = MSBuildWorkspace.Create(props);
 
                 // If true is set, the referenced projects are resolved using regular msbuild resolution
