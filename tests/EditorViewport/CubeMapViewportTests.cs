@@ -133,7 +133,7 @@ namespace WaveEngine.Tests.EditorViewport
         /// Runs the built game from its folder, as the README runs it, and reads its window (RGBA
         /// rows) once it has drawn a few frames.
         /// </summary>
-        private static byte[] GameFrame(string exe)
+        internal static byte[] GameFrame(string exe)
         {
             var start = new ProcessStartInfo("mono", $"\"{exe}\"") { WorkingDirectory = Path.GetDirectoryName(exe), UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             var output = new System.Text.StringBuilder();
