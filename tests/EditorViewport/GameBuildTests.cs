@@ -24,7 +24,8 @@ namespace WaveEngine.Tests.EditorViewport
     /// A game built from a new project as the README builds it (<c>xbuild Name_Linux.sln</c>,
     /// whose launcher exports the content with the engine's tasks), run from its output folder:
     /// a sprite of an imported texture, an imported model and a material dropped on a cube all
-    /// draw, with binary resources (the new project's game info asks for them) and without.
+    /// draw, with binary resources (the new project's game info asks for them) and, built again,
+    /// without.
     /// </summary>
     public class GameBuildTests
     {
@@ -36,16 +37,34 @@ namespace WaveEngine.Tests.EditorViewport
             string project = AdapterDomain.Run(SpriteModelAndMaterial);
             string output = Path.Combine(project, "Launchers", "Linux", "bin", "Debug");
 
-            Assert.True(Build(project, out string log), log);
+            Assert.True(Build(project, "Viewport_Game", out string log), log);
             Assert.True(File.Exists(Path.Combine(output, "Content", "proto.wschema")), log);
             AssertDraws(Path.Combine(output, "Viewport_Game.exe"), "binary");
 
             string gameInfo = Path.Combine(project, "Viewport_Game.wgame");
             File.WriteAllText(gameInfo, File.ReadAllText(gameInfo).Replace("UseBinaryResources>true<", "UseBinaryResources>false<"));
-            Directory.Delete(output, true);
-            Assert.True(Build(project, out log), log);
+            Assert.True(Build(project, "Viewport_Game", out log), log);
             Assert.False(File.Exists(Path.Combine(output, "Content", "proto.wschema")), log);
             AssertDraws(Path.Combine(output, "Viewport_Game.exe"), "xml");
+        }
+
+        [Fact]
+        public async Task AProjectOpenedInTheEditorThenBuiltWithXbuildStarts()
+        {
+            string project;
+            try
+            {
+                // The open compiles the game's scripts; the launcher's own build must still compile.
+                project = await EditorCore.EditorEnvironment.NewProject("Opened");
+            }
+            finally
+            {
+                EditorCore.EditorEnvironment.Close();
+            }
+
+            Assert.True(Build(project, "Opened", out string log), log);
+            Assert.DoesNotContain("Skipping target \"CoreCompile\"", log);
+            Assert.NotNull(CubeMapViewportTests.GameFrame(Path.Combine(project, "Launchers", "Linux", "bin", "Debug", "Opened.exe")));
         }
 
         /// <summary>
@@ -75,9 +94,9 @@ namespace WaveEngine.Tests.EditorViewport
         /// <summary>
         /// Runs xbuild on the project's solution as the README does.
         /// </summary>
-        private static bool Build(string project, out string log)
+        private static bool Build(string project, string name, out string log)
         {
-            var start = new ProcessStartInfo("xbuild", $"Viewport_Game_Linux.sln /p:WaveEngineDir={AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')}/") { WorkingDirectory = project, UseShellExecute = false, RedirectStandardOutput = true };
+            var start = new ProcessStartInfo("xbuild", $"{name}_Linux.sln /p:WaveEngineDir={AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')}/") { WorkingDirectory = project, UseShellExecute = false, RedirectStandardOutput = true };
             start.EnvironmentVariables.Remove("MSBuildExtensionsPath");
             start.EnvironmentVariables.Remove("MSBuildSDKsPath");
             using (var build = Process.Start(start))
