@@ -49,18 +49,10 @@ namespace WaveEngine.Tests.EditorViewport
         }
 
         [Fact]
-        public async Task AProjectOpenedInTheEditorThenBuiltWithXbuildStarts()
+        public void AProjectOpenedInTheEditorThenBuiltWithXbuildStarts()
         {
-            string project;
-            try
-            {
-                // The open compiles the game's scripts; the launcher's own build must still compile.
-                project = await EditorCore.EditorEnvironment.NewProject("Opened");
-            }
-            finally
-            {
-                EditorCore.EditorEnvironment.Close();
-            }
+            // The open compiles the game's scripts; the launcher's own build must still compile.
+            string project = AdapterDomain.Run(OpenANewProject);
 
             Assert.True(Build(project, "Opened", out string log), log);
             Assert.DoesNotContain("Skipping target \"CoreCompile\"", log);
@@ -152,6 +144,11 @@ namespace WaveEngine.Tests.EditorViewport
             Send(app, new SimulateMessage(SimulateMessage.ActionType.Play));
             Send(app, new SimulateMessage(SimulateMessage.ActionType.Stop));
             return Path.GetDirectoryName(WaveEditorServices.ProjectService.CurrentProject.FullPath);
+        }
+
+        private static string OpenANewProject()
+        {
+            return EditorCore.EditorEnvironment.NewProject("Opened").Result;
         }
 
         private static T Wait<T>(GameApp app, Task<T> task)
