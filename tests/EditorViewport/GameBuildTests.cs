@@ -150,22 +150,5 @@ namespace WaveEngine.Tests.EditorViewport
         {
             return EditorCore.EditorEnvironment.NewProject("Opened").Result;
         }
-
-        private static T Wait<T>(GameApp app, Task<T> task)
-        {
-            Wait(app, (Task)task);
-            return task.Result;
-        }
-
-        private static void Wait(GameApp app, Task task)
-        {
-            while (!task.IsCompleted)
-            {
-                Frames(app, 1);
-                Thread.Sleep(20);
-            }
-
-            Frames(app, 3);
-        }
     }
 }

@@ -143,22 +143,6 @@ namespace WaveEngine.Tests.EditorViewport
             return WaveServices.ScreenContextManager.CurrentContext.FindScene<EditorScene>().EntityManager.Find("cube").FindComponent<MaterialComponent>();
         }
 
-        private static T Wait<T>(GameApp app, Task<T> task)
-        {
-            Wait(app, (Task)task);
-            return task.Result;
-        }
-
-        private static void Wait(GameApp app, Task task)
-        {
-            while (!task.IsCompleted)
-            {
-                Frames(app, 1);
-                Thread.Sleep(20);
-            }
-
-            Frames(app, 3);
-        }
 
         private static string Colour(byte[] frame, Vector3 point)
         {

@@ -117,17 +117,6 @@ namespace WaveEngine.Tests.EditorViewport
             return Changed(before, Frames(app, 1));
         }
 
-        private static T Wait<T>(GameApp app, Task<T> task)
-        {
-            while (!task.IsCompleted)
-            {
-                Frames(app, 1);
-                Thread.Sleep(20);
-            }
-
-            return task.Result;
-        }
-
         /// <summary>
         /// Counts the pixels that differ in the middle half of the view.
         /// </summary>

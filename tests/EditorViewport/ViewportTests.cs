@@ -141,6 +141,23 @@ namespace WaveEngine.Tests.EditorViewport
             Frames(app, 3);
         }
 
+        internal static T Wait<T>(GameApp app, Task<T> task)
+        {
+            Wait(app, (Task)task);
+            return task.Result;
+        }
+
+        internal static void Wait(GameApp app, Task task)
+        {
+            while (!task.IsCompleted)
+            {
+                Frames(app, 1);
+                Thread.Sleep(20);
+            }
+
+            Frames(app, 3);
+        }
+
         internal static byte[] Frames(GameApp app, int count)
         {
             byte[] frame = null;
