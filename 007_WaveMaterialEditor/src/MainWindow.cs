@@ -137,6 +137,10 @@ namespace WaveMaterialEditor
             // back to the GTK main loop.
             Gtk.Application.Invoke(delegate
             {
+                // The preview reads the project's assets where the load exports them, as the
+                // editor's viewport does.
+                WaveEngine.Framework.Game.Current.Application.Adapter.IOManager.Location = WaveEditorServices.ProjectService.TempWPKDirectory;
+
                 if (this.wmatFile != null && File.Exists(this.wmatFile))
                 {
                     var model = WaveEditorServices.SerializationService.Deserialize<MaterialModel>(this.wmatFile);

@@ -9,7 +9,8 @@ namespace WaveEditor.Core
     /// (<see cref="Unknow"/>). A kind of asset names the parts that hold it and refer to it: a
     /// texture or a cube map is an asset that materials, prefabs and scenes refer to, so asking for
     /// one reads the four parts. The game's code (<see cref="Language"/>) is read by the Roslyn
-    /// service, not by a folder refresh.
+    /// service, not by a folder refresh; a load for it (the material editor's) also reads the
+    /// described assets, which its asset rows pick.
     /// </summary>
     [Flags]
     public enum AssetFilter
@@ -18,7 +19,7 @@ namespace WaveEditor.Core
         Material = 2,
         Scene = 4,
         Unknow = 8,
-        Language = 16,
+        Language = Asset | 16,
 
         Assets = Asset,
         Materials = Material,

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -11,6 +12,7 @@ using WaveEditor.Exporter.Exporters;
 using WaveEngine.Framework.Models;
 using WaveEngine.Framework.Models.Assets;
 using WaveEngine.Framework.Models.Profiles;
+using WaveEngine.Tests.EditorCore;
 using Xunit;
 using static WaveEngine.Tests.Editor.EditorWindow;
 
@@ -28,17 +30,37 @@ namespace WaveEngine.Tests.Editor
     {
         private readonly MainWindowFixture fixture;
 
+        private readonly GeneralDataModel general;
+
         private readonly string viewerPath;
 
         public CubeMapWindowTests(MainWindowFixture fixture)
         {
             this.fixture = fixture;
-            this.viewerPath = (string)WaveEditorServices.ConfigurationService.GetPreferenceProperty("AssetViewerPath");
+            this.general = (GeneralDataModel)WaveEditorServices.ConfigurationService.Preferences["General"];
+            this.viewerPath = this.general.AssetViewerPath;
         }
 
         public void Dispose()
         {
-            ((GeneralDataModel)WaveEditorServices.ConfigurationService.Preferences["General"]).AssetViewerPath = this.viewerPath;
+            WaveEditorServices.ConfigurationService.Preferences["General"] = this.general;
+            this.general.AssetViewerPath = this.viewerPath;
+        }
+
+        [Fact]
+        public void WithTheReadmesUserDataFileCreateCubemapStartsTheViewerBesideTheEditor()
+        {
+            WaveEditorServices.ConfigurationService.Preferences["General"] = EditorEnvironment.ReadReadmesUserData().Preferences["General"];
+
+            WaveEditorServices.MessengerService.Send(new CreateAssetMessage(CreateAssetMessage.AssetTypes.Cubemap));
+
+            // The viewer built beside the editor, on the project and the new cube map; it is ended here.
+            Process viewer = null;
+            RunUntil(() => (viewer = Process.GetProcesses().FirstOrDefault(p => CommandLine(p).Contains($"WaveAssetViewer.exe {this.fixture.ProjectFile} "))) != null);
+            string started = CommandLine(viewer);
+            viewer.Kill();
+            viewer.WaitForExit();
+            Assert.Matches(@"/Cubemap\d*\.cubemap\.winfo$", started);
         }
 
         [Fact]
@@ -101,6 +123,18 @@ namespace WaveEngine.Tests.Editor
             File.Delete(scene);
             Activate(this.fixture.Window, "_File", "_Save Project");
             Assert.True(File.Exists(scene));
+        }
+
+        private static string CommandLine(Process process)
+        {
+            try
+            {
+                return File.ReadAllText($"/proc/{process.Id}/cmdline").Replace('\0', ' ').TrimEnd();
+            }
+            catch (IOException)
+            {
+                return string.Empty;
+            }
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using WaveEditor.Core;
+using WaveEditor.Core.Services;
 using WaveEngine.Common;
 using WaveEngine.Framework;
 using WaveEngine.Framework.Services;
@@ -47,6 +48,34 @@ namespace WaveEngine.Tests.EditorCore
             string folder = NewFolder();
             await WaveEditorServices.ProjectService.NewProject(name, folder, "2.5.0.0", new List<PlatformType> { PlatformType.Linux });
             return Path.Combine(folder, name);
+        }
+
+        /// <summary>
+        /// Reads the user data file that the README shows (General with the sign-in address only)
+        /// as the editor does at its start; the file that stood before is put back.
+        /// </summary>
+        /// <returns>The configuration read from it.</returns>
+        public static ConfigurationService ReadReadmesUserData()
+        {
+            Start();
+            string userData = new ConfigurationService().UserDataFilePath;
+            string saved = File.Exists(userData) ? File.ReadAllText(userData) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(userData));
+            File.WriteAllText(
+                userData,
+                "<Information xmlns:i=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns=\"WaveEditor.Core.Model\">"
+                + "<Categories xmlns:a=\"http://schemas.microsoft.com/2003/10/Serialization/Arrays\" xmlns=\"WaveEngine.Framework.Models.Settings\">"
+                + "<a:KeyValueOfstringanyType><a:Key>General</a:Key>"
+                + "<a:Value xmlns:g=\"WaveEditor.Core.Model\" i:type=\"g:GeneralData\"><g:AuthenticationUrl>http://127.0.0.1:1/OAuth2/AccessToken</g:AuthenticationUrl></a:Value>"
+                + "</a:KeyValueOfstringanyType></Categories></Information>");
+            try
+            {
+                return new ConfigurationService();
+            }
+            finally
+            {
+                File.WriteAllText(userData, saved ?? string.Empty);
+            }
         }
 
         /// <summary>

@@ -48,6 +48,23 @@ namespace WaveEngine.Tests.EditorCore
         }
 
         [Fact]
+        public async Task EveryAssetOfAProjectOfManyIsLoadedEachTimeItIsOpened()
+        {
+            string folder = await EditorEnvironment.NewProject("Many");
+            byte[] png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
+            for (int i = 0; i < 40; i++)
+            {
+                File.WriteAllBytes(Path.Combine(folder, "Content", $"tile{i}.png"), png);
+            }
+
+            for (int open = 0; open < 12; open++)
+            {
+                await WaveEditorServices.ProjectService.LoadProject(Path.Combine(folder, "Many.weproj"), false);
+                Assert.Equal(40, WaveEditorServices.ProjectService.AssetFolder.AssetsVM.Count);
+            }
+        }
+
+        [Fact]
         public async Task ATakenProjectFolderABadNameAndAFileThatIsNoProjectAreRefused()
         {
             string projectFolder = await EditorEnvironment.NewProject("Taken");

@@ -6,10 +6,13 @@ using System.Linq;
 using System.Reflection;
 using Gtk;
 using WaveEditor.Core;
+using WaveEditor.GTKUtils.Dialogs;
 using WaveEditor.GTKUtils.Widgets;
 using WaveEngine.Common;
 using WaveEngine.Framework;
 using WaveEngine.Framework.Models;
+using WaveEngine.Framework.Models.Assets;
+using WaveEngine.Framework.Models.Profiles;
 using WaveEngine.Materials;
 using WaveEngine.Tests.Adapter;
 using Xunit;
@@ -37,6 +40,19 @@ namespace WaveEngine.Tests.MaterialEditor
             Assert.Equal("0", result[3]);
             Assert.True(int.Parse(result[4]) > 100, result[4] + " red pixels");
             Assert.Equal("0", result[5]);
+        }
+
+        [Fact]
+        public void AReopenedEnvironmentMaterialNamesItsCubeMapWhichItsRowOffersAndUpdateKeepsItOnTheSphere()
+        {
+            string[] result = AdapterDomain.Run(UpdateEnvironmentMaterial);
+
+            Assert.Equal("Cubemap.cubemap", result[0]);
+            Assert.Equal("< Empty >,Cubemap.cubemap", result[1]);
+            Assert.Equal("Cubemap.cubemap.wpk", result[2]);
+
+            // The sphere, black without a cube map, reflects the template's white faces.
+            Assert.True(int.Parse(result[3]) > 1000, result[3] + " white pixels");
         }
 
         [Fact]
@@ -113,6 +129,63 @@ namespace WaveEngine.Tests.MaterialEditor
             }
 
             return new[] { shaders, ((StandardMaterial)model.Material).DiffuseColor.ToString(), thumbnail.Length.ToString(), thumbnail[3].ToString(), red.ToString(), other.ToString() };
+        }
+
+        /// <summary>
+        /// Opens a material that names the project's cube map, as Create wrote it, opens the
+        /// picker of its row and presses Update. (The picker's rows are not picked here: a GTK
+        /// program in a later application domain of the process gets no objects in its lists.)
+        /// </summary>
+        private static string[] UpdateEnvironmentMaterial()
+        {
+            typeof(GLib.Object).GetField("type_uid", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 200000);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", NewFolder());
+            SerializerFactory.DefaultSerializationType = SerializationType.DATACONTRACT;
+            string project = WaveEditorServices.ConverterService.CreateProject(NewFolder(), "Shiny", "2.5.0.0", new List<PlatformType> { PlatformType.Linux });
+            string content = Path.Combine(Path.GetDirectoryName(project), "Content");
+            string cubemap = Directory.CreateDirectory(Path.Combine(content, "Cubemap.cubemap")).FullName;
+            foreach (string face in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates", "CubemapTemplate")))
+            {
+                File.Copy(face, Path.Combine(cubemap, Path.GetFileName(face)));
+            }
+
+            var cubemapModel = new CubeMapModel();
+            cubemapModel.Profiles.Add(new CubeMapProfileModel());
+            WaveEditorServices.SerializationService.Serialize(cubemap + ".winfo", new AssetModel { Asset = cubemapModel });
+            string file = Path.Combine(content, "Shiny.wmat");
+            WaveEditorServices.SerializationService.Serialize(file, new MaterialModel { Material = new EnvironmentMaterial { EnvironmentPath = "Cubemap.cubemap.wpk" } });
+
+            string named = null, offered = null;
+            GLib.Timeout.Add(100, () =>
+            {
+                var window = Window.ListToplevels().OfType<WaveMaterialEditor.MainWindow>().SingleOrDefault();
+                if (window == null || !window.Sensitive || Descendants(window).OfType<ComboBox>().Single(c => c.Name == "cShader").Active < 0)
+                {
+                    return true;
+                }
+
+                var row = Row(Descendants(window).OfType<PropertyPanel>().Single(), "EnvironmentPath").OfType<IconTextButton>().Single();
+                named = row.Text;
+                row.Click();
+                var explorer = Window.ListToplevels().OfType<FloatingExplorerDialog>().Single();
+                offered = string.Join(",", ((ListStore)Descendants(explorer).OfType<TreeView>().Single().Model).Cast<object[]>().Select(r => (string)r[1]));
+                explorer.Destroy();
+                Descendants(window).OfType<Button>().Single(b => b.Name == "bCreate").Click();
+                return false;
+            });
+            GLib.Timeout.Add(120000, () =>
+            {
+                Application.Quit();
+                return false;
+            });
+
+            var main = typeof(WaveMaterialEditor.MainWindow).Assembly.GetType("WaveMaterialEditor.MainClass").GetMethod("Main");
+            main.Invoke(null, new object[] { new[] { project, content, file, string.Empty } });
+
+            var model = WaveEditorServices.SerializationService.Deserialize<MaterialModel>(file);
+            byte[] thumbnail = model.Thumbnail;
+            int white = Enumerable.Range(0, thumbnail.Length / 4).Count(i => thumbnail[4 * i] > 200 && thumbnail[4 * i + 2] > 200 && thumbnail[4 * i + 3] == 255);
+            return new[] { named, offered, ((EnvironmentMaterial)model.Material).EnvironmentPath, white.ToString() };
         }
 
         private static string NewFolder()

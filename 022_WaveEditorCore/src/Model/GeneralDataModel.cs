@@ -23,6 +23,16 @@ namespace WaveEditor.Core.Model
         /// </summary>
         public GeneralDataModel()
         {
+            this.SetDefaults(default(StreamingContext));
+        }
+
+        /// <summary>
+        /// Reading a settings file does not run the constructor: the members the file lacks keep
+        /// these defaults.
+        /// </summary>
+        [OnDeserializing]
+        private void SetDefaults(StreamingContext context)
+        {
             this.UndoRedoCapacity = 15;
             this.DecimalDigits = 2;
 

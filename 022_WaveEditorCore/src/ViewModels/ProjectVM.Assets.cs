@@ -579,8 +579,12 @@ namespace WaveEditor.Core.ViewModels
 
                 string assetFullPath = assetVM.FullPath;
                 // The source file is matched against the asset's FullPath, which uses forward
-                // slashes, so the FileSystemInfo names are compared in that form.
-                original = files.Where(f => FileUtils.ToForwardSlash(f.FullName) == assetFullPath).FirstOrDefault();
+                // slashes, so the FileSystemInfo names are compared in that form. The tasks
+                // of the folder's other assets remove from files meanwhile, so it is read under its lock.
+                lock (files)
+                {
+                    original = files.Where(f => FileUtils.ToForwardSlash(f.FullName) == assetFullPath).FirstOrDefault();
+                }
 
                 if (!hasCreated)
                 {
@@ -610,24 +614,27 @@ namespace WaveEditor.Core.ViewModels
             }
             finally
             {
-                files.Remove(file);
-
-                if (original != null)
+                lock (files)
                 {
-                    files.Remove(original);
-                }
-                else
-                {
-                    // This is the fallback when no source was found through the view model. The
-                    // source path is taken as the metadata path with its last extension stripped:
-                    // for "Textures\wall.png" plus the metadata extension, this looks for
-                    // "Textures\wall.png".
-                    string originalPath = FileUtils.PathCombine(Path.GetDirectoryName(file.FullName), Path.GetFileNameWithoutExtension(file.FullName));
-                    original = files.Where(f => f.FullName == originalPath).FirstOrDefault();
+                    files.Remove(file);
 
                     if (original != null)
                     {
                         files.Remove(original);
+                    }
+                    else
+                    {
+                        // This is the fallback when no source was found through the view model. The
+                        // source path is taken as the metadata path with its last extension stripped:
+                        // for "Textures\wall.png" plus the metadata extension, this looks for
+                        // "Textures\wall.png".
+                        string originalPath = FileUtils.PathCombine(Path.GetDirectoryName(file.FullName), Path.GetFileNameWithoutExtension(file.FullName));
+                        original = files.Where(f => f.FullName == originalPath).FirstOrDefault();
+
+                        if (original != null)
+                        {
+                            files.Remove(original);
+                        }
                     }
                 }
             }
