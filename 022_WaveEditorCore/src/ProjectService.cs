@@ -755,8 +755,8 @@ namespace WaveEditor.Core
                 return;
             }
 
-            // The default camera is active only while the scene is saved, and is disabled again
-            // right after.
+            // The scene's cameras are active only while the scene is saved, and are disabled
+            // again right after.
             this.currentScene.ActiveDefaultCamera();
             this.SaveProject();
             this.currentScene.DisableDefaultCamera();

@@ -1097,6 +1097,9 @@ namespace WaveEditor.Viewport
             var entityType = EntityVM.GetEntityType(entity);
             if (entityType == EntityVM.EntityTypes.Camera)
             {
+                // The editor shows the scene through its own viewport cameras; Play and Build save
+                // the scene's cameras switched on (SceneVM.ActiveDefaultCamera).
+                entity.FindComponent<Camera>(false).IsActive = false;
                 facade = entity.FindComponent<Camera2D>() != null ? new CameraHelper2D(entity).Entity : new CameraHelper3D(entity).Entity;
             }
             else if (entityType == EntityVM.EntityTypes.PointLight)

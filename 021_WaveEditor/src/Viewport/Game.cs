@@ -1182,8 +1182,8 @@ namespace WaveEditor.Viewport
             {
                 case SimulateMessage.ActionType.Play:
                     // Playing closes any open prefab and saves the project, so the simulation runs
-                    // the saved scene, with its default camera active as a build saves it (the
-                    // editor keeps it inactive). It also clears the selection.
+                    // the saved scene, with its cameras active as a build saves them (the editor
+                    // keeps them inactive). It also clears the selection.
                     WaveEditorServices.ProjectService.CurrentPrefab = null;
                     WaveEditorServices.ProjectService.CurrentScene.ActiveDefaultCamera();
                     WaveEditorServices.ProjectService.SaveProject();

@@ -40,6 +40,10 @@ namespace WaveEditor.WaveIntegration
             this.DoubleBuffered = false;
             this.gameApp = new GameApp(1, 1);
             this.gameApp.Run();
+
+            // Only the widget writes the engine's input: the engine's own polling would replace
+            // it each frame with the hidden window's state.
+            WaveEngine.Framework.Services.WaveServices.Input.IsEnabled = false;
             this.timer = GLib.Timeout.Add(FrameInterval, this.OnFrame);
         }
 

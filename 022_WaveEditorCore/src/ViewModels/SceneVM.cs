@@ -147,25 +147,23 @@ namespace WaveEditor.Core.ViewModels
         }
 
         /// <summary>
-        /// Activates the scene's default camera (the first camera among its entities, in order),
-        /// as the game needs it.
+        /// Activates the scene's cameras (the default one, the first among its entities, and any
+        /// other), as the game needs them.
         /// </summary>
         public void ActiveDefaultCamera()
         {
-            var camera = this.FindDefaultCamera();
-            if (camera != null)
+            foreach (var camera in this.entitiesVM.SelectMany(FindCameras))
             {
                 camera.IsActive = true;
             }
         }
 
         /// <summary>
-        /// Deactivates the scene's default camera while the editor shows the scene through its own.
+        /// Deactivates the scene's cameras while the editor shows the scene through its own.
         /// </summary>
         public void DisableDefaultCamera()
         {
-            var camera = this.FindDefaultCamera();
-            if (camera != null)
+            foreach (var camera in this.entitiesVM.SelectMany(FindCameras))
             {
                 camera.IsActive = false;
             }
@@ -430,6 +428,11 @@ namespace WaveEditor.Core.ViewModels
         private Camera FindDefaultCamera()
         {
             return this.entitiesVM.Select(FindCamera).FirstOrDefault(c => c != null);
+        }
+
+        private static IEnumerable<Camera> FindCameras(EntityVM entityVM)
+        {
+            return entityVM.ComponentsVM.Select(c => c.Model).OfType<Camera>().Concat(entityVM.ChildrenVM.SelectMany(FindCameras));
         }
 
         private static Camera FindCamera(EntityVM entityVM)
