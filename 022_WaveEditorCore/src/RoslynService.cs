@@ -29,6 +29,12 @@ namespace WaveEditor.Core
         private static string[] ignoreFileNames = { "WaveContent.cs" };
 
         /// <summary>
+        /// Build output folders anywhere under the solution folder: what a build writes there
+        /// (such as obj/Debug/*.AssemblyAttribute.cs) is no change of the game's scripts.
+        /// </summary>
+        private static string[] ignoreFolderNames = { "bin", "obj" };
+
+        /// <summary>
         /// Matched with a case-sensitive EndsWith on the full path, so ".CS" does not match ".cs".
         /// </summary>
         private static string[] watchFileExtensions = { ".cs", ".csproj", ".shproj", ".projitems", ".sln" };
@@ -576,11 +582,11 @@ namespace WaveEditor.Core
         /// Asks for a project reload only for watched extensions. Each raised event sends one
         /// message, so one save can send several.
         /// </summary>
-        private void CheckChange(string fullPath)
+        private void CheckChange(string fullPath, string name)
         {
             var mustWatch = false;
 
-            if (!ignoreFileNames.Contains(Path.GetFileName(fullPath)))
+            if (!ignoreFileNames.Contains(Path.GetFileName(fullPath)) && !name.Split('/', '\\').Intersect(ignoreFolderNames).Any())
             {
                 foreach (var ext in watchFileExtensions)
                 {
@@ -601,12 +607,12 @@ namespace WaveEditor.Core
 
         private void OnFileRenamed(object sender, RenamedEventArgs e)
         {
-            this.CheckChange(e.FullPath);
+            this.CheckChange(e.FullPath, e.Name);
         }
 
         private void OnFileSystemEvent(object sender, FileSystemEventArgs e)
         {
-            this.CheckChange(e.FullPath);
+            this.CheckChange(e.FullPath, e.Name);
         }
     }
 }

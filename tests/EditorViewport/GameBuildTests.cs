@@ -59,6 +59,14 @@ namespace WaveEngine.Tests.EditorViewport
             Assert.NotNull(CubeMapViewportTests.GameFrame(Path.Combine(project, "Launchers", "Linux", "bin", "Debug", "Opened.exe")));
         }
 
+        [Fact]
+        public void TheEditorsBuildLeavesTheProjectOpenAndItsFilesAsTheyWere()
+        {
+            string[] result = AdapterDomain.Run(BuildTwiceInTheEditor);
+
+            Assert.Equal(new[] { "Built", "Built", "0", "True", "True" }, result);
+        }
+
         /// <summary>
         /// Runs the game and counts the pixels of each colour of its first frames: the model's
         /// four, the cyan sprite and the magenta cube; the frame is kept as a PNG in the temporary
@@ -144,6 +152,34 @@ namespace WaveEngine.Tests.EditorViewport
             Send(app, new SimulateMessage(SimulateMessage.ActionType.Play));
             Send(app, new SimulateMessage(SimulateMessage.ActionType.Stop));
             return Path.GetDirectoryName(WaveEditorServices.ProjectService.CurrentProject.FullPath);
+        }
+
+        /// <summary>
+        /// Builds a new project twice as the Project menu does, while the script watcher that the
+        /// open turned on sees the build's output; a reload it asks for runs as the main window
+        /// runs it. Gives the project open after each build, the number of reloads asked for, and
+        /// whether the game info and the scene are the first build's data contract files.
+        /// </summary>
+        private static string[] BuildTwiceInTheEditor()
+        {
+            string project = EditorCore.EditorEnvironment.NewProject("Built").Result;
+            int reloads = 0;
+            WaveEditorServices.MessengerService.Register<ReloadProjectMessage>(project, m => { Interlocked.Increment(ref reloads); WaveEditorServices.ProjectService.ReloadProject(); }, true);
+            string[] files = { Path.Combine(project, "Built.wgame"), Path.Combine(project, "Content", "MyScene.wscene") };
+
+            var result = new List<string>();
+            string[] first = null;
+            for (int build = 0; build < 2; build++)
+            {
+                WaveEditorServices.ProjectService.BuildProject().Wait();
+                Thread.Sleep(3000);
+                result.Add(WaveEditorServices.ProjectService.CurrentProject?.Name);
+                first = first ?? files.Select(File.ReadAllText).ToArray();
+            }
+
+            result.Add(reloads.ToString());
+            result.AddRange(files.Select((f, i) => (File.ReadAllText(f) == first[i] && first[i].StartsWith("<")).ToString()));
+            return result.ToArray();
         }
 
         private static string OpenANewProject()
