@@ -781,7 +781,7 @@ namespace WaveEditor.Core
 
                 // The build result is kept so that RunProject and CheckRunning can use it.
                 // RunProject treats null as a failed build.
-                this.runningProcessName = await WaveEditorServices.BuildService.Build(this.currentProject.SlnPath, "Debug");
+                this.runningProcessName = await WaveEditorServices.BuildService.Build(this.currentProject.SlnPath, "Debug", true);
 
                 WaveEditorServices.AnalyticsService.TagEvent("Build Project", null);
             }
