@@ -134,11 +134,18 @@ namespace WaveEngine.Tests.EditorCore
                 var frameworkAssembly = typeof(Game).Assembly;
                 var scheduler = (UpdatableService)Activator.CreateInstance(frameworkAssembly.GetType("WaveEngine.Framework.Services.InternalTaskSchedulerService"), true);
                 typeof(ForegroundTaskScheduler).GetMethod("Configure", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ForegroundTaskScheduler.Foreground, new object[] { scheduler });
+                // A game started later (the main window's viewport) configures its own, whose update
+                // runs the tasks where its GL work runs; this thread leaves them to it then.
+                var configured = typeof(ForegroundTaskScheduler).GetField("taskSchedulerService", BindingFlags.Instance | BindingFlags.NonPublic);
                 new Thread(() =>
                 {
                     while (true)
                     {
-                        scheduler.Update(TimeSpan.FromMilliseconds(16));
+                        if (configured.GetValue(ForegroundTaskScheduler.Foreground) == scheduler)
+                        {
+                            scheduler.Update(TimeSpan.FromMilliseconds(16));
+                        }
+
                         Thread.Sleep(5);
                     }
                 })

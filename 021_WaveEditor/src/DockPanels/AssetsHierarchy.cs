@@ -890,8 +890,13 @@ namespace WaveEditor.DockPanels
                                 MessageDialog question = new MessageDialog(this.Toplevel as Gtk.Window, DialogFlags.DestroyWithParent, MessageType.Question, ButtonsType.YesNo, "There is a file with the same name. Do you want replace it?");
                                 if (question.Run() == (int)ResponseType.Yes)
                                 {
-                                    this.selectedFolder.DeleteAssetByName(nameWaveAsset);
-                                    await this.selectedFolder.AddNewAsset(filename);
+                                    // The asset stays, and with it its settings and the entities
+                                    // that name it: its file is replaced, and its thumbnail and
+                                    // export are made again from the new one.
+                                    var asset = System.Linq.Enumerable.First(this.selectedFolder.AssetsVM, a => a.Name == nameWaveAsset);
+                                    File.Copy(filename, asset.FullPath, true);
+                                    asset.Thumbnail = WaveEditorServices.ExportService.GenerateThumbnail(asset.FullPath) ?? asset.Thumbnail;
+                                    await asset.UpdateWinfo();
                                 }
 
                                 question.Destroy();

@@ -307,7 +307,7 @@ namespace WaveEditor.Viewport
             WaveEditorServices.MessengerService.Register<LoadAssetMessage>(this, (p) => this.RunCreateHandler(() => this.LoadAssetEvent(p)), true);
             WaveEditorServices.MessengerService.Register<LoadMaterialMessage>(this, (p) => this.LoadMaterialEvent(p), true);
             WaveEditorServices.MessengerService.Register<LoadPrefabMessage>(this, (p) => this.LoadPrefabEvent(p), true);
-            WaveEditorServices.MessengerService.Register<RefreshAssetMessage>(this, (p) => this.RefreshAssetEvent(p), true);
+            WaveEditorServices.MessengerService.Register<RefreshAssetMessage>(this, (p) => WaveForegroundTask.Run(() => this.RefreshAssetEvent(p)), true);
             WaveEditorServices.MessengerService.Register<RefreshMaterialMessage>(this, (p) => this.RefreshMaterialEvent(p), true);
             WaveEditorServices.MessengerService.Register<SimulateMessage>(this, (p) => this.SimulateEvent(p), true);
             WaveEditorServices.MessengerService.Register<ModeChangedMessage>(this, (p) => this.ModeChangedEvent(p), true);
@@ -992,7 +992,8 @@ namespace WaveEditor.Viewport
 
         /// <summary>
         /// The asset's type is found at runtime from its ExportType and assembly name. If it cannot
-        /// be resolved, the refresh is skipped.
+        /// be resolved, the refresh is skipped. It runs on the engine's foreground task, where the
+        /// viewport's GL work runs, whichever thread sends the message.
         /// </summary>
         private void RefreshAssetEvent(RefreshAssetMessage message)
         {
