@@ -37,6 +37,10 @@ namespace WaveEngine.Tests.Editor
             WaveEditorServices.ProjectService.SaveProject();
             WaveEditorServices.ProjectService.CloseProject();
 
+            // The window's viewport game serves the platform, as in the editor: the environment's
+            // stand-in, registered first, would give the viewport its own screen size.
+            WaveEngine.Framework.Services.WaveServices.UnregisterService(WaveEngine.Framework.Services.WaveServices.Platform);
+
             this.ProjectFile = Path.Combine(project, "Window.weproj");
             this.Window = Open(this.ProjectFile);
             RunUntil(() => WaveEditorServices.ProjectService.CurrentProject != null && this.Panel<EntitiesHierarchy>().Names().Contains("Box"));

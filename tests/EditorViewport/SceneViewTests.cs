@@ -10,6 +10,7 @@ using WaveEditor.Viewport;
 using WaveEngine.Framework.Services;
 using WaveEngine.Tests.Adapter;
 using WaveEngine.Tests.Editor;
+using WaveEngine.Tests.GtkControls;
 using Xunit;
 using static WaveEngine.Tests.EditorViewport.ViewportTests;
 
@@ -109,5 +110,129 @@ namespace WaveEngine.Tests.EditorViewport
             var until = DateTime.UtcNow.AddMilliseconds(300);
             EditorWindow.RunUntil(() => DateTime.UtcNow > until);
         }
+    }
+
+    /// <summary>
+    /// The corners of the Scene panel of the editor's main window: the axis gizmo and the view
+    /// cube in 3D, the world coordinates under the mouse in 2D.
+    /// </summary>
+    [Collection("EditorWindow")]
+    public class SceneViewCornerTests
+    {
+        private readonly MainWindowFixture fixture;
+
+        public SceneViewCornerTests(MainWindowFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        [Fact]
+        public void TheAxisGizmoInTheLowerLeftCornerTurnsWithTheCamera()
+        {
+            var viewport = this.fixture.Panel<WaveEditor.DockPanels.Viewport>();
+            int bottom = viewport.Allocation.Height;
+            var before = Pixels(viewport, 0, bottom - 100, 100, 100, IsRed);
+
+            // A drag with the right button turns the camera.
+            Mouse(viewport, Gdk.EventType.MotionNotify, 200, 150, 0);
+            Mouse(viewport, Gdk.EventType.ButtonPress, 200, 150, 3);
+            Mouse(viewport, Gdk.EventType.MotionNotify, 260, 110, 0);
+            Mouse(viewport, Gdk.EventType.ButtonRelease, 260, 110, 3);
+            var after = Pixels(viewport, 0, bottom - 100, 100, 100, IsRed);
+
+            Assert.NotEmpty(before);
+            Assert.NotEmpty(after);
+            Assert.NotEqual(before, after);
+        }
+
+        [Fact]
+        public void AClickOnTheTopFaceOfTheViewCubeTurnsTheCameraToLookDown()
+        {
+            var viewport = this.fixture.Panel<WaveEditor.DockPanels.Viewport>();
+            var scene = WaveServices.ScreenContextManager.CurrentContext.FindScene<EditorScene>();
+            // From a known view (front and above), so the top face is where the click goes.
+            scene.ViewportCamera3D.CameraView = WaveEditor.Viewport.EditorHelpers.Cameras.CameraView.Front_Top;
+            var turned = DateTime.UtcNow.AddSeconds(1.5);
+            EditorWindow.RunUntil(() => DateTime.UtcNow > turned);
+
+            // The top face, above the centre of the cube in the upper right corner.
+            int x = viewport.Allocation.Width - 50;
+            Mouse(viewport, Gdk.EventType.MotionNotify, x, 30, 0);
+            Mouse(viewport, Gdk.EventType.ButtonPress, x, 30, 1);
+            Mouse(viewport, Gdk.EventType.ButtonRelease, x, 30, 1);
+
+            // The panel loses the focus (the user goes on elsewhere) while the camera turns.
+            var focusOut = Gdk.EventHelper.New(Gdk.EventType.FocusChange);
+            Marshal.WriteIntPtr(focusOut.Handle, IntPtr.Size, viewport.GdkWindow.Handle);
+            viewport.ProcessEvent(focusOut);
+            var until = DateTime.UtcNow.AddSeconds(1.5);
+            EditorWindow.RunUntil(() => DateTime.UtcNow > until);
+
+            var position = scene.ViewportCamera3D.Position;
+            Assert.True(position.Y > 1 && Math.Abs(position.X) < 0.0001 && Math.Abs(position.Z) < 0.0001, position.ToString());
+        }
+
+        [Fact]
+        public void TheTwoDViewShowsTheCoordinatesUnderTheMouseInPlaceOfTheGizmoAndTheCube()
+        {
+            var viewport = this.fixture.Panel<WaveEditor.DockPanels.Viewport>();
+            int width = viewport.Allocation.Width;
+            int bottom = viewport.Allocation.Height;
+            WaveEditorServices.MessengerService.Send(new ModeChangedMessage(ModeChangedMessage.Modes.mode2D));
+            Mouse(viewport, Gdk.EventType.MotionNotify, 20, 20, 0);
+            var near = Pixels(viewport, 0, bottom - 40, 200, 40, IsWhite);
+            Mouse(viewport, Gdk.EventType.MotionNotify, width - 20, bottom - 60, 0);
+            var far = Pixels(viewport, 0, bottom - 40, 200, 40, IsWhite);
+            var cube = Pixels(viewport, width - 100, 0, 100, 100, IsLightGrey);
+            WaveEditorServices.MessengerService.Send(new ModeChangedMessage(ModeChangedMessage.Modes.mode3D));
+            var run = DateTime.UtcNow.AddMilliseconds(300);
+            EditorWindow.RunUntil(() => DateTime.UtcNow > run);
+
+            Assert.NotEmpty(near);
+            Assert.NotEqual(near, far);
+            Assert.Empty(cube);
+            Assert.Empty(Pixels(viewport, 0, bottom - 40, 200, 40, IsWhite));
+            Assert.NotEmpty(Pixels(viewport, width - 100, 0, 100, 100, IsLightGrey));
+        }
+
+        /// <summary>
+        /// Sends a pointer event to the panel, as the pointer does, then lets the game run.
+        /// </summary>
+        private static void Mouse(Gtk.Widget viewport, Gdk.EventType type, double x, double y, uint button)
+        {
+            var evnt = Gdk.EventHelper.New(type);
+            Marshal.StructureToPtr(
+                new CurvesEditorTests.PointerEvent { Type = (int)type, Window = viewport.GdkWindow.Handle, X = x, Y = y, Button = button },
+                evnt.Handle,
+                false);
+            viewport.ProcessEvent(evnt);
+            var until = DateTime.UtcNow.AddMilliseconds(300);
+            EditorWindow.RunUntil(() => DateTime.UtcNow > until);
+        }
+
+        /// <summary>
+        /// Gets the points (byte offsets) of a part of the panel, as shown, whose colour passes the
+        /// test.
+        /// </summary>
+        private static List<int> Pixels(Gtk.Widget viewport, int left, int top, int width, int height, Func<byte, byte, byte, bool> test)
+        {
+            var until = DateTime.UtcNow.AddMilliseconds(300);
+            EditorWindow.RunUntil(() => DateTime.UtcNow > until);
+            using (var pixbuf = Gdk.Pixbuf.FromDrawable(viewport.GdkWindow, viewport.Colormap, left, top, 0, 0, width, height))
+            {
+                byte[] bytes = new byte[pixbuf.Rowstride * height];
+                Marshal.Copy(pixbuf.Pixels, bytes, 0, bytes.Length);
+                return Enumerable.Range(0, width * height)
+                    .Select(i => ((i / width) * pixbuf.Rowstride) + ((i % width) * pixbuf.NChannels))
+                    .Where(at => test(bytes[at], bytes[at + 1], bytes[at + 2]))
+                    .ToList();
+            }
+        }
+
+        private static bool IsRed(byte r, byte g, byte b) => r > 200 && g < 80 && b < 80;
+
+        private static bool IsWhite(byte r, byte g, byte b) => r > 230 && g > 230 && b > 230;
+
+        private static bool IsLightGrey(byte r, byte g, byte b) => r > 200 && r < 220 && r == g && g == b;
     }
 }

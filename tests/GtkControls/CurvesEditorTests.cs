@@ -182,7 +182,7 @@ namespace WaveEngine.Tests.GtkControls
         /// The head of GdkEventButton and GdkEventMotion (in a motion event Button is is_hint).
         /// </summary>
         [StructLayout(LayoutKind.Sequential)]
-        private struct PointerEvent
+        internal struct PointerEvent
         {
             public int Type;
             public IntPtr Window;

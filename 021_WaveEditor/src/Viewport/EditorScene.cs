@@ -14,6 +14,7 @@ namespace WaveEditor.Viewport
     using WaveEditor.Viewport.EditorHelpers.Entities.Behaviors;
     using WaveEditor.Viewport.EditorHelpers.Entities.Components;
     using WaveEditor.Viewport.EditorHelpers.Entities.Drawables;
+    using WaveEditor.Viewport.EditorHelpers.Scenes;
     using WaveEditor.Viewport.Resources;
     using WaveEngine.Common.Graphics;
     using WaveEngine.Common.Math;
@@ -26,6 +27,7 @@ namespace WaveEditor.Viewport
     using WaveEngine.Framework.Graphics;
     using WaveEngine.Framework.Models;
     using WaveEngine.Framework.Models.Entities;
+    using WaveEngine.Framework.Physics2D;
     using WaveEngine.Framework.Physics3D;
     using WaveEngine.Framework.Services;
     using WaveEngine.Framework.Sound;
@@ -36,8 +38,9 @@ namespace WaveEditor.Viewport
     /// (the entities of their view models, so an edit in either shows in both), and beside them the
     /// editor's own entities: the two viewport cameras, the grids, the manipulators of the
     /// selection, and a facade for each camera, light and trigger volume, an icon that can be
-    /// picked and moved and that its entity follows. A click in the viewport selects the entity
-    /// under the mouse.
+    /// picked and moved and that its entity follows; in the corners of the 3D view the axis gizmo
+    /// and the view cube (a click on it turns the camera), in 2D the world coordinates under the
+    /// mouse. A click in the viewport selects the entity under the mouse.
     /// </summary>
     public class EditorScene : Scene
     {
@@ -88,6 +91,16 @@ namespace WaveEditor.Viewport
         private ViewportGrid3D grid3D;
 
         private ViewportGrid2D grid2D;
+
+        /// <summary>
+        /// The corners of the view: the axis gizmo and the view cube in 3D, the world coordinates
+        /// under the mouse in 2D.
+        /// </summary>
+        private Entity axisGizmo;
+
+        private Entity viewCube;
+
+        private Entity coordinates;
 
         /// <summary>
         /// The manipulators, by kind.
@@ -224,6 +237,9 @@ namespace WaveEditor.Viewport
                 this.ViewportCamera3D.IsActive = is3D;
                 this.ViewportCamera2D.IsActive = !is3D;
                 this.ShowHideGrid = this.showGrid;
+                this.axisGizmo.IsVisible = is3D;
+                this.viewCube.IsVisible = this.viewCube.IsActive = is3D;
+                this.coordinates.IsVisible = !is3D;
 
                 var current = this.Helpers.FirstOrDefault(h => h.Value == this.currentHelper).Key;
                 int kind = (int)current % 3;
@@ -311,6 +327,29 @@ namespace WaveEditor.Viewport
                 .AddComponent(new Sprite(this.CameraPreview))
                 .AddComponent(new SpriteRenderer(DefaultEditorLayers.GUI2D));
             this.EntityManager.Add(this.CameraPreviewRender);
+
+            // The axis and view cube scenes come before this one in the game's context, so their
+            // render targets exist; the behavior keeps the entities in their corners. They draw in
+            // the engine's GUI layer, which culls no faces (the editor's GUI2D layer culls the
+            // screen-space quads of its sprites).
+            var context = WaveServices.ScreenContextManager.CurrentContext;
+            var viewHelperScene = context.FindScene<ViewHelperScene>();
+            this.axisGizmo = new Entity("axisGizmo") { Tag = HelperTag }
+                .AddComponent(new Transform2D())
+                .AddComponent(new Sprite(context.FindScene<AxisScene>().Target))
+                .AddComponent(new SpriteGUIDrawable(DefaultLayers.GUI));
+            this.viewCube = new Entity("viewCube") { Tag = HelperTag }
+                .AddComponent(new Transform2D())
+                .AddComponent(new Sprite(viewHelperScene.RenderTarget))
+                .AddComponent(new SpriteGUIDrawable(DefaultLayers.GUI))
+                .AddComponent(new RectangleCollider2D())
+                .AddComponent(new RenderTargetMouseInteraction(viewHelperScene));
+            this.coordinates = new Entity("coordinatesHelper") { Tag = HelperTag }
+                .AddComponent(new Transform2D())
+                .AddComponent(new CoordinatesHelperDrawable(DefaultLayers.GUI));
+            this.EntityManager.Add(this.axisGizmo);
+            this.EntityManager.Add(this.viewCube);
+            this.EntityManager.Add(this.coordinates);
 
             this.AddSceneBehavior(new EditorSceneBehavior(), SceneBehavior.Order.PostUpdate);
 
@@ -1235,7 +1274,8 @@ namespace WaveEditor.Viewport
 
         /// <summary>
         /// The scene's own step after each update: facades for the entities created since the last
-        /// one, and the selection of the entity under a click.
+        /// one, the corner entities kept in their corners, and the selection of the entity under a
+        /// click.
         /// </summary>
         private class EditorSceneBehavior : SceneBehavior
         {
@@ -1254,6 +1294,11 @@ namespace WaveEditor.Viewport
                 }
 
                 scene.pendingFacades.Clear();
+
+                var platform = WaveServices.Platform;
+                scene.axisGizmo.FindComponent<Transform2D>().Y = platform.ScreenHeight - 100;
+                scene.viewCube.FindComponent<Transform2D>().X = platform.ScreenWidth - 100;
+                scene.coordinates.FindComponent<Transform2D>().Position = new Vector2(10, platform.ScreenHeight - 30);
 
                 var mouse = WaveServices.Input.MouseState;
                 bool pressed = mouse.LeftButton == WaveEngine.Common.Input.ButtonState.Pressed;
