@@ -37,9 +37,13 @@ namespace WaveEngine.Tests.Editor
             WaveEditorServices.ProjectService.SaveProject();
             WaveEditorServices.ProjectService.CloseProject();
 
-            // The window's viewport game serves the platform, as in the editor: the environment's
-            // stand-in, registered first, would give the viewport its own screen size.
-            WaveEngine.Framework.Services.WaveServices.UnregisterService(WaveEngine.Framework.Services.WaveServices.Platform);
+            // The window's viewport game serves the engine's services, as in the editor: the
+            // environments' stand-ins, registered first, would answer in its place (the platform's
+            // screen size, the graphics device's render targets).
+            foreach (var service in WaveEngine.Framework.Services.WaveServices.RegisteredServices.ToList())
+            {
+                WaveEngine.Framework.Services.WaveServices.UnregisterService(service);
+            }
 
             this.ProjectFile = Path.Combine(project, "Window.weproj");
             this.Window = Open(this.ProjectFile);

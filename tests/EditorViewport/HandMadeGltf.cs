@@ -37,11 +37,13 @@ namespace WaveEngine.Tests.EditorViewport
 
         /// <summary>
         /// Gets the pixels of an RGBA frame that are clearly red, green, blue or yellow: how many,
-        /// and their mean column.
+        /// and their mean column; the view's 100x100 corners (axis gizmo, view cube) left out.
         /// </summary>
         public static Dictionary<string, (int Count, double X)> Colours(byte[] frame, int width)
         {
-            var pixels = Enumerable.Range(0, frame.Length / 4).Select(i => (X: i % width, R: frame[i * 4] > 150, G: frame[(i * 4) + 1] > 150, B: frame[(i * 4) + 2] > 150, Dark: frame[i * 4] < 60 || frame[(i * 4) + 1] < 60 || frame[(i * 4) + 2] < 60)).ToList();
+            int height = frame.Length / 4 / width;
+            bool Corner(int i) => (i % width < 100 && i / width >= height - 100) || (i % width >= width - 100 && i / width < 100);
+            var pixels = Enumerable.Range(0, frame.Length / 4).Where(i => !Corner(i)).Select(i => (X: i % width, R: frame[i * 4] > 150, G: frame[(i * 4) + 1] > 150, B: frame[(i * 4) + 2] > 150, Dark: frame[i * 4] < 60 || frame[(i * 4) + 1] < 60 || frame[(i * 4) + 2] < 60)).ToList();
             var colours = new Dictionary<string, Func<(int X, bool R, bool G, bool B, bool Dark), bool>>
             {
                 ["red"] = p => p.R && !p.G && !p.B,
