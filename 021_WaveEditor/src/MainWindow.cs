@@ -35,6 +35,8 @@ namespace WaveEditor
         private ToggleToolButton pauseButton;
         private ToolButton stepButton;
         private SpinButton unitsSpin;
+        private ToggleToolButton modeButton;
+        private ToggleToolButton gridButton;
         private UnitsChangedMessage.HelperType currentHelper;
 
         /// <summary>
@@ -76,6 +78,8 @@ namespace WaveEditor
             messenger.Register<BusyMessage>(this, (p) => this.OnUIThread(() => this.SetBusy(p)), true);
             messenger.Register<ReloadProjectMessage>(this, (p) => this.OnUIThread(this.ReloadProject), true);
             messenger.Register<SceneChangedOutsiteMessage>(this, (p) => this.OnUIThread(() => this.AskReload(p)), true);
+            messenger.Register<ModeChangedMessage>(this, (p) => this.OnUIThread(() => this.modeButton.Active = p.NewMode == ModeChangedMessage.Modes.mode2D), true);
+            messenger.Register<ShowHideGridMessage>(this, (p) => this.OnUIThread(() => this.gridButton.Active = p.ShowGrid), true);
 
             // The new project dialog waits for this list of engine versions.
             WaveEditorServices.ProjectService.GetWaveVersions();
@@ -115,6 +119,8 @@ namespace WaveEditor
             messenger.Unregister<BusyMessage>(this);
             messenger.Unregister<ReloadProjectMessage>(this);
             messenger.Unregister<SceneChangedOutsiteMessage>(this);
+            messenger.Unregister<ModeChangedMessage>(this);
+            messenger.Unregister<ShowHideGridMessage>(this);
             base.OnDestroyed();
         }
 
@@ -382,8 +388,8 @@ namespace WaveEditor
         }
 
         /// <summary>
-        /// Project, history, helper, transform space, fill mode, snapping units, simulation and
-        /// build buttons.
+        /// Project, history, helper, transform space, fill mode, snapping units, scene view (2D/3D
+        /// mode, grid, camera options, layers), simulation and build buttons.
         /// </summary>
         private void BuildToolbar()
         {
@@ -423,6 +429,36 @@ namespace WaveEditor
             var unitsItem = new ToolItem() { TooltipText = "Snapping units of the current helper" };
             unitsItem.Add(this.unitsSpin);
             this.toolbar.Insert(unitsItem, -1);
+            this.toolbar.Insert(new SeparatorToolItem(), -1);
+
+            // The mode and the grid are the open project's preferences, which show the mode its
+            // scene sets when it loads (the two messages above keep the buttons in step).
+            var preferences = WaveEditorServices.UserPreferencesService;
+            this.modeButton = new ToggleToolButton() { Label = "2D" };
+            this.AddTool(this.modeButton, "2D mode (else 3D)", () =>
+            {
+                var mode = this.modeButton.Active ? ModeChangedMessage.Modes.mode2D : ModeChangedMessage.Modes.mode3D;
+                if (preferences.Loaded && preferences.SceneMode != mode)
+                {
+                    preferences.SceneMode = mode;
+                }
+            });
+            this.gridButton = new ToggleToolButton() { Label = "Grid", Active = true };
+            this.AddTool(this.gridButton, "Show the grid", () =>
+            {
+                if (preferences.Loaded && preferences.GridEnabled != this.gridButton.Active)
+                {
+                    preferences.GridEnabled = this.gridButton.Active;
+                }
+            });
+            this.AddTool(new ToolButton(null, "Camera"), "Camera options", () => new FloatingCameraOptions());
+            this.AddTool(new ToolButton(null, "Layers"), "Show or hide the render layers", () =>
+            {
+                if (WaveEditorServices.ProjectService.CurrentProject != null)
+                {
+                    new FloatingShowOptions();
+                }
+            });
             this.toolbar.Insert(new SeparatorToolItem(), -1);
 
             this.playButton = new ToggleToolButton(Stock.MediaPlay);

@@ -581,6 +581,7 @@ namespace WaveEditor.Core
         {
             if (this.currentProject != null)
             {
+                WaveEditorServices.UserPreferencesService.Save();
                 this.currentProject.Close();
                 // The scene is cleared through its field, so it is not saved. The prefab goes
                 // through the setter, which saves it and raises OnSceneChanged.

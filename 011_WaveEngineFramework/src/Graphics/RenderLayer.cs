@@ -506,13 +506,13 @@ namespace WaveEngine.Framework.Graphics
         }
 
         /// <summary>
-        /// Meshes outside the current camera's layer mask are dropped. An accepted mesh goes to the
-        /// first batcher that allows it. Otherwise its buffers are bound if needed and a render
-        /// command is queued.
+        /// Meshes of a hidden layer or outside the current camera's layer mask are dropped. An
+        /// accepted mesh goes to the first batcher that allows it. Otherwise its buffers are bound
+        /// if needed and a render command is queued.
         /// </summary>
         internal void DrawMesh(Mesh mesh, Material material, ref Matrix world, bool isStaticEntity)
         {
-            if (!this.CheckLayerMask())
+            if (!this.isVisible || !this.CheckLayerMask())
             {
                 return;
             }

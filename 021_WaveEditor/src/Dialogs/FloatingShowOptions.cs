@@ -101,6 +101,7 @@ namespace WaveEditor.Dialogs
                 };
 
                 this.vbox2.Add(check);
+                check.Show();
             }
         }
 

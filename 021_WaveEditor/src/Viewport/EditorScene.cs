@@ -162,19 +162,34 @@ namespace WaveEditor.Viewport
         public Entity CameraPreviewRender { get; private set; }
 
         /// <summary>
-        /// Gets or sets the field of view of the cameras the editor creates.
+        /// Gets or sets the field of view of the viewport camera, kept for the cameras the editor
+        /// creates.
         /// </summary>
-        public float DefaultCameraFOV { get; set; } = MathHelper.PiOver4;
+        public float DefaultCameraFOV
+        {
+            get { return this.ViewportCamera3D.FieldOfView; }
+            set { this.ViewportCamera3D.FieldOfView = value; }
+        }
 
         /// <summary>
-        /// Gets or sets the near plane of the cameras the editor creates.
+        /// Gets or sets the near plane of the viewport camera, kept for the cameras the editor
+        /// creates.
         /// </summary>
-        public float DefaultCameraNearPlane { get; set; } = 0.1f;
+        public float DefaultCameraNearPlane
+        {
+            get { return this.ViewportCamera3D.NearPlane; }
+            set { this.ViewportCamera3D.NearPlane = value; }
+        }
 
         /// <summary>
-        /// Gets or sets the far plane of the cameras the editor creates.
+        /// Gets or sets the far plane of the viewport camera, kept for the cameras the editor
+        /// creates.
         /// </summary>
-        public float DefaultCameraFarPlane { get; set; } = 1000f;
+        public float DefaultCameraFarPlane
+        {
+            get { return this.ViewportCamera3D.FarPlane; }
+            set { this.ViewportCamera3D.FarPlane = value; }
+        }
 
         /// <summary>
         /// Gets or sets the speed of the viewport camera, kept for the cameras the editor creates.

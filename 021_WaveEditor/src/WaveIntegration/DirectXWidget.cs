@@ -94,20 +94,6 @@ namespace WaveEditor.WaveIntegration
         }
 
         /// <inheritdoc />
-        protected override bool OnFocusInEvent(EventFocus evnt)
-        {
-            this.gameApp?.OnActivated();
-            return base.OnFocusInEvent(evnt);
-        }
-
-        /// <inheritdoc />
-        protected override bool OnFocusOutEvent(EventFocus evnt)
-        {
-            this.gameApp?.OnDeactivate();
-            return base.OnFocusOutEvent(evnt);
-        }
-
-        /// <inheritdoc />
         protected override void OnDestroyed()
         {
             if (this.timer != 0)
