@@ -78,8 +78,8 @@ namespace WaveEditor
             messenger.Register<BusyMessage>(this, (p) => this.OnUIThread(() => this.SetBusy(p)), true);
             messenger.Register<ReloadProjectMessage>(this, (p) => this.OnUIThread(this.ReloadProject), true);
             messenger.Register<SceneChangedOutsiteMessage>(this, (p) => this.OnUIThread(() => this.AskReload(p)), true);
-            messenger.Register<ModeChangedMessage>(this, (p) => this.OnUIThread(() => this.modeButton.Active = p.NewMode == ModeChangedMessage.Modes.mode2D), true);
-            messenger.Register<ShowHideGridMessage>(this, (p) => this.OnUIThread(() => this.gridButton.Active = p.ShowGrid), true);
+            messenger.Register<ModeChangedMessage>(this, (p) => this.OnUIThread(() => this.modeButton.Active = WaveEditorServices.UserPreferencesService.SceneMode == ModeChangedMessage.Modes.mode2D), true);
+            messenger.Register<ShowHideGridMessage>(this, (p) => this.OnUIThread(() => this.gridButton.Active = WaveEditorServices.UserPreferencesService.GridEnabled), true);
 
             // The new project dialog waits for this list of engine versions.
             WaveEditorServices.ProjectService.GetWaveVersions();
@@ -432,7 +432,8 @@ namespace WaveEditor
             this.toolbar.Insert(new SeparatorToolItem(), -1);
 
             // The mode and the grid are the open project's preferences, which show the mode its
-            // scene sets when it loads (the two messages above keep the buttons in step).
+            // scene sets when it loads; the two messages above set the buttons from them (not from
+            // the message, which may be older than the preference by the time the UI runs it).
             var preferences = WaveEditorServices.UserPreferencesService;
             this.modeButton = new ToggleToolButton() { Label = "2D" };
             this.AddTool(this.modeButton, "2D mode (else 3D)", () =>

@@ -74,10 +74,14 @@ namespace WaveEngine.Tests.Editor
             Descendants(options).OfType<HScale>().Single(s => s.Name == "hFOV").Value = 75;
             Descendants(options).OfType<HScale>().Single(s => s.Name == "hSpeed").Value = 30;
 
-            // The window takes the values back from the messages on the main loop before it goes.
+            // The window takes the values back from the messages on the main loop before it goes
+            // (a focus loss may have closed it meanwhile).
             var until = DateTime.UtcNow.AddMilliseconds(200);
             RunUntil(() => DateTime.UtcNow > until);
-            options.Destroy();
+            if (Window.ListToplevels().Contains(options))
+            {
+                options.Destroy();
+            }
             Assert.Equal(MathHelper.ToRadians(75), Scene.ViewportCamera3D.FieldOfView, 4);
             Assert.Equal(30, Scene.ViewportCamera3D.Speed, 4);
 
@@ -106,7 +110,7 @@ namespace WaveEngine.Tests.Editor
         {
             var messenger = WaveEditorServices.MessengerService;
             messenger.Send(new CreateLightMessage(CreateLightMessage.LightType.Directional));
-            messenger.Send(new CreatePrimitiveMessage(CreatePrimitiveMessage.PrimitiveType.Cube));
+            messenger.Send(new CreatePrimitiveMessage(CreatePrimitiveMessage.PrimitiveType.Teapot));
             messenger.Send(new SelectEntityMessage(new List<string>()));
             int shown = Lit();
 
@@ -117,17 +121,17 @@ namespace WaveEngine.Tests.Editor
             opaque.Active = true;
             layers.Destroy();
 
-            messenger.Send(new SelectEntityMessage(new List<string> { "cube", "directionalLight" }));
+            messenger.Send(new SelectEntityMessage(new List<string> { "teapot", "directionalLight" }));
             Lit();
             messenger.Send(new RemoveSelectedEntityMessage());
-            RunUntil(() => !this.fixture.Panel<EntitiesHierarchy>().Names().Contains("cube"));
+            RunUntil(() => !this.fixture.Panel<EntitiesHierarchy>().Names().Contains("teapot"));
 
-            Assert.True(shown > 100, shown + " lit pixels of the cube");
+            Assert.True(shown > 100, shown + " lit pixels of the teapot");
             Assert.Equal(0, hidden);
         }
 
         /// <summary>
-        /// Counts the nearly white pixels (the lit side of the cube) of the viewport's next frames.
+        /// Counts the nearly white pixels (the lit side of the teapot) of the viewport's next frames.
         /// </summary>
         private static int Lit()
         {
