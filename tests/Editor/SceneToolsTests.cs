@@ -106,6 +106,21 @@ namespace WaveEngine.Tests.Editor
         }
 
         [Fact]
+        public void TheDiagnosticBoxShowsTheDiagnosticsInTheTopLeftOfTheView()
+        {
+            var options = Open<FloatingCameraOptions>(this.Tool("Camera"));
+            var diagnostic = Descendants(options).OfType<CheckButton>().Single(c => c.Name == "cDiagnostic");
+            diagnostic.Active = true;
+            int shown = TopLeftYellow();
+            diagnostic.Active = false;
+            int hidden = TopLeftYellow();
+            options.Destroy();
+
+            Assert.True(shown > 50, shown + " yellow pixels of the diagnostics");
+            Assert.Equal(0, hidden);
+        }
+
+        [Fact]
         public void UntickingALayerHidesItsEntitiesInTheView()
         {
             var messenger = WaveEditorServices.MessengerService;
@@ -143,6 +158,22 @@ namespace WaveEngine.Tests.Editor
             }
 
             return Enumerable.Range(0, frame.Length / 4).Count(i => frame[i * 4] > 220 && frame[(i * 4) + 1] > 220 && frame[(i * 4) + 2] > 220);
+        }
+
+        /// <summary>
+        /// Counts the yellow pixels (the diagnostics' lines) in the top left 200×60 of the viewport's next frames.
+        /// </summary>
+        private static int TopLeftYellow()
+        {
+            var app = (GameApp)WaveEngine.Framework.Game.Current.Application;
+            byte[] frame = null;
+            for (int i = 0; i < 3; i++)
+            {
+                frame = app.RenderFrame();
+            }
+
+            return Enumerable.Range(0, 60).SelectMany(y => Enumerable.Range(0, 200).Select(x => ((y * app.Width) + x) * 4))
+                .Count(i => frame[i] > 200 && frame[i + 1] > 200 && frame[i + 2] < 80);
         }
 
         /// <summary>
