@@ -47,22 +47,32 @@ namespace WaveEngine.Tests.Editor
             var console = Descendants(this.fixture.Panel<WaveEditor.DockPanels.Console>()).OfType<TextView>().Single();
             int logged = console.Buffer.CharCount;
 
-            string question = null;
-            WhenShown<MessageDialog>(d =>
+            // The refresh runs on the viewport game's foreground tasks, as in the editor.
+            EditorEnvironment.LeaveForegroundTasks = true;
+            try
             {
-                question = d.Text;
-                d.Respond(ResponseType.Yes);
-            });
-            this.Import(second);
-            RunUntil(() => question != null);
-            Rethrow();
-            Assert.Equal("There is a file with the same name. Do you want replace it?", question);
+                string question = null;
+                WhenShown<MessageDialog>(d =>
+                {
+                    question = d.Text;
+                    d.Respond(ResponseType.Yes);
+                });
+                this.Import(second);
+                RunUntil(() => question != null);
+                Rethrow();
+                Assert.Equal("There is a file with the same name. Do you want replace it?", question);
 
-            RunUntil(() => content.AssetsVM.Any(a => a.Name == "stone.png") && File.ReadAllBytes(copy).SequenceEqual(File.ReadAllBytes(second)));
-            Assert.Single(content.AssetsVM, a => a.Name == "stone.png");
-            Assert.True(File.Exists(copy + ".winfo"));
+                RunUntil(() => content.AssetsVM.Any(a => a.Name == "stone.png") && File.ReadAllBytes(copy).SequenceEqual(File.ReadAllBytes(second)));
+                Assert.Single(content.AssetsVM, a => a.Name == "stone.png");
+                Assert.True(File.Exists(copy + ".winfo"));
 
-            RunUntil(() => Pixels(viewport, 2) > 0);
+                RunUntil(() => Pixels(viewport, 2) > 0);
+            }
+            finally
+            {
+                EditorEnvironment.LeaveForegroundTasks = false;
+            }
+
             Assert.Equal(0, Pixels(viewport, 0));
             WaveEditorServices.MessengerService.Send(new SelectEntityMessage("stone"));
             WaveEditorServices.MessengerService.Send(new RemoveSelectedEntityMessage());

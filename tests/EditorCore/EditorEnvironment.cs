@@ -29,6 +29,12 @@ namespace WaveEngine.Tests.EditorCore
         private static string root;
 
         /// <summary>
+        /// Gets or sets a value indicating whether this environment's thread leaves the foreground
+        /// tasks to the main window's viewport game, whose update runs them where its GL work runs.
+        /// </summary>
+        public static bool LeaveForegroundTasks { get; set; }
+
+        /// <summary>
         /// Gets a new empty folder for a test.
         /// </summary>
         /// <returns>The folder.</returns>
@@ -134,14 +140,11 @@ namespace WaveEngine.Tests.EditorCore
                 var frameworkAssembly = typeof(Game).Assembly;
                 var scheduler = (UpdatableService)Activator.CreateInstance(frameworkAssembly.GetType("WaveEngine.Framework.Services.InternalTaskSchedulerService"), true);
                 typeof(ForegroundTaskScheduler).GetMethod("Configure", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ForegroundTaskScheduler.Foreground, new object[] { scheduler });
-                // A game started later (the main window's viewport) configures its own, whose update
-                // runs the tasks where its GL work runs; this thread leaves them to it then.
-                var configured = typeof(ForegroundTaskScheduler).GetField("taskSchedulerService", BindingFlags.Instance | BindingFlags.NonPublic);
                 new Thread(() =>
                 {
                     while (true)
                     {
-                        if (configured.GetValue(ForegroundTaskScheduler.Foreground) == scheduler)
+                        if (!LeaveForegroundTasks)
                         {
                             scheduler.Update(TimeSpan.FromMilliseconds(16));
                         }
