@@ -57,7 +57,7 @@ namespace WaveEngine.Tests.Editor
                     throw new TimeoutException();
                 }
 
-                while (Application.EventsPending())
+                while (Application.EventsPending() && DateTime.UtcNow <= timeout)
                 {
                     Application.RunIteration();
                 }

@@ -47,6 +47,7 @@ namespace WaveEngine.Tests.Editor
 
             this.ProjectFile = Path.Combine(project, "Window.weproj");
             this.Window = Open(this.ProjectFile);
+            BuildMaterialTechniquesOnTheViewportsDevice();
             RunUntil(() => WaveEditorServices.ProjectService.CurrentProject != null && this.Panel<EntitiesHierarchy>().Names().Contains("Box"));
         }
 
@@ -58,6 +59,39 @@ namespace WaveEngine.Tests.Editor
             where T : Widget
         {
             return Descendants(this.Window).OfType<T>().Single();
+        }
+
+        /// <summary>
+        /// The sprite batch's and the materials' techniques are built once a domain, on the
+        /// graphics device there is then (the engine's and the components' tests in this domain
+        /// make theirs on the environment's stand-in): they are built again, and made on the
+        /// viewport's device in its game's update, where its GL context is current.
+        /// </summary>
+        private static void BuildMaterialTechniquesOnTheViewportsDevice()
+        {
+            RunUntil(() => WaveEngine.Framework.Services.WaveServices.GraphicsDevice != null);
+            EditorEnvironment.LeaveForegroundTasks = true;
+            try
+            {
+                System.Threading.Thread.Sleep(50);
+                var built = WaveEngine.Framework.Threading.WaveForegroundTask.Run(() =>
+                {
+                    var sprites = typeof(Game).Assembly.GetType("WaveEngine.Framework.Graphics.SpriteBatchMaterial");
+                    sprites.TypeInitializer.Invoke(null, null);
+                    Activator.CreateInstance(sprites, new object[] { null });
+                    foreach (var material in new[] { typeof(WaveEngine.Materials.StandardMaterial), typeof(WaveEngine.Materials.EnvironmentMaterial) })
+                    {
+                        material.GetField("techniques", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+                        Activator.CreateInstance(material);
+                    }
+                });
+                RunUntil(() => built.IsCompleted);
+                built.Wait();
+            }
+            finally
+            {
+                EditorEnvironment.LeaveForegroundTasks = false;
+            }
         }
 
         public void Dispose()
