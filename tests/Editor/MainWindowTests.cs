@@ -65,7 +65,10 @@ namespace WaveEngine.Tests.Editor
         /// The sprite batch's and the materials' techniques are built once a domain, on the
         /// graphics device there is then (the engine's and the components' tests in this domain
         /// make theirs on the environment's stand-in): they are built again, and made on the
-        /// viewport's device in its game's update, where its GL context is current.
+        /// viewport's device in its game's update, where its GL context is current. The cameras
+        /// read the screen's size from the platform there was when the first camera of the
+        /// domain was made (likewise a stand-in): they read the viewport game's, and the view's
+        /// cameras take its size.
         /// </summary>
         private static void BuildMaterialTechniquesOnTheViewportsDevice()
         {
@@ -83,6 +86,13 @@ namespace WaveEngine.Tests.Editor
                     {
                         material.GetField("techniques", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
                         Activator.CreateInstance(material);
+                    }
+
+                    typeof(Camera).GetField("platformService", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, WaveEngine.Framework.Services.WaveServices.Platform);
+                    var scene = WaveEngine.Framework.Services.WaveServices.ScreenContextManager?.CurrentContext?.FindScene<WaveEditor.Viewport.EditorScene>();
+                    foreach (Camera camera in scene == null ? new Camera[0] : new Camera[] { scene.ViewportCamera3D.Entity.FindComponent<Camera3D>(), scene.ViewportCamera2D.Entity.FindComponent<Camera2D>() })
+                    {
+                        camera.Viewport = camera.Viewport;
                     }
                 });
                 RunUntil(() => built.IsCompleted);

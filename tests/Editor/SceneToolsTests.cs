@@ -9,6 +9,7 @@ using WaveEditor.DockPanels;
 using WaveEditor.Viewport;
 using WaveEditor.WaveIntegration;
 using WaveEngine.Common.Math;
+using WaveEngine.Framework.Graphics;
 using WaveEngine.Framework.Services;
 using Xunit;
 using static WaveEngine.Tests.Editor.EditorWindow;
@@ -52,18 +53,36 @@ namespace WaveEngine.Tests.Editor
         }
 
         [Fact]
-        public void TheGridToggleHidesAndShowsTheGrid()
+        public void InTwoDACameraShowsItsIconAndTheGridToggleHidesAndShowsTheGridsAxes()
         {
+            var preferences = WaveEditorServices.UserPreferencesService;
             var toggle = (ToggleToolButton)this.Tool("Grid");
-            Assert.True(toggle.Active);
-
+            preferences.SceneMode = ModeChangedMessage.Modes.mode2D;
+            RunUntil(() => Scene.Mode == EditorScene.Modes.mode2D);
+            int axes = Count(IsBlack);
             toggle.Active = false;
-            Assert.False(WaveEditorServices.UserPreferencesService.GridEnabled);
-            Assert.False(Scene.ShowHideGrid);
-
+            Assert.False(preferences.GridEnabled);
+            int hidden = Count(IsBlack);
             toggle.Active = true;
-            Assert.True(WaveEditorServices.UserPreferencesService.GridEnabled);
-            Assert.True(Scene.ShowHideGrid);
+            int shown = Count(IsBlack);
+
+            // The camera is made at the middle of the virtual screen: the view is moved there, and
+            // shows its 32×32 icon (its edges may fall between two pixels).
+            int before = Count(IsWhite);
+            WaveEditorServices.MessengerService.Send(new CreateCameraMessage(CreateCameraMessage.CameraType.FixedCamera2D));
+            WaveEditorServices.MessengerService.Send(new SelectEntityMessage(new List<string>()));
+            Scene.ViewportCamera2D.Position = Scene.EntityManager.Find("camera2D").FindComponent<Transform2D>().Position;
+            int icon = Count(IsWhite) - before;
+            Scene.ViewportCamera2D.Position = Vector2.Zero;
+            WaveEditorServices.MessengerService.Send(new SelectEntityMessage(new List<string> { "camera2D" }));
+            WaveEditorServices.MessengerService.Send(new RemoveSelectedEntityMessage());
+            preferences.SceneMode = ModeChangedMessage.Modes.mode3D;
+            RunUntil(() => Scene.Mode == EditorScene.Modes.mode3D);
+
+            Assert.True(axes > 100, axes + " black pixels of the axes");
+            Assert.Equal(0, hidden);
+            Assert.Equal(axes, shown);
+            Assert.InRange(icon, 30 * 30, 32 * 32);
         }
 
         [Fact]
@@ -159,6 +178,25 @@ namespace WaveEngine.Tests.Editor
 
             return Enumerable.Range(0, frame.Length / 4).Count(i => frame[i * 4] > 220 && frame[(i * 4) + 1] > 220 && frame[(i * 4) + 2] > 220);
         }
+
+        /// <summary>
+        /// Counts the pixels of the viewport's next frames whose colour passes the test.
+        /// </summary>
+        private static int Count(Func<byte, byte, byte, bool> test)
+        {
+            var app = (GameApp)WaveEngine.Framework.Game.Current.Application;
+            byte[] frame = null;
+            for (int i = 0; i < 3; i++)
+            {
+                frame = app.RenderFrame();
+            }
+
+            return Enumerable.Range(0, frame.Length / 4).Count(i => test(frame[i * 4], frame[(i * 4) + 1], frame[(i * 4) + 2]));
+        }
+
+        private static bool IsWhite(byte r, byte g, byte b) => r > 240 && g > 240 && b > 240;
+
+        private static bool IsBlack(byte r, byte g, byte b) => r < 20 && g < 20 && b < 20;
 
         /// <summary>
         /// Counts the yellow pixels (the diagnostics' lines) in the top left 200×60 of the viewport's next frames.

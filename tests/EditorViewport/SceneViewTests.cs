@@ -6,13 +6,18 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using WaveEditor.Core;
 using WaveEditor.Core.Messages;
+using WaveEditor.DockPanels;
 using WaveEditor.Viewport;
+using WaveEditor.Viewport.EditorHelpers.Entities.Components;
+using WaveEngine.Common.Math;
+using WaveEngine.Framework.Graphics;
 using WaveEngine.Framework.Services;
 using WaveEngine.Tests.Adapter;
 using WaveEngine.Tests.Editor;
 using WaveEngine.Tests.GtkControls;
 using Xunit;
 using static WaveEngine.Tests.EditorViewport.ViewportTests;
+using static WaveEngine.Tests.GtkUtils.GtkUtilsEnvironment;
 
 namespace WaveEngine.Tests.EditorViewport
 {
@@ -113,8 +118,9 @@ namespace WaveEngine.Tests.EditorViewport
     }
 
     /// <summary>
-    /// The corners of the Scene panel of the editor's main window: the axis gizmo and the view
-    /// cube in 3D, the world coordinates under the mouse in 2D.
+    /// The corners of the Scene panel of the editor's main window: the axis gizmo, the view cube
+    /// and a selected camera's preview in 3D, the world coordinates under the mouse in 2D; and the
+    /// icons of the lights and cameras.
     /// </summary>
     [Collection("EditorWindow")]
     public class SceneViewCornerTests
@@ -155,8 +161,9 @@ namespace WaveEngine.Tests.EditorViewport
             var turned = DateTime.UtcNow.AddSeconds(1.5);
             EditorWindow.RunUntil(() => DateTime.UtcNow > turned);
 
-            // The top face, above the centre of the cube in the upper right corner.
+            // The top face, above the centre of the cube in the upper right corner, shows light.
             int x = viewport.Allocation.Width - 50;
+            Assert.Empty(Pixels(viewport, x - 5, 25, 10, 10, (r, g, b) => r < 100 || g < 100 || b < 100));
             Mouse(viewport, Gdk.EventType.MotionNotify, x, 30, 0);
             Mouse(viewport, Gdk.EventType.ButtonPress, x, 30, 1);
             Mouse(viewport, Gdk.EventType.ButtonRelease, x, 30, 1);
@@ -193,6 +200,75 @@ namespace WaveEngine.Tests.EditorViewport
             Assert.Empty(cube);
             Assert.Empty(Pixels(viewport, 0, bottom - 40, 200, 40, IsWhite));
             Assert.NotEmpty(Pixels(viewport, width - 100, 0, 100, 100, IsLightGrey));
+        }
+
+        [Fact]
+        public void EachLightAndAFreeCameraShowTheirIconAndAClickOnALightsIconSelectsThatLight()
+        {
+            var viewport = this.fixture.Panel<WaveEditor.DockPanels.Viewport>();
+            var scene = WaveServices.ScreenContextManager.CurrentContext.FindScene<EditorScene>();
+            var name = Descendants(this.fixture.Panel<EntityDetails>()).OfType<Gtk.Entry>().Single(e => e.Name == "eName");
+            var messenger = WaveEditorServices.MessengerService;
+
+            // The lights are made at (0, 2, 0); the camera at (0, 2, 10), under the view's camera,
+            // is moved there. An icon is a light square (faded near the view's camera).
+            var point = new Vector3(0, 2, 0);
+            var icon = scene.RenderManager.ActiveCamera3D.Project(ref point);
+            int x = (int)icon.X, y = (int)icon.Y;
+            var empty = Pixels(viewport, x - 3, y - 3, 6, 6, IsLight).Count;
+            var shown = new List<int>();
+            foreach (var light in new[] { CreateLightMessage.LightType.Directional, CreateLightMessage.LightType.Point, CreateLightMessage.LightType.Spot })
+            {
+                messenger.Send(new CreateLightMessage(light));
+                messenger.Send(new SelectEntityMessage(new List<string>()));
+                shown.Add(Pixels(viewport, x - 3, y - 3, 6, 6, IsLight).Count);
+                Mouse(viewport, Gdk.EventType.MotionNotify, x, y, 0);
+                Mouse(viewport, Gdk.EventType.ButtonPress, x, y, 1);
+                Mouse(viewport, Gdk.EventType.ButtonRelease, x, y, 1);
+                EditorWindow.RunUntil(() => name.Text == light.ToString().ToLowerInvariant() + "Light", 5);
+                messenger.Send(new RemoveSelectedEntityMessage());
+            }
+
+            messenger.Send(new CreateCameraMessage(CreateCameraMessage.CameraType.FreeCamera3D));
+            messenger.Send(new SelectEntityMessage(new List<string>()));
+            var camera = scene.EntityManager.Find("freeCamera3D");
+            Func<Transform3D> facade = () => scene.EntityManager.AllEntities.FirstOrDefault(e => e.FindComponent<FacadeEntityData>()?.OriginalEntity == camera)?.FindComponent<Transform3D>();
+            EditorWindow.RunUntil(() => facade() != null, 5);
+            camera.FindComponent<Transform3D>().Position = point;
+            EditorWindow.RunUntil(() => facade().Position == point, 5);
+            shown.Add(Pixels(viewport, x - 3, y - 3, 6, 6, IsLight).Count);
+            messenger.Send(new SelectEntityMessage(new List<string> { "freeCamera3D" }));
+            messenger.Send(new RemoveSelectedEntityMessage());
+
+            Assert.True(empty < 36, empty + " light pixels before");
+            Assert.Equal(new[] { 36, 36, 36, 36 }, shown);
+        }
+
+        [Fact]
+        public void ANewOrSelectedCameraShowsWhatItSeesInTheLowerRightCornerUntilAnotherEntityIsSelected()
+        {
+            var viewport = this.fixture.Panel<WaveEditor.DockPanels.Viewport>();
+            var scene = WaveServices.ScreenContextManager.CurrentContext.FindScene<EditorScene>();
+            var messenger = WaveEditorServices.MessengerService;
+
+            // A cube lit from above at the origin, which the camera made at (0, 2, 10) looks at:
+            // the middle of the preview shows the cube's unlit front. A new camera is selected as
+            // it is made.
+            messenger.Send(new CreateLightMessage(CreateLightMessage.LightType.Directional));
+            messenger.Send(new CreatePrimitiveMessage(CreatePrimitiveMessage.PrimitiveType.Cube));
+            int x = viewport.Allocation.Width - (scene.CameraPreview.Width / 2);
+            int y = viewport.Allocation.Height - (scene.CameraPreview.Height / 2);
+            var before = Pixels(viewport, x - 2, y - 2, 5, 5, IsDark).Count;
+            messenger.Send(new CreateCameraMessage(CreateCameraMessage.CameraType.FixedCamera3D));
+            var created = Pixels(viewport, x - 2, y - 2, 5, 5, IsDark).Count;
+            messenger.Send(new SelectEntityMessage(new List<string> { "cube" }));
+            var gone = Pixels(viewport, x - 2, y - 2, 5, 5, IsDark).Count;
+            messenger.Send(new SelectEntityMessage(new List<string> { "camera3D" }));
+            var selected = Pixels(viewport, x - 2, y - 2, 5, 5, IsDark).Count;
+            messenger.Send(new SelectEntityMessage(new List<string> { "cube", "camera3D", "directionalLight" }));
+            messenger.Send(new RemoveSelectedEntityMessage());
+
+            Assert.Equal(new[] { 0, 25, 0, 25 }, new[] { before, created, gone, selected });
         }
 
         /// <summary>
@@ -232,6 +308,10 @@ namespace WaveEngine.Tests.EditorViewport
         private static bool IsRed(byte r, byte g, byte b) => r > 200 && g < 80 && b < 80;
 
         private static bool IsWhite(byte r, byte g, byte b) => r > 230 && g > 230 && b > 230;
+
+        private static bool IsLight(byte r, byte g, byte b) => r > 150 && r == g && g == b;
+
+        private static bool IsDark(byte r, byte g, byte b) => r < 40 && g < 40 && b < 40;
 
         private static bool IsLightGrey(byte r, byte g, byte b) => r > 200 && r < 220 && r == g && g == b;
     }

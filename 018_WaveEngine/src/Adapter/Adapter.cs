@@ -402,6 +402,11 @@ namespace WaveEngine.Adapter
             Width = width;
             Height = height;
 
+            // The default viewport and scissor of the graphics follow the new size.
+            this.Graphics.Width = width;
+            this.Graphics.Height = height;
+            this.Graphics.InvalidateState();
+
             if (OnScreenSizeChanged != null)
             {
                 OnScreenSizeChanged(this, new SizeEventArgs(Width, Height));

@@ -73,9 +73,9 @@ namespace WaveEngine.OpenGL
         private DepthRange depthRange;
 
         /// <summary>
-        /// The default viewport. Used when the Empty viewport is selected.
+        /// The default viewport, the screen's current size. Used when the Empty viewport is selected.
         /// </summary>
-        private Viewport defaultViewport;
+        private Viewport defaultViewport => new Viewport(0, 0, this.graphics.Width, this.graphics.Height);
 
         /// <summary>
         /// The default depth range. Used when the Default depth range is selected.
@@ -145,7 +145,6 @@ namespace WaveEngine.OpenGL
 
             this.graphics = graphics;
 
-            this.defaultViewport = new Viewport(0, 0, this.graphics.Width, this.graphics.Height);
             this.defaultDepthRange = DepthRange.Default;
             this.scissorRectangle = new Rectangle(0, 0, graphics.Width, graphics.Height);
         }

@@ -39,8 +39,9 @@ namespace WaveEditor.Viewport
     /// editor's own entities: the two viewport cameras, the grids, the manipulators of the
     /// selection, and a facade for each camera, light and trigger volume, an icon that can be
     /// picked and moved and that its entity follows; in the corners of the 3D view the axis gizmo
-    /// and the view cube (a click on it turns the camera), in 2D the world coordinates under the
-    /// mouse. A click in the viewport selects the entity under the mouse.
+    /// and the view cube (a click on it turns the camera) and, in the lower right, the view of a
+    /// selected camera; in 2D the world coordinates under the mouse. A click in the viewport
+    /// selects the entity under the mouse.
     /// </summary>
     public class EditorScene : Scene
     {
@@ -314,6 +315,14 @@ namespace WaveEditor.Viewport
             this.EntityManager.Add(this.ViewportCamera3D);
             this.EntityManager.Add(this.ViewportCamera2D);
 
+            // The view is cleared to grey, as the other programs' views are, so the grids' black
+            // lines show.
+            this.ViewportCamera3D.BackgroundColor = this.ViewportCamera2D.BackgroundColor = Color.Gray;
+
+            // The 3D view draws after the scene's cameras, so a selected camera has drawn its
+            // preview into its target first.
+            this.ViewportCamera3D.Entity.FindComponent<Camera3D>(false).CameraOrder = 1;
+
             this.grid3D = new ViewportGrid3D();
             this.grid2D = new ViewportGrid2D();
             this.EntityManager.Add(this.grid3D);
@@ -340,13 +349,13 @@ namespace WaveEditor.Viewport
             this.CameraPreviewRender = new Entity("cameraPreview") { Tag = HelperTag, IsVisible = false }
                 .AddComponent(new Transform2D())
                 .AddComponent(new Sprite(this.CameraPreview))
-                .AddComponent(new SpriteRenderer(DefaultEditorLayers.GUI2D));
+                .AddComponent(new SpriteGUIDrawable(DefaultLayers.GUI));
             this.EntityManager.Add(this.CameraPreviewRender);
 
             // The axis and view cube scenes come before this one in the game's context, so their
-            // render targets exist; the behavior keeps the entities in their corners. They draw in
-            // the engine's GUI layer, which culls no faces (the editor's GUI2D layer culls the
-            // screen-space quads of its sprites).
+            // render targets exist; the behavior keeps the entities, and the camera preview above,
+            // in their corners. They draw in the engine's GUI layer, which culls no faces (the
+            // editor's GUI2D layer culls the screen-space quads of its sprites).
             var context = WaveServices.ScreenContextManager.CurrentContext;
             var viewHelperScene = context.FindScene<ViewHelperScene>();
             this.axisGizmo = new Entity("axisGizmo") { Tag = HelperTag }
@@ -1186,9 +1195,12 @@ namespace WaveEditor.Viewport
         {
             var transform = entity.FindComponent<Transform3D>();
             drawable.IsVisible = false;
+
+            // The cube, not drawn, gives the collider its box, as on a camera's facade.
             return new Entity { Tag = FacadeEntity }
                 .AddComponent(new Transform3D { Position = transform.Position, Orientation = transform.Orientation })
                 .AddComponent(new EditorBoxCollider3D())
+                .AddComponent(new CubeMesh())
                 .AddComponent(new FacadeEntityData { OriginalEntity = entity })
                 .AddComponent(new Billboard(icon) { IsGlobalAsset = true })
                 .AddComponent(new BillboardRenderer(DefaultEditorLayers.Billboard))
@@ -1308,12 +1320,19 @@ namespace WaveEditor.Viewport
                     scene.AddFacades(entity);
                 }
 
+                // A new entity, selected before its facade was made, is linked to its facade.
+                if (scene.pendingFacades.Any(scene.selectedEntities.Contains))
+                {
+                    scene.LinkHelper();
+                }
+
                 scene.pendingFacades.Clear();
 
                 var platform = WaveServices.Platform;
                 scene.axisGizmo.FindComponent<Transform2D>().Y = platform.ScreenHeight - 100;
                 scene.viewCube.FindComponent<Transform2D>().X = platform.ScreenWidth - 100;
                 scene.coordinates.FindComponent<Transform2D>().Position = new Vector2(10, platform.ScreenHeight - 30);
+                scene.CameraPreviewRender.FindComponent<Transform2D>().Position = new Vector2(platform.ScreenWidth - scene.CameraPreview.Width, platform.ScreenHeight - scene.CameraPreview.Height);
 
                 var mouse = WaveServices.Input.MouseState;
                 bool pressed = mouse.LeftButton == WaveEngine.Common.Input.ButtonState.Pressed;

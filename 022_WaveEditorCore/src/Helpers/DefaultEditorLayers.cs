@@ -166,7 +166,10 @@ namespace WaveEditor.Core.Helpers
                     DepthRange = DepthRange.Default,
                     Id = Camera2D
                 };
-                ((IRenderLayerMode)layer).RasterizeMode = RasterizeStateEnum.CullCounterClockwiseScissor;
+
+                // Culls no faces: the sprite batch's quads (the 2D cameras' icons and frames)
+                // wind counter-clockwise on the screen.
+                ((IRenderLayerMode)layer).RasterizeMode = RasterizeStateEnum.CullNone;
                 ((IRenderLayerMode)layer).BlendMode = BlendStateEnum.NonPremultiplied;
                 ((IRenderLayerMode)layer).DepthStencilMode = DepthStencilStateEnum.DepthRead;
                 return layer;
