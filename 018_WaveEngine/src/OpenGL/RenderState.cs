@@ -73,7 +73,8 @@ namespace WaveEngine.OpenGL
         private DepthRange depthRange;
 
         /// <summary>
-        /// The default viewport, the screen's current size. Used when the Empty viewport is selected.
+        /// The default viewport, the screen's current size. Used when the Empty viewport is
+        /// selected.
         /// </summary>
         private Viewport defaultViewport => new Viewport(0, 0, this.graphics.Width, this.graphics.Height);
 
