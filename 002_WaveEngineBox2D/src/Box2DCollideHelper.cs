@@ -121,9 +121,8 @@ namespace WaveEngine.Box2D
                 // them.
                 box2DShape.ComputeAABB(this.cachedRectangleB, this.cachedTransformA, 0);
 
-                // b2AABB.Contains is true only when the query rectangle fully encloses this part's
-                // bounding box.
-                if (this.cachedRectangleA.Contains(this.cachedRectangleB))
+                // b2TestOverlap is true when the query rectangle overlaps this part's bounding box.
+                if (global::Box2D.Box2D.b2TestOverlap(this.cachedRectangleA, this.cachedRectangleB))
                 {
                     return true;
                 }
@@ -175,6 +174,7 @@ namespace WaveEngine.Box2D
                         int secondType = box2DShapeB is global::Box2D.b2PolygonShape ? 0 : 1;
 
                         // Each delegate writes its result into the shared manifold.
+                        this.cachedManifold.pointCount = 0;
                         this.collisionMatrix[firstType, secondType](this.cachedManifold, box2DShapeA, this.cachedTransformA, box2DShapeB, this.cachedTransformB);
 
                         // Contact points in the manifold mean the pair touches, and the first such

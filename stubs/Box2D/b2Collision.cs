@@ -31,6 +31,11 @@ namespace Box2D
     /// </summary>
     public static class Box2D
     {
+        public static bool b2TestOverlap(b2AABB a, b2AABB b)
+        {
+            return a.Overlaps(b);
+        }
+
         public static void b2CollideCircles(b2Manifold manifold, b2CircleShape circleA, b2Transform xfA, b2CircleShape circleB, b2Transform xfB)
         {
             b2Narrowphase.Collide(manifold, circleA, xfA, circleB, xfB);
