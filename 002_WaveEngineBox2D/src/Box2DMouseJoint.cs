@@ -48,10 +48,8 @@ namespace WaveEngine.Box2D
                 this.def.MaxForce = value;
                 if (this.Joint != null)
                 {
-                    // This live update scales the force by the world scale, while creation passes
-                    // MaxForce through unscaled, so the same value can reach the library
-                    // differently depending on when it is set.
-                    this.Joint.SetMaxForce(Box2DConverters.ToBox2D(value, this.simulation.WorldScale));
+                    // The force is passed through unscaled, just as it is at creation.
+                    this.Joint.SetMaxForce(value);
                 }
             }
         }
@@ -64,14 +62,17 @@ namespace WaveEngine.Box2D
         {
             get
             {
-                // Unlike the other properties, this reads and writes the live joint only, with no
-                // null check and no copy kept in the definition, so it needs the joint to exist.
-                return this.Joint.GetFrequency();
+                // Like the other properties, the value is kept in the definition.
+                return this.def.FrequencyHz;
             }
 
             set
             {
-                this.Joint.SetFrequency(value);
+                this.def.FrequencyHz = value;
+                if (this.Joint != null)
+                {
+                    this.Joint.SetFrequency(value);
+                }
             }
         }
 
@@ -83,14 +84,17 @@ namespace WaveEngine.Box2D
         {
             get
             {
-                // Read from the live joint only, with no null check, so the joint must already
-                // exist.
-                return this.Joint.GetDampingRatio();
+                // Read from the definition, which is kept in step with the live joint.
+                return this.def.DampingRatio;
             }
 
             set
             {
-                this.Joint.SetDampingRatio(value);
+                this.def.DampingRatio = value;
+                if (this.Joint != null)
+                {
+                    this.Joint.SetDampingRatio(value);
+                }
             }
         }
 
@@ -105,8 +109,8 @@ namespace WaveEngine.Box2D
         }
 
         /// <summary>
-        /// Frequency and damping are read from the definition only here; later changes go straight
-        /// to the live joint and are not stored back.
+        /// Frequency and damping are read from the definition here; later changes are stored in
+        /// the definition and applied to the live joint.
         /// </summary>
         protected override void FillJointDefinition(b2MouseJointDef b2Def)
         {
