@@ -165,6 +165,7 @@ namespace WaveEngine.Box2D
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
