@@ -196,10 +196,10 @@ namespace WaveEngine.Box2D
             // The slide axis uses the negated angle, so an angle of 0 slides along (1, 0).
             b2Def.localAxisA = new b2Vec2((float)Math.Cos(-def.AxisAngle), (float)Math.Sin(-def.AxisAngle));
             b2Def.enableLimit = def.TranslationLimitsDef.EnableLimits;
-            // Translation limits are passed through without world scaling, unlike the anchors
+            // Translation limits are converted by the world scale, like the anchors
             // below.
-            b2Def.lowerTranslation = def.TranslationLimitsDef.LowerLimit;
-            b2Def.upperTranslation = def.TranslationLimitsDef.UpperLimit;
+            b2Def.lowerTranslation = Box2DConverters.ToBox2D(def.TranslationLimitsDef.LowerLimit, simulation.WorldScale);
+            b2Def.upperTranslation = Box2DConverters.ToBox2D(def.TranslationLimitsDef.UpperLimit, simulation.WorldScale);
 
             b2Def.enableMotor = def.MotorDef.EnableMotor;
             b2Def.motorSpeed = def.MotorDef.MotorSpeed;
@@ -232,7 +232,7 @@ namespace WaveEngine.Box2D
 
             if (this.Joint != null)
             {
-                this.Joint.SetLimits(lower, upper);
+                this.Joint.SetLimits(Box2DConverters.ToBox2D(lower, this.simulation.WorldScale), Box2DConverters.ToBox2D(upper, this.simulation.WorldScale));
             }
         }
     }
