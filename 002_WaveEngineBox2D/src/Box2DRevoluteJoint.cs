@@ -115,8 +115,8 @@ namespace WaveEngine.Box2D
             {
                 this.def.AngleLimitDef.EnableLimits = value;
 
-                // Toggling limits on a live joint uses the stored angles, which SetLimits does not
-                // refresh.
+                // Toggling limits on a live joint uses the stored angles, which SetLimits keeps
+                // current.
                 if (this.Joint != null)
                 {
                     this.Joint.EnableLimit(value);
@@ -253,10 +253,15 @@ namespace WaveEngine.Box2D
         /// <param name="upper">The upper.</param>
         public void SetLimits(float lower, float upper)
         {
-            // Unlike the other setters, this goes only to the running joint, so it throws while
-            // the joint is null, and the stored LowerAngle and UpperAngle keep their old values
-            // and are what a rebuilt joint receives.
-            this.Joint.SetLimits(lower, upper);
+            // Like the other setters, the angles are always saved to the definition so a joint
+            // created later starts with them; the live joint is updated only if it already exists.
+            this.def.AngleLimitDef.LowerAngle = lower;
+            this.def.AngleLimitDef.UpperAngle = upper;
+
+            if (this.Joint != null)
+            {
+                this.Joint.SetLimits(lower, upper);
+            }
         }
     }
 }
