@@ -724,7 +724,7 @@ namespace WaveEngine.Box2D
         {
             if (Body != null)
             {
-                Body.ApplyLinearImpulse(Box2DConverters.ToBox2D(impulse), Box2DConverters.ToBox2D(point, this.Simulation2D.WorldScale), wake);
+                Body.ApplyLinearImpulse(Box2DConverters.ToBox2D(impulse, this.Simulation2D.WorldScale), Box2DConverters.ToBox2D(point, this.Simulation2D.WorldScale), wake);
             }
         }
 
@@ -876,6 +876,10 @@ namespace WaveEngine.Box2D
 
         internal void DestroyBody()
         {
+            // Runs even when no native body was created, so the stored user data key is still
+            // released. It runs before the native body is freed.
+            this.UserData = null;
+
             if (this.Simulation2D != null && Body != null)
             {
                 // Fixtures are destroyed before their body is removed from the world.
@@ -887,9 +891,6 @@ namespace WaveEngine.Box2D
                 this.Simulation2D.World.DestroyBody(Body);
             }
 
-            // Runs even when no native body was created, so the stored user data key is still
-            // released.
-            this.UserData = null;
             this.isDestroyed = true;
         }
 
