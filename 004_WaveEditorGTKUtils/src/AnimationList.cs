@@ -110,8 +110,12 @@ namespace WaveEditor.GTKUtils
             // At least one clip must remain, so deleting with a single clip only shows a warning.
             if (this.Model.Count > 1)
             {
-                // Reads the iterator saved by the last cursor change, which must still point at a
-                // live row.
+                // Reads the iterator of the current selection, so only a live row is removed.
+                if (!this.clipsTreeView.Selection.GetSelected(out this.iterSelected))
+                {
+                    return;
+                }
+
                 AnimationModel selected = this.store.GetValue(this.iterSelected, 3) as AnimationModel;
                 this.Model.Remove(selected);
                 this.store.Remove(ref this.iterSelected);
