@@ -405,7 +405,7 @@ namespace WaveEditor.GTKUtils
                     this.AddClip(data.Value, args.NewText);
 
                     this.animationMessage.Animation = data.Value;
-                    this.animationMessage.Name = data.Key;
+                    this.animationMessage.Name = args.NewText;
                     WaveEditorServices.MessengerService.Send(this.animationMessage);
 
                     if (this.ValueChanged != null)
