@@ -224,7 +224,11 @@ namespace WaveEditor.GTKUtils.Dialogs
             }
 
             Gtk.TreeIter iter;
-            this.tJointNames.Model.GetIter(out iter, this.selectedTreePath);
+            if (!this.tJointNames.Model.GetIter(out iter, this.selectedTreePath))
+            {
+                return;
+            }
+
             string jointName = this.tJointNames.Model.GetValue(iter, 0) as string;
 
             this.store.Remove(ref iter);
