@@ -162,7 +162,15 @@ namespace WaveEditor.GTKUtils.Dialogs {
 
         private void NameCell_Edited(object o, EditedArgs args) {
             store.GetIter(out TreeIter iter, new TreePath(args.Path));
-            // Only the shown text changes. Duplicate names are not prevented here.
+            // Only the shown text changes. A name already used by a row is not applied.
+            if (store.GetIterFirst(out TreeIter other)) {
+                do {
+                    if (string.Equals(store.GetValue(other, 0) as string, args.NewText)) {
+                        return;
+                    }
+                }
+                while (store.IterNext(ref other));
+            }
             store.SetValue(iter, 0, args.NewText);
         }
 
