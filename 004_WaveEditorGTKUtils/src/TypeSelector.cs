@@ -100,8 +100,9 @@ namespace WaveEditor.GTKUtils
             }
 
             // Runs before the Changed handler is attached, so this first pick raises no
-            // TypeChanged and leaves selectedType null until an entry is chosen.
+            // TypeChanged; selectedType is set here to match the shown entry.
             this.typeCombo.Active = 0;
+            this.selectedType = this.types.Count > 0 ? this.types[0] : null;
         }
     }
 }
