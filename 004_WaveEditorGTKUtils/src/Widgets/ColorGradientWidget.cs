@@ -394,11 +394,11 @@ namespace WaveEditor.GTKUtils.Widgets
                     this.plusMenu = new Gtk.Menu();
                     Gtk.MenuItem addNode = new Gtk.MenuItem("Add");
 
+                    // The click x is clamped to the bar and scaled to 0..1: with margin 10 and
+                    // width 300, x = 160 gives 0.5.
+                    float xOffset = Clamp((float)evnt.X - this.margin, 0, this.gradientWidth) / this.gradientWidth;
                     addNode.Activated += (s, e) =>
                     {
-                        // The click x is clamped to the bar and scaled to 0..1: with margin 10 and
-                        // width 300, x = 160 gives 0.5.
-                        float xOffset = Clamp((float)evnt.X - this.margin, 0, this.gradientWidth) / this.gradientWidth;
                         Cairo.Color color = new Color(0, 0, 0);
                         color = this.GetRelativeColor(xOffset);
                         this.AddNewBullet(color, xOffset);
@@ -635,7 +635,12 @@ namespace WaveEditor.GTKUtils.Widgets
             }
 
             // Linear interpolation: between black at 0 and white at 1, xoffset 0.25 gives 0.25 on
-            // each channel. When both neighbours share a position the divisor is zero.
+            // each channel. When both neighbours share a position, that neighbour's color is used.
+            if (nextNode.Lerp == prevNode.Lerp)
+            {
+                return prevNode.Color;
+            }
+
             return new Color
             {
                 R = (float)(((xoffset - prevNode.Lerp) * (nextNode.Color.R - prevNode.Color.R) / (nextNode.Lerp - prevNode.Lerp)) + prevNode.Color.R),
