@@ -137,7 +137,7 @@ namespace WaveEngine.Bullet
         /// Gets a value indicating whether [on ground].
         /// </summary>
         /// <value><c>true</c> if [on ground]; otherwise, <c>false</c>.</value>
-        public bool OnGround { get { return this.characterController.OnGround; } }
+        public bool OnGround { get { return this.characterController != null && this.characterController.OnGround; } }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="BulletCharacterController3D"/> class.
