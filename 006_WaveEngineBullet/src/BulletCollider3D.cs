@@ -48,7 +48,12 @@ namespace WaveEngine.Bullet
         /// <inheritdoc />
         public override void Dispose()
         {
-            // Clears the body without calling RemoveColliderShape, unlike the non-generic Dispose.
+            // Detaches from the body first, as the non-generic Dispose does, then clears it.
+            if (this.Body != null)
+            {
+                this.Body.RemoveColliderShape(this);
+            }
+
             this.Body = null;
 
             if (this.Shape != null)
