@@ -102,7 +102,7 @@ namespace WaveEngine.Bullet
                 return null;
             }
 
-            return this.colliders[index];
+            return this.Shape.GetChildShape(index).UserObject as BulletCollider3D;
         }
 
         internal override BulletCollider3D GetConvexShape()
@@ -158,10 +158,10 @@ namespace WaveEngine.Bullet
                 return;
             }
             
-            // Re-adding appends the child at the end and colliderIndices is not refreshed, so
-            // cached indices can go stale.
+            // Re-adding appends the child at the end, so colliderIndices is rebuilt afterwards.
             this.Shape.RemoveChildShapeByIndex(shapeIndex);
             this.Shape.AddChildShape(collider.OffsetTransform, collider.InternalShape);
+            this.RefreshIndices();
         }
 
         /// <inheritdoc/>
