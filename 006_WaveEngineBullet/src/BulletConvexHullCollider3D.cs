@@ -93,8 +93,10 @@ namespace WaveEngine.Bullet
             {
                 this.mesh = value;
                 // Setting a mesh builds a new hull shape; UserObject and the current scaling are
-                // not applied to the new shape here.
+                // applied to the new shape here.
                 this.CreateShape();
+                this.Shape.UserObject = this;
+                this.RefreshShapeDimension();
             }
         }
 
