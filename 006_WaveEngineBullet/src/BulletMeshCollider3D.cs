@@ -79,6 +79,7 @@ namespace WaveEngine.Bullet
             {
                 this.mesh = value;
                 this.CreateShape();
+                this.FireOnShapeInstanceChanged();
             }
         }
 
@@ -135,6 +136,11 @@ namespace WaveEngine.Bullet
             // The two false flags select 16-bit indices and three-component vertices, matching the
             // PhyShort index type passed when adding the indexed mesh.
             this.triangleMesh = new TriangleMesh(false, false);
+            if (this.indexBufferGCHandle.IsAllocated)
+            {
+                this.indexBufferGCHandle.Free();
+            }
+
             this.indexBufferGCHandle = GCHandle.Alloc(this.mesh.IndexBuffer.Data, GCHandleType.Pinned);
             // Address of element 0 of the pinned array; only valid while the handle stays
             // allocated.
@@ -192,9 +198,10 @@ namespace WaveEngine.Bullet
             }
 
             // The two true flags ask for quantized AABB compression and for the BVH to be built
-            // now; scaling starts at One.
-            this.Shape = new ScaledBvhTriangleMeshShape(new BvhTriangleMeshShape(this.triangleMesh, true, true), Vector3.One);
+            // now; the current scaling is applied.
+            this.Shape = new ScaledBvhTriangleMeshShape(new BvhTriangleMeshShape(this.triangleMesh, true, true), this.scaling);
             this.Shape.ChildShape.UserObject = this;
+            this.Shape.UserObject = this;
         }
 
         internal override BulletCollider3D GetConvexShape()
