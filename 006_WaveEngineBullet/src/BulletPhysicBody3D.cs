@@ -937,6 +937,11 @@ namespace WaveEngine.Bullet
         /// </summary>
         internal void ResetBodyOffset()
         {
+            if (this.physicBody == null)
+            {
+                return;
+            }
+
             var currentTransform = this.hasOffset ?
                 this.ToWaveWorld * this.physicBody.WorldTransform :
                 this.physicBody.WorldTransform;
@@ -986,7 +991,7 @@ namespace WaveEngine.Bullet
             this.userData = bodyDef.UserData;
             // Subclasses read collider.InternalShape while creating the native object, so the
             // collider must be set beforehand.
-            this.collider = BulletPhysicBody3D.EmptyCollider;
+            this.collider = this.collider ?? BulletPhysicBody3D.EmptyCollider;
 
             this.collisionCategories = bodyDef.CollisionCategories;
             this.maskBits = bodyDef.MaskBits;
@@ -1131,8 +1136,10 @@ namespace WaveEngine.Bullet
                 var otherRigidBody = this == bodyA ? bodyB : bodyA;
                 // A negative part id falls back to the shape index, so the index lookup stays
                 // valid for non-compound parts.
-                var basePartId = contacts->PartIdA >= 0 ? contacts->PartIdA : contacts->IndexA;
-                var otherPartId = contacts->PartIdB >= 0 ? contacts->PartIdB : contacts->IndexB;
+                var partIdA = contacts->PartIdA >= 0 ? contacts->PartIdA : contacts->IndexA;
+                var partIdB = contacts->PartIdB >= 0 ? contacts->PartIdB : contacts->IndexB;
+                var basePartId = this == bodyA ? partIdA : partIdB;
+                var otherPartId = this == bodyA ? partIdB : partIdA;
                 var colliderA = this.GetColliderShapeByIndex(basePartId);
                 var colliderB = otherRigidBody.GetColliderShapeByIndex(otherPartId);
 
