@@ -34,14 +34,24 @@ namespace WaveEngine.Adapter.Basics
             Task.Factory.StartNew(
                 () =>
                 {
-                    var app = new SimpleApp(game, width, height);
-
-                    app.Started += () =>
+                    try
                     {
-                        taskSource.TrySetResult(app);
-                    };
+                        var app = new SimpleApp(game, width, height);
 
-                    app.Run();
+                        app.Started += () =>
+                        {
+                            taskSource.TrySetResult(app);
+                        };
+
+                        app.Run();
+                    }
+                    catch (Exception ex)
+                    {
+                        if (!taskSource.TrySetException(ex))
+                        {
+                            throw;
+                        }
+                    }
                 },
                 CancellationToken.None,
                 TaskCreationOptions.DenyChildAttach,
