@@ -25,15 +25,15 @@ namespace WaveEngine.Adapter
         /// </summary>
         private Application parent;
         /// <summary>
-        /// Null until the first update or draw frame runs while the view is active, so input
-        /// handlers that use it before then will throw.
+        /// Null until the first update or draw frame runs while the view is active; input
+        /// handlers ignore events that arrive before then.
         /// </summary>
         private IAdapter adapter;
         private InputManager inputManager;
 
         /// <summary>
-        /// Size captured from the constructor rectangle, used only when the adapter is first
-        /// created; later resizes are pushed through OnResize instead.
+        /// Size captured from the constructor rectangle or a resize before the adapter exists, used
+        /// only when the adapter is first created; later resizes are pushed through OnResize.
         /// </summary>
         int screenWidth;
         int screenHeight;
@@ -148,10 +148,19 @@ namespace WaveEngine.Adapter
 
         protected override void OnResize(EventArgs e)
         {
-            // Throws if a resize arrives before the first frame has created the adapter.
+            // A resize that arrives before the first frame has created the adapter only updates
+            // the size the adapter is created with.
             base.OnResize(e);
 
-            ((Adapter)adapter).SizeChanged((int)Frame.Width, (int)Frame.Height);
+            if (this.adapter != null)
+            {
+                ((Adapter)adapter).SizeChanged((int)Frame.Width, (int)Frame.Height);
+            }
+            else
+            {
+                this.screenWidth = (int)Frame.Width;
+                this.screenHeight = (int)Frame.Height;
+            }
         }
 
         /// <summary>
@@ -236,31 +245,37 @@ namespace WaveEngine.Adapter
         {
             // Index 0 is used for the primary button, 1 for the right button and 2 for other
             // buttons.
+            if (this.inputManager == null) return;
             this.inputManager.UpdateMouseButtonState(0, ButtonState.Pressed);
         }
 
         public override void MouseUp(NSEvent theEvent)
         {
+            if (this.inputManager == null) return;
             this.inputManager.UpdateMouseButtonState(0, ButtonState.Release);
         }
 
         public override void RightMouseDown(NSEvent theEvent)
         {
+            if (this.inputManager == null) return;
             this.inputManager.UpdateMouseButtonState(1, ButtonState.Pressed);
         }
 
         public override void RightMouseUp(NSEvent theEvent)
         {
+            if (this.inputManager == null) return;
             this.inputManager.UpdateMouseButtonState(1, ButtonState.Release);
         }
 
         public override void OtherMouseDown(NSEvent theEvent)
         {
+            if (this.inputManager == null) return;
             this.inputManager.UpdateMouseButtonState(2, ButtonState.Pressed);
         }
 
         public override void OtherMouseUp(NSEvent theEvent)
         {
+            if (this.inputManager == null) return;
             this.inputManager.UpdateMouseButtonState(2, ButtonState.Release);
         }
 
@@ -269,24 +284,28 @@ namespace WaveEngine.Adapter
             var location = theEvent.LocationInWindow;
             // -1 marks movement with no button held. Coordinates are window coordinates with the
             // origin at the bottom left.
+            if (this.inputManager == null) return;
             this.inputManager.UpdateMousePosition(-1, (int)location.X, (int)location.Y);
         }
 
         public override void MouseDragged(NSEvent theEvent)
         {
             var location = theEvent.LocationInWindow;
+            if (this.inputManager == null) return;
             this.inputManager.UpdateMousePosition(0, (int)location.X, (int)location.Y);
         }
 
         public override void RightMouseDragged(NSEvent theEvent)
         {
             var location = theEvent.LocationInWindow;
+            if (this.inputManager == null) return;
             this.inputManager.UpdateMousePosition(1, (int)location.X, (int)location.Y);
         }
 
         public override void OtherMouseDragged(NSEvent theEvent)
         {
             var location = theEvent.LocationInWindow;
+            if (this.inputManager == null) return;
             this.inputManager.UpdateMousePosition(2, (int)location.X, (int)location.Y);
         }
 
@@ -308,6 +327,7 @@ namespace WaveEngine.Adapter
         /// </summary>
         private void UpdateKeyState(NSKey code, ButtonState state)
         {
+            if (this.adapter == null) return;
             switch (code)
             {
                 case NSKey.A:
