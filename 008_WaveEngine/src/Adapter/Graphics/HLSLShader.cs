@@ -67,8 +67,9 @@ namespace WaveEngine.Adapter.Graphics
             // SetParameterData must not be called.
             if (effect.Parameters != null)
             {
-                this.ParameterBuffer = new Buffer(d3dDevice, Marshal.SizeOf(effect.Parameters.GetType()), ResourceUsage.Default, BindFlags.ConstantBuffer, CpuAccessFlags.None, ResourceOptionFlags.None, 0);
-                this.parametersStream = new DataStream(Marshal.SizeOf(effect.Parameters.GetType()), true, true);
+                int parametersSize = (Marshal.SizeOf(effect.Parameters.GetType()) + 15) & ~15;
+                this.ParameterBuffer = new Buffer(d3dDevice, parametersSize, ResourceUsage.Default, BindFlags.ConstantBuffer, CpuAccessFlags.None, ResourceOptionFlags.None, 0);
+                this.parametersStream = new DataStream(parametersSize, true, true);
                 this.ParametersBox = new DataBox(this.parametersStream.DataPointer);
             }
         }
