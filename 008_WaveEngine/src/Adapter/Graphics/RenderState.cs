@@ -340,8 +340,8 @@ namespace WaveEngine.Adapter.Graphics
             // it.
             this.nonPremultiplied = new BlendState(d3dDevice, this.CreateBlendDescription(SharpDX.Direct3D11.BlendOption.SourceAlpha, SharpDX.Direct3D11.BlendOption.InverseSourceAlpha, true));
 
-            // Only the default viewport follows resizes; a viewport already bound is not
-            // reapplied.
+            // The default viewport and the full-window scissor rectangle follow resizes; a
+            // viewport already bound is not reapplied.
             this.adapter.OnScreenSizeChanged += this.OnScreenSizeChanged;
         }
 
@@ -360,6 +360,10 @@ namespace WaveEngine.Adapter.Graphics
         private void OnScreenSizeChanged(object sender, SizeEventArgs e)
         {
             this.RefreshDefaultViewport();
+            if (!this.scissorTestEnabled)
+            {
+                this.d3dContext.Rasterizer.SetScissorRectangle(0, 0, this.adapter.Width, this.adapter.Height);
+            }
         }
 
         private void RefreshDefaultViewport()
