@@ -15,10 +15,16 @@ namespace WaveEngine.Adapter.Graphics
 
         public int Compare(int x, int y)
         {
-            // Sort key per queue index: (depth + 1) * 1000 plus the texture hash, so depth 1 with
-            // hash 5 gives 2005.
-            float f1 = (parent.SpriteQueue[x].Depth + 1) * 1000 + parent.SpriteTextures[x].GetHashCode();
-            float f2 = (parent.SpriteQueue[y].Depth + 1) * 1000 + parent.SpriteTextures[y].GetHashCode();
+            // Sort per queue index by depth first, then by texture hash within the same depth.
+            float d1 = parent.SpriteQueue[x].Depth;
+            float d2 = parent.SpriteQueue[y].Depth;
+            if (d1 != d2)
+            {
+                return d1 > d2 ? -1 : 1;
+            }
+
+            int f1 = parent.SpriteTextures[x].GetHashCode();
+            int f2 = parent.SpriteTextures[y].GetHashCode();
 
             // Larger keys sort first, giving a descending order.
             if (f1 > f2)
