@@ -35,8 +35,8 @@ namespace WaveEngine.Adapter.Input
 		private bool isActive;
 		public event EventHandler<CompassChangedArgs> OnCompassChanged;
 		/// <summary>
-		/// Keyboard or mouse creation failures leave the field null; only the mouse is null-checked
-		/// afterwards, so a missing keyboard fails later.
+		/// Keyboard or mouse creation failures leave the field null; both are null-checked
+		/// afterwards.
 		/// </summary>
 		public InputManager(Adapter parent)
 		{
@@ -65,7 +65,10 @@ namespace WaveEngine.Adapter.Input
 			{
 				// Foreground cooperative level means the devices deliver data only while the form
 				// has focus; losing focus shows up as InputLost on the next read.
-				keyboard.SetCooperativeLevel(parent.GraphicsDevice.Form.Handle, CooperativeLevel.NonExclusive | CooperativeLevel.Foreground);
+				if (keyboard != null)
+				{
+					keyboard.SetCooperativeLevel(parent.GraphicsDevice.Form.Handle, CooperativeLevel.NonExclusive | CooperativeLevel.Foreground);
+				}
 				// Positions and wheel come from form events, not DirectInput, so they are in
 				// client pixels rather than relative device deltas.
 				adapter.GraphicsDevice.Form.MouseMove += new System.Windows.Forms.MouseEventHandler(Form_MouseMove);
@@ -76,12 +79,15 @@ namespace WaveEngine.Adapter.Input
 				}
 			}
 			// Acquire the state
-			try
+			if (keyboard != null)
 			{
-				keyboard.Acquire();
-			}
-			catch (SharpDX.SharpDXException)
-			{
+				try
+				{
+					keyboard.Acquire();
+				}
+				catch (SharpDX.SharpDXException)
+				{
+				}
 			}
 			if (mouse != null)
 			{
@@ -386,6 +392,10 @@ namespace WaveEngine.Adapter.Input
 			// While deactivated no read is attempted and the caller gets an empty state.
 			if (isActive)
 			{
+				if (keyboard == null)
+				{
+					return false;
+				}
 				var resultCode = SharpDX.DirectInput.ResultCode.Ok;
 				// make space for the new data in STATE structure
 				keyboardState = new SharpDX.DirectInput.KeyboardState();
@@ -524,10 +534,12 @@ namespace WaveEngine.Adapter.Input
 						mouse.Dispose();
 						mouse = null;
 					}
-					// Only the mouse is null-checked here; the keyboard is used as is.
-					keyboard.Unacquire();
-					keyboard.Dispose();
-					keyboard = null;
+					if (keyboard != null)
+					{
+						keyboard.Unacquire();
+						keyboard.Dispose();
+						keyboard = null;
+					}
 					// The flag is set only on explicit disposal; a finalizer path with disposing
 					// false does nothing.
 					disposed = true;
