@@ -198,10 +198,10 @@ namespace WaveEngine.Adapter.Media
 
         private void CreateTexture(int width, int height)
         {
-            // The texture is rebuilt on first use, or only when both width and height differ from
+            // The texture is rebuilt on first use, or when either width or height differs from
             // the current size.
             if((this.PreviewTexture.Width == 0 && this.PreviewTexture.Height == 0) ||
-               (this.PreviewTexture.Width != width && this.PreviewTexture.Height != height))
+               (this.PreviewTexture.Width != width || this.PreviewTexture.Height != height))
             {
                 if (this.PreviewTexture.TextureHandle != 0)
                 {
