@@ -135,6 +135,11 @@ namespace WaveEngine.Adapter.Media
 
         void IDisposable.Dispose()
         {
+            if (this.videoPlayer != null)
+            {
+                ((IDisposable)this.videoPlayer).Dispose();
+                this.videoPlayer = null;
+            }
         }
     }
 }
