@@ -70,11 +70,11 @@ namespace WaveEngine.Adapter.Media
 
         public MusicPlayer()
         {
-            // Assigned before the player exists, so it is not pushed to a player here.
-            this.Volume = 0f;
-
             // Initialize the players to avoid the errors
             this.player = new MediaPlayer();
+            // The field takes the player's own starting volume, so Volume reports what plays and
+            // a later change to zero reaches the player.
+            this.volume = (float)this.player.Volume;
 
             this.State = MusicState.Stopped;
             this.IsRepeat = false;
