@@ -15,7 +15,7 @@ namespace WaveEngine.Adapter.Media
 
         public SourceVoice Voice;
 
-        private float volume;
+        private float volume = 1.0f;
 
         private float pan;
 
@@ -118,6 +118,7 @@ namespace WaveEngine.Adapter.Media
                 this.Voice.Stop();
 
                 this.State = SoundState.Stopped;
+                this.Voice.FlushSourceBuffers();
             }
         }
 
@@ -157,9 +158,9 @@ namespace WaveEngine.Adapter.Media
         {
             pan = MathHelper.Clamp(pan, -1.0f, 1.0f);
 
-            // At least 8 entries are allocated, and every entry except the first two stays at
-            // zero.
-            float[] matrix = new float[Math.Max(dstChannels, 8)];
+            // At least 8 entries are allocated, and every entry except the left and right gains
+            // stays at zero.
+            float[] matrix = new float[Math.Max(srcChannels * dstChannels, 8)];
 
             for (int i = 0; i < matrix.Length; i++)
             {
@@ -172,7 +173,7 @@ namespace WaveEngine.Adapter.Media
             float panRight = 0.5f + (pan * 0.5f);
 
             matrix[0] = panLeft;
-            matrix[1] = panRight;
+            matrix[(2 * srcChannels) - 1] = panRight;
 
             return matrix;
         }
@@ -183,7 +184,7 @@ namespace WaveEngine.Adapter.Media
         /// </summary>
         private void OnBufferEnd(IntPtr obj)
         {
-            if (this.IsLooped)
+            if (this.IsLooped && this.State == SoundState.Playing)
             {
                 this.Voice.Stop();
                 this.Play();
