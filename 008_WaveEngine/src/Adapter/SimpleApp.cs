@@ -46,8 +46,8 @@ namespace WaveEngine.Adapter
             this.FullScreen = false;
             this.WindowTitle = "SimpleApp";
 
-            // Width and height are passed in swapped order.
-            this.ResizeScreen(height, width);
+            // Width and height are passed in order.
+            this.ResizeScreen(width, height);
 
             // Sets a process-wide default serializer, which affects every later serializer created
             // through the factory.
@@ -100,11 +100,11 @@ namespace WaveEngine.Adapter
 
         public static void Run(IGame game, int width = 800, int height = 600)
         {
-            // The rectangle is given height then width, so the defaults produce a 600 wide by 800
+            // The rectangle is given width then height, so the defaults produce an 800 wide by 600
             // tall window.
             var window = new NSWindow
                  (
-                     new CGRect(0, 0, height, width),
+                     new CGRect(0, 0, width, height),
                      NSWindowStyle.Titled,
                      NSBackingStore.Buffered, false)
                  {
@@ -157,9 +157,11 @@ namespace WaveEngine.Adapter
             Task.Factory.StartNew(
                 () =>
                 {
+                    try
+                    {
                     var window = new NSWindow
                                                      (
-                                                         new CGRect(0, 0, height, width),
+                                                         new CGRect(0, 0, width, height),
                                                          NSWindowStyle.Titled,
                                                          NSBackingStore.Buffered, false)
                     {
@@ -174,6 +176,11 @@ namespace WaveEngine.Adapter
                     // draws, it never completes.
                     simpleApp.Started += () => tsource.TrySetResult(simpleApp);
                     simpleApp.Run(window, game);
+                    }
+                    catch (Exception ex)
+                    {
+                        tsource.TrySetException(ex);
+                    }
                 },
                 CancellationToken.None,
                 TaskCreationOptions.DenyChildAttach,
