@@ -298,10 +298,10 @@ namespace WaveEngine.DirectX
             dssd.FrontFace.DepthFailOperation = (DX11.StencilOperation)description.FrontFace.StencilDepthFailOperation;
             dssd.FrontFace.Comparison = (DX11.Comparison)description.FrontFace.StencilFunction;
 
-            dssd.BackFace.FailOperation = (DX11.StencilOperation)description.FrontFace.StencilFailOperation;
-            dssd.BackFace.PassOperation = (DX11.StencilOperation)description.FrontFace.StencilPassOperation;
-            dssd.BackFace.DepthFailOperation = (DX11.StencilOperation)description.FrontFace.StencilDepthFailOperation;
-            dssd.BackFace.Comparison = (DX11.Comparison)description.FrontFace.StencilFunction;
+            dssd.BackFace.FailOperation = (DX11.StencilOperation)description.BackFace.StencilFailOperation;
+            dssd.BackFace.PassOperation = (DX11.StencilOperation)description.BackFace.StencilPassOperation;
+            dssd.BackFace.DepthFailOperation = (DX11.StencilOperation)description.BackFace.StencilDepthFailOperation;
+            dssd.BackFace.Comparison = (DX11.Comparison)description.BackFace.StencilFunction;
 
             return new DX11.DepthStencilState(this.device, dssd);
         }
