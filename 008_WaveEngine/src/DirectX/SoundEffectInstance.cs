@@ -165,6 +165,7 @@ namespace WaveEngine.DirectX
             {
                 this.Voice.Stop();
                 this.State = SoundState.Stopped;
+                this.Voice.FlushSourceBuffers();
             }
         }
 
@@ -289,8 +290,9 @@ namespace WaveEngine.DirectX
 
         private void OnBufferEnd(IntPtr obj)
         {
-            // Looping restarts by stopping and resubmitting the buffer through Play.
-            if (this.IsLooped)
+            // Looping restarts by stopping and resubmitting the buffer through Play; a buffer
+            // flushed by Stop does not restart it.
+            if (this.IsLooped && this.State == SoundState.Playing)
             {
                 this.Voice.Stop();
                 this.Play();
