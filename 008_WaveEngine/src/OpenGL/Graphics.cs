@@ -219,12 +219,13 @@ namespace WaveEngine.OpenGL
             this.CacheBindIndexBuffer((uint)this.IndexBufferHandles[indexBuffer.IndexBufferHandle]);
 
             // The offset into the bound element buffer is in bytes: each ushort index is 2 bytes,
-            // so indexOffset 30 starts 60 bytes in. vertexOffset does not take part in the call.
-            OpenTK.Graphics.OpenGL.GL.DrawElements(
+            // so indexOffset 30 starts 60 bytes in. vertexOffset is added to every index read.
+            OpenTK.Graphics.OpenGL.GL.DrawElementsBaseVertex(
                 GLHelpers.PrimitiveDrawMode(primitiveType),
                 GLHelpers.IndexCount(primitiveType, primitiveCount),
                 OpenTK.Graphics.OpenGL.DrawElementsType.UnsignedShort,
-                new IntPtr(indexOffset * 2));
+                new IntPtr(indexOffset * 2),
+                vertexOffset);
         }
 
         /// <summary>
