@@ -3,7 +3,6 @@ namespace WaveEngine.OpenGL
     using System;
     using WaveEngine.Common.Graphics;
     using OpenTK.Graphics.OpenGL;
-    using System.Collections.Generic;
 
     /// <summary>
     /// OpenGL sampler state structure for hash 
@@ -18,8 +17,7 @@ namespace WaveEngine.OpenGL
         private const TextureFilter ComparisonMask = (TextureFilter)0x80;
 
         /// <summary>
-        /// The plain fields let this struct be compared field by field against the cached
-        /// per-target state in SamplerStateGL.
+        /// The plain fields are sent one by one to GL by SamplerStateGL.
         /// </summary>
         public TextureWrapMode TextureWrapS;
         public TextureWrapMode TextureWrapT;
@@ -100,7 +98,7 @@ namespace WaveEngine.OpenGL
                     break;
                 case TextureFilter.MinMagMipLinear:
                 default:
-                    this.MinFilter = TextureMinFilter.NearestMipmapLinear;
+                    this.MinFilter = TextureMinFilter.LinearMipmapLinear;
                     this.MagFilter = TextureMagFilter.Linear;
                     break;
             }
@@ -181,109 +179,32 @@ namespace WaveEngine.OpenGL
         private const TextureFilter ComparisonMask = (TextureFilter)0x80;
 
         /// <summary>
-        /// Sampler state cache for each texture target
-        /// </summary>
-        public Dictionary<TextureTarget, SamplerStateDescriptionGL> StateCache;
-
-        /// <summary>
-        /// Initializes a new instance of the <see cref="SamplerStateGL" /> class.
-        /// </summary>
-        public SamplerStateGL()
-        {
-            // The cache starts empty, so the first Apply on a target compares against a default
-            // description.
-            this.StateCache = new Dictionary<TextureTarget, SamplerStateDescriptionGL>();
-        }
-
-        /// <summary>
-        /// Apply a sampel state desctiption
+        /// Apply a sampel state desctiption. Texture parameters belong to the texture object bound
+        /// to the target, not to the target, so every parameter is sent on each call, a reset to
+        /// a default value included.
         /// </summary>
         /// <param name="texture">texture traget ID</param>
         /// <param name="hasMipmap">texture has mipmaps</param>
         /// <param name="descriptionGL">sampler state description to apply</param>
         public void Apply(TextureTarget texture, bool hasMipmap, ref SamplerStateDescriptionGL descriptionGL)
         {
-            SamplerStateDescriptionGL previousDescriptionGL;
-            // On the first use of a target, a default description is stored for it.
-            if (!this.StateCache.TryGetValue(texture, out previousDescriptionGL))
-            {
-                previousDescriptionGL = new SamplerStateDescriptionGL();
-                this.StateCache.Add(texture, previousDescriptionGL);
-            }
+            GL.TexParameter(texture, TextureParameterName.TextureWrapS, (int)descriptionGL.TextureWrapS);
+            GL.TexParameter(texture, TextureParameterName.TextureWrapT, (int)descriptionGL.TextureWrapT);
 
-            if (previousDescriptionGL.TextureWrapS != descriptionGL.TextureWrapS)
-            {
-                previousDescriptionGL.TextureWrapS = descriptionGL.TextureWrapS;
-                // The cached value is updated before the GL call, and every later branch follows
-                // the same order.
-                GL.TexParameter(texture, TextureParameterName.TextureWrapS, (int)descriptionGL.TextureWrapS);
-            }
+            // Without mipmaps, the min filter sent to GL is always Linear, because a mip-based
+            // min filter would sample levels that do not exist.
+            GL.TexParameter(texture, TextureParameterName.TextureMinFilter, hasMipmap ? (int)descriptionGL.MinFilter : (int)TextureMinFilter.Linear);
+            GL.TexParameter(texture, TextureParameterName.TextureMagFilter, (int)descriptionGL.MagFilter);
 
-            if (previousDescriptionGL.TextureWrapT != descriptionGL.TextureWrapT)
-            {
-                previousDescriptionGL.TextureWrapT = descriptionGL.TextureWrapT;
-                GL.TexParameter(texture, TextureParameterName.TextureWrapT, (int)descriptionGL.TextureWrapT);
-            }
-
-            if (previousDescriptionGL.MinFilter != descriptionGL.MinFilter)
-            {
-                previousDescriptionGL.MinFilter = descriptionGL.MinFilter;
-                // Without mipmaps, the min filter sent to GL is always Linear, because a mip-based
-                // min filter would sample levels that do not exist.
-                GL.TexParameter(texture, TextureParameterName.TextureMinFilter, hasMipmap ? (int)descriptionGL.MinFilter : (int)TextureMinFilter.Linear);
-            }
-
-            if (previousDescriptionGL.MagFilter != descriptionGL.MagFilter)
-            {
-                previousDescriptionGL.MagFilter = descriptionGL.MagFilter;
-                GL.TexParameter(texture, TextureParameterName.TextureMagFilter, (int)descriptionGL.MagFilter);
-            }
-
-            if (previousDescriptionGL.MaxAnisotropy != descriptionGL.MaxAnisotropy)
-            {
-                previousDescriptionGL.MaxAnisotropy = descriptionGL.MaxAnisotropy;
-                // This uses the anisotropic filtering extension parameter, so it depends on that
-                // extension being present.
-                GL.TexParameter(texture, TextureParameterName.TextureMaxAnisotropyExt, descriptionGL.MaxAnisotropy);
-            }
-
-            if (previousDescriptionGL.TextureWrapR != descriptionGL.TextureWrapR)
-            {
-                previousDescriptionGL.TextureWrapR = descriptionGL.TextureWrapR;
-                GL.TexParameter(texture, TextureParameterName.TextureWrapR, (int)descriptionGL.TextureWrapR);
-            }
-
-            if (previousDescriptionGL.CompareMode != descriptionGL.CompareMode)
-            {
-                previousDescriptionGL.CompareMode = descriptionGL.CompareMode;
-                GL.TexParameter(texture, TextureParameterName.TextureCompareMode, (int)descriptionGL.CompareMode);
-            }
-
-            if (previousDescriptionGL.ComparisonFunc != descriptionGL.ComparisonFunc)
-            {
-                previousDescriptionGL.ComparisonFunc = descriptionGL.ComparisonFunc;
-                GL.TexParameter(texture, TextureParameterName.TextureCompareFunc, (int)descriptionGL.ComparisonFunc);
-            }
-
-            if (previousDescriptionGL.MinLod != descriptionGL.MinLod)
-            {
-                previousDescriptionGL.MinLod = descriptionGL.MinLod;
-                GL.TexParameter(texture, TextureParameterName.TextureMinLod, descriptionGL.MinLod);
-            }
-
-            if (previousDescriptionGL.MaxLod != descriptionGL.MaxLod)
-            {
-                previousDescriptionGL.MaxLod = descriptionGL.MaxLod;
-                GL.TexParameter(texture, TextureParameterName.TextureMaxLod, descriptionGL.MaxLod);
-            }
-
-            // The border colors are compared as array references, so a new array with the same
-            // values still counts as a change.
-            if (previousDescriptionGL.BorderColor != descriptionGL.BorderColor)
-            {
-                previousDescriptionGL.BorderColor = descriptionGL.BorderColor;
-                GL.TexParameter(texture, TextureParameterName.TextureBorderColor, descriptionGL.BorderColor);
-            }
+            // This uses the anisotropic filtering extension parameter, so it depends on that
+            // extension being present.
+            GL.TexParameter(texture, TextureParameterName.TextureMaxAnisotropyExt, descriptionGL.MaxAnisotropy);
+            GL.TexParameter(texture, TextureParameterName.TextureWrapR, (int)descriptionGL.TextureWrapR);
+            GL.TexParameter(texture, TextureParameterName.TextureCompareMode, (int)descriptionGL.CompareMode);
+            GL.TexParameter(texture, TextureParameterName.TextureCompareFunc, (int)descriptionGL.ComparisonFunc);
+            GL.TexParameter(texture, TextureParameterName.TextureMinLod, descriptionGL.MinLod);
+            GL.TexParameter(texture, TextureParameterName.TextureMaxLod, descriptionGL.MaxLod);
+            GL.TexParameter(texture, TextureParameterName.TextureBorderColor, descriptionGL.BorderColor);
         }
     }
 }
