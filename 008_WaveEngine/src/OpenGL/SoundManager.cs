@@ -154,7 +154,7 @@ namespace WaveEngine.OpenGL
             }
 
             // Destroy instances
-            for (int i = 0; i < references[buffer].Count; i++)
+            for (int i = references[buffer].Count - 1; i >= 0; i--)
             {
                 this.StopInstance(references[buffer][i]);
                 this.DestroyInstance(references[buffer][i]);
@@ -329,6 +329,11 @@ namespace WaveEngine.OpenGL
             this.CheckError();
 
             this.InstanceHandles.Remove(instance.InstanceHandle);
+
+            foreach (var instances in this.references.Values)
+            {
+                instances.Remove(instance);
+            }
 
             instance.Parent = null;
             instance.InstanceHandle = 0;
