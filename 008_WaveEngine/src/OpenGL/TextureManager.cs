@@ -511,8 +511,8 @@ namespace WaveEngine.OpenGL
         /// <exception cref="System.NotSupportedException">Texture type  + texture.Type +  not supported</exception>
         public void SetData(Texture texture, byte[] data)
         {
-            // Replaces the image of every level with the same full-size data; level sizes are not
-            // halved here, so each level gets Width x Height pixels.
+            // Each level is first given the same full-size data; with more than one level, the
+            // smaller levels are then regenerated from level 0 at halved sizes.
             if (texture.Type != TextureType.Texture2D)
             {
                 throw new NotSupportedException("Texture type " + texture.Type + " not supported");
@@ -610,6 +610,11 @@ namespace WaveEngine.OpenGL
                     break;
                 default:
                     throw new InvalidOperationException("Texture format " + texture.Format + " not supported");
+            }
+
+            if (texture.Levels > 1)
+            {
+                GL.GenerateMipmap(GenerateMipmapTarget.Texture2D);
             }
         }
 
@@ -713,6 +718,11 @@ namespace WaveEngine.OpenGL
                 default:
                     throw new InvalidOperationException("Texture format " + texture.Format + " not supported");
             }
+
+            if (texture.Levels > 1)
+            {
+                GL.GenerateMipmap(GenerateMipmapTarget.Texture2D);
+            }
         }
 
         /// <summary>
@@ -751,8 +761,11 @@ namespace WaveEngine.OpenGL
             FramebufferErrorCode status = GL.CheckFramebufferStatus(FramebufferTarget.Framebuffer);
             if (status != FramebufferErrorCode.FramebufferComplete)
             {
-                // On an incomplete framebuffer this returns early, so the framebuffer and
-                // renderbuffer are not deleted and the framebuffer stays bound.
+                // On an incomplete framebuffer this returns early after releasing the framebuffer
+                // and renderbuffer and restoring the default framebuffer.
+                GL.BindFramebuffer(FramebufferTarget.Framebuffer, 0);
+                GL.DeleteRenderbuffers(1, ref renderBuffer);
+                GL.DeleteFramebuffers(1, ref framebuffer);
                 return null;
             }
 
