@@ -315,8 +315,8 @@ namespace WaveEngine.Physics
                 this.rotation = value;
                 if (this.PhysicsEntity != null)
                 {
-                    // Rotation is applied as X, then Y, then Z.
-                    Matrix m = Matrix.CreateRotationX(this.rotation.X) * Matrix.CreateRotationY(this.rotation.Y) * Matrix.CreateRotationZ(this.rotation.Z);
+                    // Rotation is applied as Z, then X, then Y.
+                    Matrix m = Matrix.CreateRotationZ(this.rotation.Z) * Matrix.CreateRotationX(this.rotation.X) * Matrix.CreateRotationY(this.rotation.Y);
                     this.PhysicsEntity.Orientation = Quaternion.CreateFromRotationMatrix(m);
                 }
             }
@@ -532,9 +532,9 @@ namespace WaveEngine.Physics
 
             if (this.PhysicsEntity != null)
             {
-                // Every entity starts at mass 1 and dynamic, whatever the cached mass field holds,
-                // which stays 0 until Mass is set.
-                this.PhysicsEntity.Mass = 1;
+                // Every entity starts at mass 1 and dynamic, and the cached mass field holds the
+                // same value.
+                this.Mass = 1;
                 this.PhysicsEntity.Tag = this;
                 // Both tags point to this object so collision handlers can get the wrapper back
                 // from either the entity or its collidable.
@@ -601,8 +601,7 @@ namespace WaveEngine.Physics
             if (this.PhysicsEntity != null)
             {
                 // Applying an impulse always turns the body dynamic first, so kinematic bodies
-                // start moving under physics; with the cached mass still 0 the result depends on
-                // how the library treats that mass.
+                // start moving under physics with the cached mass.
                 this.PhysicsEntity.BecomeDynamic(this.Mass);
                 this.PhysicsEntity.ApplyAngularImpulse(ref impulse);
             }
