@@ -196,7 +196,7 @@ namespace WaveEngine.Physics
         /// <returns>Dynamic physical body</returns>
         public PhysicsBody3D CreateCone(Vector3 position, float length, float radius)
         {
-            PhysicsShape myPhysicsShape = new PhysicsShape(ShapeType.Cylinder, length, radius);
+            PhysicsShape myPhysicsShape = new PhysicsShape(ShapeType.Cone, length, radius);
             var newPhysicsBody = new PhysicsBody3D(myPhysicsShape);
             newPhysicsBody.Position = position;
             Space.Add(newPhysicsBody.PhysicsEntity);
