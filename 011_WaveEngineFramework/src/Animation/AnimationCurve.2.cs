@@ -297,8 +297,10 @@ namespace WaveEngine.Framework.Animation
         /// </returns>
         public override AnimationCurve Clone()
         {
-            // Duration and the default value are not copied; the clone keeps 0 and default(T).
+            // Duration and the default value are copied along with the keys.
             AnimationCurve<T> clone = new AnimationCurve<T>();
+            clone.Duration = this.Duration;
+            clone.defaultValue = this.defaultValue;
             clone.KeyCount = this.KeyCount;
             clone.Keyframes = new AnimationKeyframe<T>[this.KeyCount];
             // Copying the struct array duplicates the keys, but a reference-type T such as float[]
