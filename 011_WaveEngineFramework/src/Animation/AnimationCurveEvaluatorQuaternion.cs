@@ -45,13 +45,16 @@ namespace WaveEngine.Framework.Animation
         public override void Add(ref object a, ref object b, float amount, ref object r)
         {
             Quaternion q1 = (Quaternion)a;
-            Quaternion q2 = (Quaternion)b;
+            object identity = new Quaternion { W = 1f };
+            object scaled = null;
+            this.Lerp(ref identity, ref b, amount, ref scaled);
+            Quaternion q2 = (Quaternion)scaled;
             Quaternion qr = new Quaternion
             {
-                X = q2.X * q1.W + q2.W * q1.X + q2.Y * q1.Z - q2.Z * q1.Y * amount,
-                Y = q2.Y * q1.W + q2.W * q1.Y + q2.Z * q1.X - q2.X * q1.Z * amount,
-                Z = q2.Z * q1.W + q2.W * q1.Z + q2.X * q1.Y - q2.Y * q1.X * amount,
-                W = q2.W * q1.W + q2.X * q1.X + q2.Y * q1.Y + q2.Z * q1.Z,
+                X = q2.X * q1.W + q2.W * q1.X + q2.Y * q1.Z - q2.Z * q1.Y,
+                Y = q2.Y * q1.W + q2.W * q1.Y + q2.Z * q1.X - q2.X * q1.Z,
+                Z = q2.Z * q1.W + q2.W * q1.Z + q2.X * q1.Y - q2.Y * q1.X,
+                W = q2.W * q1.W - q2.X * q1.X - q2.Y * q1.Y - q2.Z * q1.Z,
             };
             r = qr;
         }
@@ -73,8 +76,9 @@ namespace WaveEngine.Framework.Animation
             float num2, num3;
 
             // A dot beyond ±1 (from inputs that are not unit quaternions or from rounding) would
-            // make Acos return NaN, so plain linear weights are used.
-            if (Math.Abs(dot) > 1.0f)
+            // make Acos return NaN, and a dot of exactly 1 gives a zero sine, so plain linear
+            // weights are used.
+            if (Math.Abs(dot) > 1.0f || dot == 1.0f)
             {
                 num2 = 1f - amount;
                 num3 = amount;
@@ -94,7 +98,7 @@ namespace WaveEngine.Framework.Animation
             else
             {
                 // This is slerp: theta is the angle between the two, and sin(theta) in the
-                // denominator is 0 when dot is exactly 1, which gives Infinity.
+                // denominator is nonzero here because dot is below 1.
                 double theta = Math.Acos((double)dot);
                 double invRoot = 1.0 / Math.Sin(theta);
                 // With theta = 90 degrees and amount 0.5 both weights are sin(45 degrees) / 1,
@@ -148,10 +152,14 @@ namespace WaveEngine.Framework.Animation
         /// <param name="result">The result.</param>
         public override void Add(ref Quaternion value1, ref Quaternion value2, float amount, ref Quaternion result)
         {
-            result.X = value2.X * value1.W + value2.W * value1.X + value2.Y * value1.Z - value2.Z * value1.Y * amount;
-            result.Y = value2.Y * value1.W + value2.W * value1.Y + value2.Z * value1.X - value2.X * value1.Z * amount;
-            result.Z = value2.Z * value1.W + value2.W * value1.Z + value2.X * value1.Y - value2.Y * value1.X * amount;
-            result.W = value2.W * value1.W + value2.X * value1.X + value2.Y * value1.Y + value2.Z * value1.Z;
+            Quaternion identity = new Quaternion { W = 1f };
+            Quaternion target = value2;
+            Quaternion scaled = new Quaternion();
+            this.Lerp(ref identity, ref target, amount, ref scaled);
+            result.X = scaled.X * value1.W + scaled.W * value1.X + scaled.Y * value1.Z - scaled.Z * value1.Y;
+            result.Y = scaled.Y * value1.W + scaled.W * value1.Y + scaled.Z * value1.X - scaled.X * value1.Z;
+            result.Z = scaled.Z * value1.W + scaled.W * value1.Z + scaled.X * value1.Y - scaled.Y * value1.X;
+            result.W = scaled.W * value1.W - scaled.X * value1.X - scaled.Y * value1.Y - scaled.Z * value1.Z;
         }
 
         /// <summary>Lerps the specified value1.</summary>
@@ -165,7 +173,7 @@ namespace WaveEngine.Framework.Animation
 
             float num2, num3;
 
-            if (Math.Abs(dot) > 1.0f)
+            if (Math.Abs(dot) > 1.0f || dot == 1.0f)
             {
                 num2 = 1f - amount;
                 num3 = amount;
