@@ -305,7 +305,7 @@ namespace WaveEngine.Framework
             // it, so the Add calls below do not meet keys left from an earlier cycle.
             this.callbacks = this.callbacks ?? new Dictionary<DependencyProperty, PropertyChangedCallback>();
 
-            FieldInfo[] properties = IntrospectionExtensions.GetTypeInfo(this.GetType()).DeclaredFields.Where(p => p.IsPublic || p.IsStatic).ToArray();
+            FieldInfo[] properties = IntrospectionExtensions.GetTypeInfo(this.GetType()).DeclaredFields.Where(p => p.IsStatic && p.FieldType == typeof(DependencyProperty)).ToArray();
 
             foreach (var propertyInfo in properties)
             {
