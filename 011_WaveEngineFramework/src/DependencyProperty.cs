@@ -171,7 +171,7 @@ namespace WaveEngine.Framework
             {
                 if (ReflectionHelper.IsValueType(propertyType))
                 {
-                    if (!ReflectionHelper.IsGenericType(propertyType) || propertyType.GetGenericTypeDefinition() != null)
+                    if (!ReflectionHelper.IsGenericType(propertyType) || propertyType.GetGenericTypeDefinition() != typeof(Nullable<>))
                     {
                         return false;
                     }
