@@ -34,9 +34,9 @@ namespace WaveEngine.Framework.Graphics
         protected internal override void SetDevice()
         {
             this.renderState.CullMode = CullMode.None;
-            // Depth is neither read nor written, so additive items blend over everything in draw
-            // order.
-            this.renderState.DepthMode = DepthMode.None;
+            // Depth is read but not written, so additive items are hidden behind solid geometry
+            // and blend over each other in draw order.
+            this.renderState.DepthMode = DepthMode.Read;
             this.renderState.BlendMode = BlendMode.Additive;
             this.renderState.FillMode = this.FillMode;
             // Anisotropy is fixed at level two for this layer.
