@@ -36,8 +36,8 @@ namespace WaveEngine.Framework.Graphics
             // Point sampling with clamped addressing is set only for this layer among those shown.
             this.renderState.SamplerMode = AddressMode.PointClamp;
             this.renderState.CullMode = CullMode.None;
-            // With depth off, alpha items are blended in draw order rather than by depth.
-            this.renderState.DepthMode = DepthMode.None;
+            // With depth read-only, alpha items are depth tested but blended in draw order without writing depth.
+            this.renderState.DepthMode = DepthMode.Read;
             this.renderState.FillMode = this.FillMode;
             this.renderState.MaxAnisotropy = AnisotropyLevel.Two;
         }
