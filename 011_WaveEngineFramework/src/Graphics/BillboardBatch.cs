@@ -307,10 +307,11 @@ namespace WaveEngine.Framework.Graphics
                 this.Initialize();
             }
 
-            // The queue doubles when it is full, starting from 2048.
-            if (this.BillboardQueueCount >= this.BillboardQueue.Length)
+            // The vertex array, mesh and shared index buffer hold 2048 billboards, so further
+            // billboards in the same frame are not queued.
+            if (this.BillboardQueueCount >= MaxBatchBillboards)
             {
-                Array.Resize(ref this.BillboardQueue, this.BillboardQueue.Length * 2);
+                return;
             }
 
             unsafe
