@@ -193,9 +193,9 @@ namespace WaveEngine.Framework.Graphics
 
             // configure states
             this.RenderManager.GraphicsDevice.RenderState.DepthStencilState = DepthStencilStates.Write;
-            // Front faces are culled during the G-buffer pass. ClearState later restores back-face
+            // Back faces are culled during the G-buffer pass. ClearState later restores back-face
             // culling for the forward pass.
-            this.RenderManager.GraphicsDevice.RenderState.RasterizerState = RasterizerStates.CullFront;
+            this.RenderManager.GraphicsDevice.RenderState.RasterizerState = RasterizerStates.CullBack;
             this.RenderManager.GraphicsDevice.RenderState.BlendState = BlendStates.Opaque;
 
             // render GBuffer information for deferred renderlayers
@@ -389,8 +389,8 @@ namespace WaveEngine.Framework.Graphics
                 this.RenderManager.GraphicsDevice.RenderTargets.SetRenderTarget(new RenderTarget[] { this.RenderManager.ActiveRenderTarget });
             }
 
-            // The forward pass reads depth but does not write it.
-            this.RenderManager.GraphicsDevice.RenderState.DepthStencilState = DepthStencilStates.Read;
+            // The forward pass reads and writes depth.
+            this.RenderManager.GraphicsDevice.RenderState.DepthStencilState = DepthStencilStates.Write;
             this.RenderManager.GraphicsDevice.RenderState.RasterizerState = RasterizerStates.CullBack;
             this.RenderManager.GraphicsDevice.RenderState.BlendState = BlendStates.Opaque;
 
