@@ -558,6 +558,8 @@ namespace WaveEngine.Framework.Graphics
             set
             {
                 this.farPlane = value;
+                this.dirtyProjection = true;
+                this.dirtyViewProjection = true;
             }
         }
 
@@ -580,6 +582,8 @@ namespace WaveEngine.Framework.Graphics
             set
             {
                 this.nearPlane = value;
+                this.dirtyProjection = true;
+                this.dirtyViewProjection = true;
             }
         }
 
