@@ -403,6 +403,9 @@ namespace WaveEngine.Framework.Graphics
                     float backBufferHeight;
 
                     manager.GetVirtualScreenManagerProperties(this.renderTarget.Width, this.renderTarget.Height, out virtualWidth, out virtualHeight, out backBufferWidth, out backBufferHeight, out left, out right, out top, out bottom);
+
+                    this.viewportWidth = this.renderTarget.Width * this.viewport.Width;
+                    this.viewportHeight = this.renderTarget.Height * this.viewport.Height;
                 }
             }
             else
@@ -646,6 +649,11 @@ namespace WaveEngine.Framework.Graphics
             {
                 this.Transform.OrientationChanged -= this.OnOrientationChanged;
                 this.Transform.ScaleChanged -= this.OnScaleChanged;
+            }
+
+            if (this.usedVirtualScreen != null)
+            {
+                this.usedVirtualScreen.OnRefresh -= this.OnVirtualScreenRefresh;
             }
         }
 
