@@ -57,6 +57,16 @@ namespace WaveEngine.Framework.Graphics
         /// </summary>
         private static int semiCirclePoints;
 
+        /// <summary>
+        /// Radius used to build the cached semicircle points.
+        /// </summary>
+        private static float semicircleRadius;
+
+        /// <summary>
+        /// Length used to build the cached semicircle points.
+        /// </summary>
+        private static float semicircleLength;
+
         #endregion
 
         #region Fields
@@ -470,11 +480,13 @@ namespace WaveEngine.Framework.Graphics
         public void DrawParabole(ref Vector3 translateVector, float xAngle, float yAngle, ref Matrix transform, ref Color color, ref float radius, ref float lenght)
         {
             // If we don't have sphere data to draw the semicircle, we create it.
-            if (unitSemicircle == null)
+            if (unitSemicircle == null || semicircleRadius != radius || semicircleLength != lenght)
             {
-                // The semicircle points are built once, from the radius and length of the first
-                // call. Later calls reuse those points, whatever radius and length they pass.
+                // The semicircle points are rebuilt whenever the radius or length differs from
+                // the ones used to build the cached points.
                 InitializeSemicircle(ref radius, ref lenght);
+                semicircleRadius = radius;
+                semicircleLength = lenght;
             }
 
             Matrix semicircleMatrix = Matrix.Identity;
@@ -977,9 +989,9 @@ namespace WaveEngine.Framework.Graphics
             // axes.
             Vector3 position = transform.Translation;
             Vector3 target = position + (transform.Forward * size);
-            this.DrawLine(ref position, ref target, ref xAxisColor);
-            target = position + (transform.Right * size);
             this.DrawLine(ref position, ref target, ref zAxisColor);
+            target = position + (transform.Right * size);
+            this.DrawLine(ref position, ref target, ref xAxisColor);
             target = position + (transform.Up * size);
             this.DrawLine(ref position, ref target, ref yAxisColor);
         }
@@ -997,11 +1009,11 @@ namespace WaveEngine.Framework.Graphics
                 }
 
                 // A batch built from a GraphicsDevice has no render manager, so it always returns
-                // here. Returning before NumOfLines is reset keeps the queued lines, and the next
-                // frame's lines are appended after them.
+                // here. NumOfLines is reset before returning, so the next frame starts at slot 0.
                 var camera = renderManager != null ? renderManager.CurrentDrawingCamera3D : null;
                 if (camera == null)
                 {
+                    this.NumOfLines = 0;
                     return;
                 }
 
