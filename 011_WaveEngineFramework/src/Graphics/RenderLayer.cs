@@ -412,7 +412,7 @@ namespace WaveEngine.Framework.Graphics
 
             for (int i = 0; i < this.deferredRenderCommandCount; i++)
             {
-                var indirectIndex = this.deferredRenderCommands[this.renderCommandLookupIndices[i]];
+                var indirectIndex = this.deferredRenderCommands[i];
 
                 var material = this.RenderCommands[indirectIndex].Material as DeferredMaterial;
                 material.DeferredLightingPass = deferredPass;
