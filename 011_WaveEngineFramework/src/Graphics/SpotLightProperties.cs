@@ -150,6 +150,7 @@ namespace WaveEngine.Framework.Graphics
         /// <returns>True if the light bounding sphere intersects the camera frustum</returns>
         public override bool CameraFrustumIntersection(Camera camera)
         {
+            this.BoundingSphere.Center = this.transform.Position;
             return camera.BoundingFrustum.Intersects(this.BoundingSphere);
         }
 
