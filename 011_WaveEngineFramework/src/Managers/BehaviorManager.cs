@@ -103,9 +103,9 @@ namespace WaveEngine.Framework.Managers
                 throw new ArgumentNullException("behavior");
             }
 
-            // Removal requires every family bit to be supported, a stricter test than AddBehavior
-            // uses.
-            if ((behavior.Family & supportedBehaviors) != behavior.Family)
+            // Removal uses the same family test as AddBehavior: one overlapping family bit is
+            // enough.
+            if ((behavior.Family & supportedBehaviors) == 0)
             {
                 return;
             }
