@@ -885,8 +885,9 @@ namespace WaveEngine.Framework.Managers
 
             // LayerIndex is cached on the material and is only valid until layers are inserted or
             // removed; an insert shifts every later index, so the cache is recomputed whenever
-            // LayerListChanged is set or the cache is unset (negative).
-            if (this.LayerListChanged || material.LayerIndex < 0)
+            // LayerListChanged is set, the cache is unset (negative), or the cached index no longer
+            // points at a layer with the material's LayerId.
+            if (this.LayerListChanged || material.LayerIndex < 0 || material.LayerIndex >= this.LayerList.Count || this.LayerList[material.LayerIndex].Id != material.LayerId)
             {
                 material.LayerIndex = this.FindLayerIndex(material.LayerId);
             }
