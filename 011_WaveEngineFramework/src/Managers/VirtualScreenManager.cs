@@ -380,12 +380,12 @@ namespace WaveEngine.Framework.Managers
 
             if (this.enabled)
             {
-                // The scale is applied first and then the translation by the negative top-left
-                // edge, following the operand order in Multiply.
+                // The translation by the negative top-left edge is applied first and then the
+                // scale, following the operand order in Multiply.
                 Matrix scale = Matrix.CreateScale(new Vector3(this.ratioX, this.ratioY, 1));
                 Matrix translation = Matrix.CreateTranslation(new Vector3(-this.leftEdge, -this.topEdge, 0));
 
-                Matrix.Multiply(ref scale, ref translation, out this.screenToVirtualTransform);
+                Matrix.Multiply(ref translation, ref scale, out this.screenToVirtualTransform);
             }
             else
             {
