@@ -638,7 +638,7 @@ namespace WaveEngine.Framework.Models.Entities
                 var entityDict = this.GetComponentsDictionary(this.entity.Components);
                 var originalEntityDict = this.GetComponentsDictionary(originalEntityModel.Components);
 
-                var componentTypes = this.Components.Select(c => c.GetType()).Distinct().ToDictionary(x => x.FullName, x => x);
+                var componentTypes = originalEntityModel.Components.Select(c => c.GetType()).Distinct().ToDictionary(x => x.FullName, x => x);
 
                 // Add null entries in removed components
                 foreach (var component in this.RemovedComponents)
@@ -649,10 +649,12 @@ namespace WaveEngine.Framework.Models.Entities
 
                     Component toBeRemoved = null;
 
-                    // Removed entries are parsed against types still present. Once every component
-                    // of a removed type is gone, that type resolves to null.
-                    var originalComponentList = originalEntityDict[componentType];
-                    if (originalComponentList.Count() > index)
+                    // Removed entries are parsed against the types of the source prefab, so a type
+                    // whose every component was removed still resolves.
+                    List<Component> originalComponentList;
+                    if (componentType != null
+                        && originalEntityDict.TryGetValue(componentType, out originalComponentList)
+                        && originalComponentList.Count() > index)
                     {
                         toBeRemoved = originalComponentList.ElementAt(index);
                     }
@@ -661,6 +663,11 @@ namespace WaveEngine.Framework.Models.Entities
                     {
                         // A null placeholder is inserted where a removed prefab component was, so
                         // the remaining components line up with the prefab's order by index.
+                        if (!entityDict.ContainsKey(componentType))
+                        {
+                            entityDict[componentType] = new List<Component>();
+                        }
+
                         entityDict[componentType].Insert(index, null);
                     }
                 }
@@ -675,13 +682,17 @@ namespace WaveEngine.Framework.Models.Entities
                         var oeComponents = originalEntityDict[type];
                         int originaIindex = 0;
 
-                        // The original index advances only for prefab-origin components, so
-                        // user-added ones and removal placeholders do not shift the pairing.
+                        // The original index advances for prefab-origin components and removal
+                        // placeholders, so user-added ones do not shift the pairing.
                         for (int i = 0; i < eComponents.Count; i++)
                         {
                             var c = eComponents[i];
 
-                            if (c != null && !this.AdditionalComponents.Contains(c))
+                            if (c == null)
+                            {
+                                originaIindex++;
+                            }
+                            else if (!this.AdditionalComponents.Contains(c))
                             {
                                 var oc = oeComponents[originaIindex];
                                 this.CheckComponentChanges(c, oc, originaIindex);
