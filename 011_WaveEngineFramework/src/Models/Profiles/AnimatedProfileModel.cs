@@ -18,6 +18,7 @@ namespace WaveEngine.Framework.Models.Profiles
         /// <summary>
         /// Gets or sets the animations.
         /// </summary>
+        [DataMember]
         public List<AnimationModel> Animations { get; set; }
     }
 }
