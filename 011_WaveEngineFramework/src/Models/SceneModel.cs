@@ -56,8 +56,9 @@ namespace WaveEngine.Framework.Models
             SceneModel copy = null;
             var serializer = SerializerFactory.GetSerializer<SceneModel>();
 
-            // The serialized form is cached on first call and reused, so later changes to this
-            // instance are not reflected in copies made afterwards.
+            // The serialized form is rebuilt on every call, so later changes to this
+            // instance are reflected in copies made afterwards.
+            this.jsonSceneModel = null;
             if (this.jsonSceneModel == null)
             {
                 using (var currentModelStream = new MemoryStream())
