@@ -22,6 +22,8 @@ namespace WaveEngine.Framework.Physics2D
         private Vector2 internalCenter;
         private float cachedRotation;
         private Vector2 originToCenter;
+        private Vector2 cachedSize;
+        private Vector2 cachedOrigin;
         /// <summary>
         /// Half of the larger scaled side of the transform rectangle, recomputed every Update.
         /// </summary>
@@ -131,9 +133,8 @@ namespace WaveEngine.Framework.Physics2D
             if (precise)
             {
                 Vector2[] points = rectangle.GetPoints();
-                // The precise path passes internalRadio without the radius factor, so it matches
-                // CircleRadius only when radius is 0.5.
-                return Collider2D.TestRectCircleIntersection(points, ref this.internalCenter, this.internalRadio);
+                // The precise path uses the same radius as CircleRadius.
+                return Collider2D.TestRectCircleIntersection(points, ref this.internalCenter, this.internalRadio * this.radius * 2);
             }
             else
             {
@@ -255,11 +256,14 @@ namespace WaveEngine.Framework.Physics2D
             this.position.X = this.Transform2D.Rectangle.X + this.Transform2D.X + this.ShapeCenter.X;
             this.position.Y = this.Transform2D.Rectangle.Y + this.Transform2D.Y + this.ShapeCenter.Y;
 
-            // The offset from origin to center is recomputed only when rotation changes; a change
-            // to size or origin alone keeps the old offset until the next rotation change.
-            if (this.cachedRotation != this.Transform2D.Rotation)
+            // The offset from origin to center is recomputed when rotation, size or origin changes.
+            if (this.cachedRotation != this.Transform2D.Rotation
+                || this.cachedSize.X != w || this.cachedSize.Y != h
+                || this.cachedOrigin.X != this.Transform2D.Origin.X || this.cachedOrigin.Y != this.Transform2D.Origin.Y)
             {
                 this.cachedRotation = this.Transform2D.Rotation;
+                this.cachedSize = new Vector2(w, h);
+                this.cachedOrigin = this.Transform2D.Origin;
 
                 float ox = this.Transform2D.Origin.X;
                 float oy = this.Transform2D.Origin.Y;
