@@ -453,10 +453,9 @@ namespace WaveEngine.Framework.Physics2D
             }
             else
             {
-                // The imprecise path ignores the rectangle argument and tests the collider's
-                // bounding box against the platform screen rectangle.
+                // The imprecise path tests the collider's bounding box against the given rectangle.
                 RectangleF bounding = this.GetAABBInScreenSpace();
-                return bounding.Intersects(this.platform.ScreenRectangle);
+                return bounding.Intersects(rectangle);
             }
         }
 
