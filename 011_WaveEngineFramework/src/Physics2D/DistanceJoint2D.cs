@@ -134,10 +134,10 @@ namespace WaveEngine.Framework.Physics2D
             Graphics.Transform2D transformA = this.rigidBody.Transform2D;
             Graphics.Transform2D transformB = this.connectedBody.Transform2D;
 
-            // The anchors are scaled and placed along the transform's world right and up axes; the
-            // connected anchor is not scaled by its body's scale.
+            // The anchors are scaled and placed along the transform's world right and up axes; each
+            // anchor is scaled by its own body's scale.
             Vector2 posA = transformA.Position + (this.anchor.X * transformA.Scale.X) * transformA.WorldTransform.Right.ToVector2() + (this.anchor.Y * transformA.Scale.Y) * transformA.WorldTransform.Up.ToVector2();
-            Vector2 posB = transformB.Position + (this.connectedAnchor.X) * transformB.WorldTransform.Right.ToVector2() + (this.connectedAnchor.Y) * transformB.WorldTransform.Up.ToVector2();
+            Vector2 posB = transformB.Position + (this.connectedAnchor.X * transformB.Scale.X) * transformB.WorldTransform.Right.ToVector2() + (this.connectedAnchor.Y * transformB.Scale.Y) * transformB.WorldTransform.Up.ToVector2();
             return Vector2.Distance(posA, posB);
         }
     }
