@@ -232,6 +232,9 @@ namespace WaveEngine.Framework.Physics2D
 
         protected void RefreshConnectedEntity()
         {
+            this.connectedEntity = null;
+            this.connectedBody = null;
+
             if (!string.IsNullOrEmpty(this.connectedEntityPath))
             {
                 this.connectedEntity = EntityManager.Find(this.connectedEntityPath, this.Owner);
