@@ -560,8 +560,8 @@ namespace WaveEngine.Framework.Physics2D
 
                 bool hasNotEmptyPixel;
                 Vector2 pointBeingTested;
-                Vector2 moveRight = new Vector2(this.matrix.M11, this.matrix.M12);
-                Vector2 moveDown = new Vector2(this.matrix.M21, this.matrix.M22);
+                Vector2 moveRight = new Vector2(this.matrix.M11 * xScale, this.matrix.M12 * xScale);
+                Vector2 moveDown = new Vector2(this.matrix.M21 * yScale, this.matrix.M22 * yScale);
                 Vector2 firstColumn = new Vector2(this.matrix.M41, this.matrix.M42);
                 for (int y1 = 0; y1 < yTexture; y1++)
                 {
