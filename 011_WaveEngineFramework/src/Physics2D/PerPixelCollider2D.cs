@@ -265,8 +265,8 @@ namespace WaveEngine.Framework.Physics2D
             Matrix.Invert(ref this.matrix, out inverse);
             Vector2.Transform(ref point, ref inverse, out point);
 
-            int imageIndexX = (int)point.X;
-            int imageIndexY = (int)point.Y;
+            int imageIndexX = (int)(point.X * this.texture.Width / this.Transform2D.Rectangle.Width);
+            int imageIndexY = (int)(point.Y * this.texture.Height / this.Transform2D.Rectangle.Height);
             // The index is computed before the range check, so X and Y are also checked on their
             // own. With width 10, the point (12, 1) gives index 22, which is inside a 10x5 array
             // but points at a texel on another row.
@@ -383,6 +383,11 @@ namespace WaveEngine.Framework.Physics2D
 
             if (collider is PerPixelCollider2D)
             {
+                if (!(collider as PerPixelCollider2D).isReady)
+                {
+                    return false;
+                }
+
                 PerPixelCollider2D ppcA = null;
                 PerPixelCollider2D ppcB = null;
 
@@ -763,10 +768,10 @@ namespace WaveEngine.Framework.Physics2D
 
                 bool aPix;
                 Vector2 aPos, yStep, xStep, pos;
-                yStep.X = this.matrix.M11;
-                yStep.Y = this.matrix.M12;
-                xStep.X = this.matrix.M21;
-                xStep.Y = this.matrix.M22;
+                yStep.X = this.matrix.M11 * unitToPixelWidthA;
+                yStep.Y = this.matrix.M12 * unitToPixelWidthA;
+                xStep.X = this.matrix.M21 * unitToPixelHeightA;
+                xStep.Y = this.matrix.M22 * unitToPixelHeightA;
                 pos.X = this.matrix.M41;
                 pos.Y = this.matrix.M42;
 
