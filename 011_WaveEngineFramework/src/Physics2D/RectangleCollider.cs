@@ -50,6 +50,16 @@ namespace WaveEngine.Framework.Physics2D
         private float cachedRotation;
 
         /// <summary>
+        /// The size used for the cached origin to center distance.
+        /// </summary>
+        private Vector2 cachedSize;
+
+        /// <summary>
+        /// The origin used for the cached origin to center distance.
+        /// </summary>
+        private Vector2 cachedOrigin;
+
+        /// <summary>
         /// Distance from origin to center.
         /// </summary>
         /// <remarks>
@@ -145,12 +155,11 @@ namespace WaveEngine.Framework.Physics2D
             if (transform2D.Rotation == 0.0f)
             {
                 RectangleF fatRectangle = new RectangleF();
-                // The origin is a 0..1 fraction of the unscaled width; with X = 100, origin 0.5
+                // The origin is a 0..1 fraction of the scaled width; with X = 100, origin 0.5
                 // and width 40 the left edge is 100 - 20 = 80, plus the rectangle's own X.
-                fatRectangle.X = transform2D.Rectangle.X + (transform2D.X - transform2D.Origin.X * transform2D.Rectangle.Width);
-                fatRectangle.Y = transform2D.Rectangle.Y + (transform2D.Y - transform2D.Origin.Y * transform2D.Rectangle.Height);
-                // Only width and height are scaled; the origin offset above uses the unscaled
-                // size.
+                fatRectangle.X = transform2D.Rectangle.X + (transform2D.X - transform2D.Origin.X * transform2D.Rectangle.Width * transform2D.XScale);
+                fatRectangle.Y = transform2D.Rectangle.Y + (transform2D.Y - transform2D.Origin.Y * transform2D.Rectangle.Height * transform2D.YScale);
+                // Width, height and the origin offset above all use the scaled size.
                 fatRectangle.Width = transform2D.Rectangle.Width * transform2D.XScale;
                 fatRectangle.Height = transform2D.Rectangle.Height * transform2D.YScale;
                 bool result = fatRectangle.Intersects(rectangle);
@@ -241,16 +250,16 @@ namespace WaveEngine.Framework.Physics2D
                 if (transform2D.Rotation == 0 && transform2D2.Rotation == 0)
                 {
                     RectangleF fatRect = new RectangleF();
-                    // Unlike the rectangle overload, this box leaves out Rectangle.X and
+                    // Like the rectangle overload, this box includes Rectangle.X and
                     // Rectangle.Y.
-                    fatRect.X = transform2D.X - transform2D.Origin.X * transform2D.Rectangle.Width;
-                    fatRect.Y = transform2D.Y - transform2D.Origin.Y * transform2D.Rectangle.Height;
+                    fatRect.X = transform2D.Rectangle.X + (transform2D.X - transform2D.Origin.X * transform2D.Rectangle.Width * transform2D.XScale);
+                    fatRect.Y = transform2D.Rectangle.Y + (transform2D.Y - transform2D.Origin.Y * transform2D.Rectangle.Height * transform2D.YScale);
                     fatRect.Width = transform2D.Rectangle.Width * transform2D.XScale;
                     fatRect.Height = transform2D.Rectangle.Height * transform2D.YScale;
 
                     RectangleF fatRect2 = new RectangleF();
-                    fatRect2.X = transform2D2.X - transform2D2.Origin.X * transform2D2.Rectangle.Width;
-                    fatRect2.Y = transform2D2.Y - transform2D2.Origin.Y * transform2D2.Rectangle.Height;
+                    fatRect2.X = transform2D2.Rectangle.X + (transform2D2.X - transform2D2.Origin.X * transform2D2.Rectangle.Width * transform2D2.XScale);
+                    fatRect2.Y = transform2D2.Rectangle.Y + (transform2D2.Y - transform2D2.Origin.Y * transform2D2.Rectangle.Height * transform2D2.YScale);
                     fatRect2.Width = transform2D2.Rectangle.Width * transform2D2.XScale;
                     fatRect2.Height = transform2D2.Rectangle.Height * transform2D2.YScale;
 
@@ -399,11 +408,13 @@ namespace WaveEngine.Framework.Physics2D
             this.position.X = this.Transform2D.Rectangle.X + this.Transform2D.X + this.ShapeCenter.X;
             this.position.Y = this.Transform2D.Rectangle.Y + this.Transform2D.Y + this.ShapeCenter.Y;
 
-            // originToCenter depends on the size, yet it is recomputed only when the rotation
-            // changes, so a resize at a fixed rotation keeps the old offset.
-            if (this.cachedRotation != this.Transform2D.Rotation)
+            // originToCenter depends on the size, origin and rotation, so it is recomputed
+            // whenever any of them changes.
+            if (this.cachedRotation != this.Transform2D.Rotation || this.cachedSize != this.size || this.cachedOrigin != this.Transform2D.Origin)
             {
                 this.cachedRotation = this.Transform2D.Rotation;
+                this.cachedSize = this.size;
+                this.cachedOrigin = this.Transform2D.Origin;
 
                 float widthOrigin = this.Transform2D.Origin.X;
                 float heightOrigin = this.Transform2D.Origin.Y;
