@@ -381,9 +381,8 @@ namespace WaveEngine.Framework.Physics2D
         /// <param name="angle">The angle.</param>
         public void ResetPosition(Vector2 worldPosition, float angle = 0)
         {
-            // The angle argument is ignored; the body keeps the transform's current rotation, and
-            // both velocities are zeroed.
-            this.rigidBody.SetTransform(worldPosition, this.Transform2D.Rotation);
+            // The body takes the given position and angle, and both velocities are zeroed.
+            this.rigidBody.SetTransform(worldPosition, angle);
             this.rigidBody.LinearVelocity = WaveEngine.Common.Math.Vector2.Zero;
             this.rigidBody.AngularVelocity = 0;
         }
