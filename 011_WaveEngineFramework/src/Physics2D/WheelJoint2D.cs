@@ -191,9 +191,8 @@ namespace WaveEngine.Framework.Physics2D
             // The suspension defaults to 2 Hz with 0.7 damping.
             this.dampingRatio = 0.7f;
             this.frequencyHz = 2.0f;
-            // The 90 is written as-is into a field that the editor converter treats as radians, so
-            // it is not 90 degrees.
-            this.axisAngle = 90.0f;
+            // The axis defaults to a right angle, stored in radians as the editor converter expects.
+            this.axisAngle = (float)(Math.PI / 2);
         }
 
         /// <summary>
