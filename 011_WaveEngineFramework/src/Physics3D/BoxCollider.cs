@@ -255,7 +255,7 @@ namespace WaveEngine.Framework.Physics3D
             // checked.
             this.BoundingBoxInitialize();
 
-            if (this.positionDirty || this.internalPosition != this.Transform3D.Position)
+            if (this.positionDirty || this.internalPosition != this.Transform3D.Position || this.internalQuaternion != this.Transform3D.Orientation)
             {
                 this.positionDirty = false;
                 this.internalPosition = this.Transform3D.Position;
@@ -324,6 +324,7 @@ namespace WaveEngine.Framework.Physics3D
                 this.InitialBoundingBox = BoundingOrientedBox.CreateFromBoundingBox(this.Model.BoundingBox);
 
                 this.BoundingBox = this.InitialBoundingBox;
+                this.internalQuaternion = this.BoundingBox.Orientation;
                 this.localCenter = this.BoundingBox.Center;
                 this.halfExtent = this.BoundingBox.HalfExtent;
 
@@ -355,9 +356,10 @@ namespace WaveEngine.Framework.Physics3D
                 this.halfExtent.Y * 2f * this.Transform3D.Scale.Y * this.size.Y,
                 this.halfExtent.Z * 2f * this.Transform3D.Scale.Z * this.size.Z);
 
-            // The body offset uses only the scale matrix, not the full world transform that Update
-            // uses.
+            // The body offset uses the scale matrix and then the orientation, not the full world
+            // transform that Update uses.
             Vector3.Transform(ref this.InitialBoundingBox.Center, ref this.Transform3D.ScaleMatrix, out this.localCenter);
+            this.localCenter = Vector3.Transform(this.localCenter, Matrix.CreateFromQuaternion(this.Transform3D.Orientation));
             Vector3 pos = new Vector3(
                 this.center.X + this.Transform3D.Position.X + this.localCenter.X,
                 this.center.Y + this.Transform3D.Position.Y + this.localCenter.Y,
