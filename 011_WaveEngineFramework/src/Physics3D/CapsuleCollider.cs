@@ -525,10 +525,10 @@ namespace WaveEngine.Framework.Physics3D
 
         private void CalculateHalfExtent()
         {
-            // The Y extent starts as Length + Radius and is then divided by (2 + Radius), e.g.
-            // Length 1 and Radius 0.5 give 1.5 / 2.5 = 0.6.
-            this.halfExtent = new Vector3(this.Radius, this.Length + this.Radius, this.Radius);
-            this.halfExtent.Y = this.halfExtent.Y / (2.0f + this.Radius);
+            // The Y extent starts as Length and is then halved, e.g.
+            // Length 1 gives 1 / 2 = 0.5.
+            this.halfExtent = new Vector3(this.Radius, this.Length, this.Radius);
+            this.halfExtent.Y = this.halfExtent.Y / 2.0f;
         }
 
         /// <summary>
