@@ -300,9 +300,9 @@ namespace WaveEngine.Framework.Physics3D
 
                 if (this.AutoConfigureConnected)
                 {
-                    // Operands are ordered differently from the fixed and six-degree-of-freedom
+                    // Operands are ordered as in the fixed and six-degree-of-freedom
                     // joints; the product order decides which transform applies first.
-                    Matrix conversion = this.connectedBody.Transform3D.WorldInverseTransform * this.transform3D.WorldTransform;
+                    Matrix conversion = this.transform3D.WorldTransform * this.connectedBody.Transform3D.WorldInverseTransform;
                     this.connectedAnchor = Vector3.Transform(this.anchor, conversion);
                     this.connectedAxis = Vector3.TransformNormal(this.axis, conversion);
                 }
