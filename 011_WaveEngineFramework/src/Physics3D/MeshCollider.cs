@@ -160,6 +160,9 @@ namespace WaveEngine.Framework.Physics3D
                 // Bounding
                 this.InitialBoundingBox = BoundingOrientedBox.CreateFromBoundingBox(this.Model.BoundingBox);
                 this.boundingBox = this.InitialBoundingBox;
+                this.positionDirty = true;
+                this.scaleDirty = true;
+                this.internalQuaternion = default(Quaternion);
 
                 this.boundingInitialized = true;
             }
@@ -176,7 +179,7 @@ namespace WaveEngine.Framework.Physics3D
             {
                 this.positionDirty = false;
                 this.internalPosition = this.Transform3D.Position;
-                this.boundingBox.Center = Vector3.Transform(this.InitialBoundingBox.Center, this.Transform3D.LocalTransform);
+                this.boundingBox.Center = Vector3.Transform(this.InitialBoundingBox.Center, this.Transform3D.WorldTransform);
             }
 
             // Scale is compared against LocalScale, so the box half extent follows the local scale
