@@ -156,7 +156,10 @@ namespace WaveEngine.Framework.Physics3D
                 // top of it by RefreshShapeDimensions.
                 for (var i = 0; i < this.colliders.Length; i++)
                 {
-                    this.colliders[i].LocalScaling = this.transform3D.Scale;
+                    if (this.colliders[i] != null)
+                    {
+                        this.colliders[i].LocalScaling = this.transform3D.Scale;
+                    }
                 }
 
                 // This comes last because it needs the colliders array already filled.
@@ -211,6 +214,17 @@ namespace WaveEngine.Framework.Physics3D
         /// <param name="e">The <see cref="EventArgs"/> instance containing the event data.</param>
         private void OnScaleChanged(object sender, EventArgs e)
         {
+            if (this.colliders != null)
+            {
+                for (var i = 0; i < this.colliders.Length; i++)
+                {
+                    if (this.colliders[i] != null)
+                    {
+                        this.colliders[i].LocalScaling = this.transform3D.Scale;
+                    }
+                }
+            }
+
             this.RefreshShapeDimensions();
         }
 
