@@ -115,9 +115,9 @@ namespace WaveEngine.Framework.Physics3D
 
                 if (this.connectedBody != null)
                 {
-                    // Unlike pivot A and FillJointDef, this value is passed without the connected
+                    // As with pivot A and FillJointDef, this value is multiplied by the connected
                     // body's scale.
-                    this.joint.LocalAnchorB = this.connectedAnchor;
+                    this.joint.LocalAnchorB = this.connectedAnchor * this.connectedBody.Transform3D.Scale;
                 }
             }
         }
