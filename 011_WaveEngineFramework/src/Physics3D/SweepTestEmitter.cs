@@ -83,9 +83,8 @@ namespace WaveEngine.Framework.Physics3D
             if (this.All)
             {
                 var results = new List<HitResult3D>();
-                // Unlike the single-hit branch, this passes the raw forward vector rather than the
-                // normalized copy.
-                this.collider.SweepTestAll(this.transform.WorldTransform.Forward, this.Distance, results, this.Mask);
+                // Like the single-hit branch, this passes the normalized copy of the forward vector.
+                this.collider.SweepTestAll(forward, this.Distance, results, this.Mask);
                 
                 foreach (var hit in results)
                 {
@@ -103,7 +102,7 @@ namespace WaveEngine.Framework.Physics3D
             var lineColor = Color.Black;
             var layer = this.RenderManager.FindLayer(DefaultLayers.Opaque);
             var lineBatch = layer.LineBatch3D;
-            lineBatch.DrawLine(this.transform.Position, this.transform.Position + (this.transform.WorldTransform.Forward * this.Distance), lineColor);
+            lineBatch.DrawLine(this.transform.Position, this.transform.Position + (forward * this.Distance), lineColor);
         }
 
         /// <summary>
