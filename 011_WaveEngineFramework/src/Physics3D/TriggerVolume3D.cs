@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 using WaveEngine.Common.Attributes;
 using WaveEngine.Framework.Graphics;
@@ -99,9 +100,9 @@ namespace WaveEngine.Framework.Physics3D
         {
             base.DeleteDependencies();
             
-            foreach(Lens lens in lenses)
+            foreach(Lens lens in new List<Lens>(lenses))
             {
-                if (!lenses.Contains(lens))
+                if (!Owner.Components.Contains(lens))
                 {
                     this.RemoveLens(lens);
                 }
