@@ -143,12 +143,14 @@ namespace WaveEngine.Framework.Services
         }
 
         /// <summary>
-        /// This does not clear the cached buffers. A later bind of the same static buffer is still
-        /// skipped.
+        /// This also clears the cached buffers, so a later bind of the same static buffer reaches
+        /// the platform.
         /// </summary>
         public void UnsetBuffers()
         {
             this.graphics.UnsetBuffers();
+            this.cachedVertexBuffer = null;
+            this.cachedIndexBuffer = null;
         }
 
         /// <summary>
