@@ -247,7 +247,7 @@ namespace WaveEngine.Common.Serialization
                 }
             }
 
-            // Iterates a snapshot because the loop below adds and removes entries in the
+            // Iterates a snapshot because the loop below adds entries to the
             // dictionary.
             var assembliesToIterate = SkipReferencedAssemblies ? new List<Assembly>() : assemblies.Values.ToList();
             foreach (var assembly in assembliesToIterate)
@@ -267,9 +267,9 @@ namespace WaveEngine.Common.Serialization
                     }
                     catch (Exception)
                     {
-                        // If any reference fails to load, the referencing assembly itself is
-                        // dropped, even when other references loaded.
-                        assemblies.Remove(assembly.FullName);
+                        // A reference that fails to load is skipped; the referencing assembly
+                        // and its other references are kept.
+                        continue;
                     }
                 }
             }
