@@ -162,11 +162,12 @@ namespace WaveEngine.Framework.Services
 
             Timer timer;
             bool changeScene = false;
-            // An active timer with the same name that is not pending deletion is reused in place.
-            // Its countdown restarts from the new interval. A timer already marked for deletion is
-            // not revived; a fresh one is queued instead. Update removes the old entry by name
-            // before adding the queue, so that swap does not throw within one frame.
-            if (this.activeTimers.TryGetValue(name, out timer) && !timer.MarkedToDelete)
+            // An active or queued timer with the same name that is not pending deletion is reused
+            // in place. Its countdown restarts from the new interval. A timer already marked for
+            // deletion is not revived; a fresh one is queued instead. Update removes the old entry
+            // by name before adding the queue, so that swap does not throw within one frame.
+            if ((this.activeTimers.TryGetValue(name, out timer) && !timer.MarkedToDelete)
+                || (timer = this.addTimers.Find(t => t.Name == name)) != null)
             {
                 // Moving a reused timer to a different scene, or from or to no scene, removes it
                 // from the old scene list first. It is re-added to the new list below.
@@ -384,7 +385,8 @@ namespace WaveEngine.Framework.Services
                 throw new ArgumentNullException("scene");
             }
 
-            // Only the timers listed for this scene are marked. The scene entry is then removed,
+            // Only the timers listed for this scene are marked, or dropped from the queue if not
+            // yet active. The scene entry is then removed,
             // so repeated calls or a later deactivation find nothing.
             lock (this.deletedTimers)
             {
@@ -393,7 +395,7 @@ namespace WaveEngine.Framework.Services
                 {
                     foreach (Timer item in timers)
                     {
-                        if (item.Scene == scene)
+                        if (item.Scene == scene && !this.addTimers.Remove(item))
                         {
                             item.MarkedToDelete = true;
                             this.deletedTimers.Add(item);
