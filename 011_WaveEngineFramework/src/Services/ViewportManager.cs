@@ -678,12 +678,10 @@ namespace WaveEngine.Framework.Services
             this.bottomEdge = this.viewportHeight + vMargin;
 
             // The scale uses the same screen-per-virtual ratios as the Translate methods, and the
-            // translation uses the negated virtual edges.
+            // translation uses the negated virtual edges; it is applied first, as in Translate.
             var scaleMatrix = Matrix.CreateScale(new Vector3(this.ratioX, this.ratioY, 1));
             var translateMatrix = Matrix.CreateTranslation(new Vector3(-this.leftEdge, -this.topEdge, 0));
-            Matrix.Multiply(ref scaleMatrix, ref translateMatrix, out this.screenToVirtualTransform);
-
-            this.screenToVirtualTransform = scaleMatrix;
+            Matrix.Multiply(ref translateMatrix, ref scaleMatrix, out this.screenToVirtualTransform);
 
             // Listeners are told after every recalculation, including each screen resize, and they
             // receive this manager as the event argument.
