@@ -114,7 +114,7 @@ namespace WaveEditor.GTK.Controls
             {
                 // Areas narrower or shorter than twice Padding give a negative inner width or
                 // height.
-                this.innerArea = GetInnerPaintArea(args.Event.Area);
+                this.innerArea = GetInnerPaintArea(new Gdk.Rectangle(0, 0, this.drawingCanvas.Allocation.Width, this.drawingCanvas.Allocation.Height));
                 DrawGridLines(context);
                 this.UpdateManagerReferences(context);
             }
