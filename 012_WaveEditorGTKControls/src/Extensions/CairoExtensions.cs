@@ -14,7 +14,7 @@ namespace WaveEditor.GTK.Controls.Extensions
         /// <summary>
         /// The three-argument Cairo.Color constructor gives an opaque colour.
         /// </summary>
-        public static Cairo.Color ToCairoColor(this Gdk.Color color) => new Cairo.Color(color.Red / 255d, color.Green / 255d, color.Blue / 255d);
+        public static Cairo.Color ToCairoColor(this Gdk.Color color) => new Cairo.Color(color.Red / 65535d, color.Green / 65535d, color.Blue / 65535d);
 
         /// <summary>
         /// color is passed by value, so the caller's colour is unchanged and only the returned copy
