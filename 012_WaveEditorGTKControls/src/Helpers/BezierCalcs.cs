@@ -29,7 +29,7 @@ namespace WaveEditor.GTK.Controls.Helpers
 
             // Of the up to three points at this X, picks the one whose Y is within 0.1 of the
             // given point.
-            KeyValuePair<Cairo.PointD, double>? parameter = pointsAndTs.FirstOrDefault(p => Math.Abs(p.Key.Y - point.Y) < 0.1);
+            KeyValuePair<Cairo.PointD, double>? parameter = pointsAndTs.Select(p => (KeyValuePair<Cairo.PointD, double>?)p).FirstOrDefault(p => Math.Abs(p.Value.Key.Y - point.Y) < 0.1);
 
             if (parameter.HasValue)
             {
@@ -75,7 +75,9 @@ namespace WaveEditor.GTK.Controls.Helpers
 
             var yCoefficients = this.GetCubicBezierCoefficients(TargetCoordinate.Y);
 
-            var rootsArray = new[] { roots.Item1, roots.Item2, roots.Item3 };
+            var rootsArray = xCoefficients.Item1 == 0
+                ? GetQuadraticRealRoots(this.curve.StartPoint.Point.X - x, xCoefficients.Item3, xCoefficients.Item2)
+                : new[] { roots.Item1, roots.Item2, roots.Item3 };
 
             // Iterate through all the roots
             for (int i = 0; i < 3; i++)
@@ -122,6 +124,21 @@ namespace WaveEditor.GTK.Controls.Helpers
             var n2 = 3 * (c - b) - n1;
 
             return new Tuple<double, double, double>(d - a - n1 - n2, n2, n1);
+        }
+
+        /// <summary>
+        /// Real roots of c2*t^2 + c1*t + c0 = 0, falling back to the linear case when c2 is zero.
+        /// Missing roots are NaN.
+        /// </summary>
+        private static double[] GetQuadraticRealRoots(double c0, double c1, double c2)
+        {
+            if (c2 == 0)
+            {
+                return new[] { -c0 / c1, double.NaN, double.NaN };
+            }
+
+            var sqrt = Math.Sqrt(c1 * c1 - 4 * c2 * c0);
+            return new[] { (-c1 + sqrt) / (2 * c2), (-c1 - sqrt) / (2 * c2), double.NaN };
         }
 
         private enum TargetCoordinate
