@@ -194,10 +194,17 @@ namespace WaveEditor.GTK.Controls
 
         /// <summary>
         /// Replaces the selection with those source items found in candidates, so candidates not in
-        /// ItemsSource are dropped and source order is kept.
+        /// ItemsSource are dropped and source order is kept; with no ItemsSource, candidates are kept as given.
         /// </summary>
         private void UpdateSelectedItems(IList candidates)
         {
+            if (this.itemsSource == null)
+            {
+                this.selectedItems = new ArrayList(candidates);
+                this.UpdateDisplayText();
+                return;
+            }
+
             int offset = this.GetShowNoneOrAllOffset();
 
             // Cleared before reading candidates; when candidates is this same list, as in the
