@@ -192,7 +192,7 @@ namespace WaveEditor.GTK.Controls
         {
             using (var context = Gdk.CairoHelper.Create(timelineCanvas.GdkWindow))
             {
-                ticksArea = GetTicksPaintArea(args.Event.Area);
+                ticksArea = GetTicksPaintArea(new Gdk.Rectangle(0, 0, timelineCanvas.Allocation.Width, timelineCanvas.Allocation.Height));
 
                 DrawSeletionMarks();
                 DrawTicks(args.Event.Area, context);
@@ -465,7 +465,8 @@ namespace WaveEditor.GTK.Controls
                     break;
 
                 // Label as seconds and hundredths, e.g. 2.5 s shows "2:50".
-                var label = TimeSpan.FromSeconds(time).ToString(@"%s\:ff");
+                var span = TimeSpan.FromSeconds(time);
+                var label = $"{(int)span.TotalSeconds}{span.ToString(@"\:ff")}";
                 DrawTickWithLabel(context, ticksArea, posX, Level1LineWidth, ticksArea.Height / 2, ticksArea.Height / 2.5, label);
 
                 relPosX = posX;
