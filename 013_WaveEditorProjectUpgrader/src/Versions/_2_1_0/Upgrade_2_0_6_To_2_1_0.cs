@@ -360,9 +360,8 @@ namespace WaveEditor.ProjectUpgrader.Versions._2_1_0
 
             foreach (var launchPlatform in this.launchersList)
             {
-                // The launcher list only ever holds "iOS", so this mapping has no effect. As a
-                // result the "IOS" branch in GetProfileByPlatform is never reached, and iOS gets
-                // the default formats.
+                // The launcher list only ever holds "iOS", so this mapping has no effect; the
+                // profile is written with the "iOS" spelling that the platform type reads.
                 var platform = launchPlatform == "IOS" ? "iOS" : launchPlatform;
                 profilesData += this.GetProfileByPlatform(platform) + "\n";
             }
@@ -614,8 +613,7 @@ namespace WaveEditor.ProjectUpgrader.Versions._2_1_0
             valuesList.Add(new Tuple<string, string>(safeProfileName, platformName));
             valuesList.Add(new Tuple<string, string>(safePlatformName, platformName));
 
-            // Used for any platform not listed below, which includes iOS as written ("iOS" never
-            // equals "IOS").
+            // Used for any platform not listed below.
             string alphaCompression = "R8G8B8A8";
             string nonAlphaCompression = "R8G8B8A8";
             if (platformName == "Windows")
@@ -628,7 +626,7 @@ namespace WaveEditor.ProjectUpgrader.Versions._2_1_0
                 alphaCompression = "R4G4B4A4";
                 nonAlphaCompression = "ETC1RGB8";
             }
-            else if (platformName == "IOS")
+            else if (platformName == "iOS")
             {
                 alphaCompression = "R5G6B5";
                 nonAlphaCompression = "R4G4B4A4";
