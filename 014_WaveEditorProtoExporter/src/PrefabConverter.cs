@@ -87,6 +87,11 @@ namespace WaveEditor.ProtoExporter
                 }
                 else
                 {
+                    if (result.SerializeChildrens == null)
+                    {
+                        return null;
+                    }
+
                     result = (result.SerializeChildrens as IList).Cast<dynamic>().Where(c => c.name == crumb).FirstOrDefault();
                     if (result == null)
                     {
@@ -141,9 +146,9 @@ namespace WaveEditor.ProtoExporter
             foreach (var component in dirtyComponents)
             {
                 Type type = component.GetType();
-                // The key always uses index 0, so a dirty component that was the second of its
-                // type is still recorded under "#0".
-                string key = string.Format("{0}#{1}", type.FullName, 0);
+                // The key uses the component's index among the components of its type.
+                int index = (sourceEntityModel.SerializeComponents as IList).Cast<dynamic>().Where(c => c.GetType().FullName == type.FullName).ToList().IndexOf((object)component);
+                string key = string.Format("{0}#{1}", type.FullName, index);
                 prefabInstance.RemovedComponents.Add(key);
             }
 
