@@ -78,6 +78,12 @@ namespace SolreNix
                     Module1.delete((void*)pixelBuffer);
                     pixelBuffer = null;
                 }
+
+                if (thisPtr != null)
+                {
+                    GCHandle.FromIntPtr((IntPtr)thisPtr).Free();
+                    thisPtr = null;
+                }
             }
         }
 
