@@ -102,9 +102,12 @@ namespace WaveEngine.Adapter
                         this.Adapter.FullScreen = value;
                     }
 
-                    // Uses the window directly, so changing the flag before Run throws because the
-                    // window is still null.
-                    this.RefreshFullScreen();                    
+                    // Before Run there is no window, so the flag is kept and applied when the window
+                    // is created.
+                    if (this.window != null)
+                    {
+                        this.RefreshFullScreen();
+                    }
                 }
             }
         }
@@ -176,6 +179,12 @@ namespace WaveEngine.Adapter
             // Must exist before Initialize so the game can reach graphics, input and the other
             // services.
             this.Adapter = new Adapter(this.Width, this.Height, this.window); 
+            if (this.fullScreen)
+            {
+                this.Adapter.FullScreen = true;
+                this.RefreshFullScreen();
+            }
+
             this.Initialize();
 
             if (this.IsFixedTimeStep)
@@ -288,8 +297,8 @@ namespace WaveEngine.Adapter
                 Point point = this.window.PointToClient(screenpoint);
 
                 // Flips Y so 0 is at the bottom, e.g. client Y 100 in a 600-high window becomes
-                // 500. Uses the window Height, which can differ from the client height.
-                inputManager.UpdateMousePosition(-1, point.X, this.window.Height - point.Y);
+                // 500. Uses the client height, so borders and title bar are not counted.
+                inputManager.UpdateMousePosition(-1, point.X, this.window.ClientSize.Height - point.Y);
 
                 inputManager.UpdateMouseButtonState(MouseButtons.Left, state.LeftButton == OpenTK.Input.ButtonState.Pressed ? ButtonState.Pressed : ButtonState.Released);
                 inputManager.UpdateMouseButtonState(MouseButtons.Right, state.RightButton == OpenTK.Input.ButtonState.Pressed ? ButtonState.Pressed : ButtonState.Released);
