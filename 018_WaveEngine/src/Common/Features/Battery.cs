@@ -133,6 +133,13 @@ namespace WaveEngine.Common.Features
         {
             if (!this.disposed)
             {
+                if (disposing)
+                {
+                    this.timer.Stop();
+                    this.timer.Tick -= this.Timer_Tick;
+                    this.timer.Dispose();
+                }
+
                 this.disposed = true;
             }
 
