@@ -11,12 +11,14 @@ namespace WaveEngine.OpenGL
 	public class GLDepth : IDisposable
 	{
         private bool disposed;
+        private bool isTexture;
         public uint DepthHandle;
 
         public GLDepth(IGraphics graphics, DepthTexture texture, bool asTexture)
         {
             this.disposed = false;
             this.DepthHandle = 0;
+            this.isTexture = asTexture;
             
             if (asTexture)
             {
@@ -57,9 +59,15 @@ namespace WaveEngine.OpenGL
             {
                 if (disposing)
                 {
-                    // The handle is always freed as a renderbuffer, including when it was created
-                    // as a texture.
-                    GL.DeleteRenderbuffers(1, ref this.DepthHandle);
+                    // The handle is freed as the kind of object it was created as.
+                    if (this.isTexture)
+                    {
+                        GL.DeleteTextures(1, ref this.DepthHandle);
+                    }
+                    else
+                    {
+                        GL.DeleteRenderbuffers(1, ref this.DepthHandle);
+                    }
                 }
 
                 this.disposed = true;
