@@ -303,8 +303,8 @@ namespace WaveEngine.OpenGL
         }
 
         /// <summary>
-        /// Reads through a temporary framebuffer, then always binds framebuffer 0 at the end, not
-        /// the one bound before; on an incomplete status it returns null and the temporary
+        /// Reads through a temporary framebuffer, then binds back the framebuffer bound before;
+        /// on an incomplete status it returns null and the temporary
         /// framebuffer, renderbuffer and binding are left in place.
         /// </summary>
         public Common.Color[] GetData(Common.RenderTarget renderTarget)
@@ -312,6 +312,8 @@ namespace WaveEngine.OpenGL
             // One Color per pixel; a 256x128 target yields 32768 entries, filled as RGBA bytes
             // from the bottom-left row.
             Common.Color[] pixelData = new Common.Color[renderTarget.Width * renderTarget.Height];
+
+            GL.GetInteger(OTK.GetPName.FramebufferBinding, out int previousFramebufferId);
 
             // Binding random framebuffer, for not destroying default one
             GL.GenFramebuffers(1, out uint tmpFramebufferId);
@@ -342,7 +344,7 @@ namespace WaveEngine.OpenGL
 
             GL.DeleteRenderbuffers(1, ref rb);
             GL.DeleteFramebuffers(1, ref tmpFramebufferId);
-            GL.BindFramebuffer(OpenTK.Graphics.OpenGL.FramebufferTarget.Framebuffer, 0);
+            GL.BindFramebuffer(OpenTK.Graphics.OpenGL.FramebufferTarget.Framebuffer, previousFramebufferId);
 
             return pixelData;
         }
