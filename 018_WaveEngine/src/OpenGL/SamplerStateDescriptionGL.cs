@@ -79,11 +79,11 @@ namespace WaveEngine.OpenGL
                     MagFilter = TextureMagFilter.Linear;
                     break;
                 case TextureFilter.MinLinearMagLinearMipLinear:
-                    // This maps to NearestMipmapLinear, not LinearMipmapLinear.
-                    MinFilter = TextureMinFilter.NearestMipmapLinear;
+                    // This maps to LinearMipmapLinear.
+                    MinFilter = TextureMinFilter.LinearMipmapLinear;
                     MagFilter = TextureMagFilter.Linear;
                     break;
-                // Unrecognised filters get the same result as trilinear.
+                // Unrecognised filters get a nearest-mipmap-linear min filter and a linear mag filter.
                 default:
                     MinFilter = TextureMinFilter.NearestMipmapLinear;
                     MagFilter = TextureMagFilter.Linear;
