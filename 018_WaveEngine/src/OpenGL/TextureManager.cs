@@ -421,9 +421,9 @@ namespace WaveEngine.OpenGL
                 case PixelFormat.Gray:
                     for (int i = 0; i < texture.Levels; i++)
                     {
-                        // Every level is written at full size from the same buffer, so each level
-                        // becomes a full-resolution copy. data must hold Width*Height pixels in
-                        // the given layout.
+                        // Every level is written at full size from the same buffer, and levels
+                        // above 0 are then regenerated from level 0. data must hold Width*Height
+                        // pixels in the given layout.
                         GL.TexImage2D(TextureTarget.Texture2D, i, PixelInternalFormat.Luminance, texture.Width, texture.Height, 0, GLPixelFormat.Luminance, PixelType.UnsignedByte, data);
                     }
 
@@ -463,6 +463,11 @@ namespace WaveEngine.OpenGL
                 // Compressed formats (Etc1 and Pvrtc) cannot be refilled.
                 default:
                     throw new InvalidOperationException("Texture format " + texture.Format + " not supported");
+            }
+
+            if (texture.Levels > 1)
+            {
+                GL.GenerateMipmap(GenerateMipmapTarget.Texture2D);
             }
         }
 
@@ -524,6 +529,11 @@ namespace WaveEngine.OpenGL
                 default:
                     throw new InvalidOperationException("Texture format " + texture.Format + " not supported");
             }
+
+            if (texture.Levels > 1)
+            {
+                GL.GenerateMipmap(GenerateMipmapTarget.Texture2D);
+            }
         }
 
         /// <summary>
@@ -561,10 +571,13 @@ namespace WaveEngine.OpenGL
             GL.FramebufferRenderbuffer(FramebufferTarget.Framebuffer, framebufferAttachmentDepth, RenderbufferTarget.Renderbuffer, renderbufferHandle);
 
             var framebufferStatus = GL.CheckFramebufferStatus(FramebufferTarget.Framebuffer);
-            // On an incomplete framebuffer this returns early, leaving the temporary framebuffer
-            // bound and neither object deleted.
+            // On an incomplete framebuffer the temporary objects are released and this returns
+            // early.
             if (FramebufferErrorCode.FramebufferComplete != (FramebufferErrorCode)framebufferStatus)
             {
+                GL.BindFramebuffer(FramebufferTarget.Framebuffer, 0);
+                GL.DeleteRenderbuffers(1, ref renderbufferHandle);
+                GL.DeleteFramebuffers(1, ref framebufferHandle);
                 return null;
             }
 
