@@ -48,8 +48,10 @@ namespace WaveEngineWinGL.Adapter
                 }
             }
 
-            // Fall back to extracting the embedded copy into the user's temp folder.
-            fullFileName = Path.Combine(Path.GetTempPath(), fileName);
+            // Fall back to extracting the embedded copy into a new folder under the user's temp folder.
+            var extractDirectory = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            fullFileName = Path.Combine(extractDirectory, fileName);
+            var extracted = false;
 
             try
             {
@@ -67,21 +69,27 @@ namespace WaveEngineWinGL.Adapter
                     name = currentType.Namespace + ".Libs.x86." + fileName;
                 }
 
-                // FileMode.Create overwrites any earlier extraction, so a stale copy is replaced
-                // on each fallback.
-                using (var destinationStream = new FileStream(fullFileName, FileMode.Create, FileAccess.Write))
+                // FileMode.CreateNew in a freshly named folder ensures only this extraction is used,
+                // never a file already present.
+                Directory.CreateDirectory(extractDirectory);
+                using (var destinationStream = new FileStream(fullFileName, FileMode.CreateNew, FileAccess.Write))
                 {
                     Assembly.GetExecutingAssembly().GetManifestResourceStream(name).CopyTo(destinationStream);
                 }
+
+                extracted = true;
             }
             catch
             {
                 // Do nothing, file can be locked.
             }
 
-            // Runs even when extraction threw, so a copy left in temp by an earlier run can still
-            // be loaded; the result is not checked.
-            NativeLibraries.LoadLibrary(fullFileName);
+            // Runs only when extraction succeeded, so only the copy written above is loaded; the
+            // result is not checked.
+            if (extracted)
+            {
+                NativeLibraries.LoadLibrary(fullFileName);
+            }
         }
     }
 }
