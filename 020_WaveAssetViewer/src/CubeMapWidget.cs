@@ -240,12 +240,18 @@ namespace WaveAssetViewer
                     // otherwise refuse to overwrite.
                     foreach (var file in Directory.EnumerateFiles(this.AssetPath, string.Format("{0}.*", path)))
                     {
-                        File.Delete(file);
+                        if (!CubeMapWidget.IsSameFile(file, fileChooser.Filename))
+                        {
+                            File.Delete(file);
+                        }
                     }
                 }
 
                 // If the folder does not exist, the copy throws and no event is raised.
-                File.Copy(fileChooser.Filename, destPath);
+                if (!CubeMapWidget.IsSameFile(fileChooser.Filename, destPath))
+                {
+                    File.Copy(fileChooser.Filename, destPath);
+                }
 
                 CubeMapWidget.UpdateButton(fileButton: button, destPath: destPath);
                 // Listeners get a null PropertyVM, so they learn only that some face changed.
@@ -258,6 +264,17 @@ namespace WaveAssetViewer
             // The dialog is destroyed on every path except an exception from the copy or delete
             // steps.
             fileChooser.Destroy();
+        }
+
+        /// <summary>
+        /// Determines whether two paths refer to the same file.
+        /// </summary>
+        /// <param name="first">The first path.</param>
+        /// <param name="second">The second path.</param>
+        /// <returns>True if both paths are the same.</returns>
+        private static bool IsSameFile(string first, string second)
+        {
+            return string.Equals(System.IO.Path.GetFullPath(first), System.IO.Path.GetFullPath(second), StringComparison.Ordinal);
         }
 
         /// <summary>
