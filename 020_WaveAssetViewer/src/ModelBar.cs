@@ -251,14 +251,14 @@ namespace WaveAssetViewer
                 }
                 else
                 {
-                    // With no clips, a clip covering the whole first track is built; its EndFrame
+                    // With no clips, a clip covering the whole first track is built; its EndTime
                     // is set from the duration.
                     this.CurrentAnimation = new AnimationClipModel()
                     {
                         Name = animation.Name,
                         Framerate = animation.Framerate,
                         StartTime = 0,
-                        EndFrame = animation.Duration,
+                        EndTime = animation.Duration,
                         SourceTrack = animation.Name,
                     };
                 }
