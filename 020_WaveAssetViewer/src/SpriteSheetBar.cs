@@ -282,17 +282,31 @@ namespace WaveAssetViewer
         /// <param name="command">The command.</param>
         private void OnAnimationCommandExecute(Animation2DCommand command)
         {
-            // The play range is reset to the whole sheet here, so a range set earlier by an
-            // animation message is dropped until the next one arrives.
-            this.playCommand.Minimum = 0;
-            this.playCommand.Maximum = this.Asset.Resources.Count;
+            // The play range follows the current animation, so it matches the bar, whose values
+            // are offsets from First.
+            if (this.currentAnimation != null)
+            {
+                this.playCommand.Minimum = this.currentAnimation.First;
+                this.playCommand.Maximum = this.currentAnimation.End;
+            }
 
             this.animationCommand = command;
 
-            // Each command creates a new timer; the timer from an earlier command is not stopped
-            // here and keeps its OnTick handler.
+            // Each command creates a new timer; the timer from an earlier command is stopped and
+            // released first.
+            if (this.timer != null)
+            {
+                this.timer.Stop();
+                this.timer.Elapsed -= this.OnTick;
+                this.timer.Dispose();
+            }
+
             this.timer = new Timer(Interval);
             this.timer.Elapsed += this.OnTick;
+            if (this.IsPlaying)
+            {
+                this.timer.Start();
+            }
         }
 
         /// <summary>
