@@ -159,7 +159,7 @@ namespace WaveAssetViewer.Viewport.Scenes
         {
             // A track change is applied only while paused, so a running animation is not swapped
             // underneath the timeline.
-            if (!this.isPlaying)
+            if (!this.isPlaying && this.animation != null)
             {
                 this.animation.CurrentAnimation = command.Animation.Name;
                 this.animation.StopAnimation();
@@ -232,7 +232,7 @@ namespace WaveAssetViewer.Viewport.Scenes
                 track.UpdateAnimationRange(command.Minimum, command.Maximum);
             }
 
-            this.animation.StopAnimation();
+            this.animation?.StopAnimation();
         }
 
         private void FrameCommandExecute(FrameCommand command)
