@@ -82,6 +82,9 @@ namespace WaveAssetViewer.Viewport.Scenes
         {
             base.End();
 
+            this.Stop();
+            this.soundBank.Dispose();
+
             WaveEditorServices.MessengerService.Unregister<PlayCommand>(this);
             WaveEditorServices.MessengerService.Unregister<StopCommand>(this);
         }
