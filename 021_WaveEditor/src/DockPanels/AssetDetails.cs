@@ -553,10 +553,7 @@ namespace WaveEditor.DockPanels
                 // Splitting on both CR and LF leaves empty strings between them, which the next
                 // line removes.
                 List<string> paths = new List<string>(uriPaths.Split(new char[] { '\r', '\n' }));
-                paths.RemoveAll(item => string.IsNullOrEmpty(item));
-
-                // remove last element that is empty
-                paths.RemoveAt(paths.Count - 1);
+                paths.RemoveAll(item => string.IsNullOrEmpty(item.Trim('\0')));
 
                 // Directories are imported as folders and announced to the folder tree; plain
                 // files become assets; other paths are skipped.
@@ -707,7 +704,10 @@ namespace WaveEditor.DockPanels
                         this.keyCPressed = true;
                         // Copies the current preview to the editor clipboard and the folder path
                         // to the GTK clipboard.
-                        CurrentAssetPreview.CopyToClipboard();
+                        if (CurrentAssetPreview != null)
+                        {
+                            CurrentAssetPreview.CopyToClipboard();
+                        }
                         this.CopyPathToGTKClipboard();
                     }
                 }
@@ -1039,6 +1039,11 @@ namespace WaveEditor.DockPanels
 
         public async void CreateCubemap()
         {
+            if (this.selectedFolder == null)
+            {
+                return;
+            }
+
             AssetVM asset = await this.selectedFolder.AddNewCubemap();
             if (asset != null)
             {
