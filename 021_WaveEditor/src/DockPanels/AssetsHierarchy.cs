@@ -514,9 +514,8 @@ namespace WaveEditor.DockPanels
         }
 
         /// <summary>
-        /// Returns true as soon as any descendant name matches. A later sibling overwrites the
-        /// result of an earlier sibling's subtree search, so only the last searched subtree's
-        /// result is kept unless a direct name match breaks the loop first.
+        /// Returns true as soon as any descendant name matches, whether a direct child or a
+        /// deeper descendant in any sibling's subtree; otherwise false.
         /// </summary>
         private bool FilterChild(TreeModel model, TreeIter iter, string text)
         {
@@ -530,9 +529,10 @@ namespace WaveEditor.DockPanels
                     result = true;
                     break;
                 }
-                else if (model.IterHasChild(treeIter))
+                else if (model.IterHasChild(treeIter) && this.FilterChild(model, treeIter, text))
                 {
-                    result = this.FilterChild(model, treeIter, text);
+                    result = true;
+                    break;
                 }
             }
             while (model.IterNext(ref treeIter));
@@ -1122,7 +1122,8 @@ namespace WaveEditor.DockPanels
                         this.selectedFolder = parentFolder;
 
                         TreeIter treeIter;
-                        this.store.GetIter(out treeIter, this.selectedTreePath);
+                        var storePath = this.assetTreeView.Model == this.filter ? this.filter.ConvertPathToChildPath(this.selectedTreePath) : this.selectedTreePath;
+                        this.store.GetIter(out treeIter, storePath);
                         this.store.Remove(ref treeIter);
 
                         var treePathParent = this.selectedTreePath.Copy();
