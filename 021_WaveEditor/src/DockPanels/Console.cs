@@ -274,7 +274,7 @@ namespace WaveEditor.DockPanels
             {
                 case GeneralDataModel.Themes.Dark:
                     tag = new TextTag("error");
-                    tag.Foreground = "lightred";
+                    tag.Foreground = "lightcoral";
                     buffer.TagTable.Add(tag);
 
                     tag = new TextTag("debug");
@@ -282,7 +282,7 @@ namespace WaveEditor.DockPanels
                     buffer.TagTable.Add(tag);
 
                     tag = new TextTag("warning");
-                    tag.Foreground = "lightorange";
+                    tag.Foreground = "orange";
                     buffer.TagTable.Add(tag);
 
                     tag = new TextTag("info");
