@@ -246,9 +246,9 @@ namespace WaveEditor.DockPanels
             Gtk.Application.Invoke(delegate
             {
                 // This holds off the Selection_Changed calls that the UnselectPath loop below
-                // triggers, one per previously selected path. If the counter had gone negative, it
-                // is reset to 0 instead, so no change is suppressed.
-                this.selectedPathFromCode = this.selectedPathFromCode >= 0 ? this.selectedTreePaths.Count : 0;
+                // triggers, one per previously selected path. Any earlier value of the counter,
+                // negative included, is replaced.
+                this.selectedPathFromCode = this.selectedTreePaths.Count;
 
                 foreach (var item in this.selectedTreePaths)
                 {
@@ -1077,7 +1077,7 @@ namespace WaveEditor.DockPanels
             if (this.refreshing || this.selectedPathFromCode > 0)
             {
                 // The counter is decremented even during a refresh, so it can go below zero.
-                // SelectEntityEvent checks for a negative value and then restarts the count at 0.
+                // SelectEntityEvent sets it again from the number of paths it unselects.
                 this.selectedPathFromCode--;
                 return;
             }
@@ -1100,10 +1100,10 @@ namespace WaveEditor.DockPanels
             var selectedItems = this.TreeEntities.Selection.GetSelectedRows();
             var afterSelectedEntities = new List<string>(this.selectedTreePaths.Count);
 
+            this.selectedTreePaths = selectedItems.ToList();
+            this.currentEntities.Clear();
             if (selectedItems.Length > 0)
             {
-                this.selectedTreePaths = selectedItems.ToList();
-                this.currentEntities.Clear();
                 foreach (var path in this.selectedTreePaths)
                 {
                     // Depth-1 rows are the scene or prefab root. They are never added to the
