@@ -621,9 +621,7 @@ namespace WaveEditor.DockPanels
 
         public void RefreshUIEntity(EntityVM entity, string propertyFilter, bool force = false)
         {
-            // The prefab tools are hidden before the early returns, so a skipped or null refresh
-            // still leaves them hidden until a full refresh sets them again.
-            this.prefabTools.Visible = false;
+            // A skipped refresh leaves the prefab tools as they are; a null refresh hides them.
             if (!force)
             {
                 // Skips the rebuild when neither the entity nor the filter changed; force bypasses
@@ -639,6 +637,7 @@ namespace WaveEditor.DockPanels
             // clearing the panel is done by ClearAll instead.
             if (entity == null)
             {
+                this.prefabTools.Visible = false;
                 return;
             }
 
