@@ -350,7 +350,7 @@ namespace WaveEditor.DockPanels
         /// </summary>
         private void UpdateMouseAndTouchLocation(int x, int y)
 		{
-			// The engine input service is fetched lazily on the first pointer event, because it
+			// The engine input service is fetched lazily on the first pointer or key event, because it
 			// may not exist yet when the widget is built. Until it is cached, button and key state
 			// cannot be recorded through this field.
 			if (this.input != null)
@@ -502,6 +502,17 @@ namespace WaveEditor.DockPanels
                 return true;
             }
 
+            if (this.input == null)
+            {
+                this.input = WaveServices.Input;
+                if (this.input == null)
+                {
+                    return true;
+                }
+
+                this.input.IsEnabled = false;   // Disable WaveEngine input
+            }
+
             bool eventHandled = true;
 			// Gtk reports different Key values for the lower and upper case keysym, depending on
 			// Shift or Caps Lock. Both are mapped to the same engine key so a letter registers
@@ -599,7 +610,7 @@ namespace WaveEditor.DockPanels
 					this.input.KeyboardState.F = WaveEngine.Common.Input.ButtonState.Pressed;
 					break;
 				case Key.F1:
-					this.input.KeyboardState.F = WaveEngine.Common.Input.ButtonState.Pressed;
+					this.input.KeyboardState.F1 = WaveEngine.Common.Input.ButtonState.Pressed;
 					break;
 				case Key.F10:
 					this.input.KeyboardState.F10 = WaveEngine.Common.Input.ButtonState.Pressed;
@@ -891,6 +902,17 @@ namespace WaveEditor.DockPanels
                 return true;
             }
 
+            if (this.input == null)
+            {
+                this.input = WaveServices.Input;
+                if (this.input == null)
+                {
+                    return true;
+                }
+
+                this.input.IsEnabled = false;   // Disable WaveEngine input
+            }
+
             bool eventHandled = true;
 			// This mirrors the press mapping so every key that is set to Pressed has a matching
 			// Release.
@@ -987,7 +1009,7 @@ namespace WaveEditor.DockPanels
 					this.input.KeyboardState.F = WaveEngine.Common.Input.ButtonState.Release;
 					break;
 				case Key.F1:
-					this.input.KeyboardState.F = WaveEngine.Common.Input.ButtonState.Release;
+					this.input.KeyboardState.F1 = WaveEngine.Common.Input.ButtonState.Release;
 					break;
 				case Key.F10:
 					this.input.KeyboardState.F10 = WaveEngine.Common.Input.ButtonState.Release;
