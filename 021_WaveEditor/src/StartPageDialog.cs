@@ -152,14 +152,30 @@ namespace WaveEditor
         /// </summary>
         private async void GetNews()
         {           
-            await Task.Run(() =>
+            // Empty until the feed loads.
+            var feed = new SyndicationFeed();
+            try
+            {
+                feed = await Task.Run(() =>
+                {
+                    var reader = System.Xml.XmlReader.Create(new Uri(@"http://news.example/feed/").AbsoluteUri);
+                    var loaded = SyndicationFeed.Load(reader);
+                    reader.Close();
+                    return loaded;
+                });
+            }
+            catch (Exception)
+            {
+                // Internet is not available
+                // It is a common exception if the user do not have access to internet 
+            }
+
+            // GTK# 2 sets no SynchronizationContext, so the await resumes on a pool thread: the
+            // widgets are built on the GTK thread, where a bad item is swallowed as before.
+            Gtk.Application.Invoke(delegate
             {
                 try
                 {
-                    var reader = System.Xml.XmlReader.Create(new Uri(@"http://news.example/feed/").AbsoluteUri);
-                    var feed = SyndicationFeed.Load(reader);
-                    reader.Close();
-
                     int newsCount = 0;
                     foreach (var album in feed.Items)
                     {
@@ -203,12 +219,11 @@ namespace WaveEditor
                 }
                 catch (Exception)
                 {
-                    // Internet is not available
-                    // It is a common exception if the user do not have access to internet 
                 }
+
+                // Runs whether or not the feed loaded.
+                this.NewsPanel.ShowAll();
             });
-            // Runs after the task completes, whether or not the feed loaded.
-            this.NewsPanel.ShowAll();
         }
 
         /// <summary>
