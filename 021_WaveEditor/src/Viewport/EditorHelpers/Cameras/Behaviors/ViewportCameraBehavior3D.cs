@@ -186,9 +186,9 @@ namespace WaveEditor.Viewport.EditorHelpers.Cameras.Behaviors
                 position.Z = this.position.Z - (delta * forward.Z);
                 this.Camera.Transform.Position = position;
 
-                Vector3 zoom = this.Camera.Transform.WorldTransform.Forward;
+                Vector3 zoom = this.Camera.Transform.Position;
                 float lengZoom = zoom.Length();
-                // Falls back to DefaultZoom when the forward length is NaN, so preset views never
+                // Falls back to DefaultZoom when the camera distance is NaN, so preset views never
                 // get a NaN distance.
                 this.zoom = float.IsNaN(lengZoom) ? DefaultZoom : lengZoom;
 
@@ -237,6 +237,13 @@ namespace WaveEditor.Viewport.EditorHelpers.Cameras.Behaviors
 
                         this.UpdateOrientation(yaw, pitch);
                     }
+                }
+                else
+                {
+                    this.moveForward = false;
+                    this.moveBack = false;
+                    this.moveLeft = false;
+                    this.moveRight = false;
                 }
 
                 if (this.currentMouseState.MiddleButton == ButtonState.Pressed)
