@@ -190,10 +190,11 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
         {
             this.BoundingBoxInitialize();
 
-            // Only a position change is checked, but the center is taken from the full world
-            // transform, so a pure rotation or scale change does not move the center until the
-            // position also changes or the box is rebuilt.
-            if (this.positionDirty || this.internalPosition != this.Transform3D.Position)
+            // Position, rotation and scale changes are all checked, because the center is taken
+            // from the full world transform.
+            if (this.positionDirty || this.internalPosition != this.Transform3D.Position
+                || this.internalQuaternion != this.Transform3D.Orientation
+                || this.internalScale != this.Transform3D.Scale)
             {
                 this.positionDirty = false;
 
@@ -218,9 +219,9 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
                 this.BoundingBox.HalfExtent = this.halfExtent * this.Transform3D.Scale * this.size;
             }
 
-            // There is no dirty flag for orientation, so a rebuilt box takes the stored
-            // orientation only when the transform's orientation differs from the last value seen.
-            if (this.internalQuaternion != this.Transform3D.Orientation)
+            // There is no dirty flag for orientation, so the box's own orientation is compared
+            // with the transform's, which also covers a freshly rebuilt box.
+            if (this.BoundingBox.Orientation != this.Transform3D.Orientation)
             {
                 this.internalQuaternion = this.Transform3D.Orientation;
 
