@@ -127,8 +127,13 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
 
             // Moves from the origin point to the rectangle's middle; with an origin of (0,0) and a
             // width of 100 this adds 50, and with an origin of (0.5,0.5) it adds nothing.
-            this.originToCenter.X = (0.5f - this.Transform2D.Origin.X) * x;
-            this.originToCenter.Y = (0.5f - this.Transform2D.Origin.Y) * y;
+            // The offset is then turned by the entity's rotation.
+            float offsetX = (0.5f - this.Transform2D.Origin.X) * x;
+            float offsetY = (0.5f - this.Transform2D.Origin.Y) * y;
+            float cos = (float)Math.Cos(this.Transform2D.Rotation);
+            float sin = (float)Math.Sin(this.Transform2D.Rotation);
+            this.originToCenter.X = (offsetX * cos) - (offsetY * sin);
+            this.originToCenter.Y = (offsetX * sin) + (offsetY * cos);
 
             this.internalCenter.X = this.position.X + this.originToCenter.X;
             this.internalCenter.Y = this.position.Y + this.originToCenter.Y;
