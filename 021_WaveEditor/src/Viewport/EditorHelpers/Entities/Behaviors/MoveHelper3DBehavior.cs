@@ -128,11 +128,11 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
                     List<MoveEntity3DCommand.MoveInfo> moveInfos = new List<MoveEntity3DCommand.MoveInfo>(this.TargetEntitiesTransform.Count);
                     foreach (Transform3D transform in this.TargetEntitiesTransform)
                     {
-                        // Adds the step to LocalPosition but assigns Position, so the two agree
-                        // only for entities without a transformed parent.
+                        // The step is along world axes, as the mouse drag moves; undo stores the
+                        // local positions before and after, as the drag's release does.
                         var initialPos = transform.LocalPosition;
-                        var finalPos = initialPos + displacement;
-                        transform.Position = finalPos;
+                        transform.Position += displacement;
+                        var finalPos = transform.LocalPosition;
 
                         MoveEntity3DCommand.MoveInfo tInfo = new MoveEntity3DCommand.MoveInfo()
                         {
@@ -197,9 +197,8 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
                     // Update scene entity
                     this.currentTime -= gameTime;
 
-                    // Only the last enabled axis's result is tested, so a zero on it skips
-                    // movement even if another axis moved.
-                    if (dotResult != 0)
+                    // Movement applies when any enabled axis produced a displacement.
+                    if (totalDisplacement != Vector3.Zero)
                     {
                         this.helperTransform3d.Position += totalDisplacement;
 
@@ -383,6 +382,10 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
 
             // Calculate projected axis
             Vector2 axisDirectionProj = hOrigPosition - hDirPosition;
+            if (axisDirectionProj.Length() == 0)
+            {
+                return 0;
+            }
 
             // Get movement
             float projectedMove = Helpers.ProjectVectorAOverVectorB(mouseDirection, axisDirectionProj) / axisDirectionProj.Length();
