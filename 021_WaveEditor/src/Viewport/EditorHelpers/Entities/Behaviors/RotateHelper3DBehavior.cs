@@ -57,9 +57,6 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
                     Vector2 mouseDisplacement = this.beforeMousePosition - mousePosition;
 
                     var heplerPosition = this.helperTransform3d.LocalPosition;
-                    // Every target is set to this one orientation, so a multi-selection ends up
-                    // with the last target's orientation, not each rotated by its own.
-                    var heplerOrientation = this.TargetEntitiesTransform[this.TargetEntitiesTransform.Count - 1].LocalOrientation;
 
                     var auxOrientation = this.helperTransform3d.LocalOrientation;
 
@@ -80,10 +77,6 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
                         // The helper turns about its own axis, accumulating from its current
                         // orientation each frame.
                         auxOrientation = Quaternion.Multiply(auxOrientation, Quaternion.CreateFromAxisAngle(Vector3.UnitX, dotResult));
-                        // Outside local mode the world axis is moved into the target's frame,
-                        // because the rotation multiplies on the target's side.
-                        var globalAxis = IsLocal ? Vector3.UnitX : Vector3.Transform(Vector3.UnitX, Quaternion.Inverse(this.initialOrientation));
-                        heplerOrientation = Quaternion.Multiply(heplerOrientation, Quaternion.CreateFromAxisAngle(globalAxis, dotResult));
                     }
                     else if (this.currentFreeAxis.Y > 0)
                     {
@@ -95,8 +88,6 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
                             dotResult = (int)(dotResult / this.MinimumUnits) * (this.MinimumUnits);
                         }
                         auxOrientation = Quaternion.Multiply(auxOrientation, Quaternion.CreateFromAxisAngle(Vector3.UnitY, dotResult));
-                        var globalAxis = IsLocal ? Vector3.UnitY : Vector3.Transform(Vector3.UnitY, Quaternion.Inverse(this.initialOrientation));
-                        heplerOrientation = Quaternion.Multiply(heplerOrientation, Quaternion.CreateFromAxisAngle(globalAxis, dotResult));
                     }
                     else if (this.currentFreeAxis.Z > 0)
                     {
@@ -109,8 +100,6 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
                         }
 
                         auxOrientation = Quaternion.Multiply(auxOrientation, Quaternion.CreateFromAxisAngle(Vector3.UnitZ, dotResult));
-                        var globalAxis = IsLocal ? Vector3.UnitZ : Vector3.Transform(Vector3.UnitZ, Quaternion.Inverse(this.initialOrientation));
-                        heplerOrientation = Quaternion.Multiply(heplerOrientation, Quaternion.CreateFromAxisAngle(globalAxis, dotResult));
                     }
 
                     // Update scene entity
@@ -120,9 +109,14 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
                     if (dotResult != 0)
                     {
                         this.helperTransform3d.LocalOrientation = auxOrientation;
+                        var rotationAxis = this.currentFreeAxis.X > 0 ? Vector3.UnitX : (this.currentFreeAxis.Y > 0 ? Vector3.UnitY : Vector3.UnitZ);
                         foreach (var transform3d in this.TargetEntitiesTransform)
                         {
-                            transform3d.LocalOrientation = heplerOrientation;
+                            // Each target turns from its own orientation. Outside local mode the
+                            // world axis is moved into the target's frame, because the rotation
+                            // multiplies on the target's side.
+                            var targetAxis = IsLocal ? rotationAxis : Vector3.Transform(rotationAxis, Quaternion.Inverse(transform3d.LocalOrientation));
+                            transform3d.LocalOrientation = Quaternion.Multiply(transform3d.LocalOrientation, Quaternion.CreateFromAxisAngle(targetAxis, dotResult));
                         }
 
                         if (this.currentTime < TimeSpan.Zero)
@@ -218,7 +212,13 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
 
             Vector2 axisDirectionProj = hOrigPosition - hDirPosition;
 
-            return Helpers.ProjectVectorAOverVectorB(mouseDirection, axisDirectionProj) / axisDirectionProj.Length();
+            float axisLength = axisDirectionProj.Length();
+            if (axisLength == 0)
+            {
+                return 0;
+            }
+
+            return Helpers.ProjectVectorAOverVectorB(mouseDirection, axisDirectionProj) / axisLength;
         }
     }
 }
