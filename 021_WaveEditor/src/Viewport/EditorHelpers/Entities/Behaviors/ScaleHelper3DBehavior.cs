@@ -279,10 +279,9 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
                             this.accumulatedScale += this.currentDeltaScale;
                             foreach (Transform3D targetTransform in this.TargetEntitiesTransform)
                             {
-                                // With snapping, every target receives the same absolute scale,
-                                // which discards its starting scale; the unsnapped branch
-                                // multiplies by each press-start scale instead.
-                                targetTransform.LocalScale = this.accumulatedScale;
+                                // With snapping, the accumulated factor is applied to the
+                                // press-start scale, as in the unsnapped branch.
+                                targetTransform.LocalScale = this.currentEntityScale * this.accumulatedScale;
                             }
                         }
                         else
@@ -316,10 +315,12 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
                 // the next drag starts from the default lengths.
                 this.ResetInnerHelpersTransformations();
 
-                this.finalScale = this.helperTransform3d.LocalScale;
+                this.finalScale = this.TargetEntitiesTransform.Count > 0
+                    ? this.TargetEntitiesTransform[this.TargetEntitiesTransform.Count - 1].LocalScale
+                    : this.initialScale;
 
                 // No undo entry is pushed if the target list changed size during the drag, if the
-                // helper scale did not change, or if the press ended as a plain selection click.
+                // reference target's scale did not change, or if the press ended as a plain selection click.
                 if (this.initialEntitiesTransform != null &&
                     this.initialEntitiesTransform.Count == this.TargetEntitiesTransform.Count &&
                     this.initialScale != this.finalScale &&
