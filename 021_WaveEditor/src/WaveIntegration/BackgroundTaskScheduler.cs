@@ -36,7 +36,7 @@ namespace WaveEditor.WaveIntegration
             this.backgroundTask = Task.Factory.StartNew(
                 this.StartBackgroundTask,
                 CancellationToken.None,
-                TaskCreationOptions.AttachedToParent,
+                TaskCreationOptions.LongRunning | TaskCreationOptions.DenyChildAttach,
                 TaskScheduler.Default);
         }
 
