@@ -45,8 +45,8 @@ namespace WaveEditor.WaveIntegration
                 var screenContext = WaveServices.ScreenContextManager.CurrentContext;
 
                 // Play only when a current context exists, holds at least one scene, and FindScene
-                // locates an EditorScene. A missing or empty context yields Editor.
-                if (screenContext != null && screenContext.Count > 0 && screenContext.FindScene<EditorScene>(true) != null)
+                // locates no EditorScene. A missing or empty context yields Editor.
+                if (screenContext != null && screenContext.Count > 0 && screenContext.FindScene<EditorScene>(true) == null)
                 {
                     return WaveEngine.Common.ExecutionMode.Play;
                 }
