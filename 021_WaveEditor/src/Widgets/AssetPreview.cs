@@ -214,6 +214,13 @@ namespace WaveEditor.Widgets
             // Drags can start with button 1 or button 3.
             Gtk.Drag.SourceSet(this, ModifierType.Button1Mask | ModifierType.Button3Mask, target_table, Gdk.DragAction.Copy | Gdk.DragAction.Move);
             this.DragDataGet += this.HandleSourceDragDataGet;
+            this.Destroyed += (s, e) =>
+            {
+                foreach (var list in AssetPreview.assetCollection.Values)
+                {
+                    list.Remove(this);
+                }
+            };
         }
 
         /// <summary>
