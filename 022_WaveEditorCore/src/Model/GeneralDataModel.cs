@@ -119,6 +119,7 @@ namespace WaveEditor.Core.Model
         {
             return new GeneralDataModel
             {
+                ColorTheme = this.ColorTheme,
                 UndoRedoCapacity = this.UndoRedoCapacity,
                 DecimalDigits = this.DecimalDigits,
                 DefaultWorkSpace = this.DefaultWorkSpace,
