@@ -558,20 +558,25 @@ namespace WaveEditor.Core
             // made outside the editor.
             this.DisableSceneFileWatcher = true;
 
-            var projectSaved = this.currentProject.Save();
-            var sceneSaved = this.currentScene.Save();
-
-            // The unsaved-changes state and the recovery indicator are cleared only when both the
-            // project and the scene saved.
-            if (projectSaved && sceneSaved)
+            try
             {
-                WaveEditorServices.MessengerService.Send(new SaveProjectMessage());
-                WaveEditorServices.UserPreferencesService.Save();
-                this.MadeChanges = false;
-                WaveEditorServices.AutoSaveService.RemoveRecoverIndicator();
-            }
+                var projectSaved = this.currentProject.Save();
+                var sceneSaved = this.currentScene.Save();
 
-            this.DisableSceneFileWatcher = false;
+                // The unsaved-changes state and the recovery indicator are cleared only when both the
+                // project and the scene saved.
+                if (projectSaved && sceneSaved)
+                {
+                    WaveEditorServices.MessengerService.Send(new SaveProjectMessage());
+                    WaveEditorServices.UserPreferencesService.Save();
+                    this.MadeChanges = false;
+                    WaveEditorServices.AutoSaveService.RemoveRecoverIndicator();
+                }
+            }
+            finally
+            {
+                this.DisableSceneFileWatcher = false;
+            }
         }
 
         /// <summary>
@@ -758,9 +763,9 @@ namespace WaveEditor.Core
 
             // The scene's cameras are active only while the scene is saved, and are disabled
             // again right after.
-            this.currentScene.ActiveDefaultCamera();
+            this.currentScene?.ActiveDefaultCamera();
             this.SaveProject();
-            this.currentScene.DisableDefaultCamera();
+            this.currentScene?.DisableDefaultCamera();
 
             // An empty list clears the entity selection.
             WaveEditorServices.MessengerService.Send(this, new SelectEntityMessage(new List<string>()));
