@@ -494,15 +494,16 @@ namespace WaveEditor.Core
                         Uri resoruceUri = new Uri(file.FullName);
                         string resourceRelativePath = projectUri.MakeRelativeUri(resoruceUri).OriginalString;
 
-                        // Replace all \ with .
-                        resourceRelativePath.Replace(System.IO.Path.PathSeparator, '.');
+                        // Replace all path separators with .
+                        resourceRelativePath = resourceRelativePath.Replace('/', '.');
 
                         // Prepend assembly name
-                        resourceRelativePath.Insert(0, assemblyName + ".");
+                        resourceRelativePath = resourceRelativePath.Insert(0, assemblyName + ".");
                         ResourceDescription resource = new ResourceDescription(
                             resourceRelativePath,
                             () => System.IO.File.OpenRead(file.FullName),
                             isPublic: true);
+                        resources.Add(resource);
                     }
                 }
             }
