@@ -175,7 +175,7 @@ namespace WaveEditor.Core.Services
         /// </summary>
         private void BeginUpload()
         {
-            SafeExecute(() =>
+            bool started = SafeExecuteInternal(() =>
             {
                 LogMessage("Beginning upload");
 
@@ -186,7 +186,12 @@ namespace WaveEditor.Core.Services
                 request.ContentType = "application/x-gzip";
 
                 request.BeginGetRequestStream(HttpRequestCallback, request);
+                return true;
             });
+            if (!started)
+            {
+                isUploading = false;
+            }
         }
 
         /// <summary>
@@ -195,7 +200,7 @@ namespace WaveEditor.Core.Services
         /// </summary>
         private void HttpRequestCallback(IAsyncResult asynchronousResult)
         {
-            SafeExecute(() =>
+            bool sent = SafeExecuteInternal(() =>
             {
                 HttpWebRequest webRequest = (HttpWebRequest)asynchronousResult.AsyncState;
 
@@ -211,7 +216,12 @@ namespace WaveEditor.Core.Services
                 }
 
                 webRequest.BeginGetResponse(GetResponseCallback, webRequest);
+                return true;
             });
+            if (!sent)
+            {
+                isUploading = false;
+            }
         }
 
         /// <summary>
