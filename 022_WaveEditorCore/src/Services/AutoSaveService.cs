@@ -154,7 +154,7 @@ namespace WaveEditor.Core.Services
 
             string finalResult = string.Empty;
 
-            string recoverFileName = string.Format("{0}{1}", projectName, sceneName, MetaExtension);
+            string recoverFileName = string.Format("{0}{1}", sceneName, MetaExtension);
             string recoverFileNamePath = FileUtils.PathCombine(this.autobackFolderPath, recoverFileName);
             if (File.Exists(recoverFileNamePath))
             {
