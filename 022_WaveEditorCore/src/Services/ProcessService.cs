@@ -53,10 +53,15 @@ namespace WaveEditor.Core.Services
                 var command = editorPath;
                 var args = $"\"{projectPath}\" \"{folder}\" \"{material}\" \"{baseAssemblyPath}\"";
 
-                await this.StartProcess(command, args, string.Empty, false, false, false);
-                // Stays true if StartProcess throws, so the editor could not be opened again until
-                // restart.
-                this.materialEditorOpened = false;
+                try
+                {
+                    await this.StartProcess(command, args, string.Empty, false, false, false);
+                }
+                finally
+                {
+                    // Reset even if StartProcess throws, so the editor can be opened again.
+                    this.materialEditorOpened = false;
+                }
             }
             else
             {
@@ -78,8 +83,14 @@ namespace WaveEditor.Core.Services
                     var command = editorPath;
                     var args = $"\"{projectPath}\" \"{asset}\"";
 
-                    await this.StartProcess(command, args, string.Empty, false, false, false);
-                    this.assetViewerOpened = false;
+                    try
+                    {
+                        await this.StartProcess(command, args, string.Empty, false, false, false);
+                    }
+                    finally
+                    {
+                        this.assetViewerOpened = false;
+                    }
                 }
                 else
                 {
@@ -167,9 +178,12 @@ namespace WaveEditor.Core.Services
             Task.Run(
                 () =>
                 {
-                    // A token cancelled before start faults the Run task, but tcs is never
-                    // completed, so awaiting the returned task then hangs.
-                    cancellationToken.ThrowIfCancellationRequested();
+                    // A token cancelled before start completes the returned task as cancelled.
+                    if (cancellationToken.IsCancellationRequested)
+                    {
+                        tcs.TrySetCanceled();
+                        return;
+                    }
 
                     // Stays -1 when Process.Start returns null, for example when the shell reuses
                     // an existing process.
@@ -236,8 +250,7 @@ namespace WaveEditor.Core.Services
                     result.Output = sb.ToString();
 
                     tcs.TrySetResult(result);
-                },
-                cancellationToken);
+                });
 
             return tcs.Task;
         }
