@@ -454,7 +454,7 @@ namespace WaveEditor.Core.ViewModels
                 WaveEditorServices.SerializationService.Serialize(fs, this.model);
             }
 
-            foreach(var file in this.exportPaths)
+            foreach(var file in this.exportPaths ?? new List<AssetOutput>())
             {
                 try
                 {
@@ -545,7 +545,7 @@ namespace WaveEditor.Core.ViewModels
         protected override void RefreshDependencies()
         {
             // Packaged output paths are announced before linked properties refresh.
-            foreach (var path in this.ExportPaths)
+            foreach (var path in this.ExportPaths ?? new List<AssetOutput>())
             {
                 WaveEditorServices.MessengerService.Send(new RefreshAssetMessage(path));
             }
@@ -597,7 +597,7 @@ namespace WaveEditor.Core.ViewModels
                 // down.
                 MoveFile(this.InfoPath, newPath);
 
-                foreach (var assetOutput in this.exportPaths)
+                foreach (var assetOutput in this.exportPaths ?? new List<AssetOutput>())
                 {
                     var path = FileUtils.PathCombine(WaveEditorServices.ProjectService.TempWPKDirectory, assetOutput.Path);
                     var tempPath = FileUtils.PathCombine(WaveEditorServices.ProjectService.TempWPKDirectory, newParentFolder.RelativePath);
@@ -760,7 +760,7 @@ namespace WaveEditor.Core.ViewModels
         public override string GetPath(int index, IDependencyAsset sourceAsset)
         {
             // Indexes past the end give null rather than throwing.
-            if (index < this.ExportPaths.Count)
+            if (this.ExportPaths != null && index < this.ExportPaths.Count)
             {
                 return this.ExportPaths[index].Path;
             }
@@ -772,7 +772,7 @@ namespace WaveEditor.Core.ViewModels
         {
             // The meta file is first written to a temp location, so a failed serialization leaves
             // the existing meta file untouched.
-            var winfoTempPath = FileUtils.PathCombine(Path.GetTempPath(), this.InfoPath);
+            var winfoTempPath = FileUtils.PathCombine(Path.GetTempPath(), Path.GetFileName(this.InfoPath));
             var result = false;
             try
             {
