@@ -71,7 +71,7 @@ namespace WaveEditor.Core.ViewModels
         /// </summary>
         public virtual void Delete()
         {
-            foreach (var item in this.dependencies)
+            foreach (var item in this.dependencies.ToArray())
             {
                 item.DeleteAsset(this);
             }
