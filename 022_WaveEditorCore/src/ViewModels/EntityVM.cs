@@ -736,11 +736,11 @@ namespace WaveEditor.Core.ViewModels {
             }
 
             this.ComponentsVM.Add(componentVM);
+            componentVM.Owner = this;
 
             // A component already on the model, as during a refresh, is only listed and is not
             // re-added or re-initialized.
             if (!this.model.Components.Contains(componentVM.Model)) {
-                componentVM.Owner = this;
                 this.model.AddComponent(componentVM.Model);
                 this.RefreshDependencies();
 
@@ -841,7 +841,7 @@ namespace WaveEditor.Core.ViewModels {
             // separator, is resolved from the root as a self-relative path.
             var pathComps = path.IndexOf(Entity.PathSeparatorChar);
             var scenePath = path;
-            var subEntityPath = path;
+            var subEntityPath = Entity.PathSelf;
             if (pathComps >= 0) {
                 scenePath = path.Substring(0, pathComps);
                 subEntityPath = path.Substring(pathComps);
