@@ -234,9 +234,9 @@ namespace WaveEditor.Core.ViewModels
 
         private void RefreshDependencies(string oldPath)
         {
-            // Throws if InitializeProperties has not run, because Properties is still null;
-            // Refresh logs that as a warning.
-            foreach (PropertyVM propertyVM in this.Properties.Values)
+            // If InitializeProperties has not run, Properties is still null and there are no
+            // property values to refresh.
+            foreach (PropertyVM propertyVM in (this.Properties ?? new Dictionary<string, PropertyVM>()).Values)
             {
                 if (propertyVM is PropertyAssetVM)
                 {
