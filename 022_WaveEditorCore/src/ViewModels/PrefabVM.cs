@@ -209,6 +209,7 @@ namespace WaveEditor.Core.ViewModels
                     catch (Exception)
                     {
                         WaveEditorServices.LogService.WriteWarning(this.GetType().Name, string.Format("Could not load prefab {0}", filePath));
+                        throw;
                     }
                 }
             }
