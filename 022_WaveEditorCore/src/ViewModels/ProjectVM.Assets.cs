@@ -743,7 +743,7 @@ namespace WaveEditor.Core.ViewModels
                 // When the directory already exists, a view model with that name is reused or
                 // created. A new one here is not refreshed. If both the directory and the view
                 // model exist, the user is warned and null is returned.
-                AssetFolderVM folderVM = this.FoldersVM.Find((f) => f.name == folderName);
+                AssetFolderVM folderVM = this.FoldersVM.Find((f) => f.name == Path.GetFileName(newFolderFullPath));
                 if (folderVM == null)
                 {
                     folderVM = new AssetFolderVM(newFolderFullPath);
@@ -795,7 +795,7 @@ namespace WaveEditor.Core.ViewModels
         public async Task CollectAdditionalSubfolders()
         {
             DirectoryInfo directoryInfo = new DirectoryInfo(this.FullPath);
-            DirectoryInfo[] subFolders = directoryInfo.GetDirectories();
+            DirectoryInfo[] subFolders = directoryInfo.GetDirectories().Where((d) => ((d.Attributes & FileAttributes.Hidden) == 0) && string.IsNullOrEmpty(Path.GetExtension(d.Name))).ToArray();
 
             foreach (var subfolder in subFolders)
             {
@@ -1131,6 +1131,12 @@ namespace WaveEditor.Core.ViewModels
             foreach (var material in this.materialsVM)
             {
                 folderVM.AddCopyMaterialVM(material);
+            }
+
+            // Copy prefabs
+            foreach (var prefab in this.prefabsVM)
+            {
+                folderVM.AddCopyPrefabVM(prefab);
             }
 
             // Copy scenes
