@@ -461,13 +461,13 @@ namespace WaveEditor.Core.ViewModels
                 var profilesData = projectModel.Settings.Categories["Profiles"] as ProfilesData;
                 var currentPlatform = WaveEngine.Framework.Services.WaveServices.Platform.PlatformType;
 
-                // Uses the profile whose platform matches the running editor; with none, Find
-                // returns null and reading its Name throws.
+                // Uses the profile whose platform matches the running editor; with none, the
+                // profile name is left empty and the missing solution is reported below.
                 var selectedBuildProfile = profilesData.Profiles.Find(p => p.Platform == currentPlatform);
 
                 // The solution is expected as "<project>_<profile>.sln", e.g. "Game_Windows.sln",
                 // next to the project file.
-                string slnFile = FileUtils.PathCombine(weProjDirectory, string.Format("{0}_{1}.sln", nameWithoutExtension, selectedBuildProfile.Name));
+                string slnFile = FileUtils.PathCombine(weProjDirectory, string.Format("{0}_{1}.sln", nameWithoutExtension, selectedBuildProfile?.Name));
                 if (File.Exists(slnFile))
                 {
                     slnName = slnFile;
