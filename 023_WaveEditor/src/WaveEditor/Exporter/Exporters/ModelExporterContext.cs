@@ -144,7 +144,7 @@ namespace WaveEditor.Exporter.Exporters
             // Needs modelAssetModel to be non-null, since ImportClips reads ExportAnimations
             // without a null check.
             this.ImportClips();
-            // Uses rootNodes, which is only set when the glTF declares a default scene.
+            // Uses rootNodes, which is only set when the glTF has a scene.
             this.GenerateBoundingBox();
         }
 
@@ -219,7 +219,7 @@ namespace WaveEditor.Exporter.Exporters
                             NumVertices = vertexCount,
                             Name = gltfMesh.Name,
                             NumFaces = indexAccessor.Count / 3,
-                            MaterialIndex = primitive.Material.Value
+                            MaterialIndex = primitive.Material.GetValueOrDefault()
                         };
 
                         result.Meshes.Add(meshModel);
@@ -340,7 +340,7 @@ namespace WaveEditor.Exporter.Exporters
         private void GenerateBoundingBox()
         {
             BoundingBox bb = new BoundingBox();
-            foreach (var nodeIndex in this.rootNodes)
+            foreach (var nodeIndex in this.rootNodes ?? Enumerable.Empty<int>())
             {
                 var node = this.nodes[nodeIndex];
                 BoundingBox nodeBB = GenerateBoundingBox(node, Matrix.Identity);
@@ -396,7 +396,7 @@ namespace WaveEditor.Exporter.Exporters
             writer.Write(this.materials.Length);
             for (int i = 0; i < this.materials.Length; i++)
             {
-                writer.Write(this.materials[i].Name);
+                writer.Write(this.materials[i].Name ?? string.Empty);
             }
 
             // save meshes
@@ -1196,16 +1196,11 @@ namespace WaveEditor.Exporter.Exporters
 
         #region Import nodes
         /// <summary>
-        /// Without a default scene nothing is imported and nodes stays null, which later steps that
-        /// read nodes do not handle.
+        /// Without a default scene the first scene gives the root nodes; with no scene at all
+        /// rootNodes stays null.
         /// </summary>
         private void ImportNodes()
         {
-            if (!this.gltf.Scene.HasValue)
-            {
-                return;
-            }
-
             if (this.gltf.Nodes == null)
             {
                 throw new InvalidDataException($"GLTF Error {this.assetPath}: Node array is null");
@@ -1224,8 +1219,7 @@ namespace WaveEditor.Exporter.Exporters
 
             this.ValidateNodes();
 
-            glTFLoader.Schema.Scene scene = this.gltf.Scenes[this.gltf.Scene.Value];
-            this.rootNodes = scene.Nodes;
+            this.rootNodes = this.GetSize(this.gltf.Scenes) > 0 ? this.gltf.Scenes[this.gltf.Scene ?? 0].Nodes : null;
 
             // Only for converter output: a single identity "RootNode" wrapper with one child and
             // no mesh, skin or morph weights is replaced by its child as the scene root.
@@ -1501,11 +1495,16 @@ namespace WaveEditor.Exporter.Exporters
                 if (channel != null)
                 {
                     channel.Track = clip;
-                    // Gets the clip duration so far, before this channel is merged in.
-                    channel.Curve.Duration = clip.Duration;
                     clip.Duration = Math.Max(clip.Duration, channel.Duration);
                     clip.AddChannel(channel);
                 }
+            }
+
+            // Every curve gets the whole clip's duration, as SubChannel gives each cut curve the
+            // cut's length.
+            foreach (var channel in clip.Channels)
+            {
+                channel.Curve.Duration = clip.Duration;
             }
 
             return clip;
