@@ -132,12 +132,12 @@ namespace WaveEditor.Exporter.Exporters.Models
             // so first we have to calculate the global position transform that will 
             // be applied.
             NodeContent node = Parent;
-            // Walks up to the root, pre-multiplying each ancestor's transform. For parent P under
+            // Walks up to the root, post-multiplying each ancestor's transform. For parent P under
             // root R the result is P * R, which applies to row vectors. The position and normal
             // channels are created after this so they are baked into world space.
             while (node != null)
             {
-                this.globalTransform = node.Transform * this.globalTransform;
+                this.globalTransform = this.globalTransform * node.Transform;
                 node = node.Parent;
             }
 
@@ -223,8 +223,9 @@ namespace WaveEditor.Exporter.Exporters.Models
                 }
 
                 // Once we have the per-vertex information sorted, create the blend channels
-                var sortedVertexWeights =
-                    (from pair in dictOfBoneWeights orderby pair.Key select pair.Value).ToList();
+                var sortedVertexWeights = Enumerable.Range(0, mesh.VertexCount)
+                    .Select(v => dictOfBoneWeights.ContainsKey(v) ? dictOfBoneWeights[v] : new List<KeyValuePair<int, float>>())
+                    .ToList();
                 var indices = new byte[4];
                 var weights = new float[4];
                 foreach (var influences in sortedVertexWeights)
@@ -232,9 +233,9 @@ namespace WaveEditor.Exporter.Exporters.Models
                     int j = 0;
                     indices[0] = indices[1] = indices[2] = indices[3] = 0;
                     weights[0] = weights[1] = weights[2] = weights[3] = 0;
-                    foreach (var pair in influences)
+                    foreach (var pair in influences.OrderByDescending(p => p.Value))
                     {
-                        // Keeps at most four influences, in the order the bones were listed.
+                        // Keeps at most four influences, strongest first.
                         if (j > 3)
                         {
                             break;
@@ -249,8 +250,11 @@ namespace WaveEditor.Exporter.Exporters.Models
                     blendChannel.Add(new Byte4(indices[0], indices[1], indices[2], indices[3]));
                     var blendWeight = new Vector2(weights[0], weights[1]);
                     // Only two weights are stored, normalised to sum to 1. For example, 0.6 and
-                    // 0.2 become 0.75 and 0.25. If both are zero, the division yields NaN.
-                    blendWeight /= (weights[0] + weights[1]); // The remaining weights are not saved
+                    // 0.2 become 0.75 and 0.25. If both are zero, they are left as zero.
+                    if (weights[0] + weights[1] > 0)
+                    {
+                        blendWeight /= (weights[0] + weights[1]); // The remaining weights are not saved
+                    }
                     blendWeightChannel.Add(blendWeight);
                 }
 
