@@ -237,7 +237,7 @@ namespace WaveEditor.Exporter.Exporters
                 process.CancelOutputRead();
 
                 // Finish
-                if (process.ExitCode >= 0)
+                if (process.ExitCode == 0)
                 {
                     return tmpFile;
                 }
