@@ -90,19 +90,26 @@ namespace WaveEditor.Exporter.Exporters
             writer.Write(nodes.Count);
             foreach (Node node in nodes)
             {
-                writer.Write(node.Meshes.Count);
+                var matchedMeshes = new List<GeometryContent>();
                 foreach (Mesh meshModel in node.Meshes)
                 {
                     // Meshes are matched by node name and material index. Each match is removed so
                     // that a second mesh with the same name and material picks up the next
-                    // geometry. When there is no match nothing is written, even though
-                    // node.Meshes.Count was already written for this node.
+                    // geometry. When there is no match nothing is written, and the mesh count
+                    // written for this node only counts the matched meshes.
                     GeometryContent mesh = flattenMeshes.Where(m => m.Name == node.Name && m.MaterialIndex == meshModel.MaterialIndex).FirstOrDefault();
                     if (mesh != null)
                     {
                         flattenMeshes.Remove(mesh);
-                        this.WriteMesh(ref writer, ref mesh, ref assetModel, ref modelBones);
+                        matchedMeshes.Add(mesh);
                     }
+                }
+
+                writer.Write(matchedMeshes.Count);
+                for (int k = 0; k < matchedMeshes.Count; k++)
+                {
+                    GeometryContent mesh = matchedMeshes[k];
+                    this.WriteMesh(ref writer, ref mesh, ref assetModel, ref modelBones);
                 }
 
                 List<Node> childs = node.Children;
