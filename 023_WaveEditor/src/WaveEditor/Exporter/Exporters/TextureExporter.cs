@@ -119,6 +119,10 @@ namespace WaveEditor.Exporter.Exporters
                     Bitmap image = (Bitmap)Paloma.TargaImage.LoadTargaImage(assetPath);
                     this.ExportBitmap(platform, model, profileName, exportProperties, image, output, project);
                 }
+                else
+                {
+                    return false;
+                }
             }
 
             return true;
