@@ -80,8 +80,9 @@ namespace WaveEditor.Exporter.Preprocessor
             if (extension == ".jpg" || extension == ".jpeg" || extension == ".png")
             {
                 using (var stream = File.OpenRead(assetModel.Path))
+                using (var image = Image.FromStream(stream))
                 {
-                    bitmap = (Bitmap)Image.FromStream(stream);
+                    bitmap = new Bitmap(image);
                 }
             }
             else if (extension == ".tga")
@@ -149,8 +150,9 @@ namespace WaveEditor.Exporter.Preprocessor
             if (extension == ".jpg" || extension == ".jpeg" || extension == ".png")
             {
                 using (var stream = File.OpenRead(assetPath))
+                using (var image = Image.FromStream(stream))
                 {
-                    bitmap = (Bitmap)Image.FromStream(stream);
+                    bitmap = new Bitmap(image);
                 }
             }
             else if (extension == ".tga")
