@@ -103,7 +103,7 @@ namespace WaveEditor.Exporter.Utils
                 }
 
                 uint glyphIndex = this.freeTypeFace.GetCharIndex(character);
-                this.freeTypeFace.LoadGlyph(glyphIndex, LoadFlags.Default, LoadTarget.Normal);
+                this.freeTypeFace.LoadGlyph(glyphIndex, this.loadFlags, LoadTarget.Normal);
 
                 this.freeTypeFace.Glyph.RenderGlyph(RenderMode.Normal);
                 this.loadedGlyph = character;
@@ -151,7 +151,7 @@ namespace WaveEditor.Exporter.Utils
             // A glyph with an empty bitmap, such as whitespace, returns null.
             if (freeTypeBitmap.Width > 0 && freeTypeBitmap.Rows > 0)
             {
-                var characterBitmap = new Bitmap(freeTypeBitmap.Width, freeTypeBitmap.Rows, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
+                var characterBitmap = new Bitmap(freeTypeBitmap.Width, freeTypeBitmap.Rows, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 
                 for (int y = 0; y < freeTypeBitmap.Rows; y++)
                 {
@@ -201,8 +201,8 @@ namespace WaveEditor.Exporter.Utils
                 Bitmap charRasterized;
                 GlyphSlot slot;
 
-                // Characters with no bitmap are never stored, so both passes skip them and the
-                // widths agree.
+                // Characters with no bitmap are never stored, and both passes step over them by
+                // their advance, so the widths agree.
                 if (!characters.ContainsKey(character))
                 {
                     charRasterized = this.Rasterize(character, color, premultiplyAlpha);
@@ -215,11 +215,14 @@ namespace WaveEditor.Exporter.Utils
                     }
                     else
                     {
+                        textWidth += this.GetAdvancement(character).X;
                         continue;
                     }
                 }
                 else
                 {
+                    // The slot reads the face's current glyph, which an advance may have replaced.
+                    this.LoadCharacter(character);
                     charRasterized = characters[character];
                     slot = glyphSlots[character];
                 }
@@ -243,7 +246,7 @@ namespace WaveEditor.Exporter.Utils
                 textWidth += charRasterized.Width + leftSideBearing;
             }
 
-            // Empty text, or text with no drawable glyph, gives zero width, and the Bitmap
+            // Empty text, or text with no drawable glyph, gives zero height, and the Bitmap
             // constructor throws on that.
             var textureData = new Bitmap(textWidth, top + bottom);
             byte[] rawData;
@@ -258,6 +261,7 @@ namespace WaveEditor.Exporter.Utils
                     {
                         if (characters.ContainsKey(character))
                         {
+                            this.LoadCharacter(character);
                             var charRasterized = characters[character];
                             var slot = glyphSlots[character];
 
@@ -271,6 +275,10 @@ namespace WaveEditor.Exporter.Utils
                             // This adds the same step as the first pass, so the last glyph ends at
                             // textWidth.
                             index += charRasterized.Width + slot.BitmapLeft;
+                        }
+                        else
+                        {
+                            index += this.GetAdvancement(character).X;
                         }
                     }
                 }
