@@ -273,13 +273,13 @@ namespace WaveEditor.Extensions.Services.Exporters
 									byte a = pointer[x * 4 + (y * sourceBitmap.Width * 4) + 3];
 
 									// Convert from RGBA8888 -> RGBA5551
-									byte r2 = (byte)(r >> 4);
-									byte g2 = (byte)(g >> 4);
-									byte b2 = (byte)(b >> 4);
-									byte a2 = (byte)(a >> 4);
+									byte r2 = (byte)(r >> 3);
+									byte g2 = (byte)(g >> 3);
+									byte b2 = (byte)(b >> 3);
+									byte a2 = (byte)(a >> 7);
 
-									byte byte0 = (byte)((g2 << 4) | b2);
-									byte byte1 = (byte)((a2 << 4) | r2);
+									byte byte0 = (byte)((g2 << 6) | (b2 << 1) | a2);
+									byte byte1 = (byte)((r2 << 3) | (g2 >> 2));
 
 									pixels[x * 2 + (y * sourceBitmap.Width * 2)] = byte0;
 									pixels[x * 2 + (y * sourceBitmap.Width * 2) + 1] = byte1;
