@@ -254,7 +254,7 @@ namespace WaveEngine.Common.Graphics
                     {
                         ElementDescription desc = layoutElement.Elements[j];
                         int index = (byte)desc.Semantic;
-                        this.elementsCache[index] = Math.Max(this.elementsCache[index], (int)desc.SemanticIndex);
+                        this.elementsCache[index] = System.Math.Max(this.elementsCache[index], (int)desc.SemanticIndex);
                     }
                 }
 
