@@ -237,7 +237,11 @@ namespace WaveEngine.Common.Graphics
             {
                 throw new InvalidDataException("Unexpected end of index data");
             }
-            nIndexValues = (nIndexValues / 3) * 3;
+            if (primitiveType == PrimitiveType.TriangleList)
+            {
+                nIndexValues = (nIndexValues / 3) * 3;
+            }
+
             ushort[] indices = new ushort[nIndexValues];
             for (int i = 0; i < nIndexValues; i++)
             {
