@@ -216,6 +216,7 @@ namespace WaveEngine.Common.Graphics
             res.Name = this.Name;
             res.Skin = this.Skin;
             res.MorphTargetCount = this.MorphTargetCount;
+            res.MorphTargetWeights = this.MorphTargetWeights != null ? (float[])this.MorphTargetWeights.Clone() : null;
             res.MeshParts = new List<Mesh>();
 
             foreach (var mp in this.MeshParts)
