@@ -362,6 +362,9 @@ namespace WaveEngine.Framework.Physics3D
                 this.connectedBody.Transform3D.ScaleChanged -= this.OnBodyBChanged;
             }
 
+            this.connectedEntity = null;
+            this.connectedBody = null;
+
             if (!string.IsNullOrEmpty(this.connectedEntityPath))
             {
                 this.connectedEntity = this.Owner.Find(this.connectedEntityPath);
