@@ -97,6 +97,7 @@ namespace WaveEngine.Bullet
                 this.CreateShape();
                 this.Shape.UserObject = this;
                 this.RefreshShapeDimension();
+                this.FireOnShapeInstanceChanged();
             }
         }
 
