@@ -117,6 +117,7 @@ namespace WaveEngine.Physics
                     break;
 
                 case ShapeType.Capsule:
+                case ShapeType.Cone:
                     // Length comes before radius, matching the argument order in CreateCapsule.
                     if (parameters.Length != 2)
                     {
