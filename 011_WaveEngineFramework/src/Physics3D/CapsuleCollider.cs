@@ -513,6 +513,7 @@ namespace WaveEngine.Framework.Physics3D
 
                 // Bounding
                 this.boxCollider = this.InitialBoundingBox;
+                this.internalQuaternion = default(Quaternion);
                 this.localCenter = this.boxCollider.Center;
                 this.halfExtent = this.boxCollider.HalfExtent;
                 this.boundingInitialized = true;
