@@ -175,7 +175,7 @@ namespace WaveEngine.Framework.Physics3D
         protected override void Update(TimeSpan gameTime)
         {
             this.BoundingBoxInitialize();
-            if (this.positionDirty || this.internalPosition != this.Transform3D.Position)
+            if (this.positionDirty || this.internalPosition != this.Transform3D.Position || this.internalQuaternion != this.Transform3D.Orientation)
             {
                 this.positionDirty = false;
                 this.internalPosition = this.Transform3D.Position;
