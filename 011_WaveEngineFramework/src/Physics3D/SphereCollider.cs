@@ -49,6 +49,11 @@ namespace WaveEngine.Framework.Physics3D
         private Vector3 internalPosition;
 
         /// <summary>
+        /// The internal orientation
+        /// </summary>
+        private Quaternion internalQuaternion;
+
+        /// <summary>
         /// The position dirty
         /// </summary>
         private bool positionDirty;
@@ -244,11 +249,12 @@ namespace WaveEngine.Framework.Physics3D
 
             // The cached position lets the center be recomputed only when the transform moves or a
             // rebuild is forced.
-            if (this.positionDirty || this.internalPosition != this.Transform3D.Position)
+            if (this.positionDirty || this.internalPosition != this.Transform3D.Position || this.internalQuaternion != this.Transform3D.Orientation)
             {
                 this.positionDirty = false;
 
                 this.internalPosition = this.Transform3D.Position;
+                this.internalQuaternion = this.Transform3D.Orientation;
 
                 // Recomputed from the world transform every time the position changes, so the
                 // sphere center follows the entity; the Center offset is added on top in world
@@ -319,9 +325,10 @@ namespace WaveEngine.Framework.Physics3D
             float radius = this.originalRadius * maxScale * this.radius;
 
             Vector3.Transform(ref this.InitialBoundingBox.Center, ref this.Transform3D.ScaleMatrix, out this.localCenter);
+            this.localCenter = Vector3.Transform(this.localCenter, Matrix.CreateFromQuaternion(this.Transform3D.Orientation));
 
-            // The body's center is the Center offset plus the entity position plus the scaled
-            // model box center.
+            // The body's center is the Center offset plus the entity position plus the scaled and
+            // rotated model box center.
             var cpos = new Vector3(this.center.X + this.Transform3D.Position.X + localCenter.X, this.center.Y + this.Transform3D.Position.Y + localCenter.Y, this.center.Z + this.Transform3D.Position.Z + localCenter.Z);
 
             return simulation.CreateSphere(cpos, radius);
