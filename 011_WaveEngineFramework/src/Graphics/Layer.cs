@@ -550,7 +550,7 @@ namespace WaveEngine.Framework.Graphics
             // Now, execute each sorted deferred command
             for (int i = 0; i < this.deferredRenderCommandCount; i++)
             {
-                int renderCommandIndex = this.deferredRenderCommands[this.renderCommandLookupIndices[i]];
+                int renderCommandIndex = this.deferredRenderCommands[i];
                 var deferredMaterial = this.RenderCommands[renderCommandIndex].Material as DeferredMaterial;
                 // The material's pass is switched for this execution. ExecuteRenderCommands sets
                 // it back to ForwardPass for the forward draw.
