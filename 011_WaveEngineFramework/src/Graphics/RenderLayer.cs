@@ -570,9 +570,10 @@ namespace WaveEngine.Framework.Graphics
                 return true;
             }
 
-            // The index is looked up again whenever the manager reports a changed layer list,
-            // because positions in LayerBoolMask follow that list.
-            if (this.RenderManager.LayerListChanged || this.layerIndex < 0)
+            // The index is looked up again whenever the manager reports a changed layer list or
+            // the cached index no longer points at this layer, because positions in LayerBoolMask
+            // follow that list.
+            if (this.RenderManager.LayerListChanged || this.layerIndex < 0 || this.layerIndex >= this.RenderManager.LayerList.Count || this.RenderManager.LayerList[this.layerIndex] != this)
             {
                 this.layerIndex = this.RenderManager.FindLayerIndex(this.Id);
             }
