@@ -24,7 +24,7 @@ namespace WaveEngine.DirectX
         private SharpDX.X3DAudio.Listener listener;
         private SharpDX.X3DAudio.DspSettings dspSettings;
 
-        private float volume;
+        private float volume = 1.0f;
         private float pan;
         private float pitch;
 
@@ -271,8 +271,8 @@ namespace WaveEngine.DirectX
         {
             pan = MathHelper.Clamp(pan, -1, 1);
 
-            // At least 8 entries; only the first two are ever non-zero.
-            var matrix = new float[Math.Max(dstChannels, 8)];
+            // At least 8 entries; only the left and right gains are ever non-zero.
+            var matrix = new float[Math.Max(srcChannels * dstChannels, 8)];
 
             for (int i = 0; i < matrix.Length; ++i)
             {
@@ -283,7 +283,7 @@ namespace WaveEngine.DirectX
             var leftRight = 0.5f - (pan * 0.5f);
             var rightLeft = 0.5f + (pan * 0.5f);
             matrix[0] = leftRight; // FL -> L;
-            matrix[1] = rightLeft; // FR -> R;
+            matrix[(2 * srcChannels) - 1] = rightLeft; // FR -> R;
 
             return matrix;
         }
