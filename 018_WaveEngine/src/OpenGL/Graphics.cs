@@ -219,8 +219,9 @@ namespace WaveEngine.OpenGL
             this.CacheBindIndexBuffer(indexBufferHandle);
 
             // The offset is a byte offset into the bound index buffer: indexOffset 6 starts
-            // reading at byte 12. vertexOffset and numVertices do not affect the call.
-            GL.DrawElements(GLHelpers.PrimitiveDrawMode(primitiveType), GLHelpers.IndexCount(primitiveType, primitiveCount), DrawElementsType.UnsignedShort, (IntPtr)(indexOffset * sizeof(ushort)));
+            // reading at byte 12. vertexOffset is added to every index read; numVertices does not
+            // affect the call.
+            GL.DrawElementsBaseVertex(GLHelpers.PrimitiveDrawMode(primitiveType), GLHelpers.IndexCount(primitiveType, primitiveCount), DrawElementsType.UnsignedShort, (IntPtr)(indexOffset * sizeof(ushort)), vertexOffset);
         }
 
         /// <summary>
