@@ -148,7 +148,7 @@ namespace WaveEngine.OpenGL
 
             // Each instance of this sound is stopped and its source deleted before the buffer is
             // deleted, because a buffer still attached to a source cannot be released.
-            for (int i = 0; i < this.references[handle].Count; i++)
+            for (int i = this.references[handle].Count - 1; i >= 0; i--)
             {
                 this.StopInstance(this.references[handle][i]);
                 this.DestroyInstance(this.references[handle][i]);
@@ -308,6 +308,11 @@ namespace WaveEngine.OpenGL
                 AL.DeleteSource(bindId);
                 this.CheckError();
                 this.InstanceHandles.Remove(instance.InstanceHandle);
+                foreach (var instances in this.references.Values)
+                {
+                    instances.Remove(instance);
+                }
+
                 instance.Parent = null;
                 instance.InstanceHandle = 0;
             }
