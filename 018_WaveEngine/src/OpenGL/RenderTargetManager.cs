@@ -304,8 +304,8 @@ namespace WaveEngine.OpenGL
 
         /// <summary>
         /// Reads through a temporary framebuffer, then binds back the framebuffer bound before;
-        /// on an incomplete status it returns null and the temporary
-        /// framebuffer, renderbuffer and binding are left in place.
+        /// on an incomplete status it returns null after releasing the temporary framebuffer and
+        /// renderbuffer and binding back the framebuffer bound before.
         /// </summary>
         public Common.Color[] GetData(Common.RenderTarget renderTarget)
         {
@@ -333,6 +333,9 @@ namespace WaveEngine.OpenGL
 
             if (status != OTK.FramebufferErrorCode.FramebufferComplete)
             {
+                GL.DeleteRenderbuffers(1, ref rb);
+                GL.DeleteFramebuffers(1, ref tmpFramebufferId);
+                GL.BindFramebuffer(OpenTK.Graphics.OpenGL.FramebufferTarget.Framebuffer, previousFramebufferId);
                 return null;
             }
 
