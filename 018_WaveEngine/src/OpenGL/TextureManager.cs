@@ -551,6 +551,8 @@ namespace WaveEngine.OpenGL
             // Readback is RGBA8, one Color per pixel, and covers level 0 only.
             Color[] textureData = new Color[texture.Width * texture.Height];
 
+            GL.GetInteger(GetPName.FramebufferBinding, out int previousFramebufferHandle);
+
             int framebufferHandle;
             GL.GenFramebuffers(1, out framebufferHandle);
 
@@ -575,7 +577,7 @@ namespace WaveEngine.OpenGL
             // early.
             if (FramebufferErrorCode.FramebufferComplete != (FramebufferErrorCode)framebufferStatus)
             {
-                GL.BindFramebuffer(FramebufferTarget.Framebuffer, 0);
+                GL.BindFramebuffer(FramebufferTarget.Framebuffer, previousFramebufferHandle);
                 GL.DeleteRenderbuffers(1, ref renderbufferHandle);
                 GL.DeleteFramebuffers(1, ref framebufferHandle);
                 return null;
@@ -588,8 +590,8 @@ namespace WaveEngine.OpenGL
             GL.FramebufferRenderbuffer(FramebufferTarget.Framebuffer, clearFramebufferAttachmentDepth, RenderbufferTarget.Renderbuffer, 0);
             GL.DeleteRenderbuffers(1, ref renderbufferHandle);
             GL.DeleteFramebuffers(1, ref framebufferHandle);
-            // Unbinding restores the default framebuffer for later rendering.
-            GL.BindFramebuffer(FramebufferTarget.Framebuffer, 0);
+            // Binding back the framebuffer bound before, so later rendering goes where it went.
+            GL.BindFramebuffer(FramebufferTarget.Framebuffer, previousFramebufferHandle);
 
             return textureData;
         }
