@@ -742,6 +742,8 @@ namespace WaveEngine.OpenGL
             // four bytes.
             Color[] data = new Color[texture.Width * texture.Height];
 
+            GL.GetInteger(GetPName.FramebufferBinding, out int previousFramebuffer);
+
             int framebuffer;
             GL.GenFramebuffers(1, out framebuffer);
             // Reads back by attaching level 0 of the texture to a temporary framebuffer, since
@@ -762,8 +764,8 @@ namespace WaveEngine.OpenGL
             if (status != FramebufferErrorCode.FramebufferComplete)
             {
                 // On an incomplete framebuffer this returns early after releasing the framebuffer
-                // and renderbuffer and restoring the default framebuffer.
-                GL.BindFramebuffer(FramebufferTarget.Framebuffer, 0);
+                // and renderbuffer and binding back the framebuffer bound before.
+                GL.BindFramebuffer(FramebufferTarget.Framebuffer, previousFramebuffer);
                 GL.DeleteRenderbuffers(1, ref renderBuffer);
                 GL.DeleteFramebuffers(1, ref framebuffer);
                 return null;
@@ -776,8 +778,8 @@ namespace WaveEngine.OpenGL
             GL.DeleteRenderbuffers(1, ref renderBuffer);
 
             GL.DeleteFramebuffers(1, ref framebuffer);
-            // Binding 0 restores the default framebuffer for later drawing.
-            GL.BindFramebuffer(FramebufferTarget.Framebuffer, 0);
+            // Binding back the framebuffer bound before keeps later drawing where it went.
+            GL.BindFramebuffer(FramebufferTarget.Framebuffer, previousFramebuffer);
 
             return data;
         }
