@@ -144,6 +144,13 @@ namespace WaveEngine.Adapter.Features
         {
             if (!this.disposed)
             {
+                if (disposing)
+                {
+                    this.timer.Stop();
+                    this.timer.Tick -= this.Timer_Tick;
+                    this.timer.Dispose();
+                }
+
                 this.disposed = true;
             }
 
