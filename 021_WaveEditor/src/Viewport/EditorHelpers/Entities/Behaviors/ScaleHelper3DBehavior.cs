@@ -250,7 +250,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
                     Vector2 axisScreenDir = projectedOrigin - projectedUnitX;
                     // Only horizontal mouse movement counts here, with the sign flipped against
                     // the leftward difference vector.
-                    float displacement3d = Helpers.ProjectVectorAOverVectorB(mouseDirection, -Vector2.UnitX) / axisScreenDir.Length();
+                    float displacement3d = axisScreenDir.Length() == 0 ? 0 : Helpers.ProjectVectorAOverVectorB(mouseDirection, -Vector2.UnitX) / axisScreenDir.Length();
 
                     // 'Snap' the result accordingly to the need.
                     if (this.MinimumUnits != 0)
@@ -403,6 +403,11 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Behaviors
             var projectedAxis = new Vector2(projectedVertexTemp.X, projectedVertexTemp.Y);
 
             Vector2 axisScreenDir = projectedOrigin - projectedAxis;
+            if (axisScreenDir.Length() == 0)
+            {
+                return 0;
+            }
+
             // Dividing by the projected length turns pixels into world units: a 20 pixel move
             // along an axis that spans 100 pixels gives 0.2.
             return Helpers.ProjectVectorAOverVectorB(mouseDirection, axisScreenDir) / axisScreenDir.Length();
