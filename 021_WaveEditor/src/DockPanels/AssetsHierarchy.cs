@@ -1067,6 +1067,11 @@ namespace WaveEditor.DockPanels
 
         public async void CreateCubemap()
         {
+            if (this.selectedFolder == null)
+            {
+                return;
+            }
+
             var newCubemap = await this.selectedFolder.AddNewCubemap();
             if (newCubemap != null)
             {
