@@ -151,7 +151,9 @@ namespace WaveEditor.GTKUtils.Dialogs {
             }
 
             TreeIter iterator;
-            this.tJointNames.Model.GetIter(out iterator, this.selectedTreePath);
+            if (!this.tJointNames.Model.GetIter(out iterator, this.selectedTreePath)) {
+                return;
+            }
             string item = this.tJointNames.Model.GetValue(iterator, 0) as string;
             store.Remove(ref iterator);
             this.propertyPanel.ClearPanel();
