@@ -249,6 +249,21 @@ namespace WaveEditor.GTKUtils.Dialogs
             Gtk.TreeIter iter;
 
             this.store.GetIter(out iter, new Gtk.TreePath(args.Path));
+
+            // A name already used by a row is not applied.
+            Gtk.TreeIter other;
+            if (this.store.GetIterFirst(out other))
+            {
+                do
+                {
+                    if (string.Equals(this.store.GetValue(other, 0) as string, args.NewText))
+                    {
+                        return;
+                    }
+                }
+                while (this.store.IterNext(ref other));
+            }
+
             this.store.SetValue(iter, 0, args.NewText);
         }
 
