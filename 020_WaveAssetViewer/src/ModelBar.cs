@@ -332,9 +332,20 @@ namespace WaveAssetViewer
         {
             this.animationCommand = command;
 
-            // Each command makes a new 50 ms timer; an older one is not stopped or unhooked.
+            // Each command makes a new 50 ms timer; an older one is stopped and released first.
+            if (this.timer != null)
+            {
+                this.timer.Stop();
+                this.timer.Elapsed -= this.OnTick;
+                this.timer.Dispose();
+            }
+
             this.timer = new Timer(Interval);
             this.timer.Elapsed += this.OnTick;
+            if (this.IsPlaying)
+            {
+                this.timer.Start();
+            }
         }
 
         /// <summary>
