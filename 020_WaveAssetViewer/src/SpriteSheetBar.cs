@@ -360,7 +360,7 @@ namespace WaveAssetViewer
             TimeSpan totalTime = TimeSpan.FromTicks(this.animationCommand.Frame / this.currentAnimation.FramesPerSecond * TimeSpan.TicksPerSecond);
             // The text reads as "frame (seconds:hundredths)", for example "45 (1:50)" for 1.5
             // seconds.
-            this.textMessage.Text = string.Format("{0} ({1:s\\:ff})", this.animationCommand.Frame, totalTime);
+            this.textMessage.Text = string.Format("{0} ({1}{2:\\:ff})", this.animationCommand.Frame, (int)totalTime.TotalSeconds, totalTime);
             WaveEditorServices.MessengerService.Send(this.textMessage);
         }
 
