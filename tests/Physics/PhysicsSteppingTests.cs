@@ -91,6 +91,75 @@ namespace WaveEngine.Tests.Physics
             Assert.Equal(0, drawing.Segments);
         }
 
+        [Fact]
+        public void RigidBody2DLinearImpulseChangesTheVelocityByImpulseOverMass()
+        {
+            var scene = FrameworkEnvironment.CreateInitializedScene();
+            var transform = new Transform2D { Position = new Vector2(100, 50), Rectangle = new RectangleF(0, 0, 20, 20) };
+            var body = new RigidBody2D();
+            scene.EntityManager.Add(new Entity("Box").AddComponent(transform).AddComponent(body).AddComponent(new RectangleCollider2D()));
+
+            body.ApplyLinearImpulse(new Vector2(2, 0), transform.Position);
+
+            Assert.InRange(body.LinearVelocity.X / (2 / body.Mass), 0.999f, 1.001f);
+        }
+
+        [Fact]
+        public void RigidBody2DResetPositionTakesTheGivenAngle()
+        {
+            var scene = FrameworkEnvironment.CreateInitializedScene();
+            var transform = new Transform2D { Position = new Vector2(100, 50), Rectangle = new RectangleF(0, 0, 20, 20) };
+            var body = new RigidBody2D();
+            scene.EntityManager.Add(new Entity("Box").AddComponent(transform).AddComponent(body).AddComponent(new RectangleCollider2D()));
+
+            body.ResetPosition(new Vector2(200, 50), 1);
+            Step(scene, 1);
+
+            Assert.Equal(1, transform.Rotation, 3);
+            Assert.Equal(200, transform.X, 1);
+        }
+
+        [Fact]
+        public void Collider2DIntersectsARectangleThatCrossesItWithoutEnclosingIt()
+        {
+            var scene = FrameworkEnvironment.CreateInitializedScene();
+            var collider = new RectangleCollider2D();
+            scene.EntityManager.Add(new Entity("Box")
+                .AddComponent(new Transform2D { Position = new Vector2(100, 50), Rectangle = new RectangleF(0, 0, 20, 20) })
+                .AddComponent(new RigidBody2D())
+                .AddComponent(collider));
+
+            // A strip one unit high across the box, and one far below it.
+            Assert.True(collider.Intersects(new RectangleF(0, 55, 1000, 1)));
+            Assert.False(collider.Intersects(new RectangleF(0, 500, 1000, 1)));
+        }
+
+        [Fact]
+        public void RevoluteJoint2DLimitsCanBeSetWhileTheJointIsInactive()
+        {
+            var scene = FrameworkEnvironment.CreateInitializedScene();
+            scene.EntityManager.Add(new Entity("Anchor")
+                .AddComponent(new Transform2D { Position = new Vector2(0, 0) })
+                .AddComponent(new RigidBody2D { PhysicBodyType = RigidBodyType2D.Static }));
+            var joint = new RevoluteJoint2D { ConnectedEntityPath = "Anchor" };
+            scene.EntityManager.Add(new Entity("Arm")
+                .AddComponent(new Transform2D { Position = new Vector2(50, 0) })
+                .AddComponent(new RigidBody2D())
+                .AddComponent(joint));
+
+            joint.IsActive = false;
+            joint.LowerAngle = -0.5f;
+            joint.UpperAngle = 0.5f;
+            joint.IsActive = true;
+
+            var simulation = scene.PhysicsManager.Simulation2D;
+            var drawing = new SegmentCounter();
+            simulation.SetDebugDraw(drawing);
+            simulation.DrawFlags = DebugDrawFlags.Joint;
+            simulation.DebugDraw();
+            Assert.Equal(3, drawing.Segments);
+        }
+
         /// <summary>
         /// A body falling from rest for the given frames (each about one 1/60 s physics step)
         /// has the speed and the fall of uniform acceleration, give or take one step.
