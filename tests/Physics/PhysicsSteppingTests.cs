@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using WaveEngine.Common.Graphics;
 using WaveEngine.Common.Math;
 using WaveEngine.Common.Physics2D;
+using WaveEngine.Components.Graphics3D;
 using WaveEngine.Framework;
 using WaveEngine.Framework.Graphics;
 using WaveEngine.Framework.Physics2D;
@@ -160,6 +162,43 @@ namespace WaveEngine.Tests.Physics
             Assert.Equal(3, drawing.Segments);
         }
 
+        [Fact]
+        public void ColliderOffsetMovesItsOwnShapeAfterAnotherColliderOfTheBodyWasRescaled()
+        {
+            var scene = FrameworkEnvironment.CreateInitializedScene();
+            var box = new BoxCollider3D();
+            var sphere = new SphereCollider3D();
+            var boxTransform = new Transform3D();
+            var body = new Entity("Body").AddComponent(new Transform3D()).AddComponent(new RigidBody3D());
+            body.AddChild(new Entity("Box").AddComponent(boxTransform).AddComponent(box));
+            body.AddChild(new Entity("Sphere").AddComponent(new Transform3D { LocalPosition = new Vector3(5, 0, 0) }).AddComponent(sphere));
+            scene.EntityManager.Add(body);
+
+            // Rescaling the first collider of the body moves its shape behind the other one in
+            // the body's compound shape; the offset set afterwards must still move the box.
+            boxTransform.Scale = new Vector3(2);
+            box.Offset = new Vector3(0, 3, 0);
+
+            Assert.True(box.PointTest(new Vector3(0, 6, 0)));
+            Assert.False(box.PointTest(Vector3.Zero));
+            Assert.True(sphere.PointTest(new Vector3(5, 0, 0)));
+        }
+
+        [Fact]
+        public void MeshCollider3DOfAModelWithAnEmptyMeshIsCreated()
+        {
+            var scene = FrameworkEnvironment.CreateInitializedScene();
+            var collider = new MeshCollider3D();
+            scene.EntityManager.Add(new Entity("Model")
+                .AddComponent(new Transform3D())
+                .AddComponent(new CubeAfterEmptyMesh())
+                .AddComponent(new RigidBody3D())
+                .AddComponent(collider));
+
+            Assert.NotNull(collider.InternalColliderShape);
+            Assert.True(collider.PhysicBody.PointTest(Vector3.Zero));
+        }
+
         /// <summary>
         /// A body falling from rest for the given frames (each about one 1/60 s physics step)
         /// has the speed and the fall of uniform acceleration, give or take one step.
@@ -176,6 +215,18 @@ namespace WaveEngine.Tests.Physics
             for (int i = 0; i < frames; i++)
             {
                 scene.NextStep(Frame);
+            }
+        }
+
+        /// <summary>
+        /// A cube model whose first mesh has no vertices and no primitives.
+        /// </summary>
+        private class CubeAfterEmptyMesh : CubeMesh
+        {
+            protected override List<Mesh> CreateMeshes()
+            {
+                Mesh cube = base.CreateMeshes()[0];
+                return new List<Mesh> { new Mesh(0, 0, 0, 0, cube.VertexBuffer, cube.IndexBuffer, PrimitiveType.TriangleList), cube };
             }
         }
 
