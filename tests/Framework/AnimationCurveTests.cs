@@ -78,5 +78,45 @@ namespace WaveEngine.Tests.Framework
             Assert.Equal(expected.Y, half.Y, 4);
             Assert.Equal(expected.W, half.W, 4);
         }
+
+        [Fact]
+        public void AQuaternionCurveBetweenTwoEqualKeysKeepsThatRotation()
+        {
+            var curve = new AnimationCurveQuaternion
+            {
+                Duration = 1,
+                KeyCount = 2,
+                Keyframes = new[]
+                {
+                    new AnimationKeyframe<Quaternion> { Time = 0, Value = Quaternion.Identity },
+                    new AnimationKeyframe<Quaternion> { Time = 1, Value = Quaternion.Identity },
+                },
+            };
+
+            Quaternion value = Quaternion.Identity;
+            curve.GetValue(0.5f, ref value);
+            Assert.Equal(Quaternion.Identity, value);
+        }
+
+        [Fact]
+        public void AnAdditiveQuaternionBlendTurnsByTheWeightedPartOfTheClip()
+        {
+            var curve = new AnimationCurveQuaternion();
+            object quarter = Quaternion.CreateFromAxisAngle(Vector3.UnitY, MathHelper.PiOver2);
+
+            // Half the weight of a quarter turn added to no turn is an eighth of a turn.
+            object current = Quaternion.Identity;
+            object result = null;
+            curve.Evaluator.Add(ref current, ref quarter, 0.5f, ref result);
+            var eighth = Quaternion.CreateFromAxisAngle(Vector3.UnitY, MathHelper.PiOver4);
+            Assert.Equal(eighth.Y, ((Quaternion)result).Y, 4);
+            Assert.Equal(eighth.W, ((Quaternion)result).W, 4);
+
+            // A whole quarter turn added to a quarter turn is a half turn.
+            current = quarter;
+            curve.Evaluator.Add(ref current, ref quarter, 1f, ref result);
+            Assert.Equal(1f, ((Quaternion)result).Y, 4);
+            Assert.Equal(0f, ((Quaternion)result).W, 4);
+        }
     }
 }
