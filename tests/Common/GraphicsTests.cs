@@ -68,6 +68,35 @@ namespace WaveEngine.Tests.Common
         }
 
         [Fact]
+        public void ALineListMeshKeepsAllItsIndicesThroughWriteAndRead()
+        {
+            var vertexBuffer = new VertexBuffer(VertexPositionColorTexture.VertexFormat);
+            vertexBuffer.SetData(new[]
+            {
+                new VertexPositionColorTexture(new Vector3(0, 0, 0), Color.White, new Vector2(0, 0)),
+                new VertexPositionColorTexture(new Vector3(1, 0, 0), Color.White, new Vector2(1, 0)),
+                new VertexPositionColorTexture(new Vector3(1, 1, 0), Color.White, new Vector2(1, 1)),
+                new VertexPositionColorTexture(new Vector3(0, 1, 0), Color.White, new Vector2(0, 1)),
+            });
+
+            // Four lines around a square: eight indices, not a multiple of three.
+            var indices = new ushort[] { 0, 1, 1, 2, 2, 3, 3, 0 };
+            var mesh = new Mesh(vertexBuffer, new IndexBuffer(indices), PrimitiveType.LineList);
+            mesh.BoundingBox = new BoundingBox(Vector3.Zero, new Vector3(1, 1, 0));
+
+            Mesh read;
+            using (var stream = new MemoryStream())
+            {
+                Mesh.WriteMesh(mesh, new BinaryWriter(stream));
+                stream.Position = 0;
+                read = Mesh.ReadMesh(new BinaryReader(stream));
+            }
+
+            Assert.Equal(PrimitiveType.LineList, read.PrimitiveType);
+            Assert.Equal(indices, read.IndexBuffer.Data);
+        }
+
+        [Fact]
         public void SkinningMovesVerticesByTheirWeightedJointsAndMorphTargets()
         {
             // Position, joint indices and two weights: 12 + 4 + 8 bytes.
