@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using Newtonsoft.Json.Linq;
 using WaveEditor.Exporter;
 using WaveEditor.Exporter.Utils;
 using WaveEngine.Common;
@@ -94,6 +95,61 @@ namespace WaveEngine.Tests.Exporter
                 Assert.Equal(AnimationClipType.Difference, additive.Type);
                 var offsetKeys = ((AnimationCurve<Vector3>)additive.Channels.Single().Curve).Keyframes;
                 Assert.Equal(new[] { new Vector3(0, -2, 0), Vector3.Zero, new Vector3(0, 2, 0) }, offsetKeys.Select(k => k.Value));
+            }
+        }
+
+        [Fact]
+        public void AModelWithoutADefaultSceneTakesItsRootsFromItsFirstScene()
+        {
+            using (var project = new ExporterProject())
+            {
+                string gltf = project.AddQuadGltf("quad.gltf", new ModelAssetModel());
+                var json = JObject.Parse(File.ReadAllText(gltf));
+                json.Remove("scene");
+                File.WriteAllText(gltf, json.ToString());
+
+                Assert.True(new ExportService(true, null).ExportFile(gltf, project.Output, PlatformType.Linux, null, null, project.Root, false, null).Success);
+                var exported = ExportedModel.Read(Path.Combine(project.Output, "quad.gltf.wpk"));
+
+                Assert.Equal(new[] { "Root", "Quad" }, exported.Nodes.Select(n => n.Name));
+                Assert.Equal(new[] { 0 }, exported.RootNodes);
+            }
+        }
+
+        [Fact]
+        public void AClipCutPastTheEndOfAShorterChannelKeepsThatChannelWithinItsKeys()
+        {
+            using (var project = new ExporterProject())
+            {
+                var model = new ModelAssetModel() { ExportAnimations = true };
+                model.Clips.Add(new AnimationClipModel() { Name = "All", SourceTrack = "Move", StartTime = 0, EndTime = 1 });
+                string gltf = project.AddQuadGltf("quad.gltf", model);
+
+                // A first channel moves "Root" from 0 to 1 on Y in 0.5 s, half the track.
+                var json = JObject.Parse(File.ReadAllText(gltf));
+                var buffer = (JObject)json["buffers"][0];
+                var data = Convert.FromBase64String(((string)buffer["uri"]).Split(',')[1]).ToList();
+                int offset = data.Count;
+                data.AddRange(new float[] { 0, 0.5f, 0, 0, 0, 0, 1, 0 }.SelectMany(BitConverter.GetBytes));
+                buffer["byteLength"] = data.Count;
+                buffer["uri"] = "data:application/octet-stream;base64," + Convert.ToBase64String(data.ToArray());
+                ((JArray)json["bufferViews"]).Add(JObject.FromObject(new { buffer = 0, byteOffset = offset, byteLength = 8 }));
+                ((JArray)json["bufferViews"]).Add(JObject.FromObject(new { buffer = 0, byteOffset = offset + 8, byteLength = 24 }));
+                ((JArray)json["accessors"]).Add(JObject.FromObject(new { bufferView = 6, componentType = 5126, count = 2, type = "SCALAR", min = new[] { 0f }, max = new[] { 0.5f } }));
+                ((JArray)json["accessors"]).Add(JObject.FromObject(new { bufferView = 7, componentType = 5126, count = 2, type = "VEC3" }));
+                var move = (JObject)json["animations"][0];
+                ((JArray)move["samplers"]).Add(JObject.FromObject(new { input = 6, output = 7 }));
+                ((JArray)move["channels"]).Insert(0, JObject.FromObject(new { sampler = 1, target = new { node = 0, path = "translation" } }));
+                File.WriteAllText(gltf, json.ToString());
+
+                Assert.True(new ExportService(true, null).ExportFile(gltf, project.Output, PlatformType.Linux, null, null, project.Root, false, null).Success);
+                var exported = ExportedModel.Read(Path.Combine(project.Output, "quad.gltf.wpk"));
+
+                AnimationClip all = exported.Clips.Single(c => c.Name == "All");
+                Assert.Equal(1f, all.Duration);
+                var keys = ((AnimationCurve<Vector3>)all.Channels.Single(c => c.NodeIndex == 0).Curve).Keyframes;
+                Assert.Equal(1f, keys.Last().Time);
+                Assert.All(keys, k => Assert.InRange(k.Value.Y, 0f, 1f));
             }
         }
 
