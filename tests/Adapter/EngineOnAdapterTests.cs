@@ -26,6 +26,14 @@ namespace WaveEngine.Tests.Adapter
         }
 
         [Fact]
+        public void MipmappedSpriteShowsTheColourGivenBySetData()
+        {
+            byte[] frame = AdapterDomain.Run(DrawRefilledMipmappedSprite);
+
+            Assert.Equal(new Color(0, 0, 255, 255), Pixel(frame, 202, 12));
+        }
+
+        [Fact]
         public void MissingTechniqueAndMissingGameInfoFileEndAsTheEngineSays()
         {
             string[] messages = AdapterDomain.Run(MakeMistakes);
@@ -51,6 +59,40 @@ namespace WaveEngine.Tests.Adapter
             byte[] frame = (byte[])host.RenderFrame().Clone();
             host.Dispose();
             return frame;
+        }
+
+        private static byte[] DrawRefilledMipmappedSprite()
+        {
+            var host = new ExampleHost(320, 240);
+            host.Run();
+            host.RenderFrame();
+            var scene = WaveServices.ScreenContextManager.CurrentContext[0];
+
+            // A 4 x 4 RGBA texture with its three levels, uploaded red and then refilled blue.
+            var texture = new Texture2D() { Width = 4, Height = 4, Format = PixelFormat.Rgba, Levels = 3, Data = new[] { new[] { Fill(4 * 4, 255, 0, 0), Fill(2 * 2, 255, 0, 0), Fill(1, 255, 0, 0) } } };
+            WaveServices.GraphicsDevice.Textures.UploadTexture(texture);
+            WaveServices.GraphicsDevice.Textures.SetData(texture, Fill(4 * 4, 0, 0, 255));
+            scene.EntityManager.Add(new Entity("Refilled")
+                .AddComponent(new Transform2D() { X = 200, Y = 10 })
+                .AddComponent(new SpriteDrawable(texture)));
+
+            byte[] frame = (byte[])host.RenderFrame().Clone();
+            host.Dispose();
+            return frame;
+        }
+
+        private static byte[] Fill(int pixels, byte r, byte g, byte b)
+        {
+            var data = new byte[pixels * 4];
+            for (int i = 0; i < pixels; i++)
+            {
+                data[(i * 4) + 0] = r;
+                data[(i * 4) + 1] = g;
+                data[(i * 4) + 2] = b;
+                data[(i * 4) + 3] = 255;
+            }
+
+            return data;
         }
 
         private static Entity Sprite(int x, PixelFormat format, byte[] block)
