@@ -246,6 +246,36 @@ namespace WaveEngine.Tests.Editor
             Activate(window, "_File", "_Save Project");
             Assert.DoesNotContain("Crate", File.ReadAllText(scenePath));
         }
+
+        [Fact]
+        public void OnceItsRowIsUnselectedTheHierarchysContextMenuNoLongerOffersToDeleteTheEntity()
+        {
+            WaveEditorServices.MessengerService.Send(new SelectEntityMessage(new List<string>()));
+            var tree = Descendants(this.fixture.Panel<EntitiesHierarchy>()).OfType<TreeView>().Single();
+            RunUntil(() => tree.Selection.CountSelectedRows() == 0);
+            TreePath box = null;
+            tree.Model.Foreach((model, path, iter) =>
+            {
+                box = (string)model.GetValue(iter, 1) == "Box" ? path.Copy() : box;
+                return box != null;
+            });
+
+            tree.Selection.SelectPath(box);
+            tree.Selection.UnselectAll();
+
+            // A right click released on the tree pops up its context menu.
+            var release = Gdk.EventHelper.New(Gdk.EventType.ButtonRelease);
+            System.Runtime.InteropServices.Marshal.StructureToPtr(
+                new CurvesEditorTests.PointerEvent { Type = (int)Gdk.EventType.ButtonRelease, Window = tree.BinWindow.Handle, Button = 3 },
+                release.Handle,
+                false);
+            tree.ProcessEvent(release);
+            var menu = Window.ListToplevels().SelectMany(Descendants).OfType<Menu>().Single(m => m.Visible);
+            var labels = menu.Children.OfType<MenuItem>().Select(i => (i.Child as Label)?.LabelProp).ToArray();
+            menu.Popdown();
+
+            Assert.Equal(new[] { "Paste" }, labels);
+        }
     }
 
     internal static class PanelExtensions
