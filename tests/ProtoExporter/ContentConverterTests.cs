@@ -11,6 +11,7 @@ using WaveEngine.Framework.Models;
 using WaveEngine.Framework.Models.Assets;
 using WaveEngine.Framework.Models.Entities;
 using WaveEngine.Framework.Models.Settings;
+using WaveEngine.Framework.Physics2D;
 using WaveEngine.Framework.Services;
 using WaveEngine.Tests.Framework;
 using Xunit;
@@ -75,6 +76,31 @@ namespace WaveEngine.Tests.ProtoExporter
             var instance = Assert.IsType<PrefabInstanceModel>(Read<SceneModel>(this.output, ProtoContent.ScenePath).Entities[1]);
             Assert.Equal(new[] { typeof(Transform3D).FullName + "#0" }, instance.RemovedComponents);
             Assert.Equal(new Vector3(5, 5, 5), Assert.IsType<Transform3D>(Assert.Single(instance.AdditionalComponents)).LocalPosition);
+        }
+
+        [Fact]
+        public void AnOverrideOfTheSecondComponentOfATypeReplacesThatComponent()
+        {
+            ProtoContent.WriteGame(this.content);
+            var prefab = new PrefabModel { EntityModel = new EntityModel(new Entity("box")
+                .AddComponent(new CircleCollider2D { Radius = 1 })
+                .AddComponent(new CircleCollider2D { Radius = 2 })) };
+            ProtoContent.Save(prefab, this.content, ProtoContent.PrefabPath);
+            var instance = PrefabInstanceModel.Factory(prefab, ProtoContent.PrefabPath);
+            var overrides = (Dictionary<string, object>)typeof(PrefabInstanceModel)
+                .GetField("modifiedProperties", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(instance);
+            overrides[typeof(CircleCollider2D).FullName + "#1#Radius"] = 3f;
+            var scene = new SceneModel();
+            scene.Entities.Add(instance);
+            ProtoContent.Save(scene, this.content, ProtoContent.ScenePath);
+
+            new ContentConverter(ProxyAssembly.Value).Convert(this.content, this.output);
+
+            UseSchemaAsGameContent(this.output);
+            var converted = Assert.IsType<PrefabInstanceModel>(Assert.Single(Read<SceneModel>(this.output, ProtoContent.ScenePath).Entities));
+            Assert.Equal(new[] { typeof(CircleCollider2D).FullName + "#1" }, converted.RemovedComponents);
+            Assert.Equal(3f, Assert.IsType<CircleCollider2D>(Assert.Single(converted.AdditionalComponents)).Radius);
         }
 
         [Fact]
@@ -175,7 +201,7 @@ namespace WaveEngine.Tests.ProtoExporter
             Save(new MaterialModel { Id = MaterialId, Version = new Version(2, 5) }, folder, MaterialPath);
         }
 
-        private static void Save<T>(T model, string folder, string path)
+        public static void Save<T>(T model, string folder, string path)
         {
             string file = Path.Combine(folder, path);
             Directory.CreateDirectory(Path.GetDirectoryName(file));
