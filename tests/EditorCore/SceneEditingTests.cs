@@ -67,6 +67,19 @@ namespace WaveEngine.Tests.EditorCore
         }
 
         [Fact]
+        public async Task AnAutoSavedSceneIsRecoveredWhenTheProjectIsOpenedAgainUnsaved()
+        {
+            string folder = await EditorEnvironment.NewProject("Recovered");
+            var entity = new Entity("Box").AddComponent(new Transform3D());
+            WaveEditorServices.ProjectService.CurrentScene.AddEntity(entity.EntityPath, new EntityModel(entity));
+            Assert.True(WaveEditorServices.AutoSaveService.WriteAutobackScene());
+
+            await WaveEditorServices.ProjectService.LoadProject(Path.Combine(folder, "Recovered.weproj"), false);
+
+            Assert.NotNull(WaveEditorServices.ProjectService.CurrentScene.FindEntity("Box"));
+        }
+
+        [Fact]
         public async Task RemovedAndReorderedRootEntitiesLeaveTheSceneModelInTheirOrder()
         {
             await EditorEnvironment.NewProject("Ordered");
