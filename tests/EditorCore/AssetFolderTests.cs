@@ -67,6 +67,18 @@ namespace WaveEngine.Tests.EditorCore
         }
 
         [Fact]
+        public async Task AnAssetSavesItsDescriptionBesideIt()
+        {
+            await EditorEnvironment.NewProject("Saved");
+            string source = Path.Combine(EditorEnvironment.NewFolder(), "wall.png");
+            File.WriteAllBytes(source, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
+            var asset = await WaveEditorServices.ProjectService.AssetFolder.AddNewAsset(source);
+
+            Assert.True(asset.Save());
+            Assert.True(File.Exists(asset.InfoPath));
+        }
+
+        [Fact]
         public void APreferenceWrittenToTheUserDataFileIsReadBack()
         {
             EditorEnvironment.Start();
