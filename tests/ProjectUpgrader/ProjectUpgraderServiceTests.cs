@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using WaveEditor.ProjectUpgrader;
 using WaveEditor.ProjectUpgrader.Versions;
+using WaveEditor.ProjectUpgrader.Versions._2_1_0;
 using Xunit;
 
 namespace WaveEngine.Tests.ProjectUpgrader
@@ -193,6 +194,26 @@ namespace WaveEngine.Tests.ProjectUpgrader
             Assert.Null(prefabComponents[0].Attributes().FirstOrDefault(a => a.Name.LocalName == "replace"));
             Assert.Equal("Content/crate.wmat", prefabComponents[0].Element(Graphics3D + "MaterialPath").Value);
             Assert.Equal("Dynamic", prefabComponents[1].Element(Physics3D + "PhysicBodyType").Value);
+        }
+
+        [Fact]
+        public void The_2_1_step_gives_an_iOS_launcher_the_iOS_profile()
+        {
+            this.Write(Name + ".weproj",
+                "<Project xmlns=\"WaveEngine.Framework.Models\"><Id>4f6c0a52-0d7e-4a43-9a7e-2b1d2f1f0c11</Id>"
+                + "<ResourcesPath>Content</ResourcesPath><WaveVersion>2.0.6.0</WaveVersion></Project>");
+            Directory.CreateDirectory(Path.Combine(this.folder, "Content"));
+            Directory.CreateDirectory(Path.Combine(this.folder, "Launchers/iOS"));
+            var step = new Upgrade_2_0_6_To_2_1_0();
+
+            step.ReadInFormat(this.weproj);
+            step.WriteOutFormat();
+
+            var profile = XDocument.Load(this.weproj).Descendants().Single(e => e.Name.LocalName == "Profile");
+            Func<string, string> value = n => profile.Elements().Single(e => e.Name.LocalName == n).Value;
+            Assert.Equal("iOS", value("Platform"));
+            Assert.Equal("R5G6B5", value("AlphaCompressionFormat"));
+            Assert.Equal("R4G4B4A4", value("NonAlphaCompressionFormat"));
         }
 
         private static Version ReadVersion(string path)
