@@ -100,6 +100,18 @@ namespace WaveEngine.Tests.GtkControls
             AssertPoint(0.5, 1, last.InControlPoint.Point);
         }
 
+        [Theory]
+        [InlineData(0.25, 0.5, 0.375)]
+        [InlineData(0.125, 0.375, 0.28125)]
+        public void ACurveWhoseXHasNoCubicTermIsEvaluated(double outX, double inX, double x)
+        {
+            // Handles a third of the width apart leave x(t) without its cubic term (0.75t, and
+            // 0.375t + 0.375t^2); y(t) = 3t^2 - 2t^3, and x is taken at t = 0.5, where y is 0.5.
+            this.Show(Key(0, 0, outHandle: new PointD(outX, 0)), Key(0.75, 1, inHandle: new PointD(inX, 1)));
+
+            Assert.Equal(0.5, this.ValueAt(x), 1e-4);
+        }
+
         [Fact]
         public void ASeriesIsAddedOnceAndKeysGoOnlyToAddedSeries()
         {
