@@ -70,6 +70,46 @@ namespace WaveEngine.Tests.AssetViewer
             Assert.Equal(new byte[] { 255, 165, 0, 255 }, output.Skip(negx).Take(4));
         }
 
+        [Fact]
+        public void AFaceChosenFromTheCubeMapsOwnFolderIsKept()
+        {
+            EditorEnvironment.Start();
+            string project = Path.GetDirectoryName(WaveEditorServices.ConverterService.CreateProject(EditorEnvironment.NewFolder(), "Viewer", "2.5.0.0", new List<PlatformType> { PlatformType.Linux }));
+            string folder = Directory.CreateDirectory(Path.Combine(project, "Content", "Sky.cubemap")).FullName;
+            for (int face = 0; face < 6; face++)
+            {
+                Png(Path.Combine(folder, CubeMapExporter.Faces[face] + ".png"), FaceColors[face]);
+            }
+
+            var model = new AssetModel() { Path = folder };
+            WaveEditorServices.ExportService.PreprocessAsset(model, null);
+            WaveEditorServices.SerializationService.Serialize(folder + ".winfo", model);
+            string negx = Path.Combine(folder, "negx.png");
+            byte[] lime = File.ReadAllBytes(negx);
+
+            using (var viewer = new AssetViewerTests.Viewer(project, folder + ".winfo"))
+            {
+                viewer.WaitUntil(() => Count(Screen(), Color.Lime, 0, 630) > 100);
+                Point button = Centre(Screen(), Color.Lime, 645, 1000);
+                Xdotool($"mousemove {button.X} {button.Y} click 1");
+
+                // The -X face's own file is chosen again.
+                string dialog = string.Empty;
+                viewer.WaitUntil(() => (dialog = Xdotool("search --onlyvisible --name \"Choose image\"")).Length > 0);
+                Xdotool($"windowfocus --sync {dialog.Split('\n')[0]}");
+                Xdotool("type /");
+                Thread.Sleep(1000);
+                Xdotool($"type --delay 50 {negx}");
+                Xdotool("key Return");
+
+                viewer.WaitUntil(() => Xdotool("search --onlyvisible --name \"Choose image\"").Length == 0);
+                Thread.Sleep(2000);
+                Assert.Equal(lime, File.ReadAllBytes(negx));
+                Assert.True(Count(Screen(), Color.Lime, 645, 1000) > 100);
+                Assert.Equal(0, viewer.Close());
+            }
+        }
+
         private static string Png(string path, Color color)
         {
             using (var image = new Bitmap(16, 16))
