@@ -31,33 +31,14 @@ namespace WaveEngine.Tests.AssetViewer
         [Fact]
         public void AFaceReplacedThroughItsButtonIsExportedAgainAndShown()
         {
-            EditorEnvironment.Start();
-            string project = Path.GetDirectoryName(WaveEditorServices.ConverterService.CreateProject(EditorEnvironment.NewFolder(), "Viewer", "2.5.0.0", new List<PlatformType> { PlatformType.Linux }));
-            string folder = Directory.CreateDirectory(Path.Combine(project, "Content", "Sky.cubemap")).FullName;
-            for (int face = 0; face < 6; face++)
-            {
-                Png(Path.Combine(folder, CubeMapExporter.Faces[face] + ".png"), FaceColors[face]);
-            }
-
-            var model = new AssetModel() { Path = folder };
-            WaveEditorServices.ExportService.PreprocessAsset(model, null);
-            WaveEditorServices.SerializationService.Serialize(folder + ".winfo", model);
+            string folder = NewCubeMap(out string project);
             string orange = Png(Path.Combine(project, "orange.png"), Color.Orange);
 
             using (var viewer = new AssetViewerTests.Viewer(project, folder + ".winfo"))
             {
                 // The sphere in the view reflects the -X face, which its button shows too.
                 viewer.WaitUntil(() => Count(Screen(), Color.Lime, 0, 630) > 100);
-                Point button = Centre(Screen(), Color.Lime, 645, 1000);
-                Xdotool($"mousemove {button.X} {button.Y} click 1");
-
-                string dialog = string.Empty;
-                viewer.WaitUntil(() => (dialog = Xdotool("search --onlyvisible --name \"Choose image\"")).Length > 0);
-                Xdotool($"windowfocus --sync {dialog.Split('\n')[0]}");
-                Xdotool("type /");
-                Thread.Sleep(1000);
-                Xdotool($"type --delay 50 {orange}");
-                Xdotool("key Return");
+                ChooseForLimeFace(viewer, orange);
 
                 viewer.WaitUntil(() => Count(Screen(), Color.Orange, 0, 630) > 100 && Count(Screen(), Color.Lime, 0, 1000) == 0);
                 Assert.Equal(File.ReadAllBytes(orange), File.ReadAllBytes(Path.Combine(folder, "negx.png")));
@@ -73,8 +54,31 @@ namespace WaveEngine.Tests.AssetViewer
         [Fact]
         public void AFaceChosenFromTheCubeMapsOwnFolderIsKept()
         {
+            string folder = NewCubeMap(out string project);
+            string negx = Path.Combine(folder, "negx.png");
+            byte[] lime = File.ReadAllBytes(negx);
+
+            using (var viewer = new AssetViewerTests.Viewer(project, folder + ".winfo"))
+            {
+                viewer.WaitUntil(() => Count(Screen(), Color.Lime, 0, 630) > 100);
+                // The -X face's own file is chosen again.
+                ChooseForLimeFace(viewer, negx);
+
+                viewer.WaitUntil(() => Xdotool("search --onlyvisible --name \"Choose image\"").Length == 0);
+                Thread.Sleep(2000);
+                Assert.Equal(lime, File.ReadAllBytes(negx));
+                Assert.True(Count(Screen(), Color.Lime, 645, 1000) > 100);
+                Assert.Equal(0, viewer.Close());
+            }
+        }
+
+        /// <summary>
+        /// Makes a project holding Content/Sky.cubemap, six faces of FaceColors, with its info file.
+        /// </summary>
+        private static string NewCubeMap(out string project)
+        {
             EditorEnvironment.Start();
-            string project = Path.GetDirectoryName(WaveEditorServices.ConverterService.CreateProject(EditorEnvironment.NewFolder(), "Viewer", "2.5.0.0", new List<PlatformType> { PlatformType.Linux }));
+            project = Path.GetDirectoryName(WaveEditorServices.ConverterService.CreateProject(EditorEnvironment.NewFolder(), "Viewer", "2.5.0.0", new List<PlatformType> { PlatformType.Linux }));
             string folder = Directory.CreateDirectory(Path.Combine(project, "Content", "Sky.cubemap")).FullName;
             for (int face = 0; face < 6; face++)
             {
@@ -84,30 +88,25 @@ namespace WaveEngine.Tests.AssetViewer
             var model = new AssetModel() { Path = folder };
             WaveEditorServices.ExportService.PreprocessAsset(model, null);
             WaveEditorServices.SerializationService.Serialize(folder + ".winfo", model);
-            string negx = Path.Combine(folder, "negx.png");
-            byte[] lime = File.ReadAllBytes(negx);
 
-            using (var viewer = new AssetViewerTests.Viewer(project, folder + ".winfo"))
-            {
-                viewer.WaitUntil(() => Count(Screen(), Color.Lime, 0, 630) > 100);
-                Point button = Centre(Screen(), Color.Lime, 645, 1000);
-                Xdotool($"mousemove {button.X} {button.Y} click 1");
+            return folder;
+        }
 
-                // The -X face's own file is chosen again.
-                string dialog = string.Empty;
-                viewer.WaitUntil(() => (dialog = Xdotool("search --onlyvisible --name \"Choose image\"")).Length > 0);
-                Xdotool($"windowfocus --sync {dialog.Split('\n')[0]}");
-                Xdotool("type /");
-                Thread.Sleep(1000);
-                Xdotool($"type --delay 50 {negx}");
-                Xdotool("key Return");
+        /// <summary>
+        /// Clicks the button that shows the lime -X face and chooses the given file in its dialog.
+        /// </summary>
+        private static void ChooseForLimeFace(AssetViewerTests.Viewer viewer, string file)
+        {
+            Point button = Centre(Screen(), Color.Lime, 645, 1000);
+            Xdotool($"mousemove {button.X} {button.Y} click 1");
 
-                viewer.WaitUntil(() => Xdotool("search --onlyvisible --name \"Choose image\"").Length == 0);
-                Thread.Sleep(2000);
-                Assert.Equal(lime, File.ReadAllBytes(negx));
-                Assert.True(Count(Screen(), Color.Lime, 645, 1000) > 100);
-                Assert.Equal(0, viewer.Close());
-            }
+            string dialog = string.Empty;
+            viewer.WaitUntil(() => (dialog = Xdotool("search --onlyvisible --name \"Choose image\"")).Length > 0);
+            Xdotool($"windowfocus --sync {dialog.Split('\n')[0]}");
+            Xdotool("type /");
+            Thread.Sleep(1000);
+            Xdotool($"type --delay 50 {file}");
+            Xdotool("key Return");
         }
 
         private static string Png(string path, Color color)

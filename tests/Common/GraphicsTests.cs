@@ -49,13 +49,7 @@ namespace WaveEngine.Tests.Common
             var mesh = new Mesh(vertexBuffer, new IndexBuffer(new ushort[] { 0, 1, 2, 2, 3, 0 }), PrimitiveType.TriangleList);
             mesh.BoundingBox = new BoundingBox(Vector3.Zero, new Vector3(1, 1, 0));
 
-            Mesh read;
-            using (var stream = new MemoryStream())
-            {
-                Mesh.WriteMesh(mesh, new BinaryWriter(stream));
-                stream.Position = 0;
-                read = Mesh.ReadMesh(new BinaryReader(stream));
-            }
+            Mesh read = WriteAndRead(mesh);
 
             Assert.Equal(2, read.NumPrimitives);
             Assert.Equal(4, read.VertexBuffer.VertexCount);
@@ -84,16 +78,20 @@ namespace WaveEngine.Tests.Common
             var mesh = new Mesh(vertexBuffer, new IndexBuffer(indices), PrimitiveType.LineList);
             mesh.BoundingBox = new BoundingBox(Vector3.Zero, new Vector3(1, 1, 0));
 
-            Mesh read;
+            Mesh read = WriteAndRead(mesh);
+
+            Assert.Equal(PrimitiveType.LineList, read.PrimitiveType);
+            Assert.Equal(indices, read.IndexBuffer.Data);
+        }
+
+        private static Mesh WriteAndRead(Mesh mesh)
+        {
             using (var stream = new MemoryStream())
             {
                 Mesh.WriteMesh(mesh, new BinaryWriter(stream));
                 stream.Position = 0;
-                read = Mesh.ReadMesh(new BinaryReader(stream));
+                return Mesh.ReadMesh(new BinaryReader(stream));
             }
-
-            Assert.Equal(PrimitiveType.LineList, read.PrimitiveType);
-            Assert.Equal(indices, read.IndexBuffer.Data);
         }
 
         [Fact]

@@ -97,9 +97,7 @@ namespace WaveEngine.Tests.Physics
         public void RigidBody2DLinearImpulseChangesTheVelocityByImpulseOverMass()
         {
             var scene = FrameworkEnvironment.CreateInitializedScene();
-            var transform = new Transform2D { Position = new Vector2(100, 50), Rectangle = new RectangleF(0, 0, 20, 20) };
-            var body = new RigidBody2D();
-            scene.EntityManager.Add(new Entity("Box").AddComponent(transform).AddComponent(body).AddComponent(new RectangleCollider2D()));
+            var body = AddBox2D(scene, out Transform2D transform);
 
             body.ApplyLinearImpulse(new Vector2(2, 0), transform.Position);
 
@@ -110,9 +108,7 @@ namespace WaveEngine.Tests.Physics
         public void RigidBody2DResetPositionTakesTheGivenAngle()
         {
             var scene = FrameworkEnvironment.CreateInitializedScene();
-            var transform = new Transform2D { Position = new Vector2(100, 50), Rectangle = new RectangleF(0, 0, 20, 20) };
-            var body = new RigidBody2D();
-            scene.EntityManager.Add(new Entity("Box").AddComponent(transform).AddComponent(body).AddComponent(new RectangleCollider2D()));
+            var body = AddBox2D(scene, out Transform2D transform);
 
             body.ResetPosition(new Vector2(200, 50), 1);
             Step(scene, 1);
@@ -208,6 +204,17 @@ namespace WaveEngine.Tests.Physics
             float step = gravity / 60;
             Assert.InRange(velocity / step, frames - 1, frames + 1);
             Assert.InRange(displacement / (step / 60), (frames - 1) * frames / 2f, (frames + 1) * (frames + 2) / 2f);
+        }
+
+        /// <summary>
+        /// Adds a 20x20 box with a rigid body at (100, 50).
+        /// </summary>
+        private static RigidBody2D AddBox2D(Scene scene, out Transform2D transform)
+        {
+            transform = new Transform2D { Position = new Vector2(100, 50), Rectangle = new RectangleF(0, 0, 20, 20) };
+            var body = new RigidBody2D();
+            scene.EntityManager.Add(new Entity("Box").AddComponent(transform).AddComponent(body).AddComponent(new RectangleCollider2D()));
+            return body;
         }
 
         private static void Step(Scene scene, int frames)
