@@ -50,7 +50,7 @@ namespace WaveEngine.Common.Graphics
                 var hashCode = 0;
                 for (int i = 0; i < this.Handles.Length; i++)
                 {
-                    hashCode = (hashCode * 397) ^ (int)this.Handles[i];
+                    hashCode = (hashCode * 397) ^ (int)(long)this.Handles[i];
                 }
 
                 hashCode = (hashCode * 397) ^ (int)this.Type;
