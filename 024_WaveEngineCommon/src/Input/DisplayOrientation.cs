@@ -14,9 +14,9 @@ namespace WaveEngine.Common.Input
         LandscapeRight = 2,
         Portrait = 4,
         /// <summary>
-        /// Value 5 is not a single bit.
+        /// Value 8 is a single bit.
         /// </summary>
-        PortraitFlipped = 5
+        PortraitFlipped = 8
     }
 #pragma warning restore CA1714 // Flags enums should have plural names
 }
