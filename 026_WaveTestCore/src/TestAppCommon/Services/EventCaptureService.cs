@@ -56,6 +56,7 @@ namespace TestAppCommon.Services
         {
             this.screenshotService.Init();
             this.timelineService.Init(platform);
+            this.eventCaptureCounter = 0;
 
             // Field lists are cached once so replay can set a button by its name without
             // reflecting each frame.
