@@ -120,8 +120,11 @@ namespace WaveTestCore
 
                 // Snapshot before the game updates, so input changed during Update shows up as a
                 // difference below.
-                lastKeyboardState = WaveServices.Input.KeyboardState;
-                lastMouseState = WaveServices.Input.MouseState;
+                if (WaveServices.Input != null)
+                {
+                    lastKeyboardState = WaveServices.Input.KeyboardState;
+                    lastMouseState = WaveServices.Input.MouseState;
+                }
 
                 this.application.Update(elapsedTime);
 
