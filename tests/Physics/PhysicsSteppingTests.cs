@@ -68,29 +68,14 @@ namespace WaveEngine.Tests.Physics
         public void Joint2DBetweenTwoBodiesIsCreatedAndRemoved()
         {
             var scene = FrameworkEnvironment.CreateInitializedScene();
-            var anchorEntity = new Entity("Anchor")
-                .AddComponent(new Transform2D { Position = new Vector2(0, 0) })
-                .AddComponent(new RigidBody2D { PhysicBodyType = RigidBodyType2D.Static });
             var joint = new DistanceJoint2D { ConnectedEntityPath = "Anchor" };
-            var pendulum = new Entity("Pendulum")
-                .AddComponent(new Transform2D { Position = new Vector2(50, 0) })
-                .AddComponent(new RigidBody2D())
-                .AddComponent(joint);
-            scene.EntityManager.Add(anchorEntity);
-            scene.EntityManager.Add(pendulum);
+            Entity pendulum = AddJointedToAnchor(scene, joint);
 
             // The simulation draws each joint it holds as three segments.
-            var simulation = scene.PhysicsManager.Simulation2D;
-            var drawing = new SegmentCounter();
-            simulation.SetDebugDraw(drawing);
-            simulation.DrawFlags = DebugDrawFlags.Joint;
-            simulation.DebugDraw();
-            Assert.Equal(3, drawing.Segments);
+            Assert.Equal(3, JointSegments(scene));
 
             pendulum.RemoveComponent(joint);
-            drawing.Segments = 0;
-            simulation.DebugDraw();
-            Assert.Equal(0, drawing.Segments);
+            Assert.Equal(0, JointSegments(scene));
         }
 
         [Fact]
@@ -136,26 +121,15 @@ namespace WaveEngine.Tests.Physics
         public void RevoluteJoint2DLimitsCanBeSetWhileTheJointIsInactive()
         {
             var scene = FrameworkEnvironment.CreateInitializedScene();
-            scene.EntityManager.Add(new Entity("Anchor")
-                .AddComponent(new Transform2D { Position = new Vector2(0, 0) })
-                .AddComponent(new RigidBody2D { PhysicBodyType = RigidBodyType2D.Static }));
             var joint = new RevoluteJoint2D { ConnectedEntityPath = "Anchor" };
-            scene.EntityManager.Add(new Entity("Arm")
-                .AddComponent(new Transform2D { Position = new Vector2(50, 0) })
-                .AddComponent(new RigidBody2D())
-                .AddComponent(joint));
+            AddJointedToAnchor(scene, joint);
 
             joint.IsActive = false;
             joint.LowerAngle = -0.5f;
             joint.UpperAngle = 0.5f;
             joint.IsActive = true;
 
-            var simulation = scene.PhysicsManager.Simulation2D;
-            var drawing = new SegmentCounter();
-            simulation.SetDebugDraw(drawing);
-            simulation.DrawFlags = DebugDrawFlags.Joint;
-            simulation.DebugDraw();
-            Assert.Equal(3, drawing.Segments);
+            Assert.Equal(3, JointSegments(scene));
         }
 
         [Fact]
@@ -215,6 +189,35 @@ namespace WaveEngine.Tests.Physics
             var body = new RigidBody2D();
             scene.EntityManager.Add(new Entity("Box").AddComponent(transform).AddComponent(body).AddComponent(new RectangleCollider2D()));
             return body;
+        }
+
+        /// <summary>
+        /// A static "Anchor" at the origin and, 50 units right of it, a body holding the joint.
+        /// </summary>
+        private static Entity AddJointedToAnchor(Scene scene, Component joint)
+        {
+            scene.EntityManager.Add(new Entity("Anchor")
+                .AddComponent(new Transform2D { Position = new Vector2(0, 0) })
+                .AddComponent(new RigidBody2D { PhysicBodyType = RigidBodyType2D.Static }));
+            var body = new Entity("Pendulum")
+                .AddComponent(new Transform2D { Position = new Vector2(50, 0) })
+                .AddComponent(new RigidBody2D())
+                .AddComponent(joint);
+            scene.EntityManager.Add(body);
+            return body;
+        }
+
+        /// <summary>
+        /// The segments the simulation draws for the joints it holds.
+        /// </summary>
+        private static int JointSegments(Scene scene)
+        {
+            var simulation = scene.PhysicsManager.Simulation2D;
+            var drawing = new SegmentCounter();
+            simulation.SetDebugDraw(drawing);
+            simulation.DrawFlags = DebugDrawFlags.Joint;
+            simulation.DebugDraw();
+            return drawing.Segments;
         }
 
         private static void Step(Scene scene, int frames)
