@@ -1,5 +1,5 @@
 // Stand-in for the Box2D engine's bodies (b2BodyDef, b2Body) as the native Box2D binding exposes
-// them to 002_WaveEngineBox2D. A body keeps what is set on it, takes its mass from its fixtures,
+// them to WaveEngine.Box2D. A body keeps what is set on it, takes its mass from its fixtures,
 // and is moved only by the world's plain integration of velocity, gravity and applied forces.
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 // Stand-in for the Box2D engine's narrow-phase queries (b2Manifold, b2WorldManifold and the
 // b2Collide* functions of the static class Box2D) as the native Box2D binding exposes them to
-// 002_WaveEngineBox2D. Overlap of two convex shapes (with their skin radius) is found by
+// WaveEngine.Box2D. Overlap of two convex shapes (with their skin radius) is found by
 // separating axes, and the touching points by clipping the incident edge; nothing is solved.
 using System;
 

@@ -1,5 +1,5 @@
 // Stand-in for the Box2D engine's contacts and contact callbacks (b2Contact, b2RawContactListener,
-// b2ContactListener) as the native Box2D binding exposes them to 002_WaveEngineBox2D. Contacts are
+// b2ContactListener) as the native Box2D binding exposes them to WaveEngine.Box2D. Contacts are
 // handed out as pointer-sized ids, as the native binding does; an id is never reused.
 using System;
 using System.Collections.Generic;

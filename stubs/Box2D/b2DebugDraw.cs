@@ -1,5 +1,5 @@
 // Stand-in for the Box2D engine's debug drawing callbacks (b2DebugDraw, b2Draw) as the native
-// Box2D binding exposes them to 002_WaveEngineBox2D. b2World.DrawDebugData draws the bodies,
+// Box2D binding exposes them to WaveEngine.Box2D. b2World.DrawDebugData draws the bodies,
 // joints and bounds it holds through these callbacks.
 using WaveEngine.Common.Physics2D;
 

@@ -1,5 +1,5 @@
 // Stand-in for the Box2D engine's fixtures (b2Filter, b2FixtureDef, b2Fixture) as the native
-// Box2D binding exposes them to 002_WaveEngineBox2D. A fixture keeps its own copy of the shape and
+// Box2D binding exposes them to WaveEngine.Box2D. A fixture keeps its own copy of the shape and
 // the material and filter values set on it.
 using System;
 

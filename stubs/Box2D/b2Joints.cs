@@ -1,6 +1,6 @@
 // Stand-in for the Box2D engine's joints and joint definitions (b2Joint, b2JointDef and the
 // distance, mouse, prismatic, revolute, rope, weld and wheel kinds) as the native Box2D binding
-// exposes them to 002_WaveEngineBox2D. A joint keeps its settings and answers angle, translation
+// exposes them to WaveEngine.Box2D. A joint keeps its settings and answers angle, translation
 // and speed from its bodies. No constraint solver runs: after each step the world works out the
 // impulse that would hold the joint against its bodies' current velocities (without applying it),
 // and the reaction, motor force and motor torque are answered from that impulse.

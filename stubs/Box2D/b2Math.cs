@@ -1,5 +1,5 @@
 // Stand-in for the Box2D engine's math types (b2Vec2, b2Rot, b2Transform, b2AABB, b2Color,
-// b2MassData) as the native Box2D binding exposes them to 002_WaveEngineBox2D. Plain managed
+// b2MassData) as the native Box2D binding exposes them to WaveEngine.Box2D. Plain managed
 // values; no native library behind them.
 using System;
 

@@ -1,5 +1,5 @@
 // Stand-in for the Box2D engine's collision shapes (b2Shape, b2CircleShape, b2PolygonShape,
-// b2EdgeShape) as the native Box2D binding exposes them to 002_WaveEngineBox2D. The shapes keep
+// b2EdgeShape) as the native Box2D binding exposes them to WaveEngine.Box2D. The shapes keep
 // their geometry and answer point, bounds and mass queries from it.
 using System;
 using System.Collections.Generic;

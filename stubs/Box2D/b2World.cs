@@ -1,5 +1,5 @@
 // Stand-in for the Box2D engine's world (b2World) as the native Box2D binding exposes it to
-// 002_WaveEngineBox2D. It holds bodies, fixtures, joints and contacts; Step integrates velocity,
+// WaveEngine.Box2D. It holds bodies, fixtures, joints and contacts; Step integrates velocity,
 // gravity and forces, works out each joint's holding impulse (not applied), then finds the fixture
 // pairs whose bounds overlap and whether their shapes touch, and reports begin and end of
 // touching. No collision or joint solver runs.

@@ -1,4 +1,4 @@
-// Stand-in support for the BulletSharp binding that 006_WaveEngineBullet calls: the binding works
+// Stand-in support for the BulletSharp binding that WaveEngine.Bullet calls: the binding works
 // on WaveEngine.Common.Math's Vector3, Matrix and Quaternion; these helpers give the stand-in its
 // arithmetic on them (row vectors, translation in M41..M43, right-handed rotations), calling
 // WaveEngine.Common.Math where it has the operation.

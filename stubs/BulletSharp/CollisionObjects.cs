@@ -1,4 +1,4 @@
-// Stand-in for the BulletSharp binding's collision objects that 006_WaveEngineBullet uses
+// Stand-in for the BulletSharp binding's collision objects that WaveEngine.Bullet uses
 // (CollisionObject, BroadphaseProxy, PairCachingGhostObject, RigidBody, RigidBodyConstructionInfo,
 // MotionState, DefaultMotionState). Objects keep and return what is set on them; a rigid body's
 // forces, impulses and velocities follow the plain rigid-body equations, and the world moves it.

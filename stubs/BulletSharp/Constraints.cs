@@ -1,4 +1,4 @@
-// Stand-in for the BulletSharp binding's constraints that 006_WaveEngineBullet uses
+// Stand-in for the BulletSharp binding's constraints that WaveEngine.Bullet uses
 // (TypedConstraint, JointFeedback, Point2PointConstraint, HingeConstraint, SliderConstraint,
 // ConeTwistConstraint, GearConstraint, FixedConstraint, Generic6DofConstraint,
 // Generic6DofSpringConstraint). A constraint keeps its frames, limits and motor settings and

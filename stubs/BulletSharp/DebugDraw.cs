@@ -1,5 +1,5 @@
 // Stand-in for the BulletSharp binding's debug drawing callbacks (DebugDraw) that
-// 006_WaveEngineBullet derives from. CollisionWorld.DebugDrawWorld draws the objects, bounds and
+// WaveEngine.Bullet derives from. CollisionWorld.DebugDrawWorld draws the objects, bounds and
 // constraints it holds through these callbacks.
 using WaveEngine.Common.Math;
 

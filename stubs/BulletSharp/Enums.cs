@@ -1,4 +1,4 @@
-// Stand-in for the BulletSharp binding's enumerations that 006_WaveEngineBullet uses
+// Stand-in for the BulletSharp binding's enumerations that WaveEngine.Bullet uses
 // (CollisionFlags, RigidBodyFlags, ActivationState, DebugDrawModes, PhyScalarType and the
 // constraint flag types), with the bit values of the Bullet engine.
 using System;

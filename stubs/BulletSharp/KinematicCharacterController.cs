@@ -1,4 +1,4 @@
-// Stand-in for the BulletSharp binding's KinematicCharacterController that 006_WaveEngineBullet
+// Stand-in for the BulletSharp binding's KinematicCharacterController that WaveEngine.Bullet
 // uses. On each world step it moves its ghost object by the walk direction and by a vertical speed
 // that gravity lowers, and it stands on the highest object bounds below it (within the step
 // height); no collision solver runs.

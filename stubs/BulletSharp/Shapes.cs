@@ -1,4 +1,4 @@
-// Stand-in for the BulletSharp binding's collision shapes that 006_WaveEngineBullet uses
+// Stand-in for the BulletSharp binding's collision shapes that WaveEngine.Bullet uses
 // (CollisionShape, ConvexShape, PolyhedralConvexShape, BoxShape, SphereShape, CapsuleShape,
 // CylinderShape, ConeShape, EmptyShape, CompoundShape, ConvexHullShape, TriangleMesh, IndexedMesh,
 // BvhTriangleMeshShape, ScaledBvhTriangleMeshShape). Each shape keeps its dimensions and answers

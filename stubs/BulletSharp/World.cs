@@ -1,5 +1,5 @@
 // Stand-in for the BulletSharp binding's worlds and their set-up objects that
-// 006_WaveEngineBullet uses (Native, CollisionConfiguration, DefaultCollisionConfiguration,
+// WaveEngine.Bullet uses (Native, CollisionConfiguration, DefaultCollisionConfiguration,
 // CollisionDispatcher, GImpactCollisionAlgorithm, BroadphaseInterface, DbvtBroadphase,
 // OverlappingPairCache, GhostPairCallback, SequentialImpulseConstraintSolver, IAction,
 // CollisionWorld, DynamicsWorld, DiscreteDynamicsWorld). The world holds its objects, constraints

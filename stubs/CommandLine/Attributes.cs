@@ -1,5 +1,5 @@
-// Stand-in for the option attributes of the command-line parser library (1.9 API) as 001, 005
-// and 021 declare their options: an option has a short and/or a long name, may be required and
+// Stand-in for the option attributes of the command-line parser library (1.9 API) as WaveEditor.Exporter.Console, WaveEditor.ProtoExporter.Console
+// and WaveEditor declare their options: an option has a short and/or a long name, may be required and
 // has a help text; the help option marks the method that returns the usage text.
 using System;
 

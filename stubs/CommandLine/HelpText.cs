@@ -1,4 +1,4 @@
-// Stand-in for the help screen of the command-line parser library (1.9 API) as 001 and 005 build
+// Stand-in for the help screen of the command-line parser library (1.9 API) as WaveEditor.Exporter.Console and WaveEditor.ProtoExporter.Console build
 // it in their [HelpOption] methods: HelpText.AutoBuild lists the program's name and version and
 // each [Option] with its names and help text; DefaultParsingErrorsHandler adds the mistakes the
 // last parse found.

@@ -1,4 +1,4 @@
-// Stand-in for the parser of the command-line parser library (1.9 API) as 001, 005 and 021 call
+// Stand-in for the parser of the command-line parser library (1.9 API) as WaveEditor.Exporter.Console, WaveEditor.ProtoExporter.Console and WaveEditor call
 // it: Parser.Default.ParseArguments(args, options) fills the options object's [Option] properties
 // from the arguments by reflection (strings, bools as flags, enums by name, other convertible
 // types) and answers whether parsing succeeded. On --help or a mistake (unknown option, missing

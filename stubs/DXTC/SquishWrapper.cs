@@ -1,4 +1,4 @@
-// Stand-in for the Squish DXT compressor wrapper that 023's ImageTools calls to compress a locked
+// Stand-in for the Squish DXT compressor wrapper that WaveEditor.Exporter's ImageTools calls to compress a locked
 // 32-bit RGBA image into DXT1 or DXT5 blocks. The compression itself is handed on to the
 // BCnEncoder.Net package (BC1 and BC3 are the block formats DXT1 and DXT5 name).
 using System.Runtime.InteropServices;

@@ -1,5 +1,5 @@
 // Stand-in for the docking library's location, state and capability values that the editor's
-// panels (021) name.
+// panels (WaveEditor) name.
 using System;
 
 namespace Docking

@@ -1,4 +1,4 @@
-// Stand-in for the docking library's dockable panel contract, as the editor's panels (021
+// Stand-in for the docking library's dockable panel contract, as the editor's panels (WaveEditor
 // DockPanels/*, ViewportContainer) declare it: eight auto-properties. No docking engine stands
 // behind it; DockPanel only shows each panel in its place.
 namespace Docking

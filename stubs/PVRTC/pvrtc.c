@@ -1,9 +1,9 @@
 /*
- * Plain stand-in for the native texture compressor WaveEditor.PVRTC.dll that 023's ImageTools
+ * Plain stand-in for the native texture compressor WaveEditor.PVRTC.dll that WaveEditor.Exporter's ImageTools
  * calls (through DllImport) for the PVRTC and ETC1 formats of the iOS and Android profiles. No
  * compressor is run: Compress returns a zero-filled buffer of the size the format gives the image
  * (so the exported texture has the right layout and loads), and ReleaseMemory frees it.
- * Built by 023_WaveEditor/WaveEditor.Exporter.csproj with the system C compiler.
+ * Built by WaveEditor.Exporter/WaveEditor.Exporter.csproj with the system C compiler.
  */
 #include <stdlib.h>
 

@@ -1,4 +1,4 @@
-// Stand-in for the SharpFont classes that 023's font rasterizer and FontService call, over the
+// Stand-in for the SharpFont classes that WaveEditor.Exporter's font rasterizer and FontService call, over the
 // FreeType functions in FreeTypeNative.cs: a library, a face opened from a font file (family,
 // style, metrics, character size, glyph loading and kerning), its glyph slot and the rendered
 // 8-bit coverage bitmap, and FreeType's fixed-point values.

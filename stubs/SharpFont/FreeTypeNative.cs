@@ -1,4 +1,4 @@
-// Stand-in for the FreeType binding that 023's font rasterizer (FreeTypeManager,
+// Stand-in for the FreeType binding that WaveEditor.Exporter's font rasterizer (FreeTypeManager,
 // FreeTypeFontRasterizer) and FontService call: the FreeType 2 functions it needs, imported from
 // Debian's libfreetype.so.6, and the record layouts of FreeType 2.10 and later (face, size,
 // glyph slot, bitmap) that the wrappers read. FT_Long, FT_Pos and FT_Fixed are C longs, which are

@@ -1,5 +1,5 @@
 // Stand-in for the Sockets.Plugin network interface listing (CommsInterface, CommsInterfaceStatus)
-// that 026_WaveTestCore's Connector searches for a usable adapter; written from that caller, over
+// that WaveTestCore's Connector searches for a usable adapter; written from that caller, over
 // System.Net.NetworkInformation.
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,5 @@
 // Stand-in for the Sockets.Plugin TCP client (TcpSocketClient and its ITcpSocketClient contract)
-// that 026_WaveTestCore connects to the test runner with; written from 026's calls, over
+// that WaveTestCore connects to the test runner with; written from WaveTestCore's calls, over
 // System.Net.Sockets.TcpClient. One connection at a time; ReadStream and WriteStream are the
 // connection's stream.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the test runner that records and replays a game hosting 026_WaveTestCore. It
+// Stand-in for the test runner that records and replays a game hosting WaveTestCore. It
 // listens on the loopback address at a port chosen at run time, writes that address into the
 // `.wetest` file the game reads, waits for the game's Hello, sends one Rec or Run command and
 // keeps what comes back. Framing as the client's SenderService/ReceiverService:

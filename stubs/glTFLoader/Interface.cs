@@ -1,4 +1,4 @@
-// Stand-in for the loading functions of the glTF loader library that 023's ModelExporterContext
+// Stand-in for the loading functions of the glTF loader library that WaveEditor.Exporter's ModelExporterContext
 // calls: reads a .gltf (JSON) or .glb (binary container) file into the schema classes with
 // Newtonsoft.Json, and gives a buffer's bytes or an image's stream from a file next to the model,
 // a base64 data URI, or the .glb's binary chunk.

@@ -1,5 +1,5 @@
 // Stand-in for the glTF 2.0 schema classes of the glTF loader library, with the members that
-// 023's ModelExporterContext reads. Properties carry the glTF JSON names; members that glTF gives
+// WaveEditor.Exporter's ModelExporterContext reads. Properties carry the glTF JSON names; members that glTF gives
 // a default (node transforms, offsets, primitive mode, sampler wrapping and interpolation,
 // material factors) start with that default, so an absent property reads as glTF says.
 using System.Collections.Generic;

@@ -153,9 +153,9 @@ namespace WaveEngine.Tests.AssetViewer
 
             public Viewer(string project, string info)
             {
-                // tests/bin/<configuration>/net48/ -> 020_WaveAssetViewer/bin/<configuration>/net48/
+                // tests/bin/<configuration>/net48/ -> WaveAssetViewer/bin/<configuration>/net48/
                 var testOutput = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-                string folder = Path.Combine(testOutput.Parent.Parent.Parent.Parent.FullName, "020_WaveAssetViewer", "bin", testOutput.Parent.Name, testOutput.Name);
+                string folder = Path.Combine(testOutput.Parent.Parent.Parent.Parent.FullName, "WaveAssetViewer", "bin", testOutput.Parent.Name, testOutput.Name);
                 var start = new ProcessStartInfo("mono", $"WaveAssetViewer.exe \"{Path.Combine(project, "Viewer.weproj")}\" \"{info}\"")
                 {
                     WorkingDirectory = folder,

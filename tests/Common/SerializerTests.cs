@@ -137,7 +137,7 @@ namespace WaveEngine.Tests.Common
         public Dictionary<string, object> Properties { get; set; }
 
         // Held as an interface by values that derive from SerializableObject, and filled by
-        // DefaultValues before the data is read, as 011's scene settings hold their categories.
+        // DefaultValues before the data is read, as WaveEngine.Framework's scene settings hold their categories.
         [DataMember]
         public Dictionary<string, ISampleCategory> Categories { get; set; }
 

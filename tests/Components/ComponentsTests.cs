@@ -182,7 +182,7 @@ namespace WaveEngine.Tests.Components
         [Fact]
         public void TheMaterialEditorListsTheBuiltInMaterials()
         {
-            // As 007's MainWindow lists them: data-contract Material subclasses it can create.
+            // As WaveMaterialEditor's MainWindow lists them: data-contract Material subclasses it can create.
             var names = Assembly.Load("WaveEngine.Materials").DefinedTypes
                 .Where(t => t.IsSubclassOf(typeof(Material)) && t.IsDefined(typeof(DataContractAttribute)) && t.GetConstructor(Type.EmptyTypes) != null)
                 .Select(t => t.Name)

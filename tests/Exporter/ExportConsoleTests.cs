@@ -19,7 +19,7 @@ using Color = System.Drawing.Color;
 namespace WaveEngine.Tests.Exporter
 {
     /// <summary>
-    /// The export command line (001) run as a user runs it, in its three modes, on a small
+    /// The export command line (WaveEditor.Exporter.Console) run as a user runs it, in its three modes, on a small
     /// project; the outputs are read back with the engine's loaders.
     /// </summary>
     [Collection(FrameworkEnvironment.CollectionName)]

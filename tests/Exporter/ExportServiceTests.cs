@@ -24,7 +24,7 @@ namespace WaveEngine.Tests.Exporter
 {
     /// <summary>
     /// The rules of the export service and its exporters that the command line, the editor
-    /// (022's AssetVM, through the asynchronous ExportFile) and the build task rest on.
+    /// (WaveEditor.Core's AssetVM, through the asynchronous ExportFile) and the build task rest on.
     /// </summary>
     [Collection(FrameworkEnvironment.CollectionName)]
     public class ExportServiceTests

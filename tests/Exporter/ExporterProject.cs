@@ -177,9 +177,9 @@ namespace WaveEngine.Tests.Exporter
         /// </summary>
         public (int ExitCode, string Output) RunConsole(params string[] arguments)
         {
-            // tests/bin/<configuration>/net48/ -> 001_WaveEditor/bin/<configuration>/net48/
+            // tests/bin/<configuration>/net48/ -> WaveEditor.Exporter.Console/bin/<configuration>/net48/
             var testOutput = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            string exe = Path.Combine(testOutput.Parent.Parent.Parent.Parent.FullName, "001_WaveEditor", "bin", testOutput.Parent.Name, testOutput.Name, "WaveEditor.Exporter.Console.exe");
+            string exe = Path.Combine(testOutput.Parent.Parent.Parent.Parent.FullName, "WaveEditor.Exporter.Console", "bin", testOutput.Parent.Name, testOutput.Name, "WaveEditor.Exporter.Console.exe");
             var info = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", arguments.Select(a => "\"" + a + "\"")))
             {
                 WorkingDirectory = this.Root,

@@ -18,7 +18,7 @@ namespace WaveEngine.Tests.GtkControls
             // tests/bin/<configuration>/net48/ -> the project's root
             string root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Parent.Parent.Parent.FullName;
             var readme = File.ReadAllLines(Path.Combine(root, "README.md"));
-            int build = Array.IndexOf(readme, "  dotnet build 012_WaveEditorGTKControls/WaveEditor.GTK.Controls.csproj");
+            int build = Array.IndexOf(readme, "  dotnet build WaveEditor.GTK.Controls/WaveEditor.GTK.Controls.csproj");
             string script = Path.GetTempFileName();
             File.WriteAllLines(script, readme.Skip(build + 1).TakeWhile(l => l != "  ```").Select(l => l.StartsWith("  ") ? l.Substring(2) : l));
 

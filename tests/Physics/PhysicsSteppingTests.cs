@@ -14,7 +14,7 @@ using Xunit;
 namespace WaveEngine.Tests.Physics
 {
     /// <summary>
-    /// Rigid bodies and joints of 011's physics components, created when their entities join an
+    /// Rigid bodies and joints of WaveEngine.Framework's physics components, created when their entities join an
     /// initialized scene and moved as the scene's physics manager steps the 2D (Box2D) and 3D
     /// (Bullet) simulations.
     /// </summary>

@@ -14,7 +14,7 @@ using Xunit;
 namespace WaveEngine.Tests.Physics
 {
     /// <summary>
-    /// Polygon colliders of 011 built as a game builds them: from the alpha of their texture.
+    /// Polygon colliders of WaveEngine.Framework built as a game builds them: from the alpha of their texture.
     /// The Box2D back end traces the outline of the solid pixels and the Bayazit decomposer splits
     /// it into the convex pieces that become the fixtures of the rigid body.
     /// </summary>

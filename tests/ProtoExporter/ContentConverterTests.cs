@@ -151,7 +151,7 @@ namespace WaveEngine.Tests.ProtoExporter
     }
 
     /// <summary>
-    /// A small game content folder written with 011's data contract serializer, as the editor
+    /// A small game content folder written with WaveEngine.Framework's data contract serializer, as the editor
     /// saves it: a game info that asks for binary resources, a prefab, a scene with an entity tree
     /// and an instance of the prefab with one override, and a material.
     /// </summary>

@@ -68,7 +68,7 @@ namespace WaveEngine.Tests.ProtoExporter
         {
             string testFolder = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
             string configuration = Path.GetFileName(Path.GetDirectoryName(testFolder));
-            string program = Path.GetFullPath(Path.Combine(testFolder, "../../../../005_WaveEditorProtoExporterConsole/bin", configuration, "net48/WaveEditor.ProtoExporter.Console.exe"));
+            string program = Path.GetFullPath(Path.Combine(testFolder, "../../../../WaveEditor.ProtoExporter.Console/bin", configuration, "net48/WaveEditor.ProtoExporter.Console.exe"));
             var start = new ProcessStartInfo("mono", $"\"{program}\" {string.Join(" ", Array.ConvertAll(args, a => $"\"{a}\""))}")
             {
                 UseShellExecute = false,

@@ -23,7 +23,7 @@ namespace WaveEngine.Tests.Tasks
         {
             string tests = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../.."));
             string configuration = Path.GetFileName(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)));
-            string tasks = Path.GetFullPath(Path.Combine(tests, "../017_WaveEngineTargetsTasks/bin", configuration, "net48")) + "/";
+            string tasks = Path.GetFullPath(Path.Combine(tests, "../WaveEngine.Targets.Tasks/bin", configuration, "net48")) + "/";
             string properties = $"/p:TasksDir={tasks} /p:GameDir={tests}/Tasks/Game/ /p:OutDir={this.folder}/MyContentBuild/out/ /p:IntermediateDir={this.folder}/obj/";
             var start = new ProcessStartInfo("xbuild", $"/nologo \"{tests}/Tasks/Export.proj\" {properties}") { UseShellExecute = false, RedirectStandardOutput = true };
             string log;

@@ -96,7 +96,7 @@ namespace WaveEngine.Tests.Tasks
         private int Build(out string log, params string[] args)
         {
             string configuration = Path.GetFileName(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)));
-            string tasks = Path.GetFullPath(Path.Combine(TestsFolder, "../017_WaveEngineTargetsTasks/bin", configuration, "net48")) + "/";
+            string tasks = Path.GetFullPath(Path.Combine(TestsFolder, "../WaveEngine.Targets.Tasks/bin", configuration, "net48")) + "/";
             string project = Path.Combine(TestsFolder, "Tasks", "Export.proj");
             string properties = $"/p:TasksDir={tasks} /p:GameDir={this.game}/ /p:OutDir={this.output}/ /p:IntermediateDir={this.folder}/obj/";
             var start = new ProcessStartInfo("xbuild", $"/nologo \"{project}\" {properties} {string.Join(" ", args)}")
