@@ -90,7 +90,10 @@ namespace WaveEngine.Tests.Framework
                 }
             }
 
+            // The scene names its assets container by its hash code, which Mono derives from the
+            // object's address: a new scene may take the code of an earlier one that was never disposed.
             var scene = new TestScene();
+            WaveServices.Assets.RemoveContainer(scene.GetType().Name + scene.GetHashCode());
             scene.Initialize(graphicsDevice);
             return scene;
         }
