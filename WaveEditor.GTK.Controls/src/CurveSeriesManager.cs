@@ -595,10 +595,10 @@ namespace WaveEditor.GTK.Controls
             // Converts the canvas position into curve coordinates by removing the grid origin and
             // dividing by the per-axis scale.
             Vector2 rawPoint = drawable.Position.AsVector() - gridReference.CoordinatesOrigin;
-            var updated = drawable.Type == ControlPointType.Out;
+            var isOut = drawable.Type == ControlPointType.Out;
 
-            Cairo.PointD vector = (rawPoint / gridReference.DirectorVector).AsPoint();
-            (updated ? originalKeyPoint.OutControlPoint : originalKeyPoint.InControlPoint).Point = vector;
+            Cairo.PointD curvePoint = (rawPoint / gridReference.DirectorVector).AsPoint();
+            (isOut ? originalKeyPoint.OutControlPoint : originalKeyPoint.InControlPoint).Point = curvePoint;
 
             this.CheckControlPointConstraints(originalKeyPoint, true, drawable.Type);
         }
@@ -688,9 +688,9 @@ namespace WaveEditor.GTK.Controls
             {
                 if (keyPoint.HandleMode == HandleMode.Mirrored)
                 {
-                    var diff1 = Math.Abs(keyPoint.Point.X - lastKeyPoint.Point.X);
-                    var diff2 = Math.Abs(nextKeyPoint.Point.X - keyPoint.Point.X);
-                    var min = Math.Min(diff1, diff2);
+                    var distanceToLast = Math.Abs(keyPoint.Point.X - lastKeyPoint.Point.X);
+                    var distanceToNext = Math.Abs(nextKeyPoint.Point.X - keyPoint.Point.X);
+                    var min = Math.Min(distanceToLast, distanceToNext);
                     if (controlPointPoint.X < keyPoint.Point.X - min)
                     {
                         controlPointPoint.X = keyPoint.Point.X - min;
@@ -703,14 +703,14 @@ namespace WaveEditor.GTK.Controls
                 }
             }
 
-            var vector = new Vector2((float)(controlPointPoint.X - keyPoint.Point.X), (float)(controlPointPoint.Y - keyPoint.Point.Y));
-            var signedAngle = Vector2.Angle(Vector2.UnitY, vector);
+            var handleOffset = new Vector2((float)(controlPointPoint.X - keyPoint.Point.X), (float)(controlPointPoint.Y - keyPoint.Point.Y));
+            var signedAngle = Vector2.Angle(Vector2.UnitY, handleOffset);
 
             var sign = isOutControlPoint ? 1 : -1;
             if (!(signedAngle * sign >= 0f))
             {
-                var unitY2 = isOutControlPoint ? (signedAngle < 0 && signedAngle >= -Math.PI / 4) ? Vector2.UnitY : -Vector2.UnitY : (signedAngle > 0 && signedAngle <= Math.PI / 4) ? Vector2.UnitY : -Vector2.UnitY;
-                controlPointPoint = (keyPoint.Point.AsVector() + Vector2.Multiply(unitY2, vector.Length())).AsPoint();
+                var direction = isOutControlPoint ? (signedAngle < 0 && signedAngle >= -Math.PI / 4) ? Vector2.UnitY : -Vector2.UnitY : (signedAngle > 0 && signedAngle <= Math.PI / 4) ? Vector2.UnitY : -Vector2.UnitY;
+                controlPointPoint = (keyPoint.Point.AsVector() + Vector2.Multiply(direction, handleOffset.Length())).AsPoint();
             }
 
             return controlPointPoint;
@@ -777,9 +777,9 @@ namespace WaveEditor.GTK.Controls
 
             var originalKeyFrame = keyframeDrawable.KeyPoint;
 
-            Cairo.PointD vector = (rawPoint / gridReference.DirectorVector).AsPoint();
+            Cairo.PointD curvePoint = (rawPoint / gridReference.DirectorVector).AsPoint();
 
-            this.ChangeKeyPoint(originalKeyFrame, vector);
+            this.ChangeKeyPoint(originalKeyFrame, curvePoint);
         }
 
         #region On Button Pressed
@@ -902,33 +902,33 @@ namespace WaveEditor.GTK.Controls
 
         private void OpenKeyEditDialog(KeyPoint keyPoint)
         {
-            var d = new MessageDialog(this.drawingCanvas.Toplevel as Gtk.Window,
+            var dialog = new MessageDialog(this.drawingCanvas.Toplevel as Gtk.Window,
                                       DialogFlags.Modal | DialogFlags.DestroyWithParent, 
                                       MessageType.Other,
                                       ButtonsType.Ok,
                                       "Edit point");
 
-            var vbox = d.VBox;
+            var vbox = dialog.VBox;
 
-            var hbox = new HBox();
+            var rowX = new HBox();
             var labelX = new Label("X: ");
-            hbox.PackStart(labelX, false, true, 2);
+            rowX.PackStart(labelX, false, true, 2);
             var entryX = new Entry { Text = keyPoint.Point.X.ToString(CultureInfo.InvariantCulture) };
-            hbox.PackStart(entryX, false, true, 2);
-            vbox.PackStart(hbox, false, true, 0);
+            rowX.PackStart(entryX, false, true, 2);
+            vbox.PackStart(rowX, false, true, 0);
 
-            var hbox2 = new HBox();
+            var rowY = new HBox();
             var labelY = new Label("Y: ");
-            hbox2.PackStart(labelY, false, true, 2);
+            rowY.PackStart(labelY, false, true, 2);
             var entryY = new Entry { Text = keyPoint.Point.Y.ToString(CultureInfo.InvariantCulture) };
-            hbox2.PackStart(entryY, false, true, 2);
-            vbox.PackStart(hbox2, false, true, 0);
+            rowY.PackStart(entryY, false, true, 2);
+            vbox.PackStart(rowY, false, true, 0);
 
-            d.ShowAll();
+            dialog.ShowAll();
             // Run blocks until the dialog closes. Text that can't be parsed keeps the old
             // coordinate, and the result still goes through ChangeKeyPoint so the clamping
             // applies.
-            d.Run();
+            dialog.Run();
 
             if (!double.TryParse(entryX.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var x))
             {
@@ -940,9 +940,9 @@ namespace WaveEditor.GTK.Controls
                 y = keyPoint.Point.Y;
             }
 
-            var vector = new Cairo.PointD(x, y);
-            this.ChangeKeyPoint(keyPoint, vector);
-            d.Destroy();
+            var newPoint = new Cairo.PointD(x, y);
+            this.ChangeKeyPoint(keyPoint, newPoint);
+            dialog.Destroy();
         }
 
         #endregion

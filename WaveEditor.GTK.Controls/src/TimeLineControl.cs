@@ -194,7 +194,7 @@ namespace WaveEditor.GTK.Controls
             {
                 ticksArea = GetTicksPaintArea(new Gdk.Rectangle(0, 0, timelineCanvas.Allocation.Width, timelineCanvas.Allocation.Height));
 
-                DrawSeletionMarks();
+                DrawSelectionMarks();
                 DrawTicks(args.Event.Area, context);
                 DrawSelection(args.Event.Area, context);
 
@@ -360,10 +360,10 @@ namespace WaveEditor.GTK.Controls
         private string OpenKeyframeLabelDialog(string message, string label = null)
         {
             var dialog = new MessageDialog(Toplevel as Window, DialogFlags.Modal | DialogFlags.DestroyWithParent, MessageType.Other, ButtonsType.Ok, message);
-            var hbox = dialog.VBox;
+            var vbox = dialog.VBox;
             var labelEntry = new Gtk.Entry { Text = label };
 
-            hbox.PackEnd(labelEntry, false, true, 2);
+            vbox.PackEnd(labelEntry, false, true, 2);
             dialog.ShowAll();
             // Run blocks until the dialog closes; the entry text is read afterwards, and an
             // untouched entry returns the passed label.
@@ -414,7 +414,7 @@ namespace WaveEditor.GTK.Controls
             }
         }
 
-        private void DrawSeletionMarks()
+        private void DrawSelectionMarks()
         {
             leftRangeDrawable.Position = new PointD(GetFrameX(selectionRange.Start), (int)ticksArea.Y);
             rightRangeDrawable.Position = new PointD(GetFrameX(selectionRange.End), (int)ticksArea.Y);

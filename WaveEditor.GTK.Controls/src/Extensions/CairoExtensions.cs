@@ -30,10 +30,10 @@ namespace WaveEditor.GTK.Controls.Extensions
         /// <summary>
         /// Only builds the path. The caller still has to Stroke it.
         /// </summary>
-        internal static void LineFromTo(this Cairo.Context context, Cairo.PointD point, Cairo.PointD point2)
+        internal static void LineFromTo(this Cairo.Context context, Cairo.PointD start, Cairo.PointD end)
         {
-            context.MoveTo(point);
-            context.LineTo(point2.X, point2.Y);
+            context.MoveTo(start);
+            context.LineTo(end.X, end.Y);
         }
 
         /// <summary>

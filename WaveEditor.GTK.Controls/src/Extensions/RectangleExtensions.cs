@@ -22,10 +22,10 @@ namespace WaveEditor.GTK.Controls.Extensions
         /// </summary>
         internal static Vector2 GetVectorTo(this Cairo.Rectangle origin, Cairo.Rectangle destination)
         {
-            var origin2 = new Cairo.PointD(origin.X, origin.Y);
-            var destination2 = new Cairo.PointD(destination.X, destination.Y);
+            var originCorner = new Cairo.PointD(origin.X, origin.Y);
+            var destinationCorner = new Cairo.PointD(destination.X, destination.Y);
 
-            return origin2.GetVectorTo(destination2);
+            return originCorner.GetVectorTo(destinationCorner);
         }
     }
 }
