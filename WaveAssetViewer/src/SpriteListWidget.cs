@@ -457,10 +457,10 @@ namespace WaveAssetViewer
         /// </summary>
         private void SelectSprites(List<string> sprites)
         {
-            var sprites2 = new string[sprites.Count];
-            sprites.CopyTo(sprites2);
+            var spriteNames = new string[sprites.Count];
+            sprites.CopyTo(spriteNames);
 
-            foreach (var spriteName in sprites2)
+            foreach (var spriteName in spriteNames)
             {
                 TreePath selectedPath = null;
                 Gtk.TreeIter iter;
@@ -757,10 +757,10 @@ namespace WaveAssetViewer
                     completionTask.SetResult(true);
 
                     // Refresh state images
-                    var static2 = this.Static ? TexturePackerMask.TexturePacker : TexturePackerMask.None;
+                    var mask = this.Static ? TexturePackerMask.TexturePacker : TexturePackerMask.None;
                     this.treeview1.Reorderable = this.spriteSheet.Resources != null;
 
-                    MessengerService.Send(new PropertyMaskMessage((int)static2));
+                    MessengerService.Send(new PropertyMaskMessage((int)mask));
                     this.refreshing = false;
                 });
 

@@ -301,9 +301,9 @@ namespace WaveEditor.GTKUtils
                         if (this.store.IterNChildren(platformIter) == 0)
                         {
                             var platform = this.store.GetValue(platformIter, 1) as string;
-                            var k = (PlatformType)Enum.Parse(typeof(PlatformType), platform);
+                            var platformType = (PlatformType)Enum.Parse(typeof(PlatformType), platform);
                             this.store.Remove(ref platformIter);
-                            this.platformsMap.Remove(k);
+                            this.platformsMap.Remove(platformType);
                         }
                     }
                     else

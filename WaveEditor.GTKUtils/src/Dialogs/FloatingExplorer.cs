@@ -147,11 +147,11 @@ namespace WaveEditor.GTKUtils.Dialogs
         {
             // The path is resolved through whichever model is currently shown, either the store or
             // the filter.
-            var sel = this.treePanel.Selection.GetSelectedRows();
-            if (sel.Length > 0)
+            var selectedRows = this.treePanel.Selection.GetSelectedRows();
+            if (selectedRows.Length > 0)
             {
                 TreeIter iter;
-                this.treePanel.Model.GetIter(out iter, sel[0]);
+                this.treePanel.Model.GetIter(out iter, selectedRows[0]);
                 this.currentAsset = this.treePanel.Model.GetValue(iter, 2);
             }
         }

@@ -14,18 +14,18 @@ namespace WaveEditor.GTKUtils.Dialogs
         private float space;
         private float circleWidth;
         /// <summary>
-        /// Number of dots; index1 to index3 always stay in 0..num-1 through the modulo step.
+        /// Number of dots; headDot, middleDot and tailDot always stay in 0..dotCount-1 through the modulo step.
         /// </summary>
-        private int num;
-        private int index1;
-        private int index2;
-        private int index3;
+        private int dotCount;
+        private int headDot;
+        private int middleDot;
+        private int tailDot;
 
         private bool close;
         private int frames;
 
         private Cairo.Color bgColor;
-        private Cairo.Color secundaryColor;
+        private Cairo.Color secondaryColor;
         private Cairo.Color primaryColor;
 
         private Gtk.DrawingArea drawingarea;
@@ -34,13 +34,13 @@ namespace WaveEditor.GTKUtils.Dialogs
         {
             this.space = 30.0f;
             this.circleWidth = 20.0f;
-            this.num = 8;
+            this.dotCount = 8;
 
-            // The three highlighted dots start adjacent, so they move as a trail with index1 at
+            // The three highlighted dots start adjacent, so they move as a trail with headDot at
             // the head.
-            this.index1 = 3;
-            this.index2 = 2;
-            this.index3 = 1;
+            this.headDot = 3;
+            this.middleDot = 2;
+            this.tailDot = 1;
 
             // Counted down each tick but not read in this class.
             this.frames = 20;
@@ -61,17 +61,17 @@ namespace WaveEditor.GTKUtils.Dialogs
                 case GeneralDataModel.Themes.Dark:
                     this.bgColor = new Cairo.Color(0.20f, 0.20f, 0.20f);
                     this.primaryColor = new Cairo.Color(0.843137f, 0.843137f, 0.843137f);
-                    this.secundaryColor = new Cairo.Color(0.674510f, 0.674510f, 0.674510f);
+                    this.secondaryColor = new Cairo.Color(0.674510f, 0.674510f, 0.674510f);
                     break;
                 case GeneralDataModel.Themes.Light:
                     this.bgColor = new Cairo.Color(0.960784f, 0.960784f, 0.960784f);
                     this.primaryColor = new Cairo.Color(0.352941f, 0.352941f, 0.352941f);
-                    this.secundaryColor = new Cairo.Color(0.674510f, 0.674510f, 0.674510f);
+                    this.secondaryColor = new Cairo.Color(0.674510f, 0.674510f, 0.674510f);
                     break;
                 default:
                     this.bgColor = new Cairo.Color(0.20f, 0.20f, 0.20f);
                     this.primaryColor = new Cairo.Color(0.843137f, 0.843137f, 0.843137f);
-                    this.secundaryColor = new Cairo.Color(0.674510f, 0.674510f, 0.674510f);
+                    this.secondaryColor = new Cairo.Color(0.674510f, 0.674510f, 0.674510f);
                     break;
             }
 
@@ -106,34 +106,34 @@ namespace WaveEditor.GTKUtils.Dialogs
 
             cr.SetSourceRGB(this.bgColor.R, this.bgColor.G, this.bgColor.B);
             cr.Paint();
-            // Advancing all three by one keeps their spacing fixed; with num 8, index1 goes
+            // Advancing all three by one keeps their spacing fixed; with dotCount 8, headDot goes
             // 3,4,...,7,0.
-            this.index1 = (this.index1 + 1) % this.num;
-            this.index2 = (this.index2 + 1) % this.num;
-            this.index3 = (this.index3 + 1) % this.num;
+            this.headDot = (this.headDot + 1) % this.dotCount;
+            this.middleDot = (this.middleDot + 1) % this.dotCount;
+            this.tailDot = (this.tailDot + 1) % this.dotCount;
 
-            for (int i = 0; i < this.num; i++)
+            for (int i = 0; i < this.dotCount; i++)
             {
-                if (i == this.index1)
+                if (i == this.headDot)
                 {
                     cr.SetSourceRGB(this.primaryColor.R, this.primaryColor.G, this.primaryColor.B);
                     // Dot centres sit at 50 + 20 + 30*i, so i from 0 to 7 gives x from 70 to 280,
                     // inside the 350-pixel width.
                     cr.Arc(50 + (this.circleWidth + (this.space * i)), height / 2, 10, 0, 2 * Math.PI);
                 }
-                else if (i == this.index2)
+                else if (i == this.middleDot)
                 {
                     cr.SetSourceRGB(this.primaryColor.R, this.primaryColor.G, this.primaryColor.B);
                     cr.Arc(50 + (this.circleWidth + (this.space * i)), height / 2, 9, 0, 2 * Math.PI);
                 }
-                else if (i == this.index3)
+                else if (i == this.tailDot)
                 {
                     cr.SetSourceRGB(this.primaryColor.R, this.primaryColor.G, this.primaryColor.B);
                     cr.Arc(50 + (this.circleWidth + (this.space * i)), height / 2, 8, 0, 2 * Math.PI);
                 }
                 else
                 {
-                    cr.SetSourceRGB(this.secundaryColor.R, this.secundaryColor.G, this.secundaryColor.B);
+                    cr.SetSourceRGB(this.secondaryColor.R, this.secondaryColor.G, this.secondaryColor.B);
                     cr.Arc(50 + (this.circleWidth + (this.space * i)), height / 2, 7, 0, 2 * Math.PI);
                 }
 

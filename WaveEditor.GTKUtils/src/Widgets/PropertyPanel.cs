@@ -3053,21 +3053,21 @@ namespace WaveEditor.GTKUtils.Widgets
             labelContainer.SetAlignment(0, 0.5f);
 
             container.PackStart(labelContainer);
-            var propertyValue2 = propertyValue as string;
+            var textValue = propertyValue as string;
 
-            var scroled = new ScrolledWindow();
-            scroled.VscrollbarPolicy = PolicyType.Automatic;
-            scroled.HscrollbarPolicy = PolicyType.Automatic;
+            var scrolledWindow = new ScrolledWindow();
+            scrolledWindow.VscrollbarPolicy = PolicyType.Automatic;
+            scrolledWindow.HscrollbarPolicy = PolicyType.Automatic;
 
             var textViewValue = new TextView();
-            textViewValue.Buffer.Text = propertyValue2;
+            textViewValue.Buffer.Text = textValue;
             textViewValue.BorderWidth = 1;
             textViewValue.Editable = true;
             textViewValue.SetSizeRequest(PropertyPanel.defaultWidgetValueWidth, 60);
 
-            scroled.Add(textViewValue);
+            scrolledWindow.Add(textViewValue);
 
-            container.PackStart(scroled);
+            container.PackStart(scrolledWindow);
 
             textViewValue.Buffer.Changed += ((e, a) => this.UpdateProperty(textViewValue, textViewValue.Buffer.Text));
             ObjectInfo info = new ObjectInfo
@@ -3563,9 +3563,9 @@ namespace WaveEditor.GTKUtils.Widgets
                 {
                     if (this.propertyMaps.ContainsKey(bEntityName))
                     {
-                        ObjectInfo objectInfo2 = this.propertyMaps[bEntityName];
-                        Type type = objectInfo2.instance.GetType();
-                        var property = this.currentInstance.Properties[objectInfo2.propertyName] as PropertyEntityVM;
+                        ObjectInfo currentInfo = this.propertyMaps[bEntityName];
+                        Type type = currentInfo.instance.GetType();
+                        var property = this.currentInstance.Properties[currentInfo.propertyName] as PropertyEntityVM;
                         if (property != null)
                         {
                             var entity = o as EntityVM;

@@ -169,24 +169,24 @@ namespace WaveAssetViewer.Viewport.Components
         {
             // Set up rotation matrix
             float zoom = this.zoom;
-            float PHI;
-            float THETA;
+            float pitch;
+            float yaw;
             Vector3 lookAt = this.LookAt;
-            PHI = this.phi;
-            THETA = this.theta;
+            pitch = this.phi;
+            yaw = this.theta;
 
             // Offset point (zoom, 0, 0) is pitched about Z, then yawed about Y. With phi = theta =
             // 0 and zoom = -9800 the camera sits at LookAt + (-9800, 0, 0).
-            Matrix translattion = Matrix.CreateTranslation(zoom, 0, 0);
-            Matrix translattion2 = Matrix.CreateTranslation(0, 1, 0); //Mover arriba el UpVector
+            Matrix offsetTranslation = Matrix.CreateTranslation(zoom, 0, 0);
+            Matrix upTranslation = Matrix.CreateTranslation(0, 1, 0); //Mover arriba el UpVector
             // The up point (0, 1, 0) gets the same rotation, so the up vector stays perpendicular
             // to the view direction.
-            Matrix Mrot = Matrix.CreateRotationZ(PHI) * Matrix.CreateRotationY(THETA);
-            Matrix rm = translattion * Mrot;
-            Matrix rm2 = translattion2 * Mrot;
-            Vector3 tm = rm.Translation;
+            Matrix rotation = Matrix.CreateRotationZ(pitch) * Matrix.CreateRotationY(yaw);
+            Matrix rotatedOffset = offsetTranslation * rotation;
+            Matrix rotatedUp = upTranslation * rotation;
+            Vector3 tm = rotatedOffset.Translation;
             this.mPosition = tm;
-            this.mUp = rm2.Translation;
+            this.mUp = rotatedUp.Translation;
 
             // Position is set before LookAt so the orientation uses the new position.
             Camera.Transform.Position = this.mPosition + lookAt;

@@ -58,19 +58,19 @@ namespace WaveAssetViewer.Viewport.Scenes
             var defaultMaterial = new StandardMaterial(Color.White, DefaultLayers.Opaque);
             defaultMaterial.AmbientColor = new Color(0.2f, 0.2f, 0.2f);
 
-            var rotLight1 = new Vector3(1, -2.3f, 0f);
-            var rotLight2 = new Vector3(1, 1, 0f);
+            var mainLightRotation = new Vector3(1, -2.3f, 0f);
+            var fillLightRotation = new Vector3(1, 1, 0f);
 
             Entity lightsContainer = new Entity().AddComponent(new Transform3D());
-            Entity l1 = new Entity("light1")
-                .AddComponent(new Transform3D { Rotation = rotLight1 })
+            Entity mainLight = new Entity("light1")
+                .AddComponent(new Transform3D { Rotation = mainLightRotation })
                 .AddComponent(new DirectionalLightProperties { Color = Color.White, Intensity = 2f });
-            Entity l2 = new Entity("light2")
-                .AddComponent(new Transform3D { Rotation = rotLight2 })
+            Entity fillLight = new Entity("light2")
+                .AddComponent(new Transform3D { Rotation = fillLightRotation })
                 .AddComponent(new DirectionalLightProperties { Color = Color.White, Intensity = 0.5f });
 
-            lightsContainer.AddChild(l1);
-            lightsContainer.AddChild(l2);
+            lightsContainer.AddChild(mainLight);
+            lightsContainer.AddChild(fillLight);
 
             this.isAnimated = modelAsset.HasAnimations;
             this.isPlaying = false;
