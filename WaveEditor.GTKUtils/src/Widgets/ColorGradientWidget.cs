@@ -455,7 +455,7 @@ namespace WaveEditor.GTKUtils.Widgets
             colorChooser.WindowPosition = Gtk.WindowPosition.CenterAlways;
             colorChooser.Response += (s, o) =>
             {
-                if ((int)o.ResponseId == (int)Gtk.ResponseType.Ok)
+                if (o.ResponseId == Gtk.ResponseType.Ok)
                 {
                     this.selectedNode.Color = ConvertFromGdkToCairo(colorChooser.ColorSelection.CurrentColor, colorChooser.ColorSelection.CurrentAlpha);
                 }

@@ -1510,7 +1510,7 @@ namespace WaveEditor.GTKUtils.Widgets
             {
                 Digits = this.decimalDigits,
                 HeightRequest = PropertyPanel.defaultWidgetHeight,
-                Value = (double)vectorValue.Z,
+                Value = vectorValue.Z,
             };
 
             controlValue.PackStart(spinZ);
@@ -1546,7 +1546,7 @@ namespace WaveEditor.GTKUtils.Widgets
             {
                 Digits = this.decimalDigits,
                 HeightRequest = PropertyPanel.defaultWidgetHeight,
-                Value = (double)vectorValue.W,
+                Value = vectorValue.W,
             };
 
             controlValue.PackStart(spinW);
