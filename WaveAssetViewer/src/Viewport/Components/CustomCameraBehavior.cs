@@ -184,8 +184,7 @@ namespace WaveAssetViewer.Viewport.Components
             Matrix rotation = Matrix.CreateRotationZ(pitch) * Matrix.CreateRotationY(yaw);
             Matrix rotatedOffset = offsetTranslation * rotation;
             Matrix rotatedUp = upTranslation * rotation;
-            Vector3 tm = rotatedOffset.Translation;
-            this.mPosition = tm;
+            this.mPosition = rotatedOffset.Translation;
             this.mUp = rotatedUp.Translation;
 
             // Position is set before LookAt so the orientation uses the new position.
