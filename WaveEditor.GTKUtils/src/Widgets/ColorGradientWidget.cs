@@ -451,7 +451,7 @@ namespace WaveEditor.GTKUtils.Widgets
             colorChooser.ColorSelection.HasOpacityControl = true;
             // GDK colors use 16-bit channels, so 1.0 maps to 65535.
             colorChooser.ColorSelection.CurrentColor = ConvertFromCairoToGdk(this.selectedNode.Color);
-            colorChooser.ColorSelection.CurrentAlpha = (ushort)(this.selectedNode.Color.A * 65535);
+            colorChooser.ColorSelection.CurrentAlpha = (ushort)(this.selectedNode.Color.A * ushort.MaxValue);
             colorChooser.WindowPosition = Gtk.WindowPosition.CenterAlways;
             colorChooser.Response += (s, o) =>
             {
@@ -567,7 +567,7 @@ namespace WaveEditor.GTKUtils.Widgets
         public static Color ConvertFromGdkToCairo(Gdk.Color color, double alpha)
         {
             // Alpha is expected in the dialog's 0..65535 range, the same as the color channels.
-            return new Color(color.Red / 65535.0, color.Green / 65535.0, color.Blue / 65535.0, alpha / 65535.0);
+            return new Color(color.Red / (double)ushort.MaxValue, color.Green / (double)ushort.MaxValue, color.Blue / (double)ushort.MaxValue, alpha / ushort.MaxValue);
         }
 
         /// <summary>
@@ -579,9 +579,9 @@ namespace WaveEditor.GTKUtils.Widgets
         {
             return new Gdk.Color()
             {
-                Blue = (ushort)(cairoColor.B * 65535),
-                Red = (ushort)(cairoColor.R * 65535),
-                Green = (ushort)(cairoColor.G * 65535)
+                Blue = (ushort)(cairoColor.B * ushort.MaxValue),
+                Red = (ushort)(cairoColor.R * ushort.MaxValue),
+                Green = (ushort)(cairoColor.G * ushort.MaxValue)
             };
         }
 

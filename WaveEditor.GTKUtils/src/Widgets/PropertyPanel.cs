@@ -1887,7 +1887,7 @@ namespace WaveEditor.GTKUtils.Widgets
             Color color = (Color)propertyValue;
             var colorButton = new Gtk.ColorButton(new Gdk.Color(color.R, color.G, color.B));
             colorButton.UseAlpha = true;
-            colorButton.Alpha = (ushort)((color.A / 255f) * 65535);
+            colorButton.Alpha = (ushort)((color.A / 255f) * ushort.MaxValue);
             colorButton.SetSizeRequest(PropertyPanel.defaultWidgetValueWidth, PropertyPanel.defaultWidgetHeight);
             container.PackStart(colorButton);
 
@@ -1909,7 +1909,7 @@ namespace WaveEditor.GTKUtils.Widgets
             var widget = sender as Gtk.ColorButton;
             Gdk.Color color = widget.Color;
             // Converts 16-bit GTK channels back to 0–1 floats. Example: 32768 becomes about 0.5.
-            Color newColor = new Color(color.Red / 65535f, color.Green / 65535f, color.Blue / 65535f, widget.Alpha / 65535f);
+            Color newColor = new Color(color.Red / (float)ushort.MaxValue, color.Green / (float)ushort.MaxValue, color.Blue / (float)ushort.MaxValue, widget.Alpha / (float)ushort.MaxValue);
             this.UpdateProperty(widget, newColor);
         }
 
