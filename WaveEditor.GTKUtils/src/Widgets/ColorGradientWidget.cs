@@ -561,7 +561,7 @@ namespace WaveEditor.GTKUtils.Widgets
         /// <summary>
         /// Converts from gdk to cairo.
         /// </summary>
-        /// <returns>The from gdk to cairo.</returns>
+        /// <returns>The Cairo colour.</returns>
         /// <param name="color">Color.</param>
         /// <param name="alpha">Alpha.</param>
         public static Color ConvertFromGdkToCairo(Gdk.Color color, double alpha)
@@ -573,7 +573,7 @@ namespace WaveEditor.GTKUtils.Widgets
         /// <summary>
         /// Converts from cairo to gdk.
         /// </summary>
-        /// <returns>The from cairo to gdk.</returns>
+        /// <returns>The GDK colour.</returns>
         /// <param name="cairoColor">Cairo color.</param>
         public static Gdk.Color ConvertFromCairoToGdk(Color cairoColor)
         {
@@ -588,7 +588,7 @@ namespace WaveEditor.GTKUtils.Widgets
         /// <summary>
         /// Converts from cairo to wave.
         /// </summary>
-        /// <returns>The from cairo to wave.</returns>
+        /// <returns>The engine colour.</returns>
         /// <param name="cairoColor">Cairo color.</param>
         private static WaveEngine.Common.Graphics.Color ConvertFromCairoToWave(Color cairoColor)
         {
@@ -600,7 +600,7 @@ namespace WaveEditor.GTKUtils.Widgets
         /// <summary>
         /// Converts from wave to cairo.
         /// </summary>
-        /// <returns>The from wave to cairo.</returns>
+        /// <returns>The Cairo colour.</returns>
         /// <param name="waveColor">Wave color.</param>
         private static Color ConvertFromWaveToCairo(WaveEngine.Common.Graphics.Color waveColor)
         {
