@@ -90,60 +90,60 @@ namespace WaveEditor.GTKUtils
             this.windowsButton.Toggled += (e, a) =>
             {
                 var button = e as Gtk.ToggleButton;
-                var actual = button.Active;
+                var active = button.Active;
                 if (!this.UpdatePlatform(button.Active, PlatformType.Windows))
                 {
-                    button.Active = !actual;
+                    button.Active = !active;
                 }
             };
 
             this.linuxButton.Toggled += (e, a) =>
             {
                 var button = e as Gtk.ToggleButton;
-                var actual = button.Active;
+                var active = button.Active;
                 if (!this.UpdatePlatform(button.Active, PlatformType.Linux))
                 {
-                    button.Active = !actual;
+                    button.Active = !active;
                 }
             };
 
             this.androidButton.Toggled += (e, a) =>
             {
                 var button = e as Gtk.ToggleButton;
-                var actual = button.Active;
+                var active = button.Active;
                 if (!this.UpdatePlatform(button.Active, PlatformType.Android))
                 {
-                    button.Active = !actual;
+                    button.Active = !active;
                 }
             };
 
             this.macButton.Toggled += (e, a) =>
             {
                 var button = e as Gtk.ToggleButton;
-                var actual = button.Active;
+                var active = button.Active;
                 if (!this.UpdatePlatform(button.Active, PlatformType.Mac))
                 {
-                    button.Active = !actual;
+                    button.Active = !active;
                 }
             };
 
             this.iosButton.Toggled += (e, a) =>
             {
                 var button = e as Gtk.ToggleButton;
-                var actual = button.Active;
+                var active = button.Active;
                 if (!this.UpdatePlatform(button.Active, PlatformType.iOS))
                 {
-                    button.Active = !actual;
+                    button.Active = !active;
                 }
             };
 
             this.uwpButton.Toggled += (e, a) =>
             {
                 var button = e as Gtk.ToggleButton;
-                var actual = button.Active;
+                var active = button.Active;
                 if (!this.UpdatePlatform(button.Active, PlatformType.UWP))
                 {
-                    button.Active = !actual;
+                    button.Active = !active;
                 }
             };
         }

@@ -615,13 +615,13 @@ namespace WaveEditor.GTKUtils.Widgets
         /// <param name="xoffset">Xoffset.</param>
         private Color GetRelativeColor(float xoffset)
         {
-            var ordenList = this.nodes.OrderBy(o => o.Lerp).ToList();
+            var orderedNodes = this.nodes.OrderBy(o => o.Lerp).ToList();
             // The search starts at the two end stops and narrows to the closest stop on each side
             // of xoffset.
-            var prevNode = ordenList[0];
-            var nextNode = ordenList[ordenList.Count - 1];
+            var prevNode = orderedNodes[0];
+            var nextNode = orderedNodes[orderedNodes.Count - 1];
 
-            foreach (var node in ordenList)
+            foreach (var node in orderedNodes)
             {
                 if (node.Lerp < xoffset && node.Lerp > prevNode.Lerp)
                 {
