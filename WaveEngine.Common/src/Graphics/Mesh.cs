@@ -254,13 +254,13 @@ namespace WaveEngine.Common.Graphics
             {
                 case MeshType.SkinnedMesh:
                     int nTargetSlots = reader.ReadInt32();
-                    MorphTargetSlot[] morphTargetSLots = null;
+                    MorphTargetSlot[] morphTargetSlots = null;
                     if (nTargetSlots > 0)
                     {
-                        morphTargetSLots = new MorphTargetSlot[nTargetSlots];
+                        morphTargetSlots = new MorphTargetSlot[nTargetSlots];
                         for (int i = 0; i < nTargetSlots; i++)
                         {
-                            morphTargetSLots[i].VertexBuffer = ReadVertexBuffer(reader, false);
+                            morphTargetSlots[i].VertexBuffer = ReadVertexBuffer(reader, false);
                         }
                     }
 
@@ -273,7 +273,7 @@ namespace WaveEngine.Common.Graphics
                     indexBuffer,
                     primitiveType,
                     materialID,
-                    morphTargetSLots);
+                    morphTargetSlots);
                     break;
                 case MeshType.StaticMesh:
                 default:
