@@ -111,24 +111,24 @@ namespace WaveEngine.Common.Graphics
 
                 this.morphStrides[i] = morphTargetVertices.VertexBufferFormat.Stride;
 
-                VertexElementProperties positionProperty;
+                VertexElementProperties elementProperty;
 
-                morphTargetVertices.GetVertexElementByUsage(VertexElementUsage.Position, out positionProperty);
-                morphPositionData[i] = ((long)morphTargetVertices.Data) + positionProperty.Offset;
+                morphTargetVertices.GetVertexElementByUsage(VertexElementUsage.Position, out elementProperty);
+                morphPositionData[i] = ((long)morphTargetVertices.Data) + elementProperty.Offset;
 
-                if (morphTargetVertices.GetVertexElementByUsage(VertexElementUsage.Normal, out positionProperty))
+                if (morphTargetVertices.GetVertexElementByUsage(VertexElementUsage.Normal, out elementProperty))
                 {
-                    morphNormalData[i] = ((long)morphTargetVertices.Data) + positionProperty.Offset;
+                    morphNormalData[i] = ((long)morphTargetVertices.Data) + elementProperty.Offset;
                 }
 
-                if (morphTargetVertices.GetVertexElementByUsage(VertexElementUsage.Tangent, out positionProperty))
+                if (morphTargetVertices.GetVertexElementByUsage(VertexElementUsage.Tangent, out elementProperty))
                 {
-                    morphTangentData[i] = ((long)morphTargetVertices.Data) + positionProperty.Offset;
+                    morphTangentData[i] = ((long)morphTargetVertices.Data) + elementProperty.Offset;
                 }
 
-                if (morphTargetVertices.GetVertexElementByUsage(VertexElementUsage.Binormal, out positionProperty))
+                if (morphTargetVertices.GetVertexElementByUsage(VertexElementUsage.Binormal, out elementProperty))
                 {
-                    morphBinormalData[i] = ((long)morphTargetVertices.Data) + positionProperty.Offset;
+                    morphBinormalData[i] = ((long)morphTargetVertices.Data) + elementProperty.Offset;
                 }
 
                 morphPositionOffsets[i] = 0;
