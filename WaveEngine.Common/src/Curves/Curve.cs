@@ -222,7 +222,7 @@ namespace WaveEngine.Common.Curves
             {
                 // Samples cover minLerp to maxLerp inclusive. With 256 entries over [0, 1], the
                 // step is 1/255.
-                float lerp = MathHelper.Lerp(minLerp, maxLerp, (float)i / (float)(this.cacheSize - 1));
+                float lerp = MathHelper.Lerp(minLerp, maxLerp, (float)i / (this.cacheSize - 1));
                 this.cachedValues[i] = this.GetCurveValue(lerp);
             }
         }
