@@ -225,7 +225,7 @@ namespace WaveEngine.Common.Graphics
                 // part is the same instance in both meshes, so changes to it show through both.
                 if (mp is SkinnedMesh)
                 {
-                    res.MeshParts.Add((Mesh)(mp as SkinnedMesh).Clone());
+                    res.MeshParts.Add((mp as SkinnedMesh).Clone());
                 }
                 else
                 {
