@@ -197,18 +197,18 @@ namespace WaveEngine.Common.Collections
             {
                 for (int i = 0; i < this.elementsToRemove.Count; i++)
                 {
-                    TKey obj = this.elementsToRemove[i];
-                    this.entries.Remove(obj);
+                    TKey key = this.elementsToRemove[i];
+                    this.entries.Remove(key);
 
                     // A callback takes over cleanup. Without one, only a key that implements
                     // IDisposable is disposed.
                     if (itemRemovedFunc != null)
                     {
-                        itemRemovedFunc(obj);
+                        itemRemovedFunc(key);
                     }
-                    else if (obj is IDisposable disp)
+                    else if (key is IDisposable disposable)
                     {
-                        disp.Dispose();
+                        disposable.Dispose();
                     }
                 }
 
