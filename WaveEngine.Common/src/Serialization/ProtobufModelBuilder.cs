@@ -196,7 +196,7 @@ namespace WaveEngine.Common.Serialization
         /// Gets the known type a type is numbered under as a derived type. protobuf-net gives a type
         /// one base only, so a class that implements a known interface which data members hold
         /// (and its nearest known base class does not implement) is numbered under that interface,
-        /// the type those members write it as (WaveEngine.Framework ASettings.Categories holds ISettingCategory
+        /// the type those members write it as (the framework's ASettings.Categories holds ISettingCategory
         /// values that derive from SerializableObject); else under its nearest known base class,
         /// else under the first known interface (by full name) it implements.
         /// </summary>
