@@ -16,9 +16,9 @@ namespace WaveEngine.Common.Helpers
         List<T> itemsToRemove = null;
         
         /// <summary>
-        /// <param name="key"></param> The search key.
-        /// Method invoked to create missing instances 
-        /// </summary>        
+        /// Method invoked to create missing instances.
+        /// </summary>
+        /// <param name="key">The search key.</param>
         public delegate K NewItemInstanceDelegate(T key);
 
         /// <summary>
