@@ -69,7 +69,7 @@ namespace WaveEngine.Common.Helpers
             {
                 // Every read pushes expiration forward, so items expire only after ExpirationTime
                 // without access.
-                item.Expiration = item.Expiration = DateTime.UtcNow + this.ExpirationTime;
+                item.Expiration = DateTime.UtcNow + this.ExpirationTime;
 
                 return item.Value;
             }
