@@ -73,15 +73,15 @@ namespace WaveEngine.Framework.Animation
             Quaternion q2 = (Quaternion)b;
             float dot = (q1.X * q2.X) + (q1.Y * q2.Y) + (q1.Z * q2.Z) + (q1.W * q2.W);
 
-            float num2, num3;
+            float weight1, weight2;
 
             // A dot beyond ±1 (from inputs that are not unit quaternions or from rounding) would
             // make Acos return NaN, and a dot of exactly 1 gives a zero sine, so plain linear
             // weights are used.
             if (Math.Abs(dot) > 1.0f || dot == 1.0f)
             {
-                num2 = 1f - amount;
-                num3 = amount;
+                weight1 = 1f - amount;
+                weight2 = amount;
             }
             else if (dot < 0f)
             {
@@ -92,8 +92,8 @@ namespace WaveEngine.Framework.Animation
                     Z = -q2.Z,
                     W = -q2.W
                 };
-                num2 = 1f - amount;
-                num3 = amount;
+                weight1 = 1f - amount;
+                weight2 = amount;
             }
             else
             {
@@ -103,16 +103,16 @@ namespace WaveEngine.Framework.Animation
                 double invRoot = 1.0 / Math.Sin(theta);
                 // With theta = 90 degrees and amount 0.5 both weights are sin(45 degrees) / 1,
                 // about 0.707.
-                num2 = (float)(Math.Sin(((1.0 - amount) * theta)) * invRoot);
-                num3 = (float)(Math.Sin((amount * theta)) * invRoot);
+                weight1 = (float)(Math.Sin(((1.0 - amount) * theta)) * invRoot);
+                weight2 = (float)(Math.Sin((amount * theta)) * invRoot);
             }
 
             Quaternion qr = new Quaternion
             {
-                X = (num2 * q1.X) + (num3 * q2.X),
-                Y = (num2 * q1.Y) + (num3 * q2.Y),
-                Z = (num2 * q1.Z) + (num3 * q2.Z),
-                W = (num2 * q1.W) + (num3 * q2.W),
+                X = (weight1 * q1.X) + (weight2 * q2.X),
+                Y = (weight1 * q1.Y) + (weight2 * q2.Y),
+                Z = (weight1 * q1.Z) + (weight2 * q2.Z),
+                W = (weight1 * q1.W) + (weight2 * q2.W),
             };
             r = qr;
         }
@@ -171,12 +171,12 @@ namespace WaveEngine.Framework.Animation
         {
             float dot = (value1.X * value2.X) + (value1.Y * value2.Y) + (value1.Z * value2.Z) + (value1.W * value2.W);
 
-            float num2, num3;
+            float weight1, weight2;
 
             if (Math.Abs(dot) > 1.0f || dot == 1.0f)
             {
-                num2 = 1f - amount;
-                num3 = amount;
+                weight1 = 1f - amount;
+                weight2 = amount;
             }
             else if (dot < 0f)
             {
@@ -186,21 +186,21 @@ namespace WaveEngine.Framework.Animation
                 value2.Y = -value2.Y;
                 value2.Z = -value2.Z;
                 value2.W = -value2.W;
-                num2 = 1f - amount;
-                num3 = amount;
+                weight1 = 1f - amount;
+                weight2 = amount;
             }
             else
             {
                 double theta = Math.Acos((double)dot);
                 double invRoot = 1.0 / Math.Sin(theta);
-                num2 = (float)(Math.Sin(((1.0 - amount) * theta)) * invRoot);
-                num3 = (float)(Math.Sin((amount * theta)) * invRoot);
+                weight1 = (float)(Math.Sin(((1.0 - amount) * theta)) * invRoot);
+                weight2 = (float)(Math.Sin((amount * theta)) * invRoot);
             }
 
-            result.X = (num2 * value1.X) + (num3 * value2.X);
-            result.Y = (num2 * value1.Y) + (num3 * value2.Y);
-            result.Z = (num2 * value1.Z) + (num3 * value2.Z);
-            result.W = (num2 * value1.W) + (num3 * value2.W);
+            result.X = (weight1 * value1.X) + (weight2 * value2.X);
+            result.Y = (weight1 * value1.Y) + (weight2 * value2.Y);
+            result.Z = (weight1 * value1.Z) + (weight2 * value2.Z);
+            result.W = (weight1 * value1.W) + (weight2 * value2.W);
         }
 
         /// <summary>Inverses the value.</summary>

@@ -1239,10 +1239,10 @@ namespace WaveEngine.Framework.Graphics
         /// <returns>True if the values are equivalent, otherwise false.</returns>
         protected bool WithinEpsilon(float a, float b)
         {
-            float num = a - b;
+            float difference = a - b;
             // The bounds -1E-45 and float.Epsilon are the smallest nonzero floats, so this returns
             // true only when a equals b, or differs by at most one denormal step.
-            return ((num >= -1E-45f) && (num <= float.Epsilon));
+            return ((difference >= -1E-45f) && (difference <= float.Epsilon));
         }
 
         /// <summary>

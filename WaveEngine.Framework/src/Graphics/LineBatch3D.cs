@@ -1181,9 +1181,9 @@ namespace WaveEngine.Framework.Graphics
             semiCirclePoints = ((int)(Math.PI / resolution) * 2) + 2;
             unitSemicircle = new Vector3[semiCirclePoints];
 
-            float numTmp1;
-            float numTmp2;
-            int debugValue = 0;
+            float offsetX;
+            float offsetY;
+            int pointIndex = 0;
 
             // The angle advances by two steps per iteration. With a step of 0.25, the loop runs at
             // 0, 0.5, … 3.0, which is 7 passes.
@@ -1193,11 +1193,11 @@ namespace WaveEngine.Framework.Graphics
                 V2.Y = 0;
                 V2.Z = 0;
 
-                numTmp1 = radius * (float)Math.Cos(alphaP);
-                numTmp2 = lenght * (float)Math.Sin(alphaP);
+                offsetX = radius * (float)Math.Cos(alphaP);
+                offsetY = lenght * (float)Math.Sin(alphaP);
 
-                V2.X += numTmp1;
-                V2.Y += numTmp2;
+                V2.X += offsetX;
+                V2.Y += offsetY;
                 point2.X = V2.X;
                 point2.Y = V2.Y;
                 point2.Z = V2.Z;
@@ -1205,22 +1205,22 @@ namespace WaveEngine.Framework.Graphics
                 alphaP += resolution;
 
                 // Vector2 calc
-                numTmp1 = radius * (float)Math.Cos(alphaP);
-                numTmp2 = lenght * (float)Math.Sin(alphaP);
+                offsetX = radius * (float)Math.Cos(alphaP);
+                offsetY = lenght * (float)Math.Sin(alphaP);
 
                 V1.X = V2.X;
                 V1.Y = V2.Y;
-                V1.X += numTmp1;
-                V1.Y += numTmp2;
+                V1.X += offsetX;
+                V1.Y += offsetY;
 
                 // The first pass writes 2 points and each later pass writes 4. For 7 passes that
                 // is 2 + 6 * 4 = 26, which exactly fills the array sized above.
                 if (!firstPass)
                 {
-                    unitSemicircle[debugValue] = point1;
-                    debugValue++;
-                    unitSemicircle[debugValue] = V2;
-                    debugValue++;
+                    unitSemicircle[pointIndex] = point1;
+                    pointIndex++;
+                    unitSemicircle[pointIndex] = V2;
+                    pointIndex++;
                 }
 
                 // point1 is carried into the next pass, where it is written again before the new
@@ -1228,10 +1228,10 @@ namespace WaveEngine.Framework.Graphics
                 point1 = V1 - point2;
 
                 // Sets to array
-                unitSemicircle[debugValue] = V2;
-                debugValue++;
-                unitSemicircle[debugValue] = point1;
-                debugValue++;
+                unitSemicircle[pointIndex] = V2;
+                pointIndex++;
+                unitSemicircle[pointIndex] = point1;
+                pointIndex++;
 
                 firstPass = false;
                 alphaP += resolution;

@@ -255,7 +255,7 @@ namespace WaveEngine.Framework.Physics2D
                 int xTexture2 = ppc2.texture.Width, yTexture2 = ppc2.texture.Height;
                 float xScale2 = width2 / xTexture2, yScale2 = height2 / yTexture2;
 
-                bool[] array1 = ppc1.textureData, array2 = ppc2.textureData;
+                bool[] ppc1TextureData = ppc1.textureData, ppc2TextureData = ppc2.textureData;
                 RectangleF rct1 = ppc1.boundingRectangle, rct2 = ppc2.boundingRectangle;
 
                 // If the bounding rectangles do not overlap, the result is false without scanning
@@ -303,8 +303,8 @@ namespace WaveEngine.Framework.Physics2D
                             if ((0 <= xInto2 && xInto2 < xTexture2) && (0 <= yInto2 && yInto2 < yTexture2))
                             {
                                 // check colour
-                                ppc1HasNotEmptyPixel = array1[x1 + y1 * xTexture1];
-                                ppc2HasNotEmptyPixel = array2[xInto2 + yInto2 * xTexture2];
+                                ppc1HasNotEmptyPixel = ppc1TextureData[x1 + y1 * xTexture1];
+                                ppc2HasNotEmptyPixel = ppc2TextureData[xInto2 + yInto2 * xTexture2];
                                 if (ppc1HasNotEmptyPixel)
                                 {
                                     if (ppc2HasNotEmptyPixel)
@@ -347,7 +347,7 @@ namespace WaveEngine.Framework.Physics2D
                     float width1 = ppcCollider.Transform2D.Rectangle.Width, height1 = ppcCollider.Transform2D.Rectangle.Height;
                     int xTexture1 = ppcCollider.texture.Width, yTexture1 = ppcCollider.texture.Height;
                     float xScale1 = this.Transform2D.Rectangle.Width / xTexture1, yScale1 = this.Transform2D.Rectangle.Height / yTexture1;
-                    bool[] array1 = ppcCollider.textureData;
+                    bool[] ppcTextureData = ppcCollider.textureData;
 
                     bool ppcHasNotEmptyPixel;
                     Vector2 pointBeingTested, moveRight, moveDown;
@@ -363,7 +363,7 @@ namespace WaveEngine.Framework.Physics2D
                         for (int x1 = 0; x1 < xTexture1; x1++)
                         {
                             // determine if point is empty
-                            ppcHasNotEmptyPixel = array1[x1 + y1 * xTexture1];
+                            ppcHasNotEmptyPixel = ppcTextureData[x1 + y1 * xTexture1];
 
                             if (ppcHasNotEmptyPixel)
                             {

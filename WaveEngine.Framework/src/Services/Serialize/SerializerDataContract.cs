@@ -20,10 +20,10 @@ namespace WaveEngine.Framework.Services.Serialize
 
         private SerializerDataContract(Type type)
         {
-            var wenTypes = SerializationUtils.GetWaveEngineTypes();
+            var knownTypes = SerializationUtils.GetWaveEngineTypes();
             // Known types are fixed at construction; CleanCache forces them to be gathered again
             // on next use.
-            this.serializer = new DataContractSerializer(type, wenTypes);
+            this.serializer = new DataContractSerializer(type, knownTypes);
         }
 
         /// <summary>

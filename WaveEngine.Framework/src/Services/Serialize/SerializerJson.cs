@@ -17,8 +17,8 @@ namespace WaveEngine.Framework.Services.Serialize
         /// </summary>
         private SerializerJson(Type type)
         {
-            var wenTypes = SerializationUtils.GetWaveEngineTypes();
-            this.serializer = new DataContractJsonSerializer(type, wenTypes);
+            var knownTypes = SerializationUtils.GetWaveEngineTypes();
+            this.serializer = new DataContractJsonSerializer(type, knownTypes);
         }
 
         /// <summary>
