@@ -1240,9 +1240,9 @@ namespace WaveEngine.Framework.Graphics
         protected bool WithinEpsilon(float a, float b)
         {
             float difference = a - b;
-            // The bounds -1E-45 and float.Epsilon are the smallest nonzero floats, so this returns
+            // -float.Epsilon and float.Epsilon are the smallest nonzero floats, so this returns
             // true only when a equals b, or differs by at most one denormal step.
-            return ((difference >= -1E-45f) && (difference <= float.Epsilon));
+            return ((difference >= -float.Epsilon) && (difference <= float.Epsilon));
         }
 
         /// <summary>
