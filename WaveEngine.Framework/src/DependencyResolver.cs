@@ -340,7 +340,7 @@ namespace WaveEngine.Framework
 
                     // This line is reached only with a non-null reference, because PrintError
                     // always throws.
-                    component.Dependencies.Add(compReference as Component);
+                    component.Dependencies.Add(compReference);
                     action(compReference);
                 }
                 else

@@ -83,7 +83,7 @@ namespace WaveEngine.Framework.Animation
         public override object InverseValue(object value)
         {
             // Negation makes the inverse the additive one, so Add(a, InverseValue(a)) gives zero.
-            return (Vector2)(-(Vector2)value);
+            return -(Vector2)value;
         }
         #endregion
 

@@ -85,7 +85,7 @@ namespace WaveEngine.Framework.Animation
         public override object InverseValue(object value)
         {
             // The result is the additive inverse of the boxed value.
-            return (Vector3)(-(Vector3)value);
+            return -(Vector3)value;
         }
         #endregion
 

@@ -86,7 +86,7 @@ namespace WaveEngine.Framework.Animation
         public override object InverseValue(object value)
         {
             // The result is the additive inverse, so adding it to the original gives zero.
-            return (Vector4)(-(Vector4)value);
+            return -(Vector4)value;
         }
         #endregion
 

@@ -80,9 +80,9 @@ namespace WaveEngine.Framework.Managers
             {
                 // The simulation is still initialized when physics is disabled, because this runs
                 // before the isEnabled check.
-                if (((IPausable)this.PhysicSimulation2D).State != ExecutionState.Resumed)
+                if (this.PhysicSimulation2D.State != ExecutionState.Resumed)
                 {
-                    ((IPausable)this.PhysicSimulation2D).Initialize();
+                    this.PhysicSimulation2D.Initialize();
                 }
 
                 if (!this.isEnabled)
@@ -96,9 +96,9 @@ namespace WaveEngine.Framework.Managers
             }
             else
             {
-                if (((IPausable)this.PhysicSimulation3D).State != ExecutionState.Resumed)
+                if (this.PhysicSimulation3D.State != ExecutionState.Resumed)
                 {
-                    ((IPausable)this.PhysicSimulation3D).Initialize();
+                    this.PhysicSimulation3D.Initialize();
                 }
 
                 if (!this.isEnabled)
@@ -153,7 +153,7 @@ namespace WaveEngine.Framework.Managers
             }
 
             // Update physics
-            if (((IPausable)this.PhysicSimulation2D).State == ExecutionState.Resumed)
+            if (this.PhysicSimulation2D.State == ExecutionState.Resumed)
             {
                 this.PhysicSimulation2D.Step(gameTime);
 
@@ -163,7 +163,7 @@ namespace WaveEngine.Framework.Managers
                 }
             }
 
-            if (((IPausable)this.Simulation3D).State == ExecutionState.Resumed)
+            if (this.Simulation3D.State == ExecutionState.Resumed)
             {
                 this.Simulation3D.Step(gameTime);
             }
@@ -196,8 +196,8 @@ namespace WaveEngine.Framework.Managers
             {
                 if (disposing)
                 {
-                    ((IDisposable)this.PhysicSimulation2D).Dispose();
-                    ((IDisposable)this.PhysicSimulation3D).Dispose();
+                    this.PhysicSimulation2D.Dispose();
+                    this.PhysicSimulation3D.Dispose();
 
                     this.updatables2D.Clear();
                     this.updatables3D.Clear();
