@@ -328,8 +328,7 @@ namespace WaveEngine.Framework.Services
             // The path is passed through without its own null or empty check.
             IVideoInfo internalVideoInfo = this.internalVideoPlayer.VideoInfoFromPath(path);
 
-            var video = new VideoInfo(internalVideoInfo);
-            return video;
+            return new VideoInfo(internalVideoInfo);
         }
 
         /// <summary>

@@ -69,8 +69,7 @@ namespace WaveEngine.Framework.Models.Entities
 
             // The root's own name is the first relative path, so every descendant path starts with
             // it, for example "Root.Arm.Hand".
-            var prefabInstanceModel = GeneratePrefabInstanceModel(prefabModel, prefabModel.Id, entityModel.Name, contentPrefabPath);
-            return prefabInstanceModel;
+            return GeneratePrefabInstanceModel(prefabModel, prefabModel.Id, entityModel.Name, contentPrefabPath);
         }
 
         /// <summary>
