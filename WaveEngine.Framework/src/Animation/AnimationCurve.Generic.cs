@@ -138,7 +138,7 @@ namespace WaveEngine.Framework.Animation
                     float ta = this.Keyframes[aKeyID].Time;
                     float tb = this.Keyframes[bKeyID].Time;
 
-                    // Normalize if b is greater than a
+                    // Normalize if a is greater than b
                     if (aKeyID > bKeyID)
                     {
                         // A wrap from the last key to the first is measured across Duration: keys
