@@ -33,7 +33,7 @@ namespace WaveEditor.Core
         private static AutoSaveService autoSaveService;
         private static AnalyticsService analyticsService;
         private static RoslynService roslynService;
-        private static ClipboardService cliboardService;
+        private static ClipboardService clipboardService;
         private static ProjectUpgraderService projectUpgraderService;
         #endregion
 
@@ -67,7 +67,7 @@ namespace WaveEditor.Core
             dependencyService = new DependencyService();
             converterService = new ConverterService();
             userPreferencesService = new UserPreferencesService();
-            cliboardService = new ClipboardService();
+            clipboardService = new ClipboardService();
             nameService = new NameService();
             projectUpgraderService = new ProjectUpgraderService();
         }
@@ -305,7 +305,7 @@ namespace WaveEditor.Core
         {
             get
             {
-                return cliboardService;
+                return clipboardService;
             }
         }
 
