@@ -61,29 +61,29 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities
             // middle dots at 80 on a single axis, e.g. UpMiddle at (0, -80).
             var size = 80.0f;
 
-            var dot = new Dot(new Vector2(-size, -size));
-            this.dots[(int)DotPosition.LeftUpCorner] = dot;
+            var leftUpDot = new Dot(new Vector2(-size, -size));
+            this.dots[(int)DotPosition.LeftUpCorner] = leftUpDot;
 
-            var dot2 = new Dot(new Vector2(size, -size));
-            this.dots[(int)DotPosition.RightUpCorner] = dot2;
+            var rightUpDot = new Dot(new Vector2(size, -size));
+            this.dots[(int)DotPosition.RightUpCorner] = rightUpDot;
 
-            var dot3 = new Dot(new Vector2(-size, size));
-            this.dots[(int)DotPosition.LeftDownCorner] = dot3;
+            var leftDownDot = new Dot(new Vector2(-size, size));
+            this.dots[(int)DotPosition.LeftDownCorner] = leftDownDot;
 
-            var dot4 = new Dot(new Vector2(size, size));
-            this.dots[(int)DotPosition.RightDownCorner] = dot4;
+            var rightDownDot = new Dot(new Vector2(size, size));
+            this.dots[(int)DotPosition.RightDownCorner] = rightDownDot;
 
-            var dot5 = new Dot(new Vector2(0, -size));
-            this.dots[(int)DotPosition.UpMiddle] = dot5;
+            var upMiddleDot = new Dot(new Vector2(0, -size));
+            this.dots[(int)DotPosition.UpMiddle] = upMiddleDot;
 
-            var dot6 = new Dot(new Vector2(size, 0));
-            this.dots[(int)DotPosition.RightMiddle] = dot6;
+            var rightMiddleDot = new Dot(new Vector2(size, 0));
+            this.dots[(int)DotPosition.RightMiddle] = rightMiddleDot;
 
-            var dot7 = new Dot(new Vector2(0, size));
-            this.dots[(int)DotPosition.DownMiddle] = dot7;
+            var downMiddleDot = new Dot(new Vector2(0, size));
+            this.dots[(int)DotPosition.DownMiddle] = downMiddleDot;
 
-            var dot8 = new Dot(new Vector2(-size, 0));
-            this.dots[(int)DotPosition.LeftMiddle] = dot8;
+            var leftMiddleDot = new Dot(new Vector2(-size, 0));
+            this.dots[(int)DotPosition.LeftMiddle] = leftMiddleDot;
 
             this.entity = new Entity()
             {
@@ -114,14 +114,14 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities
             }
 
             // Dots become children so they follow the helper's Transform2D.
-            this.entity.AddChild(dot.Entity);
-            this.entity.AddChild(dot2.Entity);
-            this.entity.AddChild(dot3.Entity);
-            this.entity.AddChild(dot4.Entity);
-            this.entity.AddChild(dot5.Entity);
-            this.entity.AddChild(dot6.Entity);
-            this.entity.AddChild(dot7.Entity);
-            this.entity.AddChild(dot8.Entity);
+            this.entity.AddChild(leftUpDot.Entity);
+            this.entity.AddChild(rightUpDot.Entity);
+            this.entity.AddChild(leftDownDot.Entity);
+            this.entity.AddChild(rightDownDot.Entity);
+            this.entity.AddChild(upMiddleDot.Entity);
+            this.entity.AddChild(rightMiddleDot.Entity);
+            this.entity.AddChild(downMiddleDot.Entity);
+            this.entity.AddChild(leftMiddleDot.Entity);
 
             this.transform2D = this.entity.FindComponent<Transform2D>();
             // The lookup is by the base type, so it finds whichever of the three behaviors was
