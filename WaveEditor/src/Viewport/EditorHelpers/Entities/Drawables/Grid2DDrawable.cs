@@ -25,10 +25,10 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Drawables
         public Grid2DDrawable()
             : base()
         {
-            // Only the coordinate that lies along each axis is replaced in Draw, so the 1000
+            // Only the coordinate that lies along each axis is replaced in Draw, so the LINELENGTH
             // lengths only hold until the first frame.
-            this.xAxis = new Line(new Vector2(-1000, 0), new Vector2(LINELENGTH, 0), Color.Black, 0f);
-            this.yAxis = new Line(new Vector2(0, -1000), new Vector2(0, LINELENGTH), Color.Black, 0f);
+            this.xAxis = new Line(new Vector2(-LINELENGTH, 0), new Vector2(LINELENGTH, 0), Color.Black, 0f);
+            this.yAxis = new Line(new Vector2(0, -LINELENGTH), new Vector2(0, LINELENGTH), Color.Black, 0f);
 
             var platform = WaveServices.Platform;
 
