@@ -60,17 +60,17 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Drawables
         {
             var upLeft = this.viewportLeftUp;
             var rightDown = this.viewportRightDown;
-            Vector3 upLeft3;
+            Vector3 worldUpLeft;
             // Unprojecting both screen corners gives the world bounds, so the axes span the whole
             // view at any pan or zoom.
-            this.camera2D.Unproject(ref upLeft, out upLeft3);
-            Vector3 rightDown3;
-            this.camera2D.Unproject(ref rightDown, out rightDown3);
+            this.camera2D.Unproject(ref upLeft, out worldUpLeft);
+            Vector3 worldRightDown;
+            this.camera2D.Unproject(ref rightDown, out worldRightDown);
 
-            this.xAxis.StartPoint.X = upLeft3.X;
-            this.xAxis.EndPoint.X = rightDown3.X;
-            this.yAxis.StartPoint.Y = upLeft3.Y;
-            this.yAxis.EndPoint.Y = rightDown3.Y;
+            this.xAxis.StartPoint.X = worldUpLeft.X;
+            this.xAxis.EndPoint.X = worldRightDown.X;
+            this.yAxis.StartPoint.Y = worldUpLeft.Y;
+            this.yAxis.EndPoint.Y = worldRightDown.Y;
 
             layer.LineBatch2D.DrawLine(ref this.xAxis);
             layer.LineBatch2D.DrawLine(ref this.yAxis);
