@@ -53,7 +53,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Utils
         {
             // Scalar projection, dot(A,B)/|B|; for A=(3,4) and B=(2,0) it gives 3. A zero-length B
             // divides by zero.
-            return (float)(Vector2.Dot(vectorA, vectorB) / vectorB.Length());
+            return Vector2.Dot(vectorA, vectorB) / vectorB.Length();
 
         }
 

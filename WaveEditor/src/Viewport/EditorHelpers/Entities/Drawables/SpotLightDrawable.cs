@@ -44,7 +44,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Drawables
 
                 // The base radius is range times tan(angle/2), so the angle is in radians; with a
                 // range of 10 and a cone angle of pi/2 the radius is 10.
-                var radius = (float)(Math.Tan((double)(lightConeAngle / 2.0f)) * lightRange);
+                var radius = (float)(Math.Tan(lightConeAngle / 2.0f) * lightRange);
                 var point0 = new Vector3(0, -lightRange, 0);
                 var point1 = new Vector3(-radius, -lightRange, 0);
                 var point2 = new Vector3(radius, -lightRange, 0);
