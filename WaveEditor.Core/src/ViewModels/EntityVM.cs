@@ -381,13 +381,13 @@ namespace WaveEditor.Core.ViewModels {
 
         #region Conversions
 
-        private void OnPrefabChanged(object sender, PropertyVM p) {
+        private void OnPrefabChanged(object sender, PropertyVM property) {
             if (!this.IsPrefabInstance) {
                 return;
             }
 
             // If we modified the PrefabPath then we need to update the underlying model
-            if (p.Value is string) {
+            if (property.Value is string) {
                 // A string value means the prefab path changed, so the entity is rebuilt from the
                 // new prefab; if rebuilding yields no entity, this view model is detached.
                 this.model.RecreateEntity();
@@ -768,7 +768,7 @@ namespace WaveEditor.Core.ViewModels {
             }
         }
 
-        private void GetPointersFromComponent(List<EntityPointer> pointers, int i, ComponentVM component) {
+        private void GetPointersFromComponent(List<EntityPointer> pointers, int componentIndex, ComponentVM component) {
             if (component != null && component.Properties != null && component.Properties.Values != null) {
                 foreach (PropertyVM property in component.Properties.Values) {
                     if (property is PropertyEntityVM && property.Type == typeof(Entity)) {
@@ -777,7 +777,7 @@ namespace WaveEditor.Core.ViewModels {
                             // Pointer paths are stored relative to the owning entity, with the
                             // component index, so they can be re-resolved after a rename or a
                             // move.
-                            pointers.Add(new EntityPointer() { SourcePath = component.Owner.EntityPath, ComponentIndex = i, Property = property.Name, PointerPath = EntityPathHelper.RelativePathFromEntity(entity, component.Owner.Model.Entity) });
+                            pointers.Add(new EntityPointer() { SourcePath = component.Owner.EntityPath, ComponentIndex = componentIndex, Property = property.Name, PointerPath = EntityPathHelper.RelativePathFromEntity(entity, component.Owner.Model.Entity) });
                         }
                     }
                 }

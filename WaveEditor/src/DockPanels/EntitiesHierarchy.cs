@@ -1327,10 +1327,10 @@ namespace WaveEditor.DockPanels
         /// The create menu is built for one mode. Marking it dirty makes the next button click
         /// rebuild it with the 2D or 3D items.
         /// </summary>
-        private void ModeChangedEvent(ModeChangedMessage p)
+        private void ModeChangedEvent(ModeChangedMessage message)
         {
             this.plusMenuDirty = true;
-            this.currentMode = p.NewMode;
+            this.currentMode = message.NewMode;
         }
 
         private void RenameSceneMessage(RenameSceneMessage message)

@@ -877,11 +877,11 @@ namespace WaveEditor.DockPanels
         /// Removes children before destroying each widget so no destroyed child is left attached to
         /// a live parent.
         /// </summary>
-        private void RecursiveRemoveWidget(Gtk.Widget w)
+        private void RecursiveRemoveWidget(Gtk.Widget widget)
         {
-            if (w is Gtk.Container)
+            if (widget is Gtk.Container)
             {
-                Gtk.Container container = w as Gtk.Container;
+                Gtk.Container container = widget as Gtk.Container;
                 foreach (var child in container.Children)
                 {
                     container.Remove(child);
@@ -889,7 +889,7 @@ namespace WaveEditor.DockPanels
                 }
             }
 
-            w.Destroy();
+            widget.Destroy();
         }
 
         /// <summary>

@@ -319,9 +319,9 @@ namespace WaveEditor.Viewport
             WaveEditorServices.MessengerService.Register<RevertPrefabMessage>(this, (p) => this.RevertPrefabInstance(p), true);       
         }
 
-        private void RevertPrefabInstance(RevertPrefabMessage p)
+        private void RevertPrefabInstance(RevertPrefabMessage message)
         {
-            this.editorScene.RevertPrefab(p.PrefabInstance);
+            this.editorScene.RevertPrefab(message.PrefabInstance);
         }
 
         /// <summary>

@@ -84,16 +84,16 @@ namespace WaveEditor.Core.Shared.ViewModels
         }
 
         /// <summary>
-        /// Walks the tree and removes every dictionary entry whose key equals v; it does not stop
+        /// Walks the tree and removes every dictionary entry with the given key; it does not stop
         /// at the first match.
         /// </summary>
-        private void RemoveSetting(XElement node, string v)
+        private void RemoveSetting(XElement node, string key)
         {
             if (node.Name.LocalName == "KeyValueOfstringanyType")
             {
                 // The key is looked up in the data contract arrays namespace; a missing key gives
                 // null and the entry stays.
-                if (node.Element(XName.Get("Key", "http://schemas.microsoft.com/2003/10/Serialization/Arrays"))?.Value == v)
+                if (node.Element(XName.Get("Key", "http://schemas.microsoft.com/2003/10/Serialization/Arrays"))?.Value == key)
                 {
                     node.Remove();
                 }
@@ -104,7 +104,7 @@ namespace WaveEditor.Core.Shared.ViewModels
                 // parent can end the loop early; removal happens one level down here.
                 foreach (var item in node.Elements())
                 {
-                    this.RemoveSetting(item, v);
+                    this.RemoveSetting(item, key);
                 }
             }
         }
