@@ -581,8 +581,8 @@ namespace WaveEditor.Core.ViewModels
         {
             // Gives a gray value from 180 to 254, since the upper bound of Random.Next is
             // exclusive; the same value fills R, G and B.
-            float v = WaveServices.Random.Next(180, 255);
-            return new Color(v, v, v, 1.0f);
+            float gray = WaveServices.Random.Next(180, 255);
+            return new Color(gray, gray, gray, 1.0f);
         }
 
         public override void MoveTo(AssetFolderVM newParentFolder)

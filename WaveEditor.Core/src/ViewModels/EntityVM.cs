@@ -235,11 +235,11 @@ namespace WaveEditor.Core.ViewModels {
                 // value is the one whose changes trigger prefab handling.
                 this.Properties = PropertyVM.CreatePropertyDictionary(this, "PrefabPath", "PrefabElem");
 
-                var p = this.Properties.Values.First();
+                var prefabPathProperty = this.Properties.Values.First();
 
                 // Remove the event if it had already been attached to avoid duplicated notification
-                p.ValueChanged -= this.OnPrefabChanged;
-                p.ValueChanged += this.OnPrefabChanged;
+                prefabPathProperty.ValueChanged -= this.OnPrefabChanged;
+                prefabPathProperty.ValueChanged += this.OnPrefabChanged;
             }
 
             this.childrenVM = new List<EntityVM>();

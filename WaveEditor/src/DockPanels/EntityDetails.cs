@@ -383,8 +383,8 @@ namespace WaveEditor.DockPanels
         protected void OnPlusMenuClicked(object sender, EventArgs e)
         {
             var dlg = new WaveEditor.Dialogs.AddComponentDialog();
-            var r = dlg.Run();
-            if ((int)Gtk.ResponseType.Ok == r)
+            var response = dlg.Run();
+            if ((int)Gtk.ResponseType.Ok == response)
             {
                 var selectedComponent = dlg.selectedComponent;
                 if (this.currentEntity != null && selectedComponent != null)
