@@ -224,7 +224,6 @@ namespace WaveEditor.Core.ViewModels
 
                 if (!entity.IsPrefabInstance)
                 {
-                    var m = entity.Model;
                     var serialized = WaveEditorServices.SerializationService.SerializeEntity(entity.Model);
                     this.model.EntityModel = WaveEditorServices.SerializationService.DeserializeEntity(serialized) as EntityModel;
                 }

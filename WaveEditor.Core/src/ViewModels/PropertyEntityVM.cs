@@ -196,8 +196,7 @@ namespace WaveEditor.Core.ViewModels
                     var prefab = WaveEditorServices.ProjectService.GetPrefabByPath(prefabInstance.PrefabPath, false);
                     if (prefab != null)
                     {
-                        var entity = prefab.FindEntity(this.Value as string);
-                        return entity;
+                        return prefab.FindEntity(this.Value as string);
                     }
                 }
             }
