@@ -45,7 +45,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Drawables
                 // The base radius is range times tan(angle/2), so the angle is in radians; with a
                 // range of 10 and a cone angle of pi/2 the radius is 10.
                 var radius = (float)(Math.Tan(lightConeAngle / 2.0f) * lightRange);
-                var point0 = new Vector3(0, -lightRange, 0);
+                var baseCenter = new Vector3(0, -lightRange, 0);
                 var point1 = new Vector3(-radius, -lightRange, 0);
                 var point2 = new Vector3(radius, -lightRange, 0);
                 // Points 1 to 4 are the ends of the base circle's diameters along the local X and
@@ -53,7 +53,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Drawables
                 var point3 = new Vector3(0, -lightRange, -radius);
                 var point4 = new Vector3(0, -lightRange, radius);
 
-                point0 = Vector3.Transform(point0, transformMatrix);
+                baseCenter = Vector3.Transform(baseCenter, transformMatrix);
                 point1 = Vector3.Transform(point1, transformMatrix);
                 point2 = Vector3.Transform(point2, transformMatrix);
                 point3 = Vector3.Transform(point3, transformMatrix);
@@ -62,7 +62,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Drawables
                 // Turns 90 degrees about X before the light's orientation, so that the plane of
                 // the circle lies across the local -Y axis of the cone.
                 var matrix = Matrix.CreateFromQuaternion(this.lightTransform.Orientation * Quaternion.CreateFromAxisAngle(Vector3.UnitX, MathHelper.PiOver2));
-                positionMatrix = Matrix.CreateTranslation(point0);
+                positionMatrix = Matrix.CreateTranslation(baseCenter);
                 var circleMatrix = Matrix.Multiply(matrix, positionMatrix);
 
                 // The lines start at lightProperties.Position, while the points above are placed
