@@ -520,13 +520,13 @@ namespace WaveEditor.Core.ViewModels
         /// </summary>
         private void InitializeAssetProperties()
         {
-            // Initialize to check the an asset can support special effect editor 
+            // Initialize to check whether an asset can support the special effect editor
             foreach (var materialVM in this.materialsVM)
             {
                 materialVM.InitializeProperties();
             }
 
-            // Initialize to check the an asset can support special effect editor 
+            // Initialize to check whether an asset can support the special effect editor
             foreach (var prefabVM in this.prefabsVM)
             {
                 prefabVM.InitializeProperties();

@@ -588,7 +588,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Cameras.Behaviors
             rotation.Y += yaw;
             rotation.X += pitch;
 
-            // Limit pitch between degrees
+            // Limit pitch between -MaxPitch and MaxPitch
             rotation.X = Math.Max(rotation.X, -MaxPitch);
             rotation.X = Math.Min(rotation.X, MaxPitch);
 
