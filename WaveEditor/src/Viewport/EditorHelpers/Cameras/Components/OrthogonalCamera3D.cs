@@ -65,7 +65,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Cameras.Components
                 case CameraProjection.Orthogonal:
                     // Orthographic size is derived from the field of view and the camera's
                     // distance from the origin, so zooming in changes the framed width.
-                    float FOVRad = (float)(Math.PI / 2) * (this.fieldOfView / 2f);
+                    float FOVRad = MathHelper.PiOver2 * (this.fieldOfView / 2f);
                     // Example: half-angle result 0.5 rad, distance 10 gives width about 2 *
                     // tan(0.5) * 10 ≈ 10.9.
                     this.orthogonalWidth = ((float)(Math.Tan(FOVRad)) * this.Transform.Position.Length()) * 2; // HACK to define orthogonal width.
