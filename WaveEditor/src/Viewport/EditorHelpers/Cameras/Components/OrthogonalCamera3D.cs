@@ -70,7 +70,7 @@ namespace WaveEditor.Viewport.EditorHelpers.Cameras.Components
                     // tan(0.5) * 10 ≈ 10.9.
                     this.orthogonalWidth = ((float)(Math.Tan(FOVRad)) * this.Transform.Position.Length()) * 2; // HACK to define orthogonal width.
                     this.orthogonalHeight = this.orthogonalWidth / this.aspectRatio;
-                    this.projection = this.projection = Matrix.CreateOrthographic(this.orthogonalWidth, this.orthogonalHeight, this.nearPlane, this.farPlane);
+                    this.projection = Matrix.CreateOrthographic(this.orthogonalWidth, this.orthogonalHeight, this.nearPlane, this.farPlane);
                     break;
                 default:
                     break;
