@@ -61,9 +61,9 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities.Drawables
 
                 // Turns 90 degrees about X before the light's orientation, so that the plane of
                 // the circle lies across the local -Y axis of the cone.
-                var matrix = Matrix.CreateFromQuaternion(this.lightTransform.Orientation * Quaternion.CreateFromAxisAngle(Vector3.UnitX, MathHelper.PiOver2));
+                var circleRotation = Matrix.CreateFromQuaternion(this.lightTransform.Orientation * Quaternion.CreateFromAxisAngle(Vector3.UnitX, MathHelper.PiOver2));
                 positionMatrix = Matrix.CreateTranslation(baseCenter);
-                var circleMatrix = Matrix.Multiply(matrix, positionMatrix);
+                var circleMatrix = Matrix.Multiply(circleRotation, positionMatrix);
 
                 // The lines start at lightProperties.Position, while the points above are placed
                 // from lightTransform.
