@@ -63,11 +63,11 @@ namespace WaveEngine.Box2D
             {
                 // Fixture user data holds an integer id into UserDataStore. The collider is looked
                 // up again whenever that id differs from the cached one.
-                int ptr = this.B2Contact.GetFixtureA().GetUserData().ToInt32();
-                if (this.colliderA == null || ptr != this.idColliderA)
+                int colliderId = this.B2Contact.GetFixtureA().GetUserData().ToInt32();
+                if (this.colliderA == null || colliderId != this.idColliderA)
                 {
-                    this.idColliderA = ptr;
-                    this.colliderA = this.simulation.UserDataStore.GetUserData<ICollider2D>(ptr);
+                    this.idColliderA = colliderId;
+                    this.colliderA = this.simulation.UserDataStore.GetUserData<ICollider2D>(colliderId);
                 }
 
                 return this.colliderA;
@@ -79,11 +79,11 @@ namespace WaveEngine.Box2D
         {
             get
             {
-                int ptr = this.B2Contact.GetFixtureB().GetUserData().ToInt32();
-                if (this.colliderB == null || ptr != this.idColliderB)
+                int colliderId = this.B2Contact.GetFixtureB().GetUserData().ToInt32();
+                if (this.colliderB == null || colliderId != this.idColliderB)
                 {
-                    this.idColliderB = ptr;
-                    this.colliderB = this.simulation.UserDataStore.GetUserData<ICollider2D>(ptr);
+                    this.idColliderB = colliderId;
+                    this.colliderB = this.simulation.UserDataStore.GetUserData<ICollider2D>(colliderId);
                 }
 
                 return this.colliderB;
