@@ -144,13 +144,13 @@ namespace WaveEngine.Bullet
         /// </summary>
         /// <param name="simulation3D">The simulation where the action belongs.</param>
         /// <param name="ghostBody">The ghost body.</param>
-        /// <param name="stepHeigh">Step height.</param>
+        /// <param name="stepHeight">Step height.</param>
         public BulletCharacterController3D(
             BulletSimulation3D simulation3D,
             BulletGhostBody3D ghostBody,
-            float stepHeigh) : base(simulation3D)
+            float stepHeight) : base(simulation3D)
         {
-            this.stepHeight = stepHeigh;
+            this.stepHeight = stepHeight;
             this.ghostBody = ghostBody;
             // Flags the ghost as a character object, which the native library treats differently
             // from plain ghosts during contact handling.
