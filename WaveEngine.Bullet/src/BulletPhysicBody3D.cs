@@ -868,9 +868,9 @@ namespace WaveEngine.Bullet
             {
                 // Scale is dropped because the native world transform is kept unscaled; scaling
                 // belongs to the collider shape.
-                Vector3 scalOne = Vector3.One;
+                Vector3 unitScale = Vector3.One;
                 Matrix newTransform = default(Matrix);
-                Matrix.CreateFromTRS(ref position, ref orientation, ref scalOne, ref newTransform);
+                Matrix.CreateFromTRS(ref position, ref orientation, ref unitScale, ref newTransform);
                 if (this.hasOffset)
                 {
                     // Applies the collider offset, so the native body sits at the offset shape
