@@ -501,7 +501,7 @@ namespace WaveEngine.Bullet
             BulletPhysicBody3D bulletBody = body as BulletPhysicBody3D;
             if (bulletBody != null)
             {
-                bool removePendingToInitialized = true;
+                bool removeFromWorld = true;
                 if (bulletBody != null)
                 {
                     this.physicBodyList.Remove(bulletBody);
@@ -511,10 +511,10 @@ namespace WaveEngine.Bullet
                 // the world and so is not removed.
                 if (this.bodiesToBeInitialized.Count > 0)
                 {
-                    removePendingToInitialized = !this.bodiesToBeInitialized.Remove(bulletBody);
+                    removeFromWorld = !this.bodiesToBeInitialized.Remove(bulletBody);
                 }
 
-                if (removePendingToInitialized)
+                if (removeFromWorld)
                 {
                     // Removal during a step is deferred to ProcessPendingBodies so the world is
                     // not changed while it is stepping.
