@@ -566,9 +566,9 @@ namespace WaveEngine.OpenGL
             GL.FramebufferTexture2D(FramebufferTarget.Framebuffer, framebufferAttachmentColor, TextureTarget.Texture2D, (uint)this.TextureHandles[texture.TextureHandle], 0);
 
             GL.BindRenderbuffer(RenderbufferTarget.Renderbuffer, renderbufferHandle);
-            const RenderbufferStorage rbStorageColor = RenderbufferStorage.DepthComponent16;
+            const RenderbufferStorage depthStorage = RenderbufferStorage.DepthComponent16;
             // The depth renderbuffer is sized to the texture so the framebuffer dimensions match.
-            GL.RenderbufferStorage(RenderbufferTarget.Renderbuffer, rbStorageColor, texture.Width, texture.Height);
+            GL.RenderbufferStorage(RenderbufferTarget.Renderbuffer, depthStorage, texture.Width, texture.Height);
             const FramebufferAttachment framebufferAttachmentDepth = FramebufferAttachment.DepthAttachment;
             GL.FramebufferRenderbuffer(FramebufferTarget.Framebuffer, framebufferAttachmentDepth, RenderbufferTarget.Renderbuffer, renderbufferHandle);
 
