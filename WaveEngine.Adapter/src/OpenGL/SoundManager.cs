@@ -115,14 +115,14 @@ namespace WaveEngine.OpenGL
 
                 // The byte array is pinned so the garbage collector cannot move it while the
                 // native call reads from its address; the handle is freed right after the upload.
-                System.Runtime.InteropServices.GCHandle ptrHandle = System.Runtime.InteropServices.GCHandle.Alloc(sound.PCMData, System.Runtime.InteropServices.GCHandleType.Pinned);
-                IntPtr dataPointer = ptrHandle.AddrOfPinnedObject();
+                System.Runtime.InteropServices.GCHandle pcmDataHandle = System.Runtime.InteropServices.GCHandle.Alloc(sound.PCMData, System.Runtime.InteropServices.GCHandleType.Pinned);
+                IntPtr dataPointer = pcmDataHandle.AddrOfPinnedObject();
                 // Skips the 44-byte header at the start of PCMData and also leaves WavOffset (12)
                 // bytes off the end, so a 10,056-byte clip gives 10,000 bytes of samples to the
                 // buffer.
                 AL.BufferData(bufferId, format, dataPointer + WavHeaderSize, sound.PCMData.Length - WavHeaderSize - WavOffset, sound.SampleRate);
                 this.CheckError();
-                ptrHandle.Free();
+                pcmDataHandle.Free();
 
                 // Sound handles start at 1 and only grow, so a handle of 0 never maps to a buffer
                 // and handles are not reused after DestroySound.
