@@ -342,8 +342,7 @@ namespace WaveEngine.OpenGL
             GL.ReadPixels(0, 0, renderTarget.Width, renderTarget.Height, OTK.PixelFormat.Rgba, OTK.PixelType.UnsignedByte, pixelData);
 
             // The depth renderbuffer is detached before both objects are deleted.
-            OTK.FramebufferAttachment depthAttachment2 = OTK.FramebufferAttachment.DepthAttachment;
-            GL.FramebufferRenderbuffer(OpenTK.Graphics.OpenGL.FramebufferTarget.Framebuffer, depthAttachment2, OpenTK.Graphics.OpenGL.RenderbufferTarget.Renderbuffer, 0);
+            GL.FramebufferRenderbuffer(OpenTK.Graphics.OpenGL.FramebufferTarget.Framebuffer, depthAttachment, OpenTK.Graphics.OpenGL.RenderbufferTarget.Renderbuffer, 0);
 
             GL.DeleteRenderbuffers(1, ref rb);
             GL.DeleteFramebuffers(1, ref tmpFramebufferId);
