@@ -228,11 +228,11 @@ namespace WaveTestCore
         /// </summary>
         private ResultState CreateResultState(Exception exceptionResult)
         {
-            var successfull = exceptionResult == null;
+            var successful = exceptionResult == null;
 
             ResultState resultState = new ResultState()
             {
-                Successfull = successfull,
+                Successfull = successful,
                 StackTraceError = exceptionResult?.ToString() ?? string.Empty                
             };
             return resultState;

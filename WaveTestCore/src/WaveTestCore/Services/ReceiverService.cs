@@ -99,8 +99,8 @@ namespace WaveTestCore.Services
                 do
                 {
                     int bytesRemaining = numBytes - readSoFar;
-                    int bytes2Read = Math.Min(BufferSize, bytesRemaining);
-                    int read = await socketClient.ReadStream.ReadAsync(chunkBuffer, 0, bytes2Read);
+                    int bytesToRead = Math.Min(BufferSize, bytesRemaining);
+                    int read = await socketClient.ReadStream.ReadAsync(chunkBuffer, 0, bytesToRead);
                     if (read > 0)
                     {
                         dataStream.Write(chunkBuffer, 0, read);
