@@ -19,7 +19,7 @@ namespace WaveEngine.Common.Input
         /// <summary>
         /// The gyroscope listener.
         /// </summary>
-        protected IGyroscopeListener giroscopeListener;
+        protected IGyroscopeListener gyroscopeListener;
 
         /// <summary>
         /// The motion sensor listener.
@@ -50,7 +50,7 @@ namespace WaveEngine.Common.Input
         /// <returns>The listener, or null.</returns>
         public IGyroscopeListener GetGyroscopeListener()
         {
-            return this.giroscopeListener;
+            return this.gyroscopeListener;
         }
 
         /// <summary>

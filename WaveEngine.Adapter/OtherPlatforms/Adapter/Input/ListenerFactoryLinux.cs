@@ -12,7 +12,7 @@ namespace WaveEngine.Adapter.Input
             accelerometerListener = new AccelerometerListener();
             compassListener = new CompassListener();
             // The field name is used as declared on the base factory.
-            giroscopeListener = new GyroscopeListener();
+            gyroscopeListener = new GyroscopeListener();
         }
     }
 }

@@ -11,7 +11,7 @@ namespace WaveEngine.Adapter.Input
         {
             this.accelerometerListener = new AccelerometerListener();
             this.compassListener = new CompassListener();
-            this.giroscopeListener = new GyroscopeListener();
+            this.gyroscopeListener = new GyroscopeListener();
         }
     }
 }

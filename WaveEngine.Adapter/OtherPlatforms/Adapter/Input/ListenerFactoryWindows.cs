@@ -11,7 +11,7 @@ namespace WaveEngine.Adapter.Input
 		{
 			accelerometerListener = new AccelerometerListener();
 			compassListener = new CompassListener();
-			giroscopeListener = new GyroscopeListener();
+			gyroscopeListener = new GyroscopeListener();
 			motionSensorListener = new MotionSensorListener();
 		}
 	}
