@@ -173,18 +173,18 @@ namespace WaveEngine.Bullet
         {
             Generic6DofConstraint joint = null;
 
-            BulletRigidBody3D objA = this.def.BodyA as BulletRigidBody3D;
-            BulletRigidBody3D objB = this.def.BodyB as BulletRigidBody3D;
+            BulletRigidBody3D bodyA = this.def.BodyA as BulletRigidBody3D;
+            BulletRigidBody3D bodyB = this.def.BodyB as BulletRigidBody3D;
 
-            if (objB == null)
+            if (bodyB == null)
             {
                 // The false flag makes the frame of body B the linear reference; with no body B it
                 // is a world frame.
-                joint = new Generic6DofConstraint(objA.Body, this.def.AFrame, false);
+                joint = new Generic6DofConstraint(bodyA.Body, this.def.AFrame, false);
             }
             else
             {
-                joint = new Generic6DofConstraint(objA.Body, objB.Body, this.def.AFrame, this.def.BFrame, false);
+                joint = new Generic6DofConstraint(bodyA.Body, bodyB.Body, this.def.AFrame, this.def.BFrame, false);
             }
 
             // Always builds a plain Generic6DofConstraint, so a derived T makes this cast return

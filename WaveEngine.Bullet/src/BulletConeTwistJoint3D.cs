@@ -240,17 +240,17 @@ namespace WaveEngine.Bullet
         {
             ConeTwistConstraint joint = null;
 
-            // BodyA must be a BulletRigidBody3D; otherwise objA is null and creation throws.
-            BulletRigidBody3D objA = this.def.BodyA as BulletRigidBody3D;
-            BulletRigidBody3D objB = this.def.BodyB as BulletRigidBody3D;
+            // BodyA must be a BulletRigidBody3D; otherwise bodyA is null and creation throws.
+            BulletRigidBody3D bodyA = this.def.BodyA as BulletRigidBody3D;
+            BulletRigidBody3D bodyB = this.def.BodyB as BulletRigidBody3D;
 
-            if (objB == null)
+            if (bodyB == null)
             {
-                joint = new ConeTwistConstraint(objA.Body, this.def.AFrame);
+                joint = new ConeTwistConstraint(bodyA.Body, this.def.AFrame);
             }
             else
             {
-                joint = new ConeTwistConstraint(objA.Body, objB.Body, this.def.AFrame, this.def.BFrame);
+                joint = new ConeTwistConstraint(bodyA.Body, bodyB.Body, this.def.AFrame, this.def.BFrame);
             }
 
             return joint;

@@ -38,13 +38,13 @@ namespace WaveEngine.Bullet
         {
             FixedConstraint joint = null;
 
-            BulletRigidBody3D objA = this.def.BodyA as BulletRigidBody3D;
-            BulletRigidBody3D objB = this.def.BodyB as BulletRigidBody3D;
+            BulletRigidBody3D bodyA = this.def.BodyA as BulletRigidBody3D;
+            BulletRigidBody3D bodyB = this.def.BodyB as BulletRigidBody3D;
 
             // A missing or non-rigid body B yields no joint rather than anchoring to the world.
-            if (objB != null)
+            if (bodyB != null)
             {
-                joint = new FixedConstraint(objA.Body, objB.Body, this.def.AFrame, this.def.BFrame);
+                joint = new FixedConstraint(bodyA.Body, bodyB.Body, this.def.AFrame, this.def.BFrame);
             }
 
             return joint;

@@ -57,12 +57,12 @@ namespace WaveEngine.Bullet
         {
             GearConstraint joint = null;
 
-            BulletRigidBody3D objA = this.def.BodyA as BulletRigidBody3D;
-            BulletRigidBody3D objB = this.def.BodyB as BulletRigidBody3D;
+            BulletRigidBody3D bodyA = this.def.BodyA as BulletRigidBody3D;
+            BulletRigidBody3D bodyB = this.def.BodyB as BulletRigidBody3D;
             // Needs two rigid bodies; without body B no joint is created and null is returned.
-            if (objB != null)
+            if (bodyB != null)
             {
-                joint = new GearConstraint(objA.Body, objB.Body, this.def.AxisInA, this.def.AxisInB, this.def.Ratio);
+                joint = new GearConstraint(bodyA.Body, bodyB.Body, this.def.AxisInA, this.def.AxisInB, this.def.Ratio);
             }
 
             return joint;
