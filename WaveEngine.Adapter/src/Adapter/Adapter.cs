@@ -456,8 +456,7 @@ namespace WaveEngine.Adapter
                 {
                     // Free other state (managed objects).
                     this.Graphics.Dispose();
-                    // Features, MusicPlayer order aside, Features, BgContext and the listener
-                    // factory are not disposed here.
+                    // Features, BgContext and the listener factory are not disposed here.
                     this.Guide.Dispose();
                     this.InputManager.Dispose();
                     this.IOManager.Dispose();
