@@ -165,7 +165,7 @@ namespace WaveEngine.Adapter
                 new OpenTK.GameWindow( this.Width, this.Height, new GraphicsMode(ColorFormat.Empty, 24, 8));
             this.window.Title = this.windowTitle;
 
-            this.window.RenderFrame += HandleWindowhandleRenderFrame;
+            this.window.RenderFrame += this.OnRenderFrame;
             this.window.Resize += this.OnResize;
 
             // Get the app icon
@@ -267,7 +267,7 @@ namespace WaveEngine.Adapter
         /// The window context is made current each frame because a worker may have used the shared
         /// context on another thread.
         /// </summary>
-        private void HandleWindowhandleRenderFrame(object sender, FrameEventArgs e)
+        private void OnRenderFrame(object sender, FrameEventArgs e)
         {
             this.window.MakeCurrent();
 
