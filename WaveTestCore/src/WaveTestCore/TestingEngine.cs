@@ -302,11 +302,11 @@ namespace WaveTestCore
 
         private async Task SendHello()
         {
-            var msgHello = new HelloMessage()
+            var helloMessage = new HelloMessage()
             {
                 HelloMsg = "HI"
             };
-            await this.senderService.SendMsg(msgHello);
+            await this.senderService.SendMsg(helloMessage);
         }
 
         private void LogKeyboard(Update currentUpdate)

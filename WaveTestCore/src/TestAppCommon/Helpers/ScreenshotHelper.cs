@@ -56,18 +56,18 @@ namespace TestAppCommon.Helpers
         {            
             byte[] capture = new byte[colors.Length * 4];
 
-            int posicion = 0;
-            int arrayPos = 0;
+            int colorIndex = 0;
+            int byteIndex = 0;
 
-            while (posicion < colors.Length)
+            while (colorIndex < colors.Length)
             {
-                capture[arrayPos] = colors[posicion].R;
-                capture[arrayPos + 1] = colors[posicion].G;
-                capture[arrayPos + 2] = colors[posicion].B;
-                capture[arrayPos + 3] = colors[posicion].A;
+                capture[byteIndex] = colors[colorIndex].R;
+                capture[byteIndex + 1] = colors[colorIndex].G;
+                capture[byteIndex + 2] = colors[colorIndex].B;
+                capture[byteIndex + 3] = colors[colorIndex].A;
 
-                posicion++;
-                arrayPos += 4;
+                colorIndex++;
+                byteIndex += 4;
             }
 
             return capture;

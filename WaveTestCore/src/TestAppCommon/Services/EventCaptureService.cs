@@ -74,11 +74,11 @@ namespace TestAppCommon.Services
         {
             // The update is added to the timeline before events are filled in, so the caller fills
             // this same instance.
-            var LatestUpdate = new Update { Instant = instant };
+            var latestUpdate = new Update { Instant = instant };
 
-            this.timelineService.AddUpdate(LatestUpdate);
+            this.timelineService.AddUpdate(latestUpdate);
 
-            return LatestUpdate;
+            return latestUpdate;
         }
 
         /// <summary>
