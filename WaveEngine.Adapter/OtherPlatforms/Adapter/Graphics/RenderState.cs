@@ -401,7 +401,7 @@ namespace WaveEngine.Adapter.Graphics
                     break;
             }
 
-            var rasterizerStateDescrition = new RasterizerStateDescription
+            var rasterizerStateDescription = new RasterizerStateDescription
             {
                 CullMode = (SharpDX.Direct3D11.CullMode)(cullMode + 1),
                 FillMode = (SharpDX.Direct3D11.FillMode)(3 - (int)fillMode),
@@ -414,7 +414,7 @@ namespace WaveEngine.Adapter.Graphics
                 IsMultisampleEnabled = false,
                 IsAntialiasedLineEnabled = false
             };
-            this.rasterizerStates[(int)cullMode, (int)fillMode, (int)depthBias] = new RasterizerState(device, rasterizerStateDescrition);
+            this.rasterizerStates[(int)cullMode, (int)fillMode, (int)depthBias] = new RasterizerState(device, rasterizerStateDescription);
         }
 
         /// <summary>
