@@ -884,10 +884,10 @@ namespace WaveEngine.Physics
         }
 
         /// <summary>
-        /// Gets ans Set the lenght in distance joint.
+        /// Gets or sets the length of a distance joint.
         /// </summary>
         /// <value>
-        /// The lenght.
+        /// The length.
         /// </value>
         /// <exception cref="System.ArgumentException">
         /// </exception>
