@@ -112,8 +112,8 @@ namespace WaveEngine.Box2D
         /// <summary>
         /// Draw a line segment.
         /// </summary>
-        /// <param name="p1">The p1.</param>
-        /// <param name="p2">The p2.</param>
+        /// <param name="p1">The start of the segment.</param>
+        /// <param name="p2">The end of the segment.</param>
         /// <param name="color">The color.</param>
         public override void DrawSegment(global::Box2D.b2Vec2 p1, global::Box2D.b2Vec2 p2, global::Box2D.b2Color color)
         {
@@ -126,7 +126,7 @@ namespace WaveEngine.Box2D
         /// <summary>
         /// Draw a Box2D transform.
         /// </summary>
-        /// <param name="xf">The XF.</param>
+        /// <param name="xf">The transform.</param>
         public override void DrawTransform(global::Box2D.b2Transform xf)
         {
             Vector2 position = Box2DConverters.ToWave(xf.p, this.simulation.WorldScale);

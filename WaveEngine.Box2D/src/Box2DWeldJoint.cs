@@ -23,7 +23,7 @@ namespace WaveEngine.Box2D
         }
 
         /// <summary>
-        /// Gets or sets the frequency in Hertzs.
+        /// Gets or sets the frequency in Hertz.
         /// </summary>
         /// <value>The frequency in Hertz.</value>
         public float FrequencyHz

@@ -26,7 +26,7 @@ namespace WaveEngine.Bullet
             get { return this.ImplementationInstance != null; }
         }
 
-        #region Overriden properties
+        #region Overridden properties
 
         /// <summary>
         /// An auto-property, so this class stores the mode but never acts on it. Bullet reads it to
@@ -45,7 +45,7 @@ namespace WaveEngine.Bullet
             this.simulation = simulation;
         }
 
-        #region Overriden Methods
+        #region Overridden Methods
 
         public override void Draw3dText(ref Vector3 location, string textString)
         {

@@ -485,7 +485,7 @@ namespace WaveEngine.OpenGL
         }
 
         /// <summary>
-        /// Destroies a texture.
+        /// Destroys a texture.
         /// </summary>
         /// <param name="texture">The texture</param>
         public void DestroyTexture(Texture texture)

@@ -164,7 +164,7 @@ namespace WaveEngine.OpenGL
         /// <param name="vbLayout">Vertex buffer layout</param>
         /// <param name="vertexShaderSymbols">Vertex shader symbols</param>
         /// <param name="pixelShaderSymbols">Pixel shader symbols</param>
-        /// <param name="geometryShaderSymbols">Geomerty shader symbols</param>
+        /// <param name="geometryShaderSymbols">Geometry shader symbols</param>
         public void CreateTechnique(Common.Effect parentEffect, string techniqueName, byte[] vsSource, byte[] psSource, byte[] gsSource, Common.VertexBufferFormat vbLayout, string[] vertexShaderSymbols, string[] pixelShaderSymbols, string[] geometryShaderSymbols)
         {
             if (vsSource == null)

@@ -47,7 +47,7 @@ namespace WaveEngine.Adapter.Graphics
         /// Gets vertex buffer handle map
         /// </summary>
         /// <value>
-        /// Vertext buffers
+        /// Vertex buffers
         /// </value>
         public Dictionary<uint, Object> VertexBufferHandles { get; private set; }
 

@@ -25,7 +25,7 @@ namespace WaveEngine.Common.Features
 
 
         /// <summary>
-        /// Gets the batter status.
+        /// Gets the battery status.
         /// </summary>
         public override BatteryStatus Status
         {

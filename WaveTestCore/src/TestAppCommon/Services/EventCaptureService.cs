@@ -198,9 +198,9 @@ namespace TestAppCommon.Services
         }
 
         /// <summary>
-        /// Mouses the position changed.
+        /// Tells whether the mouse moved or its wheel turned between the two states.
         /// </summary>
-        /// <returns><c>true</c>, if position changed was moused, <c>false</c> otherwise.</returns>
+        /// <returns><c>true</c> if the position or the wheel changed; otherwise <c>false</c>.</returns>
         /// <param name="lastMouseState">Last mouse state.</param>
         /// <param name="currentMouseState">Current mouse state.</param>
         public bool MousePositionChanged(MouseState lastMouseState, MouseState currentMouseState)

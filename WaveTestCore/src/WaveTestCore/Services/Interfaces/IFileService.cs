@@ -77,7 +77,7 @@ namespace WaveTestCore.Services.Interfaces
         void DeleteDirectory(string path, bool recursive = false);
 
         /// <summary>
-        /// Copys a directory
+        /// Copies a directory
         /// </summary>
         /// <param name="sourceDirName">Source dir name</param>
         /// <param name="destDirName">Target dir name</param>

@@ -13,7 +13,7 @@ namespace WaveTestCore.Services.Interfaces
         string Serialize<T>(T obj, bool withTypeNameHandling = false);
         
         /// <summary>
-        /// Dsserializes a JSON string and returns an object
+        /// Deserializes a JSON string and returns an object
         /// </summary>
         /// <typeparam name="T">Object type</typeparam>
         T Deserialize<T>(string json, bool withTypeNameHandling = false);
