@@ -116,7 +116,7 @@ namespace WaveEngine.Bullet
         protected unsafe void FillHitResult(BulletRaycastResult* rayResult, bool normalInWorldSpace, out HitResult3D result)
         {
             // Assumes every hit body has a BulletPhysicBody3D as its user object.
-            BulletPhysicBody3D obj = CollisionObject.GetManaged((*rayResult).Body).UserObject as BulletPhysicBody3D;
+            BulletPhysicBody3D hitBody = CollisionObject.GetManaged((*rayResult).Body).UserObject as BulletPhysicBody3D;
 
             int shapeIndex = 0;
 
@@ -128,9 +128,9 @@ namespace WaveEngine.Bullet
                 shapeIndex = (*rayResult).TriangleIndex;
             }
 
-            IColliderShape3D collider = obj.GetColliderShapeByIndex(shapeIndex);
+            IColliderShape3D collider = hitBody.GetColliderShapeByIndex(shapeIndex);
 
-            result.PhysicBody = obj;
+            result.PhysicBody = hitBody;
             result.Collider = collider;
             result.Succeeded = true;
             // Fraction along the ray: 0 at the start, 1 at the end.
