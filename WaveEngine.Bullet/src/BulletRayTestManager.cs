@@ -120,7 +120,7 @@ namespace WaveEngine.Bullet
 
             int shapeIndex = 0;
 
-            //// ShapePart -1 means a rigiBody without any shape. 
+            //// ShapePart -1 means a rigid body without any shape. 
             shapeIndex = (*rayResult).ShapePart - 1;
 
             if (shapeIndex < 0)
