@@ -199,8 +199,8 @@ namespace WaveEngine.OpenGL
 
         public void PlayInstance(SoundInstance instance)
         {
-            int bindId;
-            if (!this.InstanceHandles.TryGetValue(instance.InstanceHandle, out bindId))
+            int sourceId;
+            if (!this.InstanceHandles.TryGetValue(instance.InstanceHandle, out sourceId))
             {
                 return;
             }
@@ -213,46 +213,46 @@ namespace WaveEngine.OpenGL
             }
             else
             {
-                AL.SourcePlay(bindId);
+                AL.SourcePlay(sourceId);
                 this.CheckError();
             }
         }
 
         public void PauseInstance(SoundInstance instance)
         {
-            int bindId;
-            if (!this.InstanceHandles.TryGetValue(instance.InstanceHandle, out bindId))
+            int sourceId;
+            if (!this.InstanceHandles.TryGetValue(instance.InstanceHandle, out sourceId))
             {
                 return;
             }
 
-            AL.SourcePause(bindId);
+            AL.SourcePause(sourceId);
             this.CheckError();
         }
 
         public void StopInstance(SoundInstance instance)
         {
-            int bindId;
-            if (!this.InstanceHandles.TryGetValue(instance.InstanceHandle, out bindId))
+            int sourceId;
+            if (!this.InstanceHandles.TryGetValue(instance.InstanceHandle, out sourceId))
             {
                 return;
             }
 
-            AL.SourceStop(bindId);
+            AL.SourceStop(sourceId);
             this.CheckError();
         }
 
         public void Apply3D(SoundInstance instance, SoundEmitter emitter, SoundListener listener)
         {
-            int bindId;
-            if (!this.InstanceHandles.TryGetValue(instance.InstanceHandle, out bindId))
+            int sourceId;
+            if (!this.InstanceHandles.TryGetValue(instance.InstanceHandle, out sourceId))
             {
                 return;
             }
 
             Vector3 position = emitter.WorldTransform.Translation;
-            AL.Source(bindId, ALSource3f.Position, position.X, position.Y, position.Z);
-            AL.Source(bindId, ALSource3f.Velocity, emitter.Velocity.X, emitter.Velocity.Y, emitter.Velocity.Z);
+            AL.Source(sourceId, ALSource3f.Position, position.X, position.Y, position.Z);
+            AL.Source(sourceId, ALSource3f.Velocity, emitter.Velocity.X, emitter.Velocity.Y, emitter.Velocity.Z);
 
             position = listener.WorldTransform.Translation;
             Vector3 forward = listener.WorldTransform.Forward;
@@ -276,20 +276,20 @@ namespace WaveEngine.OpenGL
             AL.DopplerFactor(emitter.DopplerScale);
             // DistanceScale sets the reference distance, the range within which clamped inverse
             // distance attenuation leaves the gain unreduced.
-            AL.Source(bindId, ALSourcef.ReferenceDistance, emitter.DistanceScale);
+            AL.Source(sourceId, ALSourcef.ReferenceDistance, emitter.DistanceScale);
         }
 
         public SoundState InstanceState(SoundInstance instance)
         {
-            int bindId;
-            if (!this.InstanceHandles.TryGetValue(instance.InstanceHandle, out bindId))
+            int sourceId;
+            if (!this.InstanceHandles.TryGetValue(instance.InstanceHandle, out sourceId))
             {
                 return SoundState.Stopped;
             }
 
             // Any source state not listed, such as a source that has never been played, is
             // reported as Stopped, the same as an unknown handle.
-            switch (AL.GetSourceState(bindId))
+            switch (AL.GetSourceState(sourceId))
             {
                 case ALSourceState.Playing: return SoundState.Playing;
                 case ALSourceState.Paused: return SoundState.Paused;
@@ -300,12 +300,12 @@ namespace WaveEngine.OpenGL
 
         public void DestroyInstance(SoundInstance instance)
         {
-            int bindId;
+            int sourceId;
             if (context != ContextHandle.Zero
                 && instance.IsValidInstance
-                && this.InstanceHandles.TryGetValue(instance.InstanceHandle, out bindId))
+                && this.InstanceHandles.TryGetValue(instance.InstanceHandle, out sourceId))
             {
-                AL.DeleteSource(bindId);
+                AL.DeleteSource(sourceId);
                 this.CheckError();
                 this.InstanceHandles.Remove(instance.InstanceHandle);
                 foreach (var instances in this.references.Values)
@@ -320,23 +320,23 @@ namespace WaveEngine.OpenGL
 
         public void UpdateInstanceSettings(SoundInstance instance)
         {
-            int bindId;
-            if (!this.InstanceHandles.TryGetValue(instance.InstanceHandle, out bindId))
+            int sourceId;
+            if (!this.InstanceHandles.TryGetValue(instance.InstanceHandle, out sourceId))
             {
                 return;
             }
 
-            AL.Source(bindId, ALSourcef.Gain, instance.Volume);
+            AL.Source(sourceId, ALSourcef.Gain, instance.Volume);
             this.CheckError();
             // Pitch is taken as octaves: 0 plays at normal speed, 1 doubles the rate and -1 halves
             // it, since the value sent is 2 raised to Pitch.
-            AL.Source(bindId, ALSourcef.Pitch, (float)AudioMath.Pow(2.0, instance.Pitch));
+            AL.Source(sourceId, ALSourcef.Pitch, (float)AudioMath.Pow(2.0, instance.Pitch));
             this.CheckError();
-            AL.Source(bindId, ALSourceb.Looping, instance.Loop);
+            AL.Source(sourceId, ALSourceb.Looping, instance.Loop);
             this.CheckError();
             // Pan is written into the source position on the X axis, so it shares the slot that
             // Apply3D fills with the emitter's world position, and whichever call runs last wins.
-            AL.Source(bindId, ALSource3f.Position, instance.Pan, 0, 0);
+            AL.Source(sourceId, ALSource3f.Position, instance.Pan, 0, 0);
             this.CheckError();
         }
 
