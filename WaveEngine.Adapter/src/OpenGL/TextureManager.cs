@@ -68,15 +68,15 @@ namespace WaveEngine.OpenGL
         {
             // Every path below generates a GL name, even when the texture has no pixel data, so an
             // empty texture still gets a handle.
-            uint nTex = 0;
-            GL.GenTextures(1, out nTex);
+            uint textureId = 0;
+            GL.GenTextures(1, out textureId);
 
             int width = texture.Width;
             int height = texture.Height;
             switch (texture.Type)
             {
                 case TextureType.Texture2D:
-                    GL.BindTexture(TextureTarget.Texture2D, nTex);
+                    GL.BindTexture(TextureTarget.Texture2D, textureId);
                     // Caps sampling at the last level actually uploaded. With Levels = 1 this is
                     // 0, so an incomplete mip chain is never sampled.
                     GL.TexParameter(TextureTarget.Texture2D, (TextureParameterName)TextureMaxLevel, texture.Levels - 1);
@@ -261,17 +261,17 @@ namespace WaveEngine.OpenGL
                                 // last level that was larger than 4x4. For example, with 16x16
                                 // levels 0 and 1 (16 and 8) are uploaded from their own data, and
                                 // 4x4, 2x2 and 1x1 all reuse level 1's bytes.
-                                int valideMip = 0;
+                                int lastLargeMip = 0;
                                 for (int i = 0; i < texture.Levels; i++)
                                 {
                                     if (width > 4 && height > 4)
                                     {
                                         GL.CompressedTexImage2D(TextureTarget.Texture2D, i, (PixelInternalFormat)pvrtc, width, height, 0, texture.Data[0][i].Length, texture.Data[0][i]);
-                                        valideMip = i;
+                                        lastLargeMip = i;
                                     }
                                     else
                                     {
-                                        GL.CompressedTexImage2D(TextureTarget.Texture2D, i, (PixelInternalFormat)pvrtc, width, height, 0, texture.Data[0][valideMip].Length, texture.Data[0][valideMip]);
+                                        GL.CompressedTexImage2D(TextureTarget.Texture2D, i, (PixelInternalFormat)pvrtc, width, height, 0, texture.Data[0][lastLargeMip].Length, texture.Data[0][lastLargeMip]);
                                     }
 
                                     width /= 2;
@@ -321,7 +321,7 @@ namespace WaveEngine.OpenGL
                     GL.BindTexture(TextureTarget.Texture2D, 0);
                     break;
                 case TextureType.TextureCube:
-                    GL.BindTexture(TextureTarget.TextureCubeMap, nTex);
+                    GL.BindTexture(TextureTarget.TextureCubeMap, textureId);
                     if (texture.Data != null)
                     {
                         // Six faces in GL order +X, -X, +Y, -Y, +Z, -Z, since the enum values are
@@ -362,9 +362,9 @@ namespace WaveEngine.OpenGL
 
             // The handle is recorded only after the upload succeeds. Add throws if the key already
             // exists, which cannot happen while textureCount only grows.
-            this.TextureHandles.Add(this.textureCount, nTex);
+            this.TextureHandles.Add(this.textureCount, textureId);
             texture.TextureHandle = this.textureCount;
-            texture.NativePointer = (IntPtr)nTex;
+            texture.NativePointer = (IntPtr)textureId;
             // CPU-side pixel data is dropped after upload. GetData is the only way to read pixels
             // back.
             texture.Data = null;
@@ -394,8 +394,8 @@ namespace WaveEngine.OpenGL
         {
             // Throws when the texture was never uploaded or was already destroyed, because the
             // handle is no longer in the dictionary.
-            uint nTex = (uint)this.TextureHandles[texture.TextureHandle];
-            GL.DeleteTextures(1, ref nTex);
+            uint textureId = (uint)this.TextureHandles[texture.TextureHandle];
+            GL.DeleteTextures(1, ref textureId);
             // TextureHandle is left on the texture, but the key no longer exists, so later lookups
             // with it throw.
             this.TextureHandles.Remove(texture.TextureHandle);
