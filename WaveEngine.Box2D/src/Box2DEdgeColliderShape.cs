@@ -186,8 +186,7 @@ namespace WaveEngine.Box2D
 
             var rotation = Matrix.CreateRotationZ(angle);
             var scaling = Matrix.CreateScale(scale.ToVector3(1));
-            Matrix verticesTransform = scaling * rotation * centerTranslation;
-            return verticesTransform;
+            return scaling * rotation * centerTranslation;
         }
         #endregion
     }

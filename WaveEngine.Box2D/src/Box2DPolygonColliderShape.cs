@@ -197,9 +197,7 @@ namespace WaveEngine.Box2D
             Matrix scl = Matrix.CreateScale(scale.ToVector3(1));
 
             // With row vectors, vertices are scaled first, then rotated, then translated.
-            Matrix matrix = scl * rot * trans;
-
-            return matrix;
+            return scl * rot * trans;
         }
 
         private void SetShapeFromVertices(Vertices vertices, ref Matrix transform)
