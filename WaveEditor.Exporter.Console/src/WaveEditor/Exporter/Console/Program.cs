@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using CommandLine;
 using WaveEngine.Framework;
-using WaveEngine.Framework.Models;
 
 namespace WaveEditor.Exporter.Console
 {
@@ -50,7 +49,7 @@ namespace WaveEditor.Exporter.Console
                     case ExportMode.Directory:
                         // Wait blocks until the async export ends so the process does not exit
                         // first.
-                        exportService.ExportDirectory(options.InputAsset, options.OutputAsset, options.Platform, options.Profile, false, intermediateDir, options.Hidden, (ProjectModel)null, consoleLogger).Wait();
+                        exportService.ExportDirectory(options.InputAsset, options.OutputAsset, options.Platform, options.Profile, false, intermediateDir, options.Hidden, null, consoleLogger).Wait();
                         break;
                     case ExportMode.Project:
                         exportService.ExportProject(options.InputAsset, options.OutputAsset, options.Platform, options.Profile, false, intermediateDir, options.Hidden, consoleLogger).Wait();
