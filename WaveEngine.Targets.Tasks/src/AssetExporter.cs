@@ -36,10 +36,10 @@ namespace WaveEngine.Targets.Tasks
         public override bool Execute()
         {
             AssetExporterTaskLogger logger = new AssetExporterTaskLogger(this.Log);
-            PlatformType pt;
+            PlatformType platform;
             // A bad Platform only logs an error; execution goes on with the default enum value,
             // and the final result is still false.
-            if (!Enum.TryParse<PlatformType>(this.Platform, out pt))
+            if (!Enum.TryParse<PlatformType>(this.Platform, out platform))
             {
                 logger.LogError(string.Format("Invalid {0} parameter.", "Platform"));
             }
@@ -71,7 +71,7 @@ namespace WaveEngine.Targets.Tasks
                 exportService.ExportProject(
                     this.InputAsset,
                     this.OutputAsset,
-                    pt,
+                    platform,
                     this.Profile,
                     false, 
                     this.IntermediateDirectory, // IntermediateDir.

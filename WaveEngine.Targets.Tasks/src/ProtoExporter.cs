@@ -49,14 +49,14 @@ namespace WaveEngine.Targets.Tasks
 
             if (assemblies.Any())
             {
-                ProxyTypesProvider ptp = new ProxyTypesProvider();
+                ProxyTypesProvider typesProvider = new ProxyTypesProvider();
                 foreach (var assembly in assemblies)
                 {
                     // One failing assembly is logged and the loop goes on, so every bad assembly
                     // is reported in one run.
                     try
                     {
-                        ptp.AddAssemblyTypes(assembly);
+                        typesProvider.AddAssemblyTypes(assembly);
                     }
                     catch (Exception ex)
                     {
@@ -73,9 +73,9 @@ namespace WaveEngine.Targets.Tasks
                 {
                     try
                     {
-                        ptp.Build();
+                        typesProvider.Build();
 
-                        var contentConverter = new ContentConverter(ptp.Assembly);
+                        var contentConverter = new ContentConverter(typesProvider.Assembly);
                         // Source and target are the same folder, so content is converted in place.
                         contentConverter.Convert(this.ContentDir, this.ContentDir);
                     }
@@ -89,9 +89,9 @@ namespace WaveEngine.Targets.Tasks
                         AggregateException aggregateEx = ex as AggregateException;
                         if (aggregateEx != null)
                         {
-                            foreach (var ie in aggregateEx.InnerExceptions)
+                            foreach (var innerException in aggregateEx.InnerExceptions)
                             {
-                                this.Log.LogMessage(MessageImportance.High, ie.Message);
+                                this.Log.LogMessage(MessageImportance.High, innerException.Message);
                             }
                         }
                     }
