@@ -30,18 +30,18 @@ namespace WaveEditor.ProtoExporter
 
         private void ConvertInternal(params dynamic[] entities)
         {
-            Queue<dynamic> q = new Queue<dynamic>();
+            Queue<dynamic> queue = new Queue<dynamic>();
 
             foreach (var entity in entities)
             {
-                q.Enqueue(entity);
+                queue.Enqueue(entity);
             }
 
             // The walk is breadth-first, and entities whose SerializeChildrens is null end their
             // branch.
-            while (q.Count > 0)
+            while (queue.Count > 0)
             {
-                var entityModel = q.Dequeue();
+                var entityModel = queue.Dequeue();
 
                 // Only instances are converted, but the children of every entity are still queued,
                 // so instances nested inside instances are reached too.
@@ -54,7 +54,7 @@ namespace WaveEditor.ProtoExporter
                 {
                     foreach (var child in entityModel.SerializeChildrens)
                     {
-                        q.Enqueue(child);
+                        queue.Enqueue(child);
                     }
                 }
             }

@@ -106,7 +106,7 @@ namespace WaveEditor.ProtoExporter
         public void Build()
         {
             var provider = new CSharpCodeProvider();
-            var compileunit = this.GenerateCompileUnit();
+            var compileUnit = this.GenerateCompileUnit();
             CompilerParameters compilerParameters = new CompilerParameters
             {
                 GenerateExecutable = false,
@@ -116,7 +116,7 @@ namespace WaveEditor.ProtoExporter
             // them or from the generated unit itself.
             compilerParameters.ReferencedAssemblies.Add("System.dll");
             compilerParameters.ReferencedAssemblies.Add("System.Runtime.Serialization.dll");
-            CompilerResults compilerResults = provider.CompileAssemblyFromDom(compilerParameters, compileunit);
+            CompilerResults compilerResults = provider.CompileAssemblyFromDom(compilerParameters, compileUnit);
 
             if (!compilerResults.Errors.HasErrors)
             {
@@ -134,16 +134,16 @@ namespace WaveEditor.ProtoExporter
         /// Generates the C# code file.
         /// </summary>
         /// <param name="provider">The provider.</param>
-        /// <param name="compileunit">The compileunit.</param>
+        /// <param name="compileUnit">The compile unit.</param>
         /// <param name="csOutPath">The cs out path.</param>
-        private void GenerateCSharpCode(CSharpCodeProvider provider, CodeCompileUnit compileunit, string csOutPath)
+        private void GenerateCSharpCode(CSharpCodeProvider provider, CodeCompileUnit compileUnit, string csOutPath)
         {
             // The file is overwritten rather than appended to.
             using (StreamWriter sourceWriter = new StreamWriter(csOutPath, false))
             {
-                IndentedTextWriter tw = new IndentedTextWriter(sourceWriter, "    ");
-                provider.GenerateCodeFromCompileUnit(compileunit, tw, new CodeGeneratorOptions());
-                tw.Close();
+                IndentedTextWriter textWriter = new IndentedTextWriter(sourceWriter, "    ");
+                provider.GenerateCodeFromCompileUnit(compileUnit, textWriter, new CodeGeneratorOptions());
+                textWriter.Close();
             }
         }
 
@@ -325,19 +325,19 @@ namespace WaveEditor.ProtoExporter
         /// <summary>
         /// Gets the full name own reference for type fullname.
         /// </summary>
-        /// <param name="constraint">The constraint.</param>
+        /// <param name="typeReference">The type reference.</param>
         /// <returns>Reference of generic type parameters or the own type name</returns>
-        private string GetReferenceTypeName(TypeReference constraint)
+        private string GetReferenceTypeName(TypeReference typeReference)
         {
             // For a generic instance the open definition's name is returned, so a constraint such
             // as IFoo<int> records "IFoo`1", the key under which the definition is stored.
-            if (constraint.IsGenericInstance)
+            if (typeReference.IsGenericInstance)
             {
-                return this.GetReferenceTypeName(constraint.GetElementType());
+                return this.GetReferenceTypeName(typeReference.GetElementType());
             }
             else
             {
-                return constraint.FullName;
+                return typeReference.FullName;
             }
         }
 
@@ -482,23 +482,23 @@ namespace WaveEditor.ProtoExporter
         /// <returns>The type reference</returns>
         private CodeTypeReference ConvertToCodeTypeReference(TypeReference memberTypeReference, ICollection<string> referencedTypes)
         {
-            CodeTypeReference tRef;
+            CodeTypeReference codeTypeReference;
 
             if (memberTypeReference.IsArray)
             {
                 ArrayType arrayType = (ArrayType)memberTypeReference;
-                tRef = new CodeTypeReference(this.ConvertToCodeTypeReference(arrayType.ElementType, referencedTypes), arrayType.Rank);
+                codeTypeReference = new CodeTypeReference(this.ConvertToCodeTypeReference(arrayType.ElementType, referencedTypes), arrayType.Rank);
                 referencedTypes.Add(arrayType.ElementType.FullName);
             }
             else if (memberTypeReference.IsGenericInstance)
             {
-                GenericInstanceType genericIntanceType = (GenericInstanceType)memberTypeReference;
-                tRef = new CodeTypeReference(this.ConvertToCodeName(genericIntanceType.ElementType));
+                GenericInstanceType genericInstanceType = (GenericInstanceType)memberTypeReference;
+                codeTypeReference = new CodeTypeReference(this.ConvertToCodeName(genericInstanceType.ElementType));
 
-                foreach (var genericArgument in genericIntanceType.GenericArguments)
+                foreach (var genericArgument in genericInstanceType.GenericArguments)
                 {
                     var genericCodeArgument = this.ConvertToCodeTypeReference(genericArgument, referencedTypes);
-                    tRef.TypeArguments.Add(genericCodeArgument);
+                    codeTypeReference.TypeArguments.Add(genericCodeArgument);
                     // Generic arguments of nested generic instances are not recorded as
                     // references.
                     if (!memberTypeReference.IsNested)
@@ -509,10 +509,10 @@ namespace WaveEditor.ProtoExporter
             }
             else
             {
-                tRef = new CodeTypeReference(this.ConvertToCodeName(memberTypeReference));
+                codeTypeReference = new CodeTypeReference(this.ConvertToCodeName(memberTypeReference));
             }
 
-            return tRef;
+            return codeTypeReference;
         }
 
         /// <summary>
