@@ -58,7 +58,7 @@ namespace WaveEditor.Converter
             var root = Path.GetDirectoryName(projectPath);
 
             List<string> files = new List<string>();
-            SeachFile(root, NugetConfigFile, ref files);
+            SearchFile(root, NugetConfigFile, ref files);
 
             Dictionary<string, int> values = new Dictionary<string, int>();
             foreach (var file in files)
@@ -72,12 +72,12 @@ namespace WaveEditor.Converter
             if (values.Keys.Count > 1)
             {
                 var max = int.MinValue;
-                foreach (var key in values)
+                foreach (var entry in values)
                 {
-                    if (key.Value > max)
+                    if (entry.Value > max)
                     {
-                        version = key.Key;
-                        max = key.Value;
+                        version = entry.Key;
+                        max = entry.Value;
                     }
                 }
             }
@@ -90,16 +90,16 @@ namespace WaveEditor.Converter
             return version;
         }
 
-        private void GetPackageVersion(string fInfo, ref Dictionary<string, int> version)
+        private void GetPackageVersion(string packageConfigPath, ref Dictionary<string, int> versions)
         {
             // Unreadable or malformed package files are skipped, so they do not count toward any
             // version.
             try
             {
                 XmlDocument packageConfig = new XmlDocument();
-                packageConfig.Load(fInfo);
+                packageConfig.Load(packageConfigPath);
 
-                this.GetAttributes(packageConfig, "version", ref version);
+                this.GetAttributes(packageConfig, "version", ref versions);
             }
             catch (Exception)
             {
@@ -140,22 +140,22 @@ namespace WaveEditor.Converter
         /// Only files inside subdirectories of dir are collected, never a file sitting directly in
         /// dir. An access error stops the search of that branch, but files already found are kept.
         /// </summary>
-        private static void SeachFile(string dir, string fileName, ref List<string> files)
+        private static void SearchFile(string dir, string fileName, ref List<string> files)
         {
             try
             {
                 var dirs = Directory.GetDirectories(dir);
 
-                foreach (var d in dirs)
+                foreach (var subdirectory in dirs)
                 {
-                    var fFiles = Directory.GetFiles(d, fileName);
+                    var foundFiles = Directory.GetFiles(subdirectory, fileName);
 
-                    foreach (String f in fFiles)
+                    foreach (String foundFile in foundFiles)
                     {
-                        files.Add(f);
+                        files.Add(foundFile);
                     }
 
-                    SeachFile(d, fileName, ref files);
+                    SearchFile(subdirectory, fileName, ref files);
                 }
             }
             catch (Exception e)
@@ -179,7 +179,7 @@ namespace WaveEditor.Converter
 
             // Add platforms
             var weprojFilePath = this.PathCombine(projectPath, $"{name}.weproj");
-            var projectsettings = this.AddProfileToWeproj(weprojFilePath, platforms);
+            var projectProfiles = this.AddProfileToWeproj(weprojFilePath, platforms);
 
             //Copy resources
             var projectInfo = new DirectoryInfo(projectPath);
@@ -188,7 +188,7 @@ namespace WaveEditor.Converter
             DirectoryCopy(this.resourcesTemplatePath, contentPath.FullName, name, string.Empty, true);
 
             //Copy profiles
-            foreach (var profile in projectsettings.Profiles)
+            foreach (var profile in projectProfiles.Profiles)
             {
                 this.AddProfile(projectPath, name, version, profile);
             }
@@ -234,9 +234,9 @@ namespace WaveEditor.Converter
 
             // The template folder is chosen by platform and launcher type. For example,
             // "Templates/{0}_{1}" becomes "Templates/<Platform>_<LauncherType>".
-            var projectlauncherTemplatePath = string.Format(this.projectTemplatePath, profile.Platform, profile.LauncherType);
+            var launcherTemplatePath = string.Format(this.projectTemplatePath, profile.Platform, profile.LauncherType);
 
-            DirectoryCopy(projectlauncherTemplatePath, path, name, profile.Name, true);
+            DirectoryCopy(launcherTemplatePath, path, name, profile.Name, true);
         }
 
         public void RemoveProfile(string path, string name, string profileName)
