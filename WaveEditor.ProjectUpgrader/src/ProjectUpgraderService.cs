@@ -159,26 +159,26 @@ namespace WaveEditor.ProjectUpgrader
             }
 
             var document = XDocument.Load(projectPath);
-            var xName = XName.Get("Version", "WaveEngine.Framework.Models");
-            var root = document.Descendants(xName).FirstOrDefault();
+            var versionName = XName.Get("Version", "WaveEngine.Framework.Models");
+            var root = document.Descendants(versionName).FirstOrDefault();
 
             if (root != null && !string.IsNullOrEmpty(root.Value))
             {
-                var xName2 = XName.Get("_Build", "http://schemas.datacontract.org/2004/07/System");
-                var build = root.Descendants(xName2).First().Value;
+                var partName = XName.Get("_Build", "http://schemas.datacontract.org/2004/07/System");
+                var build = root.Descendants(partName).First().Value;
 
-                xName2 = XName.Get("_Major", "http://schemas.datacontract.org/2004/07/System");
-                var major = root.Descendants(xName2).First().Value;
+                partName = XName.Get("_Major", "http://schemas.datacontract.org/2004/07/System");
+                var major = root.Descendants(partName).First().Value;
 
-                xName2 = XName.Get("_Minor", "http://schemas.datacontract.org/2004/07/System");
-                var minor = root.Descendants(xName2).First().Value;
+                partName = XName.Get("_Minor", "http://schemas.datacontract.org/2004/07/System");
+                var minor = root.Descendants(partName).First().Value;
 
-                xName2 = XName.Get("_Revision", "http://schemas.datacontract.org/2004/07/System");
-                var revison = root.Descendants(xName2).First().Value;
+                partName = XName.Get("_Revision", "http://schemas.datacontract.org/2004/07/System");
+                var revision = root.Descendants(partName).First().Value;
 
                 // The serialized parts are reordered to major.minor.build.revision, e.g. _Major 2,
                 // _Minor 3, _Build 0, _Revision 0 gives 2.3.0.0.
-                Version.TryParse($"{major}.{minor}.{build}.{revison}", out version);
+                Version.TryParse($"{major}.{minor}.{build}.{revision}", out version);
             }
             return version;
         }

@@ -55,14 +55,14 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_5_0
 
             // Takes the newest 2.5 package version found in the repository, and falls back to a
             // fixed build when none is returned.
-            var vi = this.GetNugetPackageVersions(NUGET_REPOSITORY, new System.Version(2, 5, 0, 0));
-            if (string.IsNullOrEmpty(vi))
+            var packageVersion = this.GetNugetPackageVersions(NUGET_REPOSITORY, new System.Version(2, 5, 0, 0));
+            if (string.IsNullOrEmpty(packageVersion))
             {
                 this.OutVersion = "2.5.0.39";
             }
             else
             {
-                this.OutVersion = vi;
+                this.OutVersion = packageVersion;
             }
 
             this.Notes = "This version introduces some changes in code that are explained in the next link:\n https://docs.example/upgrade-2-4-1-to-2-5-0/";

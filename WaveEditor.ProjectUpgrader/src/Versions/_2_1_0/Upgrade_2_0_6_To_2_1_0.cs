@@ -607,7 +607,7 @@ namespace WaveEditor.ProjectUpgrader.Versions._2_1_0
         /// </summary>
         private string GetProfileByPlatform(string platformName)
         {
-            var inserTemplate = File.ReadAllText(Path.Combine(TemplatesFolder, "ProfileTemplate.txt"));
+            var profileTemplate = File.ReadAllText(Path.Combine(TemplatesFolder, "ProfileTemplate.txt"));
 
             var valuesList = new List<Tuple<string, string>>();
             valuesList.Add(new Tuple<string, string>(safeProfileName, platformName));
@@ -650,8 +650,8 @@ namespace WaveEditor.ProjectUpgrader.Versions._2_1_0
             valuesList.Add(new Tuple<string, string>(safeAlphaCompression, alphaCompression));
             valuesList.Add(new Tuple<string, string>(safeNonAlphaCompression, nonAlphaCompression));
 
-            inserTemplate = ReplaceTemplateValues(inserTemplate, valuesList);
-            return inserTemplate;
+            profileTemplate = ReplaceTemplateValues(profileTemplate, valuesList);
+            return profileTemplate;
         }
     }
 }

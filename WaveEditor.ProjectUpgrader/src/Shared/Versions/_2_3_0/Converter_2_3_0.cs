@@ -102,9 +102,9 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_3_0
                 if (file.Name != "delete_me")
                 {
                     string tempPath = this.PathCombine(destDirName, this.HandlePathName(file.Name, projectName, profileName));
-                    string ex = file.CopyTo(tempPath, true).Extension;
+                    string extension = file.CopyTo(tempPath, true).Extension;
 
-                    if (Converter_2_3_0.HandledExtensions.Contains(ex.ToLowerInvariant()))
+                    if (Converter_2_3_0.HandledExtensions.Contains(extension.ToLowerInvariant()))
                     {
                         this.HandleFile(tempPath, projectName, profileName);
                     }

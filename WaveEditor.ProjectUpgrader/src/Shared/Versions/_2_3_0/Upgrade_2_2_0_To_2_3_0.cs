@@ -141,7 +141,7 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_3_0
             this.macProfiles = new List<string>();
 
             string modelsSettingsNamespace = "WaveEngine.Framework.Models.Settings";
-            string nameSpace = "http://schemas.microsoft.com/2003/10/Serialization/Arrays";
+            string arraysNamespace = "http://schemas.microsoft.com/2003/10/Serialization/Arrays";
             string settingsNamespace = "WaveEngine.Framework.Models.Settings.Categories";
 
             XDocument doc = XDocument.Load(projectWeprojPath);
@@ -166,7 +166,7 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_3_0
 
                         if (category.Name.LocalName == "KeyValueOfstringanyType")
                         {
-                            XElement value = this.GetNode(category, nameSpace, "Value");
+                            XElement value = this.GetNode(category, arraysNamespace, "Value");
 
                             // GetAttributeValue must return a non-null string here, because
                             // Contains is called on its result.
@@ -328,8 +328,8 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_3_0
             // is not an element, such as a comment or whitespace kept in the document.
             XElement valuesNode = componentNode.FirstNode as XElement;
 
-            XNamespace nameSpace = "http://www.w3.org/2001/XMLSchema-instance";
-            XNamespace nameSpace2 = "http://schemas.microsoft.com/2003/10/Serialization/Arrays";
+            XNamespace instanceNamespace = "http://www.w3.org/2001/XMLSchema-instance";
+            XNamespace arraysNamespace = "http://schemas.microsoft.com/2003/10/Serialization/Arrays";
 
             componentNode.Remove();
 
@@ -339,9 +339,9 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_3_0
             {
                 foreach (var val in values)
                 {
-                    XElement jointValue = this.GetNode(val, nameSpace2.NamespaceName, "Value");
+                    XElement jointValue = this.GetNode(val, arraysNamespace.NamespaceName, "Value");
 
-                    string type = this.GetAttributeValue(jointValue, nameSpace.NamespaceName, "type");
+                    string type = this.GetAttributeValue(jointValue, instanceNamespace.NamespaceName, "type");
 
                     // A prefixed type like "physics2D:FixedJoint2D" is reduced to the part after
                     // the last colon, so the comparisons below work with or without a prefix.
