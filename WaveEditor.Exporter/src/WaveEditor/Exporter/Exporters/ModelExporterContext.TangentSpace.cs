@@ -29,16 +29,16 @@ namespace WaveEditor.Exporter.Exporters
             int stride = format.Stride;
             byte* data = (byte*)vertexBuffer.Data;
 
-            if (this.auxTan1 == null || this.auxTan1.Length < vertexCount * 2)
+            if (this.uvDirectionSums == null || this.uvDirectionSums.Length < vertexCount * 2)
             {
-                this.auxTan1 = new Vector3[vertexCount * 2];
+                this.uvDirectionSums = new Vector3[vertexCount * 2];
             }
             else
             {
-                System.Array.Clear(this.auxTan1, 0, vertexCount * 2);
+                System.Array.Clear(this.uvDirectionSums, 0, vertexCount * 2);
             }
 
-            // auxTan1 holds the summed U directions in [0, vertexCount) and the V directions after.
+            // uvDirectionSums holds the summed U directions in [0, vertexCount) and the V directions after.
             ushort[] indices = indexBuffer.Data;
             for (int i = 0; i + 2 < indices.Length; i += 3)
             {
@@ -70,19 +70,19 @@ namespace WaveEditor.Exporter.Exporters
                 Vector3 sdir = ((e1 * t2) - (e2 * t1)) * r;
                 Vector3 tdir = ((e2 * s1) - (e1 * s2)) * r;
 
-                this.auxTan1[i1] += sdir;
-                this.auxTan1[i2] += sdir;
-                this.auxTan1[i3] += sdir;
-                this.auxTan1[vertexCount + i1] += tdir;
-                this.auxTan1[vertexCount + i2] += tdir;
-                this.auxTan1[vertexCount + i3] += tdir;
+                this.uvDirectionSums[i1] += sdir;
+                this.uvDirectionSums[i2] += sdir;
+                this.uvDirectionSums[i3] += sdir;
+                this.uvDirectionSums[vertexCount + i1] += tdir;
+                this.uvDirectionSums[vertexCount + i2] += tdir;
+                this.uvDirectionSums[vertexCount + i3] += tdir;
             }
 
             for (int v = 0; v < vertexCount; v++)
             {
                 byte* vertex = data + (v * stride);
                 Vector3 n = *(Vector3*)(vertex + normal);
-                Vector3 t = this.auxTan1[v];
+                Vector3 t = this.uvDirectionSums[v];
 
                 // Gram-Schmidt: the U direction without its part along the normal.
                 Vector3 orthogonal = t - (n * Vector3.Dot(n, t));
@@ -92,7 +92,7 @@ namespace WaveEditor.Exporter.Exporters
                 }
 
                 Vector3 b = Vector3.Cross(n, orthogonal);
-                if (Vector3.Dot(b, this.auxTan1[vertexCount + v]) < 0)
+                if (Vector3.Dot(b, this.uvDirectionSums[vertexCount + v]) < 0)
                 {
                     b = -b;
                 }

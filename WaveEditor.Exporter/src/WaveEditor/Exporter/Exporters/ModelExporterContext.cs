@@ -88,7 +88,7 @@ namespace WaveEditor.Exporter.Exporters
         private AssetModel assetModel;
         private string assetPath;
         private string intermediateDirectory;
-        private Vector3[] auxTan1;
+        private Vector3[] uvDirectionSums;
         /// <summary>
         /// Rest value of each animated property, keyed by channel key. Additive clips read it back
         /// as the curve default before the reference pose is subtracted.
@@ -830,16 +830,16 @@ namespace WaveEditor.Exporter.Exporters
 
             for (int ix = 0; ix < gltfMesh.Primitives.Length; ix++)
             {
-                Mesh wvMesh = this.ImportMeshPrimitive(gltfMesh.Primitives[ix]);
+                Mesh meshPart = this.ImportMeshPrimitive(gltfMesh.Primitives[ix]);
 
-                if (wvMesh != null)
+                if (meshPart != null)
                 {
-                    mesh.MeshParts.Add(wvMesh);
+                    mesh.MeshParts.Add(meshPart);
 
-                    SkinnedMesh skmesh = wvMesh as SkinnedMesh;
-                    if (skmesh != null && skmesh.MorphTargetSlots != null)
+                    SkinnedMesh skinnedMesh = meshPart as SkinnedMesh;
+                    if (skinnedMesh != null && skinnedMesh.MorphTargetSlots != null)
                     {
-                        mesh.MorphTargetCount = Math.Max(mesh.MorphTargetCount, skmesh.MorphTargetSlots.Length);
+                        mesh.MorphTargetCount = Math.Max(mesh.MorphTargetCount, skinnedMesh.MorphTargetSlots.Length);
                     }
                 }
             }
@@ -967,7 +967,7 @@ namespace WaveEditor.Exporter.Exporters
                 Vector3 normal = Vector3.One;
                 Vector3 binormal;
                 Vector3 tangent;
-                Vector4 tan1;
+                Vector4 sourceTangent;
 
                 for (int ixVertex = 0; ixVertex < numVertexAttributes; ixVertex++)
                 {
@@ -999,12 +999,12 @@ namespace WaveEditor.Exporter.Exporters
                                         // GenerateTangentSpace after the buffer is built.
                                         if (meshAttribute.Accessor != null)
                                         {
-                                            tan1 = meshAttribute.Accessor.GetVector4(ixVertex);
-                                            tangent = tan1.ToVector3();
+                                            sourceTangent = meshAttribute.Accessor.GetVector4(ixVertex);
+                                            tangent = sourceTangent.ToVector3();
                                             // Binormal = cross(normal, tangent) times the
                                             // handedness stored in tangent W (±1).
                                             Vector3.Cross(ref normal, ref tangent, out binormal);
-                                            Vector3.Multiply(ref binormal, tan1.W, out binormal);
+                                            Vector3.Multiply(ref binormal, sourceTangent.W, out binormal);
                                             // Disables the later generation pass once real
                                             // tangents are found in the source.
                                             generateTangentSpace = false;
@@ -1145,13 +1145,13 @@ namespace WaveEditor.Exporter.Exporters
                 {
                     elementProperties.Usage = usage;
                     elementProperties.UsageIndex = index;
-                    var m = new MeshAttributeModel()
+                    var meshAttribute = new MeshAttributeModel()
                     {
                         Accessor = acc,
                         VertexElementProperties = elementProperties
                     };
 
-                    result.Add(m);
+                    result.Add(meshAttribute);
                 }
             }
 
@@ -1304,7 +1304,7 @@ namespace WaveEditor.Exporter.Exporters
             }
 
             var names = this.clips.Select(m => m.Name).ToArray();
-            var safeNames = this.SafeName(names);
+            var safeNames = this.MakeUniqueNames(names);
             for (int i = 0; i < this.clips.Count; i++)
             {
                 this.clips[i].Name = safeNames[i];
@@ -1332,7 +1332,7 @@ namespace WaveEditor.Exporter.Exporters
             }
 
             var names = this.meshes.Select(m => m.Name).ToArray();
-            var safeNames = this.SafeName(names);
+            var safeNames = this.MakeUniqueNames(names);
             for (int i = 0; i < this.meshes.Length; i++)
             {
                 this.meshes[i].Name = safeNames[i];
@@ -1368,8 +1368,8 @@ namespace WaveEditor.Exporter.Exporters
                     continue;
                 }
 
-                var nodes = node.ChildIndices.Select(childId => this.nodes[childId].Name).ToArray();
-                safeNames = this.SafeName(nodes);
+                var childNames = node.ChildIndices.Select(childId => this.nodes[childId].Name).ToArray();
+                safeNames = this.MakeUniqueNames(childNames);
                 for (int j = 0; j < safeNames.Length; j++)
                 {
                     int nodeId = node.ChildIndices[j];
@@ -1394,9 +1394,9 @@ namespace WaveEditor.Exporter.Exporters
             var orientation = gltfNode.Rotation.ToWaveQuaternion();
             var scale = gltfNode.Scale.ToWaveVector3();
 
-            var mtranslation = Matrix.CreateFromTRS(translation, orientation, scale);
-            var trasform = gltfNode.Matrix.ToWaveMatrix();
-            var result = mtranslation * trasform;
+            var trsMatrix = Matrix.CreateFromTRS(translation, orientation, scale);
+            var nodeMatrix = gltfNode.Matrix.ToWaveMatrix();
+            var result = trsMatrix * nodeMatrix;
 
             node.Translation = result.Translation;
             node.Orientation = result.Orientation;
@@ -1613,15 +1613,15 @@ namespace WaveEditor.Exporter.Exporters
                     channel.ComponentName = "WaveEngine.Components.Graphics3D.SkinnedMeshRenderer";
                     channel.PropertyName = "MorphTargetWeights";
                     channel.Curve = floatArrayCurve;
-                    var origValues = this.nodes?[channel.NodeIndex].MorphTargetWeights;
+                    var defaultWeights = this.nodes?[channel.NodeIndex].MorphTargetWeights;
                     // Falls back to the mesh's default weights when the node defines none.
-                    if (this.nodes != null && origValues == null && this.meshes != null)
+                    if (this.nodes != null && defaultWeights == null && this.meshes != null)
                     {
                         var mesh = this.nodes[channel.NodeIndex].Mesh;
-                        origValues = this.meshes[mesh].MorphTargetWeights;
+                        defaultWeights = this.meshes[mesh].MorphTargetWeights;
                     }
 
-                    this.defaultValuesByChannel[channel.ChannelKey] = origValues;
+                    this.defaultValuesByChannel[channel.ChannelKey] = defaultWeights;
                     break;
 
                 default:
@@ -1812,7 +1812,7 @@ namespace WaveEditor.Exporter.Exporters
             string gltfFileName = Path.GetFileNameWithoutExtension(gltfPath);
             string arguments = $"-b -v -i \"{assetPath}\" -o \"{gltfFileName}\" --model-framerate";
 
-            Process p = Process.Start(new ProcessStartInfo(this.fbx2glTFPath, arguments)
+            Process process = Process.Start(new ProcessStartInfo(this.fbx2glTFPath, arguments)
             {
                 CreateNoWindow = true,
                 WindowStyle = ProcessWindowStyle.Hidden,
@@ -1824,13 +1824,13 @@ namespace WaveEditor.Exporter.Exporters
                 StandardErrorEncoding = System.Text.Encoding.UTF8,
             });
 
-            using (p)
+            using (process)
             {
-                p.EnableRaisingEvents = true;
+                process.EnableRaisingEvents = true;
                 // Reading begins before the handlers are attached, so the first lines can be lost.
-                p.BeginErrorReadLine();
-                p.BeginOutputReadLine();
-                p.OutputDataReceived += (sender, ev) =>
+                process.BeginErrorReadLine();
+                process.BeginOutputReadLine();
+                process.OutputDataReceived += (sender, ev) =>
                 {
                     string data = ev.Data;
                     if (!string.IsNullOrWhiteSpace(data))
@@ -1839,7 +1839,7 @@ namespace WaveEditor.Exporter.Exporters
                     }
                 };
 
-                p.ErrorDataReceived += (sender, ev) =>
+                process.ErrorDataReceived += (sender, ev) =>
                 {
                     string data = ev.Data;
                     if (!string.IsNullOrWhiteSpace(data))
@@ -1848,11 +1848,11 @@ namespace WaveEditor.Exporter.Exporters
                     }
                 };
 
-                p.WaitForExit();
+                process.WaitForExit();
 
-                p.CancelErrorRead();
-                p.CancelOutputRead();
-                int exitCode = p.ExitCode;
+                process.CancelErrorRead();
+                process.CancelOutputRead();
+                int exitCode = process.ExitCode;
                 if (exitCode != 0)
                 {
                     throw new InvalidOperationException($"Convert to GLTF failed: {assetPath} ExitCode: {exitCode}");
@@ -1871,17 +1871,17 @@ namespace WaveEditor.Exporter.Exporters
 
         private void RemoveFbmFolder(string assetPath)
         {
-            string fbm = Path.ChangeExtension(assetPath, "fbm");
+            string fbmFolder = Path.ChangeExtension(assetPath, "fbm");
             try
             {
-                if (Directory.Exists(fbm))
+                if (Directory.Exists(fbmFolder))
                 {
-                    Directory.Delete(fbm, true);
+                    Directory.Delete(fbmFolder, true);
                 }
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"Error trying to delete fbm folder: {fbm}\n{ex}");
+                Console.WriteLine($"Error trying to delete fbm folder: {fbmFolder}\n{ex}");
             }
         }
 
@@ -1891,7 +1891,7 @@ namespace WaveEditor.Exporter.Exporters
         /// <param name="names">The names of the elements</param>
         /// <param name="format">The format of the new safe name</param>
         /// <returns>An array of safe names</returns>
-        private string[] SafeName(string[] names, string format = "{0}_{1:000}")
+        private string[] MakeUniqueNames(string[] names, string format = "{0}_{1:000}")
         {
             // The first occurrence keeps its name; later ones get a count: ["A","A","A"] becomes
             // ["A","A_001","A_002"]. Generated names are not checked against existing ones.
