@@ -215,19 +215,19 @@ namespace WaveEditor.Exporter.Exporters
 
                 process.OutputDataReceived += (object sender, System.Diagnostics.DataReceivedEventArgs ev) =>
                 {
-                    string e = ev.Data;
-                    if (!String.IsNullOrWhiteSpace(e))
+                    string line = ev.Data;
+                    if (!String.IsNullOrWhiteSpace(line))
                     {
-                        Console.WriteLine("[sox " + parameters + " OUTPUT]: " + e);
+                        Console.WriteLine("[sox " + parameters + " OUTPUT]: " + line);
                     }
                 };
 
                 process.ErrorDataReceived += (object sender, System.Diagnostics.DataReceivedEventArgs ev) =>
                 {
-                    string e = ev.Data;
-                    if (!String.IsNullOrWhiteSpace(e))
+                    string line = ev.Data;
+                    if (!String.IsNullOrWhiteSpace(line))
                     {
-                        Console.WriteLine("[sox " + parameters + " ERROR]: " + e);
+                        Console.WriteLine("[sox " + parameters + " ERROR]: " + line);
                     }
                 };
 
@@ -257,9 +257,9 @@ namespace WaveEditor.Exporter.Exporters
         private string GenerateSoxArguments(String sourcePath, String destinationPath, int sampleRate, int bits, int channels)
         {
             var parameters = new System.Text.StringBuilder();
-            var p = "\"";
+            var quote = "\"";
 
-            parameters.Append(p).Append(sourcePath).Append(p);
+            parameters.Append(quote).Append(sourcePath).Append(quote);
             if (sampleRate >= 0)
             {
                 parameters.Append(" -r ").Append(sampleRate);
@@ -275,7 +275,7 @@ namespace WaveEditor.Exporter.Exporters
                 parameters.Append(" -c ").Append(channels);
             }
 
-            parameters.Append(" ").Append(p).Append(destinationPath).Append(p);
+            parameters.Append(" ").Append(quote).Append(destinationPath).Append(quote);
 
             return parameters.ToString();
         }

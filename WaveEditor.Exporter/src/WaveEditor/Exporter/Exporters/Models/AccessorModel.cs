@@ -177,7 +177,7 @@ namespace WaveEditor.Exporter.Exporters.Models
             var normalized = this.gltfAccessor.Normalized;
 
             this.values = new double[this.componentCount * this.gltfAccessor.Count];
-            int cpIt = 0;
+            int valueIndex = 0;
 
             byte* currentPtr = (byte*)this.startPtr.ToPointer();
 
@@ -234,8 +234,8 @@ namespace WaveEditor.Exporter.Exporters.Models
                             break;
                     }
 
-                    this.values[cpIt] = v;
-                    cpIt++;
+                    this.values[valueIndex] = v;
+                    valueIndex++;
 
                     currentValuePtr += byteSize;
                 }

@@ -53,21 +53,21 @@ namespace WaveEditor.Exporter.Shared.Utils
                 Height = bitmap.Height - 2,
             };
 
-            Point rect = NinePatchPacker.SearchNinePatchPixelAnchors(bitmap, bitmap.Height - 1, true, true).FirstOrDefault();
-            Point rectReverse = NinePatchPacker.SearchNinePatchPixelAnchors(bitmap, bitmap.Width - 1, false, true).FirstOrDefault();
+            Point horizontalAnchor = NinePatchPacker.SearchNinePatchPixelAnchors(bitmap, bitmap.Height - 1, true, true).FirstOrDefault();
+            Point verticalAnchor = NinePatchPacker.SearchNinePatchPixelAnchors(bitmap, bitmap.Width - 1, false, true).FirstOrDefault();
 
             // FirstOrDefault yields Point.Zero when no run is found, and the interior without the
             // border stays, e.g. 34x34 for a 36x36 image.
-            if (rect != Point.Zero)
+            if (horizontalAnchor != Point.Zero)
             {
-                contentArea.X = (int)(rect.X * scaledRatioX);
-                contentArea.Width = (int)(rect.Y * scaledRatioX);
+                contentArea.X = (int)(horizontalAnchor.X * scaledRatioX);
+                contentArea.Width = (int)(horizontalAnchor.Y * scaledRatioX);
             }
 
-            if (rectReverse != Point.Zero)
+            if (verticalAnchor != Point.Zero)
             {
-                contentArea.Y = (int)(rectReverse.X * scaledRatioY);
-                contentArea.Height = (int)(rectReverse.Y * scaledRatioY);
+                contentArea.Y = (int)(verticalAnchor.X * scaledRatioY);
+                contentArea.Height = (int)(verticalAnchor.Y * scaledRatioY);
             }
 
             return contentArea;
