@@ -437,14 +437,13 @@ namespace WaveEditor.Exporter.Exporters
         #region Import buffers
         private void ImportBuffers()
         {
-            int idx = 0;
             int count = GetSize(gltf.Buffers);
             this.buffers = new BufferModel[count];
 
             for (int i = 0; i < count; i++)
             {
                 BufferModel byteBuffer = ImportBuffer(i);
-                this.buffers[idx++] = byteBuffer;
+                this.buffers[i] = byteBuffer;
             }
         }
 
@@ -468,14 +467,13 @@ namespace WaveEditor.Exporter.Exporters
         #region Import buffers views
         private void ImportBufferViews()
         {
-            int idx = 0;
             int count = GetSize(gltf.BufferViews);
             this.bufferViews = new BufferViewModel[count];
 
             for (int i = 0; i < count; i++)
             {
                 BufferViewModel bufferView = this.ImportBufferView(i);
-                this.bufferViews[idx++] = bufferView;
+                this.bufferViews[i] = bufferView;
             }
         }
 
@@ -508,7 +506,6 @@ namespace WaveEditor.Exporter.Exporters
 
         private void ImportAccessors()
         {
-            int idx = 0;
             int count = GetSize(gltf.Accessors);
             this.accessors = new AccessorModel[count];
 
@@ -522,7 +519,7 @@ namespace WaveEditor.Exporter.Exporters
                     throw new InvalidDataException($"GLTF Error {this.assetPath}: Accessor #{i} does not have a BufferView defined");
                 }
 
-                this.accessors[idx++] = this.ImportAccessor(acc);
+                this.accessors[i] = this.ImportAccessor(acc);
             }
         }
 
@@ -538,16 +535,14 @@ namespace WaveEditor.Exporter.Exporters
         /// </summary>
         private void ImportTextures()
         {
-            int idx = 0;
             int imageCount = GetSize(this.gltf.Images);
             this.images = new string[imageCount];
 
             for (int i = 0; i < imageCount; i++)
             {
-                this.images[idx++] = this.ImportImage(i);
+                this.images[i] = this.ImportImage(i);
             }
 
-            idx = 0;
             int samplerCount = GetSize(gltf.Samplers);
             this.samplers = new SamplerStateDescription[samplerCount];
 
@@ -557,11 +552,9 @@ namespace WaveEditor.Exporter.Exporters
 
                 // Starts from the default sampler and overrides only the U and V address modes;
                 // filtering settings from the glTF are not carried over.
-                this.samplers[idx] = SamplerStateDescription.Default;
-                this.samplers[idx].AddressU = gltfSampler.WrapS.ToWave();
-                this.samplers[idx].AddressV = gltfSampler.WrapT.ToWave();
-
-                idx++;
+                this.samplers[i] = SamplerStateDescription.Default;
+                this.samplers[i].AddressU = gltfSampler.WrapS.ToWave();
+                this.samplers[i].AddressV = gltfSampler.WrapT.ToWave();
             }
 
             int textureCount = this.GetSize(this.gltf.Textures);
@@ -660,14 +653,13 @@ namespace WaveEditor.Exporter.Exporters
         #region Import Materials
         private void ImportMaterials()
         {
-            int idx = 0;
             int count = GetSize(gltf.Materials);
             this.materials = new ModelMaterialModel[count];
 
             for (int i = 0; i < count; i++)
             {
                 Material material = gltf.Materials[i];
-                this.materials[idx++] = this.ImportMaterial(material);
+                this.materials[i] = this.ImportMaterial(material);
             }
         }
 
@@ -753,14 +745,13 @@ namespace WaveEditor.Exporter.Exporters
         #region Import Skins
         private void ImportSkins()
         {
-            int idx = 0;
             int skinsSize = GetSize(gltf.Skins);
             this.skins = new SkinContent[skinsSize];
 
             for (int i = 0; i < skinsSize; i++)
             {
                 Skin gltfSkin = this.gltf.Skins[i];
-                this.skins[idx++] = this.ImportSkin(gltfSkin);
+                this.skins[i] = this.ImportSkin(gltfSkin);
             }
         }
 
@@ -805,14 +796,13 @@ namespace WaveEditor.Exporter.Exporters
         #region Import meshes
         private void ImportMeshes()
         {
-            int idx = 0;
             int meshesCount = this.GetSize(this.gltf.Meshes);
             this.meshes = new MeshContent[meshesCount];
 
             for (int i = 0; i < meshesCount; i++)
             {
                 glTFLoader.Schema.Mesh gltfMesh = this.gltf.Meshes[i];
-                this.meshes[idx++] = this.ImportMesh(gltfMesh);
+                this.meshes[i] = this.ImportMesh(gltfMesh);
             }
 
             this.ValidateMeshes();
@@ -824,7 +814,6 @@ namespace WaveEditor.Exporter.Exporters
         /// </summary>
         private MeshContent ImportMesh(glTFLoader.Schema.Mesh gltfMesh)
         {
-            int primitiveCount = GetSize(gltfMesh.Primitives);
             MeshContent mesh = new MeshContent();
             mesh.Name = gltfMesh.Name;
 
