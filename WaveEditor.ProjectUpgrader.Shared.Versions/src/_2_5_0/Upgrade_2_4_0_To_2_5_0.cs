@@ -133,7 +133,7 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_5_0
 
                     if (node.Name.Contains("WaveVersion"))
                     {
-                        node.InnerText = this.OutVersion.ToString();
+                        node.InnerText = this.OutVersion;
                     }
                 }
             }
@@ -151,17 +151,17 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_5_0
                     // entries copy the already-upgraded version and platform.
                     if (file.Extension == CSPROJ)
                     {
-                        UpgradeCSPROJFile(file, OutVersion.ToString());
+                        UpgradeCSPROJFile(file, OutVersion);
                         AddBulletCSPROJFile(file);
                     }
                     else if (file.Name == NUGET_CONF_FILE)
                     {
-                        UpgradeNugetConfigFile(file, OutVersion.ToString());
+                        UpgradeNugetConfigFile(file, OutVersion);
                         AddBulletConfigFile(file);
                     }
                     else if (file.Name == PROJECT_CONF_FILE)
                     {
-                        UpgradeProjectJsonFile(file, OutVersion.ToString());
+                        UpgradeProjectJsonFile(file, OutVersion);
                     }
                 }
                 catch (Exception ex)

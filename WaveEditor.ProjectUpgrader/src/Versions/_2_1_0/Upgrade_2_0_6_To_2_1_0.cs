@@ -374,7 +374,7 @@ namespace WaveEditor.ProjectUpgrader.Versions._2_1_0
                 new Tuple<string, string>(safeId, this.oldWeprojData.id),
                 new Tuple<string, string>(safeWeprojResources, this.oldWeprojData.resourcePath),
                 new Tuple<string, string>(safeprofiles, profilesData),
-                new Tuple<string, string>(safeWeprojVersion, OutVersion.ToString())
+                new Tuple<string, string>(safeWeprojVersion, OutVersion)
             };
 
             // The id and resource path are copied from the old project; only the profiles and the
@@ -388,11 +388,11 @@ namespace WaveEditor.ProjectUpgrader.Versions._2_1_0
                 {
                     // UpgradeCSPROJFile and UpgradeNugetConfigFile come from the base class; both
                     // receive the same resolved OutVersion.
-                    this.UpgradeCSPROJFile(file, OutVersion.ToString());
+                    this.UpgradeCSPROJFile(file, OutVersion);
                 }
                 else if (file.Name == NUGET_CONF_FILE)
                 {
-                    this.UpgradeNugetConfigFile(file, OutVersion.ToString());
+                    this.UpgradeNugetConfigFile(file, OutVersion);
                 }
             }
 

@@ -262,7 +262,7 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_2_0
 
                     if (subnode.Name.Contains("WaveVersion"))
                     {
-                        subnode.InnerText = OutVersion.ToString();
+                        subnode.InnerText = OutVersion;
                     }
                 }
             }
@@ -280,11 +280,11 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_2_0
                 {
                     if (file.Extension == CSPROJ)
                     {
-                        UpgradeCSPROJFile(file, OutVersion.ToString());
+                        UpgradeCSPROJFile(file, OutVersion);
                     }
                     else if (file.Name == NUGET_CONF_FILE)
                     {
-                        UpgradeNugetConfigFile(file, OutVersion.ToString());
+                        UpgradeNugetConfigFile(file, OutVersion);
                     }
                 }
                 catch (Exception ex)

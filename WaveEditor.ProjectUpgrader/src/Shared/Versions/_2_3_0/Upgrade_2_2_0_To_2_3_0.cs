@@ -718,14 +718,14 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_3_0
                     // prefixed names, and each one is overwritten with OutVersion.
                     if (child.Name.Contains("WaveVersion"))
                     {
-                        child.InnerText = this.OutVersion.ToString();
+                        child.InnerText = this.OutVersion;
                     }
                 }
             }
 
             wepDoc.Save(this.projectWeprojPath);
 
-            string version = this.OutVersion.ToString();
+            string version = this.OutVersion;
 
             foreach (var file in this.otherFiles)
             {

@@ -142,7 +142,7 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_4_0
 
                     if (node.Name.Contains("WaveVersion"))
                     {
-                        node.InnerText = this.OutVersion.ToString();
+                        node.InnerText = this.OutVersion;
                     }
                 }
             }
@@ -159,11 +159,11 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_4_0
                 {
                     if (@file.Extension == CSPROJ)
                     {
-                        this.UpgradeCSPROJFile(@file, this.OutVersion.ToString());
+                        this.UpgradeCSPROJFile(@file, this.OutVersion);
                     }
                     else if (@file.Name == NUGET_CONF_FILE)
                     {
-                        this.UpgradeNugetConfigFile(@file, this.OutVersion.ToString());
+                        this.UpgradeNugetConfigFile(@file, this.OutVersion);
                     }
                 }
                 catch (Exception ex)
