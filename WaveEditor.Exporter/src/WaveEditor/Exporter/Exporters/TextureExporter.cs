@@ -203,13 +203,13 @@ namespace WaveEditor.Exporter.Exporters
                 List<Size> mipmaps = new List<Size>();
                 mipmaps.Add(new Size(width, height));
 
-                bool flagMipMaps = model.GenerateMipMaps;
-                if (flagMipMaps && OpenGLPlatforms.Contains(platform))
+                bool generateMipMaps = model.GenerateMipMaps;
+                if (generateMipMaps && OpenGLPlatforms.Contains(platform))
                 {
-                    flagMipMaps = width == height && TextureExporter.IsPowerOfTwo((uint)width);
+                    generateMipMaps = width == height && TextureExporter.IsPowerOfTwo((uint)width);
                 }
 
-                if (flagMipMaps)
+                if (generateMipMaps)
                 {
                     while (width > 1 && height > 1)
                     {
@@ -268,24 +268,24 @@ namespace WaveEditor.Exporter.Exporters
                 writer.Write(isNinePatch);
                 if (isNinePatch)
                 {
-                    var scaleV = (float)imageResized.Width / (float)(input.Width - 2);
-                    var scaleU = (float)imageResized.Height / (float)(input.Height - 2);
+                    var scaleX = (float)imageResized.Width / (float)(input.Width - 2);
+                    var scaleY = (float)imageResized.Height / (float)(input.Height - 2);
 
-                    var extractedHorizantalPaddings = NinePatchPacker.SearchNinePatchPixelAnchors(input, 0, horizontalSearch: true);
-                    writer.Write(extractedHorizantalPaddings.Count);
-                    foreach (var p in extractedHorizantalPaddings)
+                    var extractedHorizontalPaddings = NinePatchPacker.SearchNinePatchPixelAnchors(input, 0, horizontalSearch: true);
+                    writer.Write(extractedHorizontalPaddings.Count);
+                    foreach (var anchor in extractedHorizontalPaddings)
                     {
-                        writer.Write(p);
+                        writer.Write(anchor);
                     }
 
                     var extractedVerticalPaddings = NinePatchPacker.SearchNinePatchPixelAnchors(input, 0, horizontalSearch: false);
                     writer.Write(extractedVerticalPaddings.Count);
-                    foreach (var p in extractedVerticalPaddings)
+                    foreach (var anchor in extractedVerticalPaddings)
                     {
-                        writer.Write(p);
+                        writer.Write(anchor);
                     }
 
-                    var content = NinePatchPacker.ExtractContentArea(input, scaleV, scaleU);
+                    var content = NinePatchPacker.ExtractContentArea(input, scaleX, scaleY);
                     writer.Write(content);
                 }
 
