@@ -268,8 +268,8 @@ namespace WaveEditor.Exporter.Exporters
                 writer.Write(isNinePatch);
                 if (isNinePatch)
                 {
-                    var scaleX = (float)imageResized.Width / (float)(input.Width - 2);
-                    var scaleY = (float)imageResized.Height / (float)(input.Height - 2);
+                    var scaleX = (float)imageResized.Width / (input.Width - 2);
+                    var scaleY = (float)imageResized.Height / (input.Height - 2);
 
                     var extractedHorizontalPaddings = NinePatchPacker.SearchNinePatchPixelAnchors(input, 0, horizontalSearch: true);
                     writer.Write(extractedHorizontalPaddings.Count);

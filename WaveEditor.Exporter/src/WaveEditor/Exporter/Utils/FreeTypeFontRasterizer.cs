@@ -163,9 +163,9 @@ namespace WaveEditor.Exporter.Utils
                         // The coverage byte becomes alpha. With premultiplyAlpha, alpha 128 and
                         // red 255 give red 128.
                         var alpha = rowPtr[x];
-                        var pixelRed = premultiplyAlpha ? (byte)(alpha * (color.R / 255.0f)) : (byte)color.R;
-                        var pixelGreen = premultiplyAlpha ? (byte)(alpha * (color.G / 255.0f)) : (byte)color.G;
-                        var pixelBlue = premultiplyAlpha ? (byte)(alpha * (color.B / 255.0f)) : (byte)color.B;
+                        var pixelRed = premultiplyAlpha ? (byte)(alpha * (color.R / 255.0f)) : color.R;
+                        var pixelGreen = premultiplyAlpha ? (byte)(alpha * (color.G / 255.0f)) : color.G;
+                        var pixelBlue = premultiplyAlpha ? (byte)(alpha * (color.B / 255.0f)) : color.B;
 
                         characterBitmap.SetPixel(x, y, System.Drawing.Color.FromArgb(alpha, pixelRed, pixelGreen, pixelBlue));
                     }

@@ -94,7 +94,7 @@ namespace WaveEditor.Exporter.Utils
                         }
                         else
                         {
-                            fontPath = ExportService.PathCombine(fontDir, (string)fileName);
+                            fontPath = ExportService.PathCombine(fontDir, fileName);
                         }
 
                         // This face is opened only to read how many faces the file holds, then
