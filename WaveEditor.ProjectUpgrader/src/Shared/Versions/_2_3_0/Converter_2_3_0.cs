@@ -101,12 +101,12 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_3_0
                 // folders without being copied.
                 if (file.Name != "delete_me")
                 {
-                    string tempPath = this.PathCombine(destDirName, this.HandlePathName(file.Name, projectName, profileName));
-                    string extension = file.CopyTo(tempPath, true).Extension;
+                    string destFilePath = this.PathCombine(destDirName, this.HandlePathName(file.Name, projectName, profileName));
+                    string extension = file.CopyTo(destFilePath, true).Extension;
 
                     if (Converter_2_3_0.HandledExtensions.Contains(extension.ToLowerInvariant()))
                     {
-                        this.HandleFile(tempPath, projectName, profileName);
+                        this.HandleFile(destFilePath, projectName, profileName);
                     }
                 }
             }
@@ -116,8 +116,8 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_3_0
             {
                 foreach (DirectoryInfo subdir in dirs)
                 {
-                    string tempPath = this.PathCombine(destDirName, subdir.Name);
-                    this.DirectoryCopy(subdir.FullName, tempPath, projectName, profileName, copySubDirs);
+                    string destSubDirName = this.PathCombine(destDirName, subdir.Name);
+                    this.DirectoryCopy(subdir.FullName, destSubDirName, projectName, profileName, copySubDirs);
                 }
             }
         }
@@ -139,19 +139,19 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_3_0
 
         private string HandlePathName(string destDirName, string projectName = null, string profileName = null)
         {
-            var ret = destDirName;
+            var handledName = destDirName;
 
             if (projectName != null)
             {
-                ret = ret.Replace(Converter_2_3_0.PathSafeProjectNameFormat, projectName);
+                handledName = handledName.Replace(Converter_2_3_0.PathSafeProjectNameFormat, projectName);
             }
 
             if (profileName != null)
             {
-                ret = ret.Replace(Converter_2_3_0.PathSafeProfileNameFormat, profileName);
+                handledName = handledName.Replace(Converter_2_3_0.PathSafeProfileNameFormat, profileName);
             }
 
-            return ret;
+            return handledName;
         }
 
         private string PathCombine(string path1, string path2)

@@ -221,16 +221,16 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_4_0
         {
             var tmpPath = Path.GetTempFileName();
 
-            Assembly _assembly = this.GetType().Assembly;
+            Assembly assembly = this.GetType().Assembly;
 
             // The resource name depends on the assembly name and the folder path of the embedded
             // file. Moving or renaming it makes the stream null.
-            var resourceName = _assembly.GetName().Name + ".Versions._2_4_0.SplashScreen.wpk";
+            var resourceName = assembly.GetName().Name + ".Versions._2_4_0.SplashScreen.wpk";
 
-            using (Stream stream = _assembly.GetManifestResourceStream(resourceName))
+            using (Stream stream = assembly.GetManifestResourceStream(resourceName))
             {
-                byte[] ba = new BinaryReader(stream).ReadBytes((int)stream.Length);
-                File.WriteAllBytes(tmpPath, ba);
+                byte[] bytes = new BinaryReader(stream).ReadBytes((int)stream.Length);
+                File.WriteAllBytes(tmpPath, bytes);
             }
 
             return tmpPath;
