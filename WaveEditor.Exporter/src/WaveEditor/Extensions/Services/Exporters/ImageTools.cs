@@ -67,9 +67,9 @@ namespace WaveEditor.Extensions.Services.Exporters
 				// A 100x80 source with width 2 and height 3 gives a 96x74 crop starting at (2,3).
 				// A border of half the size or more leaves a non-positive size, which Clone
 				// rejects.
-				int iw = sourceBitmap.Width - 2 * width;
-				int ih = sourceBitmap.Height - 2 * height;
-				RectangleF cropRect = new RectangleF(width, height, iw, ih);
+				int croppedWidth = sourceBitmap.Width - 2 * width;
+				int croppedHeight = sourceBitmap.Height - 2 * height;
+				RectangleF cropRect = new RectangleF(width, height, croppedWidth, croppedHeight);
 				return sourceBitmap.Clone(cropRect, sourceBitmap.PixelFormat);
 			}
 		}
@@ -131,9 +131,9 @@ namespace WaveEditor.Extensions.Services.Exporters
 		{
 			// The copy is always Format32bppArgb whatever the input format, and the input is
 			// disposed.
-			Bitmap swapedBitmap = BitmapExtensions.SwapColorsCopy(bitmap, new Exporter.ColorSwapFilter() { SwapType = Exporter.ColorSwapFilter.ColorSwapType.SwapBlueAndRed });
+			Bitmap swappedBitmap = BitmapExtensions.SwapColorsCopy(bitmap, new Exporter.ColorSwapFilter() { SwapType = Exporter.ColorSwapFilter.ColorSwapType.SwapBlueAndRed });
 			bitmap.Dispose();
-			bitmap = swapedBitmap;
+			bitmap = swappedBitmap;
 		}
 
 		/// <summary>
