@@ -292,7 +292,7 @@ namespace WaveEditor.Converter
             FileInfo[] files = sourceDir.GetFiles();
             foreach (FileInfo file in files)
             {
-                // The "delete_me" file is just a trick to prevent visual studio don't complaining.
+                // The "delete_me" file is just a trick to keep Visual Studio from complaining.
                 if (file.Name == "delete_me")
                 {
                     continue;

@@ -31,7 +31,7 @@ namespace WaveEditor.ProjectUpgrader
         /// </summary>
         private static Dictionary<Version, UpgradeStrategyBase> versionMap = new Dictionary<Version, UpgradeStrategyBase>();
 
-        //Add a new version to the dictionary whenever the project format changes and inherit form UpgrageStrategyBase
+        //Add a new version to the dictionary whenever the project format changes and inherit from UpgradeStrategyBase
         static ProjectUpgraderService()
         {
             // A step runs when the project version is below its key, so a project with no

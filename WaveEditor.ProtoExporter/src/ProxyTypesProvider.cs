@@ -39,7 +39,7 @@ namespace WaveEditor.ProtoExporter
         private const string WAVEENGINEASSEMBLY_FULLNAME = "WaveEngine.Common.Attributes.WaveEngineAssembly";
 
         /// <summary>
-        /// All types founded in foreign assemblies.
+        /// All types found in foreign assemblies.
         /// </summary>
         private Dictionary<string, TypeDefinition> allTypesDefinitionsByName;
 

@@ -28,7 +28,7 @@ namespace WaveEditor.Exporter.Exporters
         string ExportType { get; }
 
         /// <summary>
-        /// Gets the export asembly.
+        /// Gets the export assembly.
         /// </summary>
         /// <value>
         /// The export assembly.

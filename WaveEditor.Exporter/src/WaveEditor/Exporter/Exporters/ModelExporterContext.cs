@@ -264,7 +264,7 @@ namespace WaveEditor.Exporter.Exporters
 
 
         /// <summary>
-        /// Obtains de Gltf
+        /// Obtains the Gltf
         /// </summary>
         /// <returns><see cref="Gltf"/> object</returns>
         private Gltf ObtainGLTF()
@@ -976,7 +976,7 @@ namespace WaveEditor.Exporter.Exporters
                                     // Writes nothing: the Tangent case writes both tangent and
                                     // binormal, which fills the binormal slot.
                                     case VertexElementUsage.Binormal:
-                                        // If tangents, implicitely create binormal
+                                        // If tangents, implicitly create binormal
                                         break;
                                     case VertexElementUsage.Normal:
                                         normal = meshAttribute.Accessor.GetVector3(ixVertex);

@@ -191,7 +191,7 @@ namespace WaveEditor.Exporter.Exporters
                 // Resize the image
                 imageResized = WaveEditor.Extensions.Services.Exporters.ImageTools.ResizeImage(image, width, height, model.PremultipliedAlpha);
 
-                // color component swaping
+                // color component swapping
                 WaveEditor.Extensions.Services.Exporters.ImageTools.SwapComponents(ref imageResized);
 
                 // Image to Alpha format
