@@ -131,12 +131,12 @@ namespace WaveMaterialEditor
                 }
             }
 
-            this.GetShaderList();
-
             // The code after the await may not run on the GTK thread, so widget changes are sent
             // back to the GTK main loop.
             Gtk.Application.Invoke(delegate
             {
+                this.GetShaderList();
+
                 // The preview reads the project's assets where the load exports them, as the
                 // editor's viewport does.
                 WaveEngine.Framework.Game.Current.Application.Adapter.IOManager.Location = WaveEditorServices.ProjectService.TempWPKDirectory;

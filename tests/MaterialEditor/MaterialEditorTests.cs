@@ -56,6 +56,15 @@ namespace WaveEngine.Tests.MaterialEditor
         }
 
         [Fact]
+        public void TheShaderListIsFilledOnTheGtkThreadAfterTheProjectLoads()
+        {
+            string[] result = AdapterDomain.Run(FillShaderListAfterTheLoad);
+
+            Assert.Equal("EnvironmentMaterial,StandardMaterial", result[0]);
+            Assert.Equal("True,True", result[1]);
+        }
+
+        [Fact]
         public void StartedWithoutArgumentsItEndsAtTheFirstMaterialForTheSceneNeedsAProject()
         {
             var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WaveMaterialEditor.exe") + "\"")
@@ -129,6 +138,55 @@ namespace WaveEngine.Tests.MaterialEditor
             }
 
             return new[] { shaders, ((StandardMaterial)model.Material).DiffuseColor.ToString(), thumbnail.Length.ToString(), thumbnail[3].ToString(), red.ToString(), other.ToString() };
+        }
+
+        /// <summary>
+        /// Starts the program with a project alone and notes, for each row the Shader list gets,
+        /// whether it was added on the thread that runs the GTK loop; Cancel ends the program.
+        /// </summary>
+        private static string[] FillShaderListAfterTheLoad()
+        {
+            typeof(GLib.Object).GetField("type_uid", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 300000);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", NewFolder());
+            SerializerFactory.DefaultSerializationType = SerializationType.DATACONTRACT;
+            string project = WaveEditorServices.ConverterService.CreateProject(NewFolder(), "Listed", "2.5.0.0", new List<PlatformType> { PlatformType.Linux });
+
+            int gtkThread = System.Threading.Thread.CurrentThread.ManagedThreadId;
+            var onGtkThread = new List<bool>();
+            string shaders = null;
+            GLib.Timeout.Add(0, () =>
+            {
+                var window = Window.ListToplevels().OfType<WaveMaterialEditor.MainWindow>().Single();
+                var shader = Descendants(window).OfType<ComboBox>().Single(c => c.Name == "cShader");
+                ((ListStore)shader.Model).RowInserted += (sender, args) => onGtkThread.Add(System.Threading.Thread.CurrentThread.ManagedThreadId == gtkThread);
+                return false;
+            });
+            GLib.Timeout.Add(100, () =>
+            {
+                var window = Window.ListToplevels().OfType<WaveMaterialEditor.MainWindow>().Single();
+                var shader = Descendants(window).OfType<ComboBox>().Single(c => c.Name == "cShader");
+                if (shader.Active < 0 || !window.Sensitive)
+                {
+                    return true;
+                }
+
+                shaders = string.Join(",", ((ListStore)shader.Model).Cast<object[]>().Select(row => (string)row[0]));
+                Descendants(window).OfType<Button>().Single(b => b.Name == "bCancel").Click();
+                return false;
+            });
+            GLib.Timeout.Add(120000, () =>
+            {
+                Application.Quit();
+                return false;
+            });
+
+            var main = typeof(WaveMaterialEditor.MainWindow).Assembly.GetType("WaveMaterialEditor.MainClass").GetMethod("Main");
+            main.Invoke(null, new object[] { new[] { project } });
+
+            lock (onGtkThread)
+            {
+                return new[] { shaders, string.Join(",", onGtkThread) };
+            }
         }
 
         /// <summary>
