@@ -216,6 +216,22 @@ namespace WaveEngine.Tests.ProjectUpgrader
             Assert.Equal("R4G4B4A4", value("NonAlphaCompressionFormat"));
         }
 
+        [Fact]
+        public void The_2_4_step_upgrades_the_engine_packages_of_a_project_json()
+        {
+            this.CreateProject(2, 3, "2.3.1.32");
+            this.Write("Launchers/Linux/project.json",
+                "{ \"dependencies\": { \"WaveEngine.Common\": \"2.3.1.32\", \"Newtonsoft.Json\": \"9.0.1\" } }");
+            var step = new WaveEditor.ProjectUpgrader.Shared.Versions._2_4_0.Upgrade_2_3_0_To_2_4_0();
+
+            step.ReadInFormat(this.weproj);
+            step.WriteOutFormat();
+
+            var dependencies = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(this.folder, "Launchers/Linux/project.json")))["dependencies"];
+            Assert.Equal("2.4.0.34", (string)dependencies["WaveEngine.Common"]);
+            Assert.Equal("9.0.1", (string)dependencies["Newtonsoft.Json"]);
+        }
+
         private static Version ReadVersion(string path)
         {
             using (var stream = File.OpenRead(path))

@@ -165,6 +165,10 @@ namespace WaveEditor.ProjectUpgrader.Shared.Versions._2_4_0
                     {
                         this.UpgradeNugetConfigFile(@file, this.OutVersion);
                     }
+                    else if (@file.Name == PROJECT_CONF_FILE)
+                    {
+                        this.UpgradeProjectJsonFile(@file, this.OutVersion);
+                    }
                 }
                 catch (Exception ex)
                 {
