@@ -201,17 +201,16 @@ namespace WaveEditor.ProtoExporter
                 {
                     codeNamespace.Types.Add(codeDomType);
                     processedTypeByDeclarationType[type] = codeDomType;
+                }
 
-                    // Only top-level types spread their references; a nested type's own references
-                    // are gathered but never queued, so its member types must be reached by some
-                    // other path to be generated.
-                    foreach (var typeReferenceName in referencedTypes)
+                // Nested types spread their references as top-level ones do, so their member types
+                // are generated too.
+                foreach (var typeReferenceName in referencedTypes)
+                {
+                    TypeDefinition referencedType;
+                    if (this.allTypesDefinitionsByName.TryGetValue(typeReferenceName, out referencedType))
                     {
-                        TypeDefinition referencedType;
-                        if (this.allTypesDefinitionsByName.TryGetValue(typeReferenceName, out referencedType))
-                        {
-                            typesToProcess.Enqueue(referencedType);
-                        }
+                        typesToProcess.Enqueue(referencedType);
                     }
                 }
             }

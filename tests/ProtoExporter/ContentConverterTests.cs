@@ -124,6 +124,23 @@ namespace WaveEngine.Tests.ProtoExporter
             Assert.Equal($"Error processing the content file '{scene}'. The type 'Missing3D' cannot be found during serialization.", error.Message);
         }
 
+        [Fact]
+        public void TheMemberTypeOfANestedDataContractIsGeneratedWithIt()
+        {
+            string plugin = Path.Combine(this.output, "Plugin.dll");
+            var parameters = new System.CodeDom.Compiler.CompilerParameters(new[] { "System.Runtime.Serialization.dll", typeof(Vector3).Assembly.Location }, plugin);
+            var compiled = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(parameters,
+                "using System.Runtime.Serialization; [assembly: WaveEngine.Common.Attributes.WaveEngineAssembly] namespace Plugin { public enum Kind { A, B } "
+                + "[DataContract] public class Outer { [DataContract] public class Inner { [DataMember] public Kind Kind; } } }");
+            Assert.False(compiled.Errors.HasErrors);
+            var provider = new ProxyTypesProvider();
+            provider.AddAssemblyTypes(plugin);
+
+            provider.Build();
+
+            Assert.Equal("Plugin.Kind", provider.Assembly.GetType("Plugin.Outer+Inner").GetField("Kind").FieldType.FullName);
+        }
+
         /// <summary>
         /// Gives the engine the converted folder's schema as its content, as a game's IOManager
         /// does. The serializer factory reaches it through the running game's application: the
