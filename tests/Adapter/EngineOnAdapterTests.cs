@@ -6,6 +6,7 @@ using WaveEngine.Common.Graphics.VertexFormats;
 using WaveEngine.Framework;
 using WaveEngine.Framework.Graphics;
 using WaveEngine.Framework.Services;
+using WaveEngine.OpenGL;
 using Xunit;
 
 namespace WaveEngine.Tests.Adapter
@@ -40,6 +41,24 @@ namespace WaveEngine.Tests.Adapter
 
             Assert.Equal("Technique [Missing] not found in material [MissingShaderMaterial]", messages[0]);
             Assert.Equal("Missing game info file 'Missing.wgame'", messages[1]);
+        }
+
+        [Fact]
+        public void SaturatingStencilOperationsClampAndPlainOnesWrap()
+        {
+            var description = default(DepthStencilStateDescription);
+            description.FrontFace.StencilPassOperation = StencilOperation.IncrementSaturation;
+            description.FrontFace.StencilFailOperation = StencilOperation.DecrementSaturation;
+            description.BackFace.StencilPassOperation = StencilOperation.Increment;
+            description.BackFace.StencilFailOperation = StencilOperation.Decrement;
+            object state = new DepthStencilStateDescriptionGL(ref description);
+
+            // Read by name: the library's enum is not referenced here.
+            Func<string, string> op = field => state.GetType().GetField(field).GetValue(state).ToString();
+            Assert.Equal("Incr", op("FrontStencilPassOperation"));
+            Assert.Equal("Decr", op("FrontStencilFailOperation"));
+            Assert.Equal("IncrWrap", op("BackStencilPassOperation"));
+            Assert.Equal("DecrWrap", op("BackStencilFailOperation"));
         }
 
         private static byte[] DrawDxtSprites()

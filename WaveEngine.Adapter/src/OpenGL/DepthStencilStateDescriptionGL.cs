@@ -109,18 +109,18 @@ namespace WaveEngine.OpenGL
                     return OpenTK.Graphics.OpenGL.StencilOp.Zero;
                 case StencilOperation.Replace:
                     return OpenTK.Graphics.OpenGL.StencilOp.Replace;
-                // The saturating engine operations map to the wrapping library operations, and the
-                // plain ones to the clamping Incr and Decr.
+                // The saturating engine operations map to the clamping Incr and Decr, and the
+                // plain ones to the wrapping library operations.
                 case StencilOperation.IncrementSaturation:
-                    return OpenTK.Graphics.OpenGL.StencilOp.IncrWrap;
+                    return OpenTK.Graphics.OpenGL.StencilOp.Incr;
                 case StencilOperation.DecrementSaturation:
-                    return OpenTK.Graphics.OpenGL.StencilOp.DecrWrap;
+                    return OpenTK.Graphics.OpenGL.StencilOp.Decr;
                 case StencilOperation.Invert:
                     return OpenTK.Graphics.OpenGL.StencilOp.Invert;
                 case StencilOperation.Increment:
-                    return OpenTK.Graphics.OpenGL.StencilOp.Incr;
+                    return OpenTK.Graphics.OpenGL.StencilOp.IncrWrap;
                 case StencilOperation.Decrement:
-                    return OpenTK.Graphics.OpenGL.StencilOp.Decr;
+                    return OpenTK.Graphics.OpenGL.StencilOp.DecrWrap;
                 default:
                     return OpenTK.Graphics.OpenGL.StencilOp.Keep;
             }
