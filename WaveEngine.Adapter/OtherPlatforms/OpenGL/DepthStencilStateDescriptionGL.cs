@@ -186,16 +186,16 @@ namespace WaveEngine.OpenGL
             switch (operation)
             {
                 case StencilOperation.Decrement:
-                    return StencilOp.Decr;
-
-                case StencilOperation.DecrementSaturation:
                     return StencilOp.DecrWrap;
 
+                case StencilOperation.DecrementSaturation:
+                    return StencilOp.Decr;
+
                 case StencilOperation.Increment:
-                    return StencilOp.Incr;
+                    return StencilOp.IncrWrap;
 
                 case StencilOperation.IncrementSaturation:
-                    return StencilOp.IncrWrap;
+                    return StencilOp.Incr;
 
                 case StencilOperation.Invert:
                     return StencilOp.Invert;
