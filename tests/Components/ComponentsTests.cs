@@ -63,6 +63,20 @@ namespace WaveEngine.Tests.Components
         }
 
         [Fact]
+        public void ASpriteDrawnWithASamplerStateIsSampledWithIt()
+        {
+            var scene = FrameworkEnvironment.CreateInitializedScene();
+            scene.RenderManager.RegisterLayer(new RenderLayer(DefaultLayers.AlphaLayer));
+            scene.EntityManager.Add(new FixedCamera2D("camera2D"));
+            scene.EntityManager.Add(new Entity("sprite").AddComponent(new PointWrapDrawable()));
+
+            FrameworkEnvironment.TextureSamplers.Clear();
+            new ScreenContext(scene).Draw(TimeSpan.Zero);
+
+            Assert.Equal(SamplerStates.PointWrap, Assert.Single(FrameworkEnvironment.TextureSamplers));
+        }
+
+        [Fact]
         public void SwappingTheMeshComponentLeavesTheRendererDrawingTheNewShape()
         {
             var scene = FrameworkEnvironment.CreateInitializedScene();
@@ -261,6 +275,21 @@ namespace WaveEngine.Tests.Components
                 clip.Write(writer);
                 writer.Flush();
                 return stream.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Draws the white pixel through the layer's sprite batch with point sampling, wrapped.
+        /// </summary>
+        private class PointWrapDrawable : Drawable2D
+        {
+            public override void Draw(TimeSpan gameTime)
+            {
+                this.layer.SpriteBatch.Draw(StaticResources.WhitePixel, new Vector2(10, 20), Color.White, SamplerStates.PointWrap);
+            }
+
+            protected override void RefreshBoundingBox()
+            {
             }
         }
     }

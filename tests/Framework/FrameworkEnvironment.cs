@@ -50,6 +50,11 @@ namespace WaveEngine.Tests.Framework
         public static List<KeyValuePair<Effect, Matrix>> AppliedEffects { get; } = new List<KeyValuePair<Effect, Matrix>>();
 
         /// <summary>
+        /// Gets the sampler states the textures were set with, in order.
+        /// </summary>
+        public static List<SamplerStateDescription> TextureSamplers { get; } = new List<SamplerStateDescription>();
+
+        /// <summary>
         /// Gets the number of draw calls.
         /// </summary>
         public static int DrawCalls { get; set; }
@@ -455,6 +460,7 @@ namespace WaveEngine.Tests.Framework
 
             public void SetTexture(Texture texture, int slot, SamplerStateDescription samplerState, TextureSlotUsage textureUsage)
             {
+                TextureSamplers.Add(samplerState);
             }
 
             private static string Key(Effect effect, string techniqueName) => effect.GetType().Name + "." + techniqueName;

@@ -445,6 +445,7 @@ namespace WaveEngine.Framework.Graphics
 
             material.LayerId = this.layerId;
             material.Texture = texture;
+            material.SamplerState = samplerState;
             // Vertices are already in world space, so only the view-projection is applied and the
             // world matrix is identity.
             material.Matrices.WorldViewProj = this.renderManager.CurrentDrawingCamera3D.ViewProjection;

@@ -1489,6 +1489,7 @@ namespace WaveEngine.Framework.Graphics
             {
                 SpriteBatchMaterial auxmaterial = new SpriteBatchMaterial(this.graphicsDevice.Graphics);                
                 auxmaterial.Texture = texture;
+                auxmaterial.SamplerState = samplerState;
                 auxmaterial.LayerId = this.layerId;
 
                 // A new material carries this batch's layer id. It is stored with the current

@@ -35,6 +35,8 @@ namespace WaveEngine.Framework.Graphics
 
         public Texture Texture { get; set; }
 
+        public SamplerStateDescription SamplerState { get; set; }
+
         static SpriteBatchMaterial()
         {
             techniques = new ShaderTechnique[]
@@ -83,7 +85,7 @@ namespace WaveEngine.Framework.Graphics
             {
                 if (this.Texture != null)
                 {
-                    graphics.SetTexture(this.Texture, 0, TextureSlotUsage.Diffuse);
+                    graphics.SetTexture(this.Texture, 0, this.SamplerState, TextureSlotUsage.Diffuse);
                 }
 
                 // Diffuse is always white with full alpha, so tinting has to come from vertex
