@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using SharpDX.Multimedia;
 using SharpDX.XAudio2;
@@ -16,6 +17,8 @@ namespace WaveEngine.Adapter.Media
         public SoundBase SoundBase; // Here is the original sound
         public WaveFormat SoundFormat;
         public uint[] DecodedPackets;
+
+        private readonly List<Sound3DEffectInstance> playedInstances = new List<Sound3DEffectInstance>();
 
         public Sound3DEffect(XAudio2 xaudio2)
         {
@@ -49,19 +52,34 @@ namespace WaveEngine.Adapter.Media
         }
 
         /// <summary>
-        /// Fire and forget: the instance is not kept, so it cannot be stopped afterwards.
+        /// Fire and forget: the instance is not returned, so it cannot be stopped afterwards. Its
+        /// voice is destroyed at a later Play once it has stopped (a voice cannot be destroyed from
+        /// its own callback), or when the effect is disposed.
         /// </summary>
         public void Play(float volume = 1f, float pan = 0f, bool looped = false)
         {
+            for (int i = this.playedInstances.Count - 1; i >= 0; i--)
+            {
+                if (this.playedInstances[i].State == SoundState.Stopped)
+                {
+                    this.playedInstances[i].Dispose();
+                    this.playedInstances.RemoveAt(i);
+                }
+            }
+
             Sound3DEffectInstance sei = this.CreateInstance();
             sei.Volume = volume;
             sei.Pan = pan;
             sei.IsLooped = looped;
             sei.Play();
+            this.playedInstances.Add(sei);
         }
 
         public void Dispose()
         {
+            this.playedInstances.ForEach(instance => instance.Dispose());
+            this.playedInstances.Clear();
+
             // Fails if Initialize was never called, since Buffer is null until then.
             this.Buffer.Stream.Dispose();
             GC.SuppressFinalize(this);

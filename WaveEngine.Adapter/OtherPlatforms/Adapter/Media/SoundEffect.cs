@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using SharpDX.Multimedia;
 using SharpDX.XAudio2;
@@ -25,6 +26,8 @@ namespace WaveEngine.Adapter.Media
         public WaveFormat SoundFormat;
 
         public uint[] DecodedPackets;
+
+        private readonly List<SoundEffectInstance> playedInstances = new List<SoundEffectInstance>();
 
         public SoundEffect(XAudio2 xaudio2, MasteringVoice masteringVoice)
         {
@@ -66,10 +69,20 @@ namespace WaveEngine.Adapter.Media
 
         /// <summary>
         /// Starts a new instance with its own voice on every call. The instance is not returned to
-        /// the caller.
+        /// the caller. Its voice is destroyed at a later Play once it has stopped (a voice cannot be
+        /// destroyed from its own callback), or when the effect is disposed.
         /// </summary>
         public void Play(float volume = 1, float pan = 0, bool looped = false)
         {
+            for (int i = this.playedInstances.Count - 1; i >= 0; i--)
+            {
+                if (this.playedInstances[i].State == SoundState.Stopped)
+                {
+                    this.playedInstances[i].Dispose();
+                    this.playedInstances.RemoveAt(i);
+                }
+            }
+
             var instance = this.CreateInstance();
             // Volume and pan are set before Play, so the voice starts with these settings already
             // in place.
@@ -77,12 +90,15 @@ namespace WaveEngine.Adapter.Media
             instance.Pan = pan;
             instance.IsLooped = looped;
             instance.Play();
+            this.playedInstances.Add(instance);
         }
 
         public void Dispose()
         {
-            // Releases the shared audio data. Instances that are still playing depend on it, so
-            // stop them first.
+            // Destroys the voices Play started, then releases the shared audio data. Instances from
+            // CreateInstance that are still playing depend on it, so stop them first.
+            this.playedInstances.ForEach(instance => instance.Dispose());
+            this.playedInstances.Clear();
             this.Buffer.Stream.Dispose();
             GC.SuppressFinalize(this);
         }
