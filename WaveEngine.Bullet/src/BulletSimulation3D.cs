@@ -913,10 +913,10 @@ namespace WaveEngine.Bullet
 
         private void ProcessCollisions()
         {
-            // A foreach loop: callbacks that add or remove bodies during contact processing throw
-            // an exception here.
-            foreach (var body in this.physicBodyList)
+            // An index loop, so callbacks may add or remove bodies during contact processing.
+            for (int i = 0; i < this.physicBodyList.Count; i++)
             {
+                var body = this.physicBodyList[i];
                 if (body.collisionStore.ProcessCollision && body.physicBody != null)
                 {
                     body.ProcessContacts(true);

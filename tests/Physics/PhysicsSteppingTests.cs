@@ -169,6 +169,27 @@ namespace WaveEngine.Tests.Physics
             Assert.True(collider.PhysicBody.PointTest(Vector3.Zero));
         }
 
+        [Fact]
+        public void RigidBody3DCollisionHandlerCanRemoveTheOtherBody()
+        {
+            var scene = FrameworkEnvironment.CreateInitializedScene();
+            var body = new RigidBody3D();
+            scene.EntityManager.Add(new Entity("A").AddComponent(new Transform3D()).AddComponent(body).AddComponent(new SphereCollider3D()));
+            var other = new Entity("B").AddComponent(new Transform3D { Position = new Vector3(0.5f, 0, 0) }).AddComponent(new RigidBody3D()).AddComponent(new SphereCollider3D());
+            scene.EntityManager.Add(other);
+            int begun = 0;
+            body.BeginCollision += (s, e) =>
+            {
+                begun++;
+                scene.EntityManager.Remove(other);
+            };
+
+            Step(scene, 2);
+
+            Assert.Equal(1, begun);
+            Assert.Null(scene.EntityManager.Find("B"));
+        }
+
         /// <summary>
         /// A body falling from rest for the given frames (each about one 1/60 s physics step)
         /// has the speed and the fall of uniform acceleration, give or take one step.
