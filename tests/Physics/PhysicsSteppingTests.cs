@@ -118,6 +118,22 @@ namespace WaveEngine.Tests.Physics
         }
 
         [Fact]
+        public void Collider2DContainsThePointsOfItsShapeWhateverTheRectangleCorner()
+        {
+            var scene = FrameworkEnvironment.CreateInitializedScene();
+            var collider = new RectangleCollider2D();
+            scene.EntityManager.Add(new Entity("Box")
+                .AddComponent(new Transform2D { Position = new Vector2(100, 50), Rectangle = new RectangleF(30, 0, 20, 20) })
+                .AddComponent(new RigidBody2D())
+                .AddComponent(collider));
+
+            // The box spans x 100 to 120, as the intersection tests see it.
+            Assert.True(collider.Intersects(new RectangleF(110, 0, 1, 1000)));
+            Assert.True(collider.Contain(new Vector2(110, 60)));
+            Assert.False(collider.Contain(new Vector2(140, 60)));
+        }
+
+        [Fact]
         public void RevoluteJoint2DLimitsCanBeSetWhileTheJointIsInactive()
         {
             var scene = FrameworkEnvironment.CreateInitializedScene();

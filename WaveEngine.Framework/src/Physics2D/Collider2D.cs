@@ -410,10 +410,6 @@ namespace WaveEngine.Framework.Physics2D
             this.CheckShape();
 
             var position = this.UsedTransform.Position;
-            // The rectangle's X and Y are added so the test point is measured against the drawn
-            // rectangle, not only the entity position.
-            position.X += this.transform2D.Rectangle.X;
-            position.Y += this.transform2D.Rectangle.Y;
 
             return this.physicColliderShape.TestPoint(ref point, ref position, this.transform2D.Rotation);
         }
