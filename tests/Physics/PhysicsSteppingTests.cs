@@ -65,6 +65,23 @@ namespace WaveEngine.Tests.Physics
         }
 
         [Fact]
+        public void RigidBody3DFollowsItsEntityWhileTheSimulationIsPaused()
+        {
+            var scene = FrameworkEnvironment.CreateInitializedScene();
+            var transform = new Transform3D { Position = new Vector3(0, 10, 0) };
+            scene.EntityManager.Add(new Entity("Ball").AddComponent(transform).AddComponent(new RigidBody3D()).AddComponent(new SphereCollider3D()));
+
+            // As with 2D bodies, the entity places the body until the simulation steps it.
+            scene.PhysicsManager.Simulation3D.Pause();
+            Step(scene, 1);
+            transform.Position = new Vector3(5, 10, 0);
+            scene.PhysicsManager.Simulation3D.Resume();
+            Step(scene, 1);
+
+            Assert.Equal(5, transform.Position.X, 3);
+        }
+
+        [Fact]
         public void Joint2DBetweenTwoBodiesIsCreatedAndRemoved()
         {
             var scene = FrameworkEnvironment.CreateInitializedScene();

@@ -166,13 +166,11 @@ namespace WaveEngine.Framework.Managers
             if (this.Simulation3D.State == ExecutionState.Resumed)
             {
                 this.Simulation3D.Step(gameTime);
-            }
 
-            // 3D behaviors are updated every frame, even when the 3D simulation is not resumed and
-            // did not step.
-            for (int i = 0; i < this.updatables3D.Count; i++)
-            {
-                this.updatables3D[i].BaseUpdate(gameTime);
+                for (int i = 0; i < this.updatables3D.Count; i++)
+                {
+                    this.updatables3D[i].BaseUpdate(gameTime);
+                }
             }
         }
 
