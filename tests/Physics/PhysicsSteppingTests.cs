@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using WaveEngine.Common.Graphics;
+using WaveEngine.Common.Helpers;
 using WaveEngine.Common.Math;
 using WaveEngine.Common.Physics2D;
 using WaveEngine.Components.Graphics3D;
@@ -79,6 +80,31 @@ namespace WaveEngine.Tests.Physics
             Step(scene, 1);
 
             Assert.Equal(5, transform.Position.X, 3);
+        }
+
+        [Fact]
+        public void BodiesAddedWhileTheSimulationsArePausedJoinTheSameWorlds()
+        {
+            var scene = FrameworkEnvironment.CreateInitializedScene();
+            var body2D = AddBox2D(scene, out Transform2D transform2D);
+            var transform3D = new Transform3D { Position = new Vector3(0, 10, 0) };
+            scene.EntityManager.Add(new Entity("Ball").AddComponent(transform3D).AddComponent(new RigidBody3D()).AddComponent(new SphereCollider3D()));
+            var simulation2D = scene.PhysicsManager.Simulation2D;
+            var simulation3D = scene.PhysicsManager.Simulation3D;
+            simulation2D.Pause();
+            simulation3D.Pause();
+
+            scene.EntityManager.Add(new Entity("Other box").AddComponent(new Transform2D()).AddComponent(new RigidBody2D()).AddComponent(new RectangleCollider2D()));
+            scene.EntityManager.Add(new Entity("Other ball").AddComponent(new Transform3D()).AddComponent(new RigidBody3D()).AddComponent(new SphereCollider3D()));
+            Assert.Equal(ExecutionState.Paused, simulation2D.State);
+            Assert.Equal(ExecutionState.Paused, simulation3D.State);
+
+            simulation2D.Resume();
+            simulation3D.Resume();
+            Step(scene, 10);
+
+            Assert.True(transform2D.Y > 50);
+            Assert.True(transform3D.Position.Y < 10);
         }
 
         [Fact]

@@ -80,7 +80,7 @@ namespace WaveEngine.Framework.Managers
             {
                 // The simulation is still initialized when physics is disabled, because this runs
                 // before the isEnabled check.
-                if (this.PhysicSimulation2D.State != ExecutionState.Resumed)
+                if (this.PhysicSimulation2D.State == ExecutionState.None)
                 {
                     this.PhysicSimulation2D.Initialize();
                 }
@@ -96,7 +96,7 @@ namespace WaveEngine.Framework.Managers
             }
             else
             {
-                if (this.PhysicSimulation3D.State != ExecutionState.Resumed)
+                if (this.PhysicSimulation3D.State == ExecutionState.None)
                 {
                     this.PhysicSimulation3D.Initialize();
                 }
