@@ -54,6 +54,7 @@ namespace WaveEngine.Box2D
 
         public override void Dispose()
         {
+            this.DestroyShape();
         }
     }
 }

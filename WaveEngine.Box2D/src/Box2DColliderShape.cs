@@ -57,7 +57,7 @@ namespace WaveEngine.Box2D
             return this.simulation.CollideHelper.TestShapeCollide(this, positionA, angleA, shapeB as Box2DColliderShape, positionB, angleB);
         }
 
-        private void DestroyShape()
+        protected void DestroyShape()
         {
             if (this.Shape != null)
             {

@@ -86,6 +86,7 @@ namespace WaveEngine.Box2D
         /// </summary>
         public override void Dispose()
         {
+            this.DestroyShape();
         }
 
         /// <summary>

@@ -49,6 +49,7 @@ namespace WaveEngine.Box2D
 
         public override void Dispose()
         {
+            this.DestroyShape();
         }
 
         /// <inheritdoc/>

@@ -91,6 +91,7 @@ namespace WaveEngine.Box2D
 
         public override void Dispose()
         {
+            this.DestroyShape();
         }
 
         protected override void RefreshShape()
