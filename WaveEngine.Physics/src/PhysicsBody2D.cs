@@ -96,9 +96,9 @@ namespace WaveEngine.Physics
 					break;
 
 				case ShapeType.Polygon:
-					// The vertices are converted to meters element by element, writing back into
-					// the same list instance.
-					var vertices = (IList<Vector2>)properties[PhysicsShape.PropertyType.Vertices];
+					// The vertices are converted to meters element by element in a copy, so the
+					// shape keeps its display units for the next body made from it.
+					var vertices = new FarseerPhysics.Common.Vertices((IList<Vector2>)properties[PhysicsShape.PropertyType.Vertices]);
 					for (int i = 0; i < vertices.Count; ++i)
 					{
 						vertices[i] = Physic2DConvertUnits.ToSimUnits(vertices[i]);
