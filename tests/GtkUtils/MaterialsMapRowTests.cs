@@ -23,7 +23,8 @@ namespace WaveEngine.Tests.GtkUtils
     /// <summary>
     /// The materials-map row of the property panel over the map of an entity that draws an
     /// imported model, as Entity Details shows it: its dialog keys the rows by the model's
-    /// material names, and a material picked for a row is written into the map on OK.
+    /// material names, and a material picked for a row is written into the map on OK; over an
+    /// entity that draws no model the rows keep the map's own keys.
     /// </summary>
     [Collection("Gtk")]
     public class MaterialsMapRowTests : IDisposable
@@ -89,6 +90,45 @@ namespace WaveEngine.Tests.GtkUtils
             Assert.Equal(
                 new Dictionary<string, string> { ["Red"] = "Content/Materials/Green.wmat", ["Green"] = "Content/Materials/Green.wmat", ["Pattern"] = "Content/Materials/Pattern.wmat" },
                 map.Materials);
+        }
+
+        [Fact]
+        public async Task WithoutAModelTheDialogKeepsTheKeysOfTheMapOnOk()
+        {
+            Start();
+            await EditorEnvironment.NewProject("Map");
+            await HandMadeGltf.Import("tiles.gltf");
+
+            foreach (string file in new[] { "Content/tiles_Textures/tiles_0.png.wpk", "Content/Materials/Red.wmat", "Content/Materials/Green.wmat", "Content/Materials/Pattern.wmat" })
+            {
+                FrameworkEnvironment.ContentFiles[file] = File.ReadAllBytes(Path.Combine(WaveEditorServices.ProjectService.TempWPKDirectory, file));
+            }
+
+            // The map's entity draws no model, so its dialog has no names to key the rows by.
+            var map = new MaterialsMap();
+            map.Materials["Red"] = "Content/Materials/Red.wmat";
+            map.Materials["Pattern"] = "Content/Materials/Pattern.wmat";
+            FrameworkEnvironment.CreateInitializedScene().EntityManager.Add(new Entity("plain").AddComponent(new Transform3D()).AddComponent(map));
+
+            var component = new ComponentVM(map);
+            component.InitializeProperties();
+            var panel = new PropertyPanel { CurrentInstance = component };
+            this.window.Add(panel);
+            this.window.ShowAll();
+
+            WhenShown<MaterialsMapDialog>(dialog =>
+            {
+                WhenShown<FloatingExplorerDialog>(explorer =>
+                {
+                    AssetRowsTests.Pick(explorer, "Green.wmat");
+                    DialogButton(dialog, "gtk-ok").Click();
+                });
+                Descendants(dialog).OfType<IconTextButton>().First(b => b.Text == "Red.wmat").Click();
+            });
+            Row(panel, "Materials").OfType<Button>().Single().Click();
+            Rethrow();
+
+            Assert.Equal(new Dictionary<string, string> { ["Red"] = "Content/Materials/Green.wmat", ["Pattern"] = "Content/Materials/Pattern.wmat" }, map.Materials);
         }
     }
 }

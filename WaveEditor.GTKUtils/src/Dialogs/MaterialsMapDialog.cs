@@ -79,11 +79,13 @@ namespace WaveEditor.GTKUtils.Dialogs
 
         /// <summary>
         /// Each row is an HBox holding, over a model, the combo of the model's material names
-        /// with the key chosen, then the material button followed by a delete button.
+        /// with the key chosen, then the material button followed by a delete button. Without a
+        /// model the row keeps its key as its name.
         /// </summary>
         private void AddMaterial(string key, string value)
         {            
             Gtk.HBox container = new Gtk.HBox();
+            container.Name = key;
             this.panel.PackStart(container, false, false, 2);
 
             if (this.model != null)
@@ -198,8 +200,9 @@ namespace WaveEditor.GTKUtils.Dialogs
         }
 
         /// <summary>
-        /// Rows are mapped back to paths by their button text through materialsPaths. Names with no
-        /// stored path are skipped, and an existing key is never overwritten.
+        /// Rows are mapped back to paths by their button text through materialsPaths, under the
+        /// key chosen in the combo or, without a model, the row's own key. Names with no stored
+        /// path are skipped, and an existing key is never overwritten.
         /// </summary>
         protected void OnButtonOkClicked(object sender, EventArgs e)
         {
@@ -208,10 +211,10 @@ namespace WaveEditor.GTKUtils.Dialogs
                 Gtk.HBox boxContainner = container as Gtk.HBox;
                 if (boxContainner != null)
                 {
-                    string keyName = (boxContainner.Children[0] as Gtk.ComboBox)?.ActiveText ?? string.Empty;
+                    string keyName = this.model != null ? (boxContainner.Children[0] as Gtk.ComboBox)?.ActiveText ?? string.Empty : boxContainner.Name;
 
                     // We only have ref to the material name, so we use the hash previously created
-                    var match = boxContainner.Children[1] as IconTextButton;
+                    var match = boxContainner.Children[this.model != null ? 1 : 0] as IconTextButton;
                     if (match != null)
                     {
                         if (this.materialsPaths.ContainsKey(match.Text) && !result.ContainsKey(keyName))
