@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using WaveEditor.Core.ViewModels;
@@ -208,6 +209,12 @@ namespace WaveEditor.GTKUtils.Dialogs
                 }
 
                 string jointName = string.Format("{0}_{1}", typeName, index);
+                // A name already used by a row is passed over, as a rename to it is not applied.
+                while (this.store.Cast<object[]>().Any(row => (string)row[0] == jointName))
+                {
+                    jointName = string.Format("{0}_{1}", typeName, ++this.indexes[typeName]);
+                }
+
                 this.AddJoint(jointName, joint);
             }
 

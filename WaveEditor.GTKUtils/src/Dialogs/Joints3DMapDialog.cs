@@ -1,6 +1,7 @@
 namespace WaveEditor.GTKUtils.Dialogs {
     using System;
     using System.IO;
+    using System.Linq;
     using System.Reflection;
     using System.Runtime.Serialization;
     using Gtk;
@@ -140,6 +141,10 @@ namespace WaveEditor.GTKUtils.Dialogs {
                 }
 
                 var name = string.Format("{0}_{1}", typeName, index);
+                // A name already used by a row is passed over, as a rename to it is not applied.
+                while (store.Cast<object[]>().Any(row => (string)row[0] == name)) {
+                    name = string.Format("{0}_{1}", typeName, ++indexes[typeName]);
+                }
                 AddJoint(name, joint3D);
             }
             dialog.Destroy();
