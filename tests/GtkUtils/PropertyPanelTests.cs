@@ -98,6 +98,24 @@ namespace WaveEngine.Tests.GtkUtils
             Assert.Equal(255, sample.Level);
         }
 
+        [Fact]
+        public void AnInstanceWhoseRowsFailToBuildLeavesTheNextOneShown()
+        {
+            Assert.ThrowsAny<Exception>(() => this.panel.CurrentInstance = new SimpleObjectVM(new Failing(), null));
+
+            this.panel.CurrentInstance = new SimpleObjectVM(new Sample(), null);
+
+            Assert.Equal("box", ((Entry)Row(this.panel, "Name").Single()).Text);
+        }
+
+        public class Failing
+        {
+            [RenderProperty(ShowConditionFunction = nameof(Shown))]
+            public int Count { get; set; }
+
+            public bool Shown() => throw new InvalidOperationException();
+        }
+
         public class Sample
         {
             public string Name { get; set; } = "box";

@@ -335,66 +335,72 @@ namespace WaveEditor.GTKUtils.Widgets
             }
 
             this.isRefreshing = true;
-            this.ClearPanel();
-
-            if (this.currentInstance == null || this.currentInstance.Properties == null)
+            try
             {
-                this.isRefreshing = false;
-                return;
-            }
+                this.ClearPanel();
 
-            this.RegisterMessages();
-
-            this.NumProperties = 0;
-
-            var attributedProperties = new List<PropertyVM>();
-            var simpleProperties = new List<PropertyVM>();
-            var lastProperties = new List<PropertyVM>();
-            var properties = this.currentInstance.Properties.Values.ToList();
-            for (int i = 0; i < properties.Count; i++)
-            {
-                var property = properties[i];
-                // The filter is compared against the lower-cased property name but is not itself
-                // lower-cased, so a filter containing capitals never matches.
-                if (!string.IsNullOrEmpty(this.filterPropertyName) && !property.Name.ToLowerInvariant().Contains(this.filterPropertyName))
+                if (this.currentInstance == null || this.currentInstance.Properties == null)
                 {
-                    continue;
+                    this.isRefreshing = false;
+                    return;
                 }
 
-                // Read-only and hidden properties are never shown. NumProperties counts what
-                // passes this test, before show conditions and masks hide more rows.
-                if (property.IsVisible && property.CanWrite)
+                this.RegisterMessages();
+
+                this.NumProperties = 0;
+
+                var attributedProperties = new List<PropertyVM>();
+                var simpleProperties = new List<PropertyVM>();
+                var lastProperties = new List<PropertyVM>();
+                var properties = this.currentInstance.Properties.Values.ToList();
+                for (int i = 0; i < properties.Count; i++)
                 {
-                    RenderProperty renderPropertyAttribute = property.Attribute;
-                    this.NumProperties++;
-                    if (renderPropertyAttribute != null)
+                    var property = properties[i];
+                    // The filter is compared against the lower-cased property name but is not itself
+                    // lower-cased, so a filter containing capitals never matches.
+                    if (!string.IsNullOrEmpty(this.filterPropertyName) && !property.Name.ToLowerInvariant().Contains(this.filterPropertyName))
                     {
-                        switch (renderPropertyAttribute.RenderPosition)
+                        continue;
+                    }
+
+                    // Read-only and hidden properties are never shown. NumProperties counts what
+                    // passes this test, before show conditions and masks hide more rows.
+                    if (property.IsVisible && property.CanWrite)
+                    {
+                        RenderProperty renderPropertyAttribute = property.Attribute;
+                        this.NumProperties++;
+                        if (renderPropertyAttribute != null)
                         {
-                            case RenderPosition.First:
-                                attributedProperties.Add(property);
-                                break;
-                            case RenderPosition.Last:
-                                lastProperties.Add(property);
-                                break;
-                            default:
-                                simpleProperties.Add(property);
-                                break;
+                            switch (renderPropertyAttribute.RenderPosition)
+                            {
+                                case RenderPosition.First:
+                                    attributedProperties.Add(property);
+                                    break;
+                                case RenderPosition.Last:
+                                    lastProperties.Add(property);
+                                    break;
+                                default:
+                                    simpleProperties.Add(property);
+                                    break;
+                            }
+                        }
+                        else
+                        {
+                            simpleProperties.Add(property);
                         }
                     }
-                    else
-                    {
-                        simpleProperties.Add(property);
-                    }
                 }
+
+                AddProperties(attributedProperties);
+                AddProperties(simpleProperties);
+                AddProperties(lastProperties);
+
+                this.ShowAll();
             }
-
-            AddProperties(attributedProperties);
-            AddProperties(simpleProperties);
-            AddProperties(lastProperties);
-
-            this.ShowAll();
-            this.isRefreshing = false;
+            finally
+            {
+                this.isRefreshing = false;
+            }
         }
 
         /// <summary>
