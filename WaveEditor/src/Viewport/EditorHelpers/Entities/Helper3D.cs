@@ -149,10 +149,8 @@ namespace WaveEditor.Viewport.EditorHelpers.Entities
             if (helperBehavior != null)
             {
                 helperBehavior.Reset();
+                helperBehavior.TargetEntities = targets;
             }
-
-            // Runs even when helperBehavior is null, unlike the Reset call guarded just above.
-            helperBehavior.TargetEntities = targets;
 
             // Notifies the last selected entity's SelectBehavior, if it has one.
             var entitySelect = targets[targets.Count - 1].FindComponent<SelectBehavior>(false);
