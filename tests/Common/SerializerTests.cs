@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using WaveEngine.Common.Attributes;
 using WaveEngine.Common.IO;
 using WaveEngine.Common.Math;
@@ -107,6 +109,44 @@ namespace WaveEngine.Tests.Common
                 renumbered.RuntimeModel.Serialize(stream, new SampleShape { Size = 1 });
                 Assert.Equal((5 << 3) | 5, stream.ToArray()[0]);
             }
+        }
+
+        [Fact]
+        public void ASerializerIsFoundWhileAnotherThreadFillsAndCleansTheCache()
+        {
+            // The cached lookup takes no lock, so it runs while the cache grows and is cleared.
+            Type[] types = typeof(object).Assembly.GetExportedTypes().Where(t => t.IsClass && !t.ContainsGenericParameters).Take(40).ToArray();
+            Assert.NotEmpty(SerializationUtils.WaveEngineTypes);
+            bool done = false;
+            var filler = Task.Run(() =>
+            {
+                while (!Volatile.Read(ref done))
+                {
+                    foreach (Type type in types)
+                    {
+                        SerializerDataContract.GetSerializer(type);
+                        SerializerJson.GetSerializer(type);
+                    }
+
+                    SerializerDataContract.CleanCache();
+                    SerializerJson.CleanCache();
+                }
+            });
+
+            var reader = Task.WhenAll(Enumerable.Range(0, 3).Select(n => Task.Run(() =>
+            {
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                for (int i = 0; watch.ElapsedMilliseconds < 2000; i++)
+                {
+                    Assert.NotNull(SerializerDataContract.GetSerializer(types[i % types.Length]));
+                    Assert.NotNull(SerializerJson.GetSerializer(types[i % types.Length]));
+                }
+            })));
+
+            bool finished = reader.Wait(TimeSpan.FromSeconds(20));
+            Volatile.Write(ref done, true);
+            Assert.True(finished);
+            filler.Wait();
         }
 
         private static object RoundTrip(ISerializer serializer, object value)

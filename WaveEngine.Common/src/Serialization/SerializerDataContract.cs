@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
@@ -13,7 +14,7 @@ namespace WaveEngine.Common.Serialization
     /// </summary>
     public class SerializerDataContract : ISerializer
     {
-        private static Dictionary<Type, ISerializer> serializersCache = new Dictionary<Type, ISerializer>();
+        private static ConcurrentDictionary<Type, ISerializer> serializersCache = new ConcurrentDictionary<Type, ISerializer>();
 
         private static XmlWriterSettings xmlSettings = new XmlWriterSettings()
         {
@@ -34,8 +35,8 @@ namespace WaveEngine.Common.Serialization
             ISerializer serializer;
 
             // The lookup outside the lock keeps the common cached case lock-free; the second
-            // lookup inside the lock stops two threads from both adding the same type, which Add
-            // would reject.
+            // lookup inside the lock stops two threads from both building a serializer for the same
+            // type.
             if (!serializersCache.TryGetValue(type, out serializer))
             {
                 lock (serializersCache)
@@ -43,7 +44,7 @@ namespace WaveEngine.Common.Serialization
                     if (!serializersCache.TryGetValue(type, out serializer))
                     {
                         serializer = new SerializerDataContract(type);
-                        serializersCache.Add(type, serializer);
+                        serializersCache.TryAdd(type, serializer);
                     }
                 }
             }

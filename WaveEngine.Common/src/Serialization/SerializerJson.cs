@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization.Json;
@@ -15,7 +16,7 @@ namespace WaveEngine.Common.Serialization
         /// <summary>
         /// The serializers cache
         /// </summary>
-        private static Dictionary<Type, ISerializer> serializersCache = new Dictionary<Type, ISerializer>();
+        private static ConcurrentDictionary<Type, ISerializer> serializersCache = new ConcurrentDictionary<Type, ISerializer>();
 
         /// <summary>
         /// The serializer
@@ -42,7 +43,7 @@ namespace WaveEngine.Common.Serialization
             ISerializer serializer;
 
             // The first lookup skips the lock once the type is cached; the repeat inside the lock
-            // is what keeps Add from throwing on a duplicate key when two threads miss together.
+            // keeps two threads that miss together from building two serializers for the same type.
             if (!serializersCache.TryGetValue(type, out serializer))
             {
                 lock (serializersCache)
@@ -50,7 +51,7 @@ namespace WaveEngine.Common.Serialization
                     if (!serializersCache.TryGetValue(type, out serializer))
                     {
                         serializer = new SerializerJson(type);
-                        serializersCache.Add(type, serializer);
+                        serializersCache.TryAdd(type, serializer);
                     }
                 }
             }

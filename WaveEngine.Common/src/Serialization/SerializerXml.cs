@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
@@ -12,7 +13,7 @@ namespace WaveEngine.Common.Serialization
     /// </summary>
     public class SerializerXml : ISerializer
     {
-        private static Dictionary<Type, ISerializer> serializersCache = new Dictionary<Type, ISerializer>();
+        private static ConcurrentDictionary<Type, ISerializer> serializersCache = new ConcurrentDictionary<Type, ISerializer>();
 
         private static XmlWriterSettings xmlSettings;
 
@@ -36,7 +37,7 @@ namespace WaveEngine.Common.Serialization
             ISerializer serializer;
 
             // A lock-free first lookup covers the cached path; the check repeated under the lock
-            // stops a duplicate Add when threads race.
+            // stops a second serializer being built for the type when threads race.
             if (!serializersCache.TryGetValue(type, out serializer))
             {
                 lock (serializersCache)
@@ -44,7 +45,7 @@ namespace WaveEngine.Common.Serialization
                     if (!serializersCache.TryGetValue(type, out serializer))
                     {
                         serializer = new SerializerXml(type);
-                        serializersCache.Add(type, serializer);
+                        serializersCache.TryAdd(type, serializer);
                     }
                 }
             }
