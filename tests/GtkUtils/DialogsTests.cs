@@ -10,6 +10,8 @@ using WaveEngine.Common;
 using WaveEngine.Components.Graphics2D;
 using WaveEngine.Framework.Graphics;
 using WaveEngine.Framework.Models;
+using WaveEngine.Framework.Models.Settings;
+using WaveEngine.Framework.Models.Settings.Categories;
 using WaveEngine.Tests.GtkControls;
 using Xunit;
 using static WaveEngine.Tests.GtkUtils.GtkUtilsEnvironment;
@@ -56,6 +58,29 @@ namespace WaveEngine.Tests.GtkUtils
             {
                 general.DecimalDigits = 2;
                 general.StartPageAtStartup = true;
+                dialog.Destroy();
+            }
+        }
+
+        [Fact]
+        public void TheGameSettingsDefaultLayersCannotBeRemovedButALayerMadeFromATemplateCan()
+        {
+            var settings = new GameSettings();
+            var dialog = new SettingsDialog("Game settings", settings);
+            try
+            {
+                var categories = Descendants(dialog).OfType<TreeView>().First();
+                categories.Selection.SelectPath(new TreePath("1"));
+                var layers = Descendants(dialog).OfType<TreeView>().Single(t => t.Name == "listView");
+                var remove = Descendants(dialog).OfType<Button>().Single(b => b.Name == "removeButton");
+
+                // The six default layers are locked; the templates the add button offers are not.
+                layers.Selection.SelectPath(new TreePath("0"));
+                Assert.False(remove.Sensitive);
+                Assert.All(((RenderLayerData)settings.Categories[GameSettings.RenderLayersKey]).GetAvailableLayers(), l => Assert.True(l.CanDelete));
+            }
+            finally
+            {
                 dialog.Destroy();
             }
         }

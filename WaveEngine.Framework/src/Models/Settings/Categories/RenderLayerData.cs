@@ -133,6 +133,7 @@ namespace WaveEngine.Framework.Models.Settings.Categories
             layers.Add(additiveLayer);
             layers.Add(guiLayer);
             layers.Add(debugLayer);
+            layers.ForEach(l => l.CanDelete = canDelete);
 
             return layers;
         }
