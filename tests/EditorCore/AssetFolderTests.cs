@@ -57,6 +57,11 @@ namespace WaveEngine.Tests.EditorCore
             Assert.Equal("wall01.png", assetCopy.Name);
             Assert.True(File.Exists(assetCopy.FullPath) && File.Exists(assetCopy.InfoPath));
 
+            // A rename onto a name the folder holds already is refused, and the copy keeps its name.
+            Assert.Throws<ArgumentException>(() => assetCopy.NameWithoutExtension = "wall");
+            Assert.Equal("wall01.png", assetCopy.Name);
+            Assert.True(File.Exists(assetCopy.FullPath));
+
             assetCopy.Delete();
             Assert.False(File.Exists(assetCopy.FullPath) || File.Exists(assetCopy.InfoPath));
             Assert.Equal(new[] { asset }, folder.AssetsVM);

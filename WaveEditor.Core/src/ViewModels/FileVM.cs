@@ -67,10 +67,10 @@ namespace WaveEditor.Core.ViewModels
 
             set
             {
-                this.name = value;
                 // Renaming moves the file on disk at once and can throw if the target name already
-                // exists.
+                // exists, which leaves the name as it was.
                 this.FullPath = RenamePath(this.FullPath, value);
+                this.name = value;
                 this.DirtyPath = true;
             }
         }
