@@ -80,6 +80,17 @@ namespace WaveEngine.Tests.EditorCore
         }
 
         [Fact]
+        public void AnEntityCopiedThroughItsJsonTextKeepsANameOutsideAscii()
+        {
+            EditorEnvironment.Start();
+            var entity = new Entity("Señal Ω").AddComponent(new Transform3D());
+
+            string json = WaveEditorServices.SerializationService.SerializeEntity(new EntityModel(entity));
+
+            Assert.Equal("Señal Ω", WaveEditorServices.SerializationService.DeserializeEntity(json).Name);
+        }
+
+        [Fact]
         public async Task RemovedAndReorderedRootEntitiesLeaveTheSceneModelInTheirOrder()
         {
             await EditorEnvironment.NewProject("Ordered");

@@ -126,10 +126,8 @@ namespace WaveEditor.Core.Services
                 {
                      SerializationType jsonSerialization = SerializationType.JSON;
                      WaveEditorServices.SerializationService.Serialize(ms, entity, jsonSerialization);
-                     // Bytes are decoded with the system default code page, while
-                     // DeserializeEntity encodes with UTF-8, so non-ASCII text may not round-trip
-                     // unchanged.
-                     serializedEntity = System.Text.Encoding.Default.GetString(ms.ToArray());
+                     // The JSON serializer writes UTF-8, which DeserializeEntity encodes back to.
+                     serializedEntity = System.Text.Encoding.UTF8.GetString(ms.ToArray());
                 }
             }
             catch (Exception ex)
