@@ -63,6 +63,19 @@ namespace WaveEngine.Tests.Components
         }
 
         [Fact]
+        public void ATechniqueMadeFromSourcesKeepsItsGeometryShaderAndItsSymbols()
+        {
+            FrameworkEnvironment.CreateInitializedScene();
+            var material = new StandardMaterial();
+
+            WaveServices.GraphicsDevice.CreateTechnique(material, "Expanded", "vs", "ps", "gs", WaveEngine.Common.Graphics.VertexFormats.VertexPosition.VertexFormat, null, null, new[] { "POINTS" });
+
+            var geometry = FrameworkEnvironment.CreatedGeometryShaders["StandardMaterial.Expanded"];
+            Assert.Equal("gs", geometry.Key);
+            Assert.Equal(new[] { "POINTS" }, geometry.Value);
+        }
+
+        [Fact]
         public void ASpriteDrawnWithASamplerStateIsSampledWithIt()
         {
             var scene = FrameworkEnvironment.CreateInitializedScene();

@@ -45,6 +45,11 @@ namespace WaveEngine.Tests.Framework
         public static Dictionary<string, string> CreatedTechniques { get; } = new Dictionary<string, string>();
 
         /// <summary>
+        /// Gets the geometry shader sources and symbols that techniques were created with.
+        /// </summary>
+        public static Dictionary<string, KeyValuePair<string, string[]>> CreatedGeometryShaders { get; } = new Dictionary<string, KeyValuePair<string, string[]>>();
+
+        /// <summary>
         /// Gets the effects applied, each with the world matrix it was applied with, in order.
         /// </summary>
         public static List<KeyValuePair<Effect, Matrix>> AppliedEffects { get; } = new List<KeyValuePair<Effect, Matrix>>();
@@ -445,6 +450,7 @@ namespace WaveEngine.Tests.Framework
             public void CreateTechnique(Effect parentEffect, string techniqueName, string vsSource, string psSource, string gsSource, VertexBufferFormat vbLayout, string[] vertexShaderSymbols, string[] pixelShaderSymbols, string[] geometryShaderSymbols)
             {
                 this.Record(parentEffect, techniqueName, vsSource, vbLayout);
+                CreatedGeometryShaders[Key(parentEffect, techniqueName)] = new KeyValuePair<string, string[]>(gsSource, geometryShaderSymbols);
             }
 
             public bool TechniqueExists(Effect effect, string techniqueName) => this.formats.ContainsKey(Key(effect, techniqueName));

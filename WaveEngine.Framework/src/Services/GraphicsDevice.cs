@@ -235,8 +235,7 @@ namespace WaveEngine.Framework.Services
         }
 
         /// <summary>
-        /// The geometry shader source and its symbols are accepted but are not passed on in this
-        /// overload.
+        /// Creates a technique from shader sources with a geometry shader.
         /// </summary>
         public void CreateTechnique(Effect effect, string techniqueName, string vsSource, string psSource, string gsSource, VertexBufferFormat vbLayout, string[] vertexShaderSymbols, string[] pixelShaderSymbols, string[] geometryShaderSymbols)
         {
@@ -245,9 +244,11 @@ namespace WaveEngine.Framework.Services
                 techniqueName,
                 vsSource,
                 psSource,
+                gsSource,
                 vbLayout,
                 vertexShaderSymbols,
-                pixelShaderSymbols);
+                pixelShaderSymbols,
+                geometryShaderSymbols);
         }
 
         /// <summary>
