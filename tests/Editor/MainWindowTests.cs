@@ -248,6 +248,19 @@ namespace WaveEngine.Tests.Editor
         }
 
         [Fact]
+        public void AChildEntityShownInItsDetailsClearsThemWhenItsCreationIsUndone()
+        {
+            var box = WaveEditorServices.ProjectService.CurrentScene.FindEntity("Box");
+            WaveEditorServices.MessengerService.Send(new CreateEmptyEntityMessage(CreateEmptyEntityMessage.Types.Empty3D, box));
+            var name = Descendants(this.fixture.Panel<EntityDetails>()).OfType<Entry>().Single(e => e.Name == "eName");
+            RunUntil(() => box.ChildrenVM.Count == 1 && name.Text == box.ChildrenVM[0].Name);
+
+            Activate(this.fixture.Window, "_Edit", "_Undo");
+            RunUntil(() => box.ChildrenVM.Count == 0);
+            RunUntil(() => name.Text == string.Empty, 5);
+        }
+
+        [Fact]
         public void OnceItsRowIsUnselectedTheHierarchysContextMenuNoLongerOffersToDeleteTheEntity()
         {
             WaveEditorServices.MessengerService.Send(new SelectEntityMessage(new List<string>()));

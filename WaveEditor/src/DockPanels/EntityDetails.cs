@@ -266,12 +266,13 @@ namespace WaveEditor.DockPanels
 
         private void RemoveEntityEvent(RemoveEntityMessage message)
         {
+            // The path is read as the message arrives: once the entity leaves its parent, its
+            // path is its name alone.
+            string currentPath = this.currentEntity?.EntityPath;
             Gtk.Application.Invoke(
                 (a, b) =>
                 {
-                    // Matches the entity's Name against the removed paths, so a removed entity
-                    // only clears the panel when its name equals one of those path strings.
-                    if (this.currentEntity != null && message.EntityPaths.Contains(this.currentEntity.Name))
+                    if (this.currentEntity != null && message.EntityPaths.Contains(currentPath))
                     {
                         this.ClearAll();
                     }
